@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Xml.Linq;
 using NationalInstruments.ConfigurationUI;
 using NationalInstruments.DynamicProperties;
-using NationalInstruments.ModelFramework;
 using NationalInstruments.SourceModel;
 using NationalInstruments.SourceModel.Persistence;
 using NationalInstruments.VeriStand.SystemDefinitionAPI;
@@ -130,7 +129,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
         #endregion
 
         #region Calculated channel
-        protected override CalculatedChannel CreateCalculatedChannel(string uniqueName, bool isCopyPaste)
+        protected override VeriStand.SystemDefinitionAPI.CalculatedChannel CreateCalculatedChannel(string uniqueName, bool isCopyPaste)
         {
             VelocityChannel = FindOrCreateSecondaryOutputChannel(VelocityChannelNodePath, uniqueName, "Velocity", isCopyPaste);
             VelocityChannelNodePath = null;

@@ -2,7 +2,6 @@ using System.Xml.Linq;
 using NationalInstruments.Design;
 using NationalInstruments.SourceModel;
 using NationalInstruments.SourceModel.Persistence;
-using NationalInstruments.ModelFramework;
 using NationalInstruments.ConfigurationUI;
 using NationalInstruments.VeriStand.SystemDefinitionAPI;
 

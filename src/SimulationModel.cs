@@ -2,7 +2,6 @@ using NationalInstruments.Core;
 using NationalInstruments.Core.IO;
 using NationalInstruments.DynamicProperties;
 using NationalInstruments.SCTCommon.Logging;
-using NationalInstruments.Serialization;
 using NationalInstruments.SourceModel;
 using NationalInstruments.SourceModel.Persistence;
 using NationalInstruments.VeriStand.DataTypes;

@@ -5,6 +5,8 @@ using System.Linq;
 using System.Windows;
 using NationalInstruments.Controls;
 using NationalInstruments.Controls.Tables.Model;
+using GroupDescription = NationalInstruments.Controls.Tables.Model.GroupDescription;
+using SortDescription = NationalInstruments.Controls.Tables.Model.SortDescription;
 using NationalInstruments.Hmi.Core.Controls.Models;
 using NationalInstruments.VeriStand.Resources;
 using NationalInstruments.VeriStand.Tools;

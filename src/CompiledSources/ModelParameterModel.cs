@@ -3,11 +3,8 @@ using NationalInstruments.Composition;
 using NationalInstruments.Controls.Tables.Model;
 using NationalInstruments.Hmi.Core.Controls.Models;
 using NationalInstruments.Hmi.Core.Services;
-using NationalInstruments.Tools.Serialization.Xml;
-using NationalInstruments.VeriStand.API;
 using NationalInstruments.VeriStand.Resources;
 using NationalInstruments.VeriStand.SystemDefinitionAPI.APIWrapper;
-using NationalInstruments.VeriStand.TaskSchedulerTools;
 using NationalInstruments.VeriStand.Tools;
 
 namespace NationalInstruments.VeriStand.Shell

@@ -2,7 +2,6 @@ using NationalInstruments.Composition;
 using NationalInstruments.Controls;
 using NationalInstruments.Core;
 using NationalInstruments.Shell;
-using NationalInstruments.Tools;
 using NationalInstruments.VeriStand.ServiceModel;
 using NationalInstruments.VeriStand.Tools;
 using NationalInstruments.Design;

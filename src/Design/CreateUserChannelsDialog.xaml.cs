@@ -1,6 +1,5 @@
 using System.Windows;
 using NationalInstruments.Core;
-using NationalInstruments.VeriStand.Interfaces;
 using NationalInstruments.Controls;
 using NationalInstruments.VeriStand.ClientAPI;
 

@@ -15,7 +15,6 @@ using NationalInstruments.VeriStand.ServiceModel;
 using NationalInstruments.VeriStand.SourceModel.LoggingSpecification;
 using NationalInstruments.VeriStand.Tools;
 using NationalInstruments.Design.RelayCommands;
-using NationalInstruments.Core.Design;
 using NationalInstruments.Design.ToolWindows;
 using NationalInstruments.Shell;
 

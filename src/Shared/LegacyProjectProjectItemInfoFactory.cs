@@ -1,12 +1,9 @@
-using NationalInstruments.Common2;
 using NationalInstruments.Core;
 using NationalInstruments.ProjectExplorer;
 using NationalInstruments.SourceModel;
 using NationalInstruments.SourceModel.Envoys;
 using NationalInstruments.SourceModel.Persistence;
 using NationalInstruments.Shell;
-using NationalInstruments.VeriStand.ProjectExplorer;
-using NationalInstruments.VeriStand.SourceModel.Docking;
 
 namespace NationalInstruments.VeriStand.SourceModel
 {

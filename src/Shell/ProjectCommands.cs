@@ -12,7 +12,6 @@ using NationalInstruments.VeriStand.Design;
 using NationalInstruments.VeriStand.Internal;
 using NationalInstruments.VeriStand.Resources;
 using NationalInstruments.VeriStand.ServiceModel;
-using NationalInstruments.VeriStand.ServiceModel.IpcClientChannels;
 using NationalInstruments.VeriStand.SourceModel;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using System;
 using NationalInstruments.VeriStand;
-using NationalInstruments.VeriStand.ServiceModel.Validation;
 
 namespace NationalInstruments.VeriStand
 {

@@ -10,7 +10,6 @@ using NationalInstruments.Hmi.Core.Controls.Models;
 using NationalInstruments.SourceModel;
 using NationalInstruments.Shell;
 using NationalInstruments.VeriStand.Design.Screen;
-using NationalInstruments.VeriStand.DeviceManager.Models;
 using NationalInstruments.VeriStand.Shell;
 
 namespace NationalInstruments.VeriStand.Tools

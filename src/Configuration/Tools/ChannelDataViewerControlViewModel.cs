@@ -21,7 +21,6 @@ using NationalInstruments.SourceModel;
 using NationalInstruments.SourceModel.Envoys;
 using NationalInstruments.VeriStand.Application;
 using NationalInstruments.VeriStand.Design.LoggingSpecification;
-using NationalInstruments.VeriStand.Design.RealTimeSequenceDefinition;
 using NationalInstruments.VeriStand.ServiceModel;
 using NationalInstruments.VeriStand.Shell;
 using NationalInstruments.VeriStand.SourceModel;

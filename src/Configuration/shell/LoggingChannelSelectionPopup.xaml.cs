@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using NationalInstruments.Composition;
-using NationalInstruments.Controls.Numerics;
 using NationalInstruments.VeriStand.Data;
 using NationalInstruments.VeriStand.Resources;
 using NationalInstruments.VeriStand.ServiceModel;

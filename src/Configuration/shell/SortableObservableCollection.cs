@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using NationalInstruments.Controls.Tables.Model;
+using SortDescription = NationalInstruments.Controls.Tables.Model.SortDescription;
 
 namespace NationalInstruments.VeriStand.Shell
 {

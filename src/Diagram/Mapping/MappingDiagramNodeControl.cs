@@ -14,7 +14,6 @@ using System.Windows.Media;
 using NationalInstruments.VeriStand.SourceModel;
 using NationalInstruments.VeriStand.SystemDefinitionAPI;
 using NationalInstruments.RuntimeSerialization;
-using NationalInstruments.VeriStand.Utilities;
 using NationalInstruments.Hmi.Core.Controls;
 using NationalInstruments.Core;
 using NationalInstruments.ConfigurationUI;

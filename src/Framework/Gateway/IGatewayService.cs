@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using NationalInstruments.Hmi.Core.Services;
-using NationalInstruments.VeriStand.Assets;
 using NationalInstruments.VeriStand.Common;
 using NationalInstruments.VeriStand.ClientAPI;
 using NationalInstruments.VeriStand.ClientAPI.Logging;
@@ -12,9 +11,6 @@ using NationalInstruments.VeriStand.SourceModel;
 using NationalInstruments.VeriStand.SourceModel.LoggingSpecification;
 using TargetConfiguration = NationalInstruments.VeriStand.ClientAPI.SourceModel.TargetConfiguration;
 using NationalInstruments.RuntimeSerialization;
-using NationalInstruments.Common;
-using NationalInstruments.Restricted.SystemDefinitionAPI.Wrappers;
-using NationalInstruments.VeriStand.SourceModel.Sensors;
 using NationalInstruments.VeriStand.XMLReader;
 using NationalInstruments.Core;
 

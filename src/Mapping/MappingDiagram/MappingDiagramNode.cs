@@ -15,7 +15,6 @@ using NationalInstruments.VeriStand.ServiceModel;
 using NationalInstruments.VeriStand.SourceModel.Mapping;
 using NationalInstruments.VeriStand.SystemDefinitionAPI;
 using NationalInstruments.VeriStand.SystemStorage;
-using NationalInstruments.VeriStand.Utilities;
 using NationalInstruments.VeriStand.XMLReader;
 
 namespace NationalInstruments.VeriStand.SourceModel.Mapping

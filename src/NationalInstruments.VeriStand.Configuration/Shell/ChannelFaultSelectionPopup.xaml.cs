@@ -5,7 +5,6 @@ using NationalInstruments.VeriStand.SystemStorage;
 using NationalInstruments.Composition;
 using NationalInstruments.Controls.Shell;
 using NationalInstruments.Hmi.Core.Services;
-using NationalInstruments.RemoteExecution;
 using NationalInstruments.VeriStand.ClientAPI;
 using NationalInstruments.VeriStand.ClientAPI.Implementation;
 using NationalInstruments.VeriStand.SystemStorageUI;

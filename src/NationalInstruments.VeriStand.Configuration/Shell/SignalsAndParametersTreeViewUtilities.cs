@@ -4,7 +4,6 @@ using NationalInstruments.Controls.Shell;
 using NationalInstruments.Restricted;
 using NationalInstruments.Restricted.FeatureToggles;
 using NationalInstruments.VeriStand.Design.Mapping;
-using NationalInstruments.VeriStand.ParameterManagement.SystemStorageUI;
 using NationalInstruments.VeriStand.SourceModel.Mapping;
 using NationalInstruments.VeriStand.SystemDefinitionAPI;
 

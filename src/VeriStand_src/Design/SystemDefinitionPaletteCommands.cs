@@ -1,14 +1,12 @@
 using NationalInstruments.CBSCommon.Controls;
 using NationalInstruments.Composition;
 using NationalInstruments.Controls.Shell;
-using NationalInstruments.Controls.SystemExplorer;
 using NationalInstruments.Core;
 using NationalInstruments.Core.IO;
 using NationalInstruments.Hmi.Core;
 using NationalInstruments.Shell;
 using NationalInstruments.SourceModel;
 using NationalInstruments.SourceModel.Envoys;
-using NationalInstruments.VeriStand.Controls;
 using NationalInstruments.VeriStand.Resources;
 using NationalInstruments.VeriStand.ServiceModel;
 using NationalInstruments.VeriStand.SourceModel;

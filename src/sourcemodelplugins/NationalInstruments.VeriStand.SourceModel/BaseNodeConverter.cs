@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using NationalInstruments.CommonModel;
 using NationalInstruments.SourceModel;
-using NationalInstruments.VeriStand.SourceModel.NSM;
 using NationalInstruments.VeriStand.SystemDefinitionAPI;
 
 namespace NationalInstruments.VeriStand.SourceModel.Mapping

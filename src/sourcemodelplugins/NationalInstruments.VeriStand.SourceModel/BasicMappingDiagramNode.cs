@@ -1,5 +1,4 @@
 using NationalInstruments.SourceModel;
-using NationalInstruments.VeriStand.SourceModel.NSM;
 using NationalInstruments.VeriStand.SystemDefinitionAPI;
 using NationalInstruments.SourceModel.Persistence;
 using System.Xml.Linq;

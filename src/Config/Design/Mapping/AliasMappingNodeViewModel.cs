@@ -7,7 +7,6 @@ using NationalInstruments.VeriStand.Resources;
 using NationalInstruments.VeriStand.SourceModel.Mapping;
 using NationalInstruments.VeriStand.SystemDefinitionAPI;
 using NationalInstruments;
-using NationalInstruments.VeriStandInternalUI;
 using Resources = NationalInstruments.VeriStand.Resources;
 
 namespace NationalInstruments.VeriStand.Design.Mapping

@@ -9,7 +9,6 @@ using NationalInstruments.VeriStand.Resources;
 using NationalInstruments.VeriStand.SourceModel;
 using NationalInstruments.VeriStand.SourceModel.Mapping;
 using NationalInstruments.VeriStand.SystemDefinitionAPI;
-using NationalInstruments.VeriStandInternalUI;
 
 namespace NationalInstruments.VeriStand.Design.Mapping
 {

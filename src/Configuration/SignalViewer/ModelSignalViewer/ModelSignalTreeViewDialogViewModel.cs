@@ -10,7 +10,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using NationalInstruments.Hmi.Core.Controls;
-using NationalInstruments.VeriStand.Tools.Core;
 using NationalInstruments.VeriStand.Resources;
 
 namespace NationalInstruments.VeriStand.Tools.ModelSignalViewer

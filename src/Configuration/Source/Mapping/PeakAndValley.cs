@@ -212,7 +212,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
         /// <param name="uniqueName"></param>
         /// <param name="isCopyPaste"></param>
         /// <returns></returns>
-        protected override CalculatedChannel CreateCalculatedChannel(string uniqueName, bool isCopyPaste)
+        protected override VeriStand.SystemDefinitionAPI.CalculatedChannel CreateCalculatedChannel(string uniqueName, bool isCopyPaste)
         {
             ValleyChannel = FindOrCreateSecondaryOutputChannel(ValleyChannelNodePath, uniqueName, "Valley", isCopyPaste);
             OffsetChannel = FindOrCreateSecondaryOutputChannel(OffsetChannelNodePath, uniqueName, "Offset", isCopyPaste);

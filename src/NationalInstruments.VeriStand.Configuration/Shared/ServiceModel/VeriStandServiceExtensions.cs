@@ -8,11 +8,9 @@ using NationalInstruments.DataTypes;
 using NationalInstruments.VeriStand;
 using NationalInstruments.Hmi.Core.Services;
 using NationalInstruments.VeriStand.ClientAPI;
-using NationalInstruments.VeriStand.Core;
 using NationalInstruments.VeriStand.Resources;
 using NationalInstruments.VeriStand.SystemDefinitionAPI;
 using NationalInstruments.VeriStand.SystemStorage.Utilities;
-using NationalInstruments.VeriStand.Utilities;
 using Alias = NationalInstruments.VeriStand.SystemDefinitionAPI.Alias;
 
 namespace NationalInstruments.VeriStand.ServiceModel

@@ -8,20 +8,12 @@ using NationalInstruments.CommonModel;
 using NationalInstruments.DataBinding;
 using NationalInstruments.DataTypes;
 using NationalInstruments.DynamicProperties;
-using NationalInstruments.Preprocessor;
 using NationalInstruments.SourceModel;
 using NationalInstruments.SourceModel.Persistence;
-using NationalInstruments.Text;
-using NationalInstruments.Utility;
-using NationalInstruments.VeriStand.SourceModel.Diagram;
 using NationalInstruments.VeriStand.ClientAPI.Definition;
-using NationalInstruments.VeriStand.LegacySupportModel;
 using NationalInstruments.VeriStand.Resources;
 using NationalInstruments.VeriStand.ServiceModel;
-using NationalInstruments.VeriStand.SourceModel.Diagram.Behavior;
 using NationalInstruments.VeriStand.SourceModel.Mapping;
-using NationalInstruments.VeriStand.SourceModel.VeriStandDiagram.Common;
-using NationalInstruments.VeriStand.SourceModel.UndoProcessing;
 using NationalInstruments.VeriStand.SystemDefinitionAPI;
 
 namespace NationalInstruments.VeriStand.SourceModel.Mapping

@@ -17,7 +17,6 @@ using NationalInstruments.VeriStand.SystemDefinitionAPI;
 using NationalInstruments.VeriStand.SourceModel.Mapping;
 using NationalInstruments.PlatformFramework;
 using NationalInstruments.VeriStand.Internal;
-using NationalInstruments.VeriStand.Design.SystemExplorer;
 using NationalInstruments.VeriStand.Internal.SourceModel;
 using NationalInstruments.VeriStand.ClientAPI;
 using NationalInstruments.VeriStand.SourceModel;

@@ -8,7 +8,6 @@ using NationalInstruments.SourceModel;
 using NationalInstruments.Shell;
 using NationalInstruments.Hmi.Core.Controls.Models;
 using NationalInstruments.Hmi.Core.Input;
-using NationalInstruments.SourceModel.Desktop.Permissions;
 using NationalInstruments.VeriStand.Internal;
 using NationalInstruments.VeriStand.ServiceModel;
 

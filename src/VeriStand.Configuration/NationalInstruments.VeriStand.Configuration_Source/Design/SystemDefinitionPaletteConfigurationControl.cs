@@ -10,7 +10,6 @@ using NationalInstruments.VeriStand.SystemDefinitionAPI;
 using NationalInstruments.VeriStand.SystemStorage;
 using NationalInstruments.VeriStand.SystemStorage.SystemDefinition;
 using NationalInstruments.VeriStand.Tools;
-using NationalInstruments.VeriStand.Tools.Analyzers.Shared;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,6 +3,5 @@ using NationalInstruments.VeriStand.SourceModel.LoggingSpecification;
 
 namespace NationalInstruments.VeriStand.Design.LoggingSpecification
 {
-	public delegate void AddMappingCallback(Collection<VariableMappingModel> mappings);
 	public delegate void AddPropertyCallback(Collection<WrappedTdmsProperty> properties);
 }

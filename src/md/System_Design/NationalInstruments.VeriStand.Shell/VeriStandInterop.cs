@@ -18,8 +18,6 @@ using NationalInstruments.SourceModel.Persistence;
 using NationalInstruments.VeriStand.Application;
 using NationalInstruments.VeriStand.ClientAPI;
 using NationalInstruments.VeriStand.ClientAPI.NIMaxConversion;
-using NationalInstruments.VeriStand.Configuration.EditorViewInterfaces;
-using NationalInstruments.VeriStand.Configuration.EditorViews;
 using NationalInstruments.VeriStand.Design.Mapping;
 using NationalInstruments.VeriStand.Internal;
 using NationalInstruments.VeriStand.Internal.FileTransfer;
@@ -30,7 +28,6 @@ using NationalInstruments.VeriStand.Shell;
 using NationalInstruments.VeriStand.SourceModel;
 using NationalInstruments.VeriStand.SystemDefinitionAPI;
 using NationalInstruments.VeriStand.SystemStorage;
-using NationalInstruments.CBSCommon.DataFilesPane.Services;
 
 namespace NationalInstruments.VeriStand
 {

@@ -15,7 +15,6 @@ using NationalInstruments.VeriStand.Design;
 using NationalInstruments.VeriStand.ServiceModel;
 using NationalInstruments.VeriStand.Shell;
 using NationalInstruments.VeriStand.SourceModel;
-using NationalInstruments.VeriStand.SourceModel.ProjectNavigator;
 using NationalInstruments.VeriStand.SystemDefinitionAPI;
 using Target = NationalInstruments.VeriStand.SystemDefinitionAPI.Target;
 

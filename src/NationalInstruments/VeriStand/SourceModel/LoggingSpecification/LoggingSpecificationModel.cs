@@ -10,7 +10,6 @@ using NationalInstruments.PropertyPages;
 using NationalInstruments.SourceModel;
 using NationalInstruments.SourceModel.Persistence;
 using NationalInstruments.VeriStand.DataTypes;
-using NationalInstruments.VeriStand.ProjectExplorer;
 
 namespace NationalInstruments.VeriStand.SourceModel.LoggingSpecification
 {

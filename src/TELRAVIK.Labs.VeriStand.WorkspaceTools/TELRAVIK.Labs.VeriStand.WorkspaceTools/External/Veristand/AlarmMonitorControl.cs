@@ -3,7 +3,6 @@ using NationalInstruments.Composition;
 using NationalInstruments.Core;
 using NationalInstruments.ContextualHelp;
 using NationalInstruments.Controls;
-using NationalInstruments.Logging;
 using NationalInstruments.Shell;
 using System.ComponentModel.Composition;
 using System.Resources;

@@ -1,5 +1,4 @@
 using NationalInstruments.Controls;
-using NationalInstruments.Controls.Internal.Shell.FilteredTreeViewControl;
 using NationalInstruments.Controls.Shell;
 using NationalInstruments.Shell;
 using NationalInstruments.VeriStand.Resources;

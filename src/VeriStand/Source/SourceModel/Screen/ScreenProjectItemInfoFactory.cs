@@ -3,7 +3,6 @@ using NationalInstruments.Hmi.Core;
 using NationalInstruments.Hmi.Core.Controls;
 using NationalInstruments.Hmi.Core.Screen;
 using NationalInstruments.ProjectExplorer;
-using NationalInstruments.SharedModel.Envoys;
 using NationalInstruments.SourceModel.Envoys;
 using NationalInstruments.VeriStand.ServiceModel;
 

@@ -8,7 +8,6 @@ using NationalInstruments.Composition;
 using NationalInstruments.Controls.SourceModel;
 using NationalInstruments.Core;
 using NationalInstruments.DynamicProperties;
-using NationalInstruments.Graphics;
 using NationalInstruments.Hmi.Core;
 using NationalInstruments.Hmi.Core.Controls.Models;
 using NationalInstruments.Hmi.Core.Services;

@@ -12,7 +12,6 @@ using NationalInstruments.VeriStand.ClientAPI;
 using NationalInstruments.VeriStand.ServiceModel;
 using NationalInstruments.VeriStand.Shell;
 using NationalInstruments.VeriStand.SystemDefinitionAPI;
-using NationalInstruments.VeriStand.Tools.RealTimeSequenceEditor;
 using NationalInstruments.VeriStand.XMLReader;
 using System;
 using System.Collections.Generic;

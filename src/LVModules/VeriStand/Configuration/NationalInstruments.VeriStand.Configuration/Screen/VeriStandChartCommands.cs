@@ -8,7 +8,6 @@ using NationalInstruments.Controls.Primitives;
 using NationalInstruments.Controls.Shell;
 using NationalInstruments.Controls.SourceModel;
 using NationalInstruments.Core;
-using NationalInstruments.FuseControls;
 using NationalInstruments.Hmi.Core.Controls;
 using NationalInstruments.Hmi.Core.Controls.Models;
 using NationalInstruments.Hmi.Core.Controls.ViewModels;

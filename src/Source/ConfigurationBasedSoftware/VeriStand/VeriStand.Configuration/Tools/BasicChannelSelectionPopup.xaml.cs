@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using NationalInstruments.ConfigurationUI.RuntimeSerialization;
-using NationalInstruments.Controls.Numerics;
 using NationalInstruments.Controls.Shell;
 using NationalInstruments.Controls.Tables.Model;
 using NationalInstruments.Controls.Tables.ViewModel;
@@ -10,9 +9,7 @@ using NationalInstruments.Hmi.Core.Controls;
 using NationalInstruments.Hmi.Core.Controls.Models;
 using NationalInstruments.VeriStand.Shell;
 using NationalInstruments.VeriStand.SourceModel;
-using NationalInstruments.VeriStand.Settings;
 using NationalInstruments.VeriStand.SourceModel.LoggingSpecification;
-using NationalInstruments.VeriStand.StoragePanels;
 using NationalInstruments.VeriStand.SystemStorage;
 using NationalInstruments.VeriStand.SystemStorageUI;
 using NationalInstruments.VeriStand.Resources;

@@ -18,7 +18,6 @@ using NationalInstruments.VeriStand.ClientAPI;
 using NationalInstruments.VeriStand.ServiceModel;
 using NationalInstruments.VeriStand.Shell;
 using NationalInstruments.VeriStand.SourceModel;
-using NationalInstruments.VeriStand.StoragePanels;
 using NationalInstruments.VeriStand.SystemDefinitionAPI;
 using NationalInstruments.VeriStand.SystemStorageUI;
 using NationalInstruments.VeriStand.Resources;

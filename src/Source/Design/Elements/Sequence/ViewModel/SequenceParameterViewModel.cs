@@ -6,13 +6,10 @@ using NationalInstruments.Controls.Tables.Model;
 using NationalInstruments.DataTypes;
 using NationalInstruments.Design;
 using NationalInstruments.Hmi.Core.Controls.Models;
-using NationalInstruments.Native;
 using NationalInstruments.SourceModel;
-using NationalInstruments.Tags;
 using NationalInstruments.VeriStand.Resources;
 using NationalInstruments.VeriStand.SourceModel;
 using NationalInstruments.VeriStand.SourceModel.Screen;
-using NationalInstruments.Editing;
 
 namespace NationalInstruments.VeriStand.Design.Screen
 {

@@ -3,7 +3,6 @@ using System.ComponentModel.Composition;
 using Microsoft.Win32;
 using NationalInstruments.SourceModel.Envoys;
 using NationalInstruments.VeriStand.Resources;
-using NationalInstruments.ConfigurationFramework.Storage.UI;
 using NationalInstruments.Core;
 using NationalInstruments.Composition;
 using NationalInstruments.Design;

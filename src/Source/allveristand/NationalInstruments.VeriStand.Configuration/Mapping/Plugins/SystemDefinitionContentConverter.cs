@@ -5,7 +5,6 @@ using NationalInstruments.SourceModel;
 using NationalInstruments.SourceModel.Persistence;
 using NationalInstruments.VeriStand.ServiceModel;
 using NationalInstruments.VeriStand.Resources;
-using NationalInstruments.VeriStand.SourceModel.Plugins;
 using NationalInstruments.VeriStand.SystemDefinitionAPI;
 using Target = NationalInstruments.VeriStand.SystemDefinitionAPI.Target;
 

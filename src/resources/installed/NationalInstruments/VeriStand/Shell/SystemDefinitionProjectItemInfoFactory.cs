@@ -12,7 +12,6 @@ using NationalInstruments.Restricted.FeatureToggles;
 using NationalInstruments.Shell;
 using NationalInstruments.SourceModel.Envoys;
 using NationalInstruments.VeriStand.Application;
-using NationalInstruments.VeriStand.Design.Shell;
 using NationalInstruments.VeriStand.Resources;
 using NationalInstruments.VeriStand.ServiceModel;
 using NationalInstruments.VeriStand.SourceModel;

@@ -10,8 +10,6 @@ using NationalInstruments.Shell;
 using NationalInstruments.SourceModel;
 using NationalInstruments.SourceModel.Envoys;
 using NationalInstruments.VeriStand.Design.Mapping;
-using NationalInstruments.VeriStand.Design.Shell;
-using NationalInstruments.VeriStand.ProjectExplorer;
 using NationalInstruments.VeriStand.Resources;
 using NationalInstruments.VeriStand.ServiceModel;
 using NationalInstruments.VeriStand.Shell;

@@ -14,7 +14,6 @@ using NationalInstruments.DataTypes;
 using NationalInstruments.Design;
 using NationalInstruments.Shell;
 using NationalInstruments.SourceModel;
-using NationalInstruments.VeriStand.Design.SourceModelDefinition;
 using NationalInstruments.VeriStand.SourceModel;
 using NationalInstruments.VeriStand.SourceModel.Mapping;
 using NationalInstruments.VeriStand.SystemDefinitionAPI;

@@ -29,7 +29,6 @@ using NationalInstruments.Shell;
 using NationalInstruments.Restricted;
 using NationalInstruments.Hmi.Core.SystemReflection;
 using NationalInstruments.Hmi.Core.Services;
-using NationalInstruments.Core.UI;
 using NationalInstruments.Controls.Primitives;
 using NationalInstruments.VeriStand.ServiceModel;
 using NationalInstruments.PanelCommon.SourceModel;

@@ -23,7 +23,6 @@ using NationalInstruments.PanelCommon.SourceModel;
 using NationalInstruments.Shell;
 using NationalInstruments.SourceModel;
 using NationalInstruments.Hmi.Core.Controls.ViewModels;
-using NationalInstruments.Controls.Industry;
 using NationalInstruments.VeriStand.ServiceModel;
 using NationalInstruments.VeriStand.SourceModel.Screen;
 using NationalInstruments.VeriStand.Shell;

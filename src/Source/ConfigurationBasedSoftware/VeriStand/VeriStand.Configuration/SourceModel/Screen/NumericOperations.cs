@@ -1,5 +1,4 @@
 using NationalInstruments.DataInfrastructure.Descriptors;
-using NationalInstruments.DataInfrastructure.Descriptors.Concrete;
 using NationalInstruments.DataInfrastructure.Descriptors.Numeric;
 
 namespace NationalInstruments.VeriStand.SourceModel.Screen

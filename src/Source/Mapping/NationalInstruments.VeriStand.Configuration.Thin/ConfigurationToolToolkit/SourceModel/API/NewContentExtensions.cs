@@ -1,5 +1,4 @@
 using System.Linq;
-using NationalInstruments.Common;
 using NationalInstruments.SourceModel;
 using NationalInstruments.VeriStand.Resources;
 

@@ -71,7 +71,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
 
       #endregion
 
-      protected override CalculatedChannel CreateCalculatedChannel(string uniqueName, bool isCopyPaste)
+      protected override VeriStand.SystemDefinitionAPI.CalculatedChannel CreateCalculatedChannel(string uniqueName, bool isCopyPaste)
       {
          var result = new Cnl(uniqueName, Description);
          result.Units = Units;

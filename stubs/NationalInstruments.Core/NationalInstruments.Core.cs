@@ -1,0 +1,754 @@
+// Stand-in for NI's editor framework (namespace NationalInstruments.Core): written from the plug-in's callers; not NI code.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.ComponentModel.Composition;
+using System.Diagnostics;
+using System.Diagnostics.Tracing;
+using System.Globalization;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Threading.Tasks;
+using NationalInstruments.Composition;
+
+namespace NationalInstruments.Core
+{
+    public enum CodeReadiness
+    {
+        Development,
+        PreAlphaFunctioning,
+        AlphaFunctioning,
+        BetaFunctioning,
+        Production,
+        ReadyForRelease,
+        Release
+    }
+
+    /// A view model: something shown for a model object.
+    public interface IViewModel : INotifyPropertyChanged
+    {
+        object Model { get; }
+    }
+
+    /// Base for simple view models: the model shown, property change notification and attached services.
+    public class ViewModelBase : IViewModel
+    {
+        private Dictionary<Type, object> _services;
+
+        public object Model { get; set; }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected virtual void NotifyPropertyChanged([CallerMemberName] string propertyName = null) =>
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+
+        protected void OnPropertyChanged([CallerMemberName] string propertyName = null) => NotifyPropertyChanged(propertyName);
+
+        public void SetService<T>(T service) where T : class
+        {
+            (_services ??= new Dictionary<Type, object>())[typeof(T)] = service;
+        }
+
+        public T GetService<T>() where T : class =>
+            _services != null && _services.TryGetValue(typeof(T), out var s) ? (T)s : null;
+    }
+
+    /// An identifier of a keyword (e.g. a model definition type: element name plus namespace).
+    public sealed class BindingKeyword : IEquatable<BindingKeyword>
+    {
+        public BindingKeyword(string name) : this(name, null) { }
+
+        public BindingKeyword(string name, string nameSpace)
+        {
+            Name = name ?? string.Empty;
+            Namespace = nameSpace ?? string.Empty;
+        }
+
+        public string Name { get; }
+        public string Namespace { get; }
+
+        public bool Equals(BindingKeyword other) => other is not null && Name == other.Name && Namespace == other.Namespace;
+        public override bool Equals(object obj) => Equals(obj as BindingKeyword);
+        public override int GetHashCode() => HashCode.Combine(Name, Namespace);
+        public static bool operator ==(BindingKeyword a, BindingKeyword b) => a is null ? b is null : a.Equals(b);
+        public static bool operator !=(BindingKeyword a, BindingKeyword b) => !(a == b);
+        public override string ToString() => string.IsNullOrEmpty(Namespace) ? Name : Namespace + ":" + Name;
+
+        public static explicit operator BindingKeyword(string keyword) => keyword == null ? null : new BindingKeyword(keyword);
+    }
+
+    /// Binds a MEF part to a keyword (a file extension, a model type, a shell location...).
+    [MetadataAttribute]
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Method | AttributeTargets.Property, AllowMultiple = true)]
+    public sealed class BindsToKeywordAttribute : Attribute
+    {
+        public BindsToKeywordAttribute(string keyword) { Keyword = keyword; }
+        public string Keyword { get; }
+    }
+
+    /// Exports a type converter (string serializer) for a type under a name.
+    [MetadataAttribute]
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
+    public sealed class ExportTypeConverterAttribute : ExportAttribute
+    {
+        public ExportTypeConverterAttribute(Type convertedType, string name) : base(typeof(TypeConverter))
+        {
+            ConvertedType = convertedType;
+            Name = name;
+        }
+        public Type ConvertedType { get; }
+        public string Name { get; }
+    }
+
+    /// Orders exported parts: higher weights come first.
+    [MetadataAttribute]
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Method | AttributeTargets.Property, AllowMultiple = false)]
+    public sealed class WeightAttribute : Attribute
+    {
+        public WeightAttribute(double weight) { Weight = weight; }
+        public double Weight { get; }
+    }
+
+    /// Marks a service with the identifier of its data model.
+    [MetadataAttribute]
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
+    public sealed class DataModelTypeAttribute : Attribute
+    {
+        public DataModelTypeAttribute(string dataModelType) { DataModelType = dataModelType; }
+        public string DataModelType { get; }
+    }
+
+    /// The answer of a service query: the service found, or none.
+    public readonly struct QueryResult<T> : IEnumerable<T>
+    {
+        private readonly T _value;
+
+        public QueryResult(T value) { _value = value; }
+
+        public bool HasValue => _value != null;
+        public T Value => _value;
+
+        public IEnumerator<T> GetEnumerator()
+        {
+            if (_value != null) yield return _value;
+        }
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public interface IQueryService
+    {
+        QueryResult<T> QueryService<T>() where T : class;
+    }
+
+    public interface IServiceScope
+    {
+        QueryResult<T> QueryInheritedService<T>() where T : class;
+    }
+
+    /// A content identifier (a GUID, possibly with a suffix path).
+    public readonly struct ContentId : IEquatable<ContentId>
+    {
+        private readonly string _value;
+
+        public ContentId(string value) { _value = value ?? string.Empty; }
+
+        public static ContentId EmptyId => new ContentId(string.Empty);
+        public static ContentId NewId() => new ContentId(Guid.NewGuid().ToString("D"));
+        public bool IsEmpty => string.IsNullOrEmpty(_value);
+
+        public static bool TryParse(string text, out ContentId id)
+        {
+            id = EmptyId;
+            if (string.IsNullOrWhiteSpace(text)) return false;
+            id = new ContentId(text.Trim());
+            return true;
+        }
+
+        public static ContentId Parse(string text) =>
+            TryParse(text, out var id) ? id : throw new FormatException("Invalid content identifier: " + text);
+
+        public bool Equals(ContentId other) => string.Equals(_value ?? string.Empty, other._value ?? string.Empty, StringComparison.OrdinalIgnoreCase);
+        public override bool Equals(object obj) => obj is ContentId c && Equals(c);
+        public override int GetHashCode() => StringComparer.OrdinalIgnoreCase.GetHashCode(_value ?? string.Empty);
+        public static bool operator ==(ContentId a, ContentId b) => a.Equals(b);
+        public static bool operator !=(ContentId a, ContentId b) => !a.Equals(b);
+        public override string ToString() => _value ?? string.Empty;
+    }
+
+    /// The command line the application was started with: named arguments (-name value or /name:value) and loose values.
+    public class CommandLineArguments
+    {
+        private readonly Dictionary<string, string> _named = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        private readonly List<string> _loose = new List<string>();
+
+        public CommandLineArguments(IEnumerable<string> arguments)
+        {
+            var args = (arguments ?? Enumerable.Empty<string>()).ToList();
+            for (int i = 0; i < args.Count; i++)
+            {
+                var a = args[i];
+                if (a.Length > 1 && (a[0] == '-' || a[0] == '/'))
+                {
+                    var name = a.TrimStart('-', '/');
+                    var colon = name.IndexOfAny(new[] { ':', '=' });
+                    if (colon > 0)
+                        _named[name.Substring(0, colon)] = name.Substring(colon + 1);
+                    else if (i + 1 < args.Count && !(args[i + 1].StartsWith("-", StringComparison.Ordinal) || args[i + 1].StartsWith("/", StringComparison.Ordinal)))
+                        _named[name] = args[++i];
+                    else
+                        _named[name] = string.Empty;
+                }
+                else
+                {
+                    _loose.Add(a);
+                }
+            }
+        }
+
+        public IEnumerable<string> LooseArguments => _loose;
+        public bool ContainsArgument(string name) => _named.ContainsKey(name);
+        public bool TryGetArgument(string name, out string value) => _named.TryGetValue(name, out value);
+        public string GetArgument(string name) => _named.TryGetValue(name, out var v) ? v : null;
+        public string this[string name] => GetArgument(name);
+    }
+
+    /// A point in time with sub-tick precision: whole seconds since 1904-01-01 UTC plus a fraction.
+    public readonly struct PrecisionDateTime : IComparable<PrecisionDateTime>, IEquatable<PrecisionDateTime>
+    {
+        private static readonly DateTime Epoch = new DateTime(1904, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+        private readonly double _seconds;
+
+        public PrecisionDateTime(double secondsSinceEpoch) { _seconds = secondsSinceEpoch; }
+        public PrecisionDateTime(DateTime time) { _seconds = (time.ToUniversalTime() - Epoch).TotalSeconds; }
+
+        public static PrecisionDateTime MaxValue => new PrecisionDateTime(double.MaxValue);
+
+        /// A LabVIEW timestamp: whole seconds since 1904-01-01 UTC and a binary fraction of a second (2^-64 units).
+        public static PrecisionDateTime FromLabViewTime(long seconds, ulong fractions, DateTimeKind kind) =>
+            new PrecisionDateTime(seconds + fractions / 18446744073709551616.0);
+
+        /// The same instant (times here are kept in UTC).
+        public PrecisionDateTime ToUniversalTime() => this;
+        public static PrecisionDateTime MinValue => new PrecisionDateTime(0d);
+        public double TotalSeconds => _seconds;
+        public DateTime ToDateTime() => _seconds >= (DateTime.MaxValue - Epoch).TotalSeconds ? DateTime.MaxValue : Epoch.AddSeconds(_seconds);
+
+        public int CompareTo(PrecisionDateTime other) => _seconds.CompareTo(other._seconds);
+        public bool Equals(PrecisionDateTime other) => _seconds.Equals(other._seconds);
+        public override bool Equals(object obj) => obj is PrecisionDateTime p && Equals(p);
+        public override int GetHashCode() => _seconds.GetHashCode();
+        public static bool operator ==(PrecisionDateTime a, PrecisionDateTime b) => a.Equals(b);
+        public static bool operator !=(PrecisionDateTime a, PrecisionDateTime b) => !a.Equals(b);
+        public static bool operator <(PrecisionDateTime a, PrecisionDateTime b) => a._seconds < b._seconds;
+        public static bool operator >(PrecisionDateTime a, PrecisionDateTime b) => a._seconds > b._seconds;
+        public override string ToString() => ToDateTime().ToLocalTime().ToString(CultureInfo.CurrentCulture);
+    }
+
+    // ---- Activities: units of work run by the activity manager -------------------------------------------
+
+    [Flags]
+    public enum ActivityResourceAffinities
+    {
+        None = 0,
+        Cpu = 1,
+        FileInput = 2,
+        FileOutput = 4,
+        Ui = 8,
+        UIThread = Ui
+    }
+
+    public enum AsyncTaskPriority
+    {
+        Background,
+        WorkerNormal,
+        Normal,
+        Render,
+        UI,
+        UserInteractiveLower1,
+        Interactive,
+        High
+    }
+
+    /// A priority as passed along with asynchronous continuations.
+    public readonly struct AsyncTaskPriorityToken
+    {
+        public AsyncTaskPriorityToken(AsyncTaskPriority priority) { Priority = priority; }
+        public AsyncTaskPriority Priority { get; }
+        public static AsyncTaskPriorityToken WorkerNormal => new AsyncTaskPriorityToken(AsyncTaskPriority.WorkerNormal);
+        public static AsyncTaskPriorityToken Normal => new AsyncTaskPriorityToken(AsyncTaskPriority.Normal);
+        public static implicit operator AsyncTaskPriorityToken(AsyncTaskPriority priority) => new AsyncTaskPriorityToken(priority);
+        public static implicit operator AsyncTaskPriority(AsyncTaskPriorityToken token) => token.Priority;
+    }
+
+    public static class AsyncTaskPriorityHelpers
+    {
+        public static AsyncTaskPriorityToken WorkerNormalOrInheritedPriority => AsyncTaskPriorityToken.WorkerNormal;
+    }
+
+    /// A unit of work: a description, a guard that says whether it is still worth running, and the work.
+    public abstract class ScheduledActivity
+    {
+        private readonly Func<bool> _isValid;
+
+        protected ScheduledActivity(ActivityResourceAffinities affinities, AsyncTaskPriorityToken priority, string description, Func<bool> isValid)
+        {
+            Affinities = affinities;
+            Priority = priority;
+            Description = description;
+            _isValid = isValid ?? (() => true);
+        }
+
+        public ActivityResourceAffinities Affinities { get; }
+        public AsyncTaskPriorityToken Priority { get; }
+        public string Description { get; }
+
+        /// Whether the work is still worth running.
+        public virtual bool IsValid() => _isValid();
+
+        /// Runs the work (after checking the guard) and completes when it is done.
+        public abstract Task RunAsync();
+
+        public override string ToString() => Description;
+    }
+
+    public class BasicActivity : ScheduledActivity
+    {
+        private readonly Action _action;
+
+        public BasicActivity(ActivityResourceAffinities affinities, AsyncTaskPriorityToken priority, string description, Func<bool> isValid, Action action)
+            : base(affinities, priority, description, isValid)
+        {
+            _action = action;
+        }
+
+        public override Task RunAsync()
+        {
+            if (IsValid()) _action?.Invoke();
+            return Task.CompletedTask;
+        }
+    }
+
+    public class BasicAsyncActivity<T> : ScheduledActivity
+    {
+        private readonly Func<Task<T>> _action;
+
+        public BasicAsyncActivity(ActivityResourceAffinities affinities, AsyncTaskPriorityToken priority, string description, Func<Task<T>> action)
+            : this(affinities, priority, description, () => true, action) { }
+
+        public BasicAsyncActivity(ActivityResourceAffinities affinities, AsyncTaskPriorityToken priority, string description, Func<bool> isValid, Func<Task<T>> action)
+            : base(affinities, priority, description, isValid)
+        {
+            _action = action;
+        }
+
+        public T Result { get; private set; }
+
+        public override async Task RunAsync()
+        {
+            if (IsValid() && _action != null) Result = await _action().ConfigureAwait(false);
+        }
+    }
+
+    public class BasicAsyncFuncActivity : ScheduledActivity
+    {
+        private readonly Func<Task> _action;
+
+        public BasicAsyncFuncActivity(ActivityResourceAffinities affinities, AsyncTaskPriorityToken priority, string description, Func<bool> isValid, Func<Task> action)
+            : base(affinities, priority, description, isValid)
+        {
+            _action = action;
+        }
+
+        public override Task RunAsync() => IsValid() && _action != null ? _action() : Task.CompletedTask;
+    }
+
+    /// Runs activities. Without a UI thread here, "UI" activities run on the caller's context.
+    [Export(typeof(ScheduledActivityManager))]
+    [PartCreationPolicy(CreationPolicy.Shared)]
+    public class ScheduledActivityManager
+    {
+        public bool IsShuttingDown { get; private set; }
+
+        public void Shutdown() => IsShuttingDown = true;
+
+        /// Starts an activity without waiting for it; a failure is logged.
+        public void Enqueue(ScheduledActivity activity) => RunActivityAsync(activity).IgnoreAwait(activity?.Description);
+
+        public Task RunActivityAsync(ScheduledActivity activity) => activity == null ? Task.CompletedTask : activity.RunAsync();
+
+        public async Task<T> RunActivityAsync<T>(BasicAsyncActivity<T> activity)
+        {
+            await activity.RunAsync().ConfigureAwait(false);
+            return activity.Result;
+        }
+
+        public Task RunActivityAsync(ActivityResourceAffinities affinities, AsyncTaskPriorityToken priority, string description, Func<bool> isValid, Action action) =>
+            RunActivityAsync(new BasicActivity(affinities, priority, description, isValid, action));
+
+        public Task RunUIActivityAsync(AsyncTaskPriorityToken priority, string description, Func<bool> isValid, Action action) =>
+            RunActivityAsync(new BasicActivity(ActivityResourceAffinities.Ui, priority, description, isValid, action));
+
+        public Task RunUIActivityAsync(AsyncTaskPriorityToken priority, string description, Action action) =>
+            RunUIActivityAsync(priority, description, () => true, action);
+
+        public Task RunUIActivityAsync(AsyncTaskPriorityToken priority, string description, Func<Task> action) =>
+            RunActivityAsync(new BasicAsyncFuncActivity(ActivityResourceAffinities.Ui, priority, description, () => true, action));
+
+        public Task RunActivityAsync(ActivityResourceAffinities affinities, AsyncTaskPriorityToken priority, string description, Func<Task> action) =>
+            RunActivityAsync(new BasicAsyncFuncActivity(affinities, priority, description, () => true, action));
+    }
+
+    /// Continuations on the "UI" or a background thread. Here the UI is the caller's context.
+    public static class ActivityHelpers
+    {
+        public static Task ContinueOnUI(this ICompositionHost host) => Task.CompletedTask;
+        public static Task ContinueOnUI(this ICompositionHost host, string description) => Task.CompletedTask;
+        public static Task ContinueOnUI(this ICompositionHost host, AsyncTaskPriorityToken priority, string description) => Task.CompletedTask;
+
+        public static Task ContinueOnBackground(this ICompositionHost host) => ContinueOnBackground(host, AsyncTaskPriorityToken.WorkerNormal, null);
+        public static Task ContinueOnBackground(this ICompositionHost host, AsyncTaskPriorityToken priority) => ContinueOnBackground(host, priority, null);
+        public static Task ContinueOnBackground(this ICompositionHost host, AsyncTaskPriorityToken priority, string description) =>
+            Task.Run(() => { });
+    }
+
+    /// Listens for the periodic update tick.
+    public interface IPeriodicUpdateListener
+    {
+        void Update(PeriodicUpdateCondition condition);
+    }
+
+    public enum PeriodicUpdateCondition
+    {
+        Normal,
+        Forced
+    }
+
+    /// Calls its registered listeners periodically (every 500 ms) on a timer thread.
+    public static class DispatcherPeriodicUpdateManager
+    {
+        private static readonly List<IPeriodicUpdateListener> _listeners = new List<IPeriodicUpdateListener>();
+        private static Timer _timer;
+
+        public static TimeSpan Period { get; } = TimeSpan.FromMilliseconds(500);
+
+        public static void Register(IPeriodicUpdateListener listener)
+        {
+            lock (_listeners)
+            {
+                if (!_listeners.Contains(listener)) _listeners.Add(listener);
+                _timer ??= new Timer(_ => Tick(PeriodicUpdateCondition.Normal), null, Period, Period);
+            }
+        }
+
+        public static void Unregister(IPeriodicUpdateListener listener)
+        {
+            lock (_listeners)
+            {
+                _listeners.Remove(listener);
+                if (_listeners.Count == 0 && _timer != null)
+                {
+                    _timer.Dispose();
+                    _timer = null;
+                }
+            }
+        }
+
+        public static void Tick(PeriodicUpdateCondition condition)
+        {
+            IPeriodicUpdateListener[] listeners;
+            lock (_listeners) listeners = _listeners.ToArray();
+            foreach (var l in listeners) l.Update(condition);
+        }
+    }
+
+    /// An async-friendly mutual exclusion section.
+    public sealed class PriorityCriticalSection
+    {
+        private readonly SemaphoreSlim _semaphore = new SemaphoreSlim(1, 1);
+
+        public bool IsHeld => _semaphore.CurrentCount == 0;
+
+        /// Waits until no one else is inside, then enters; disposing the result leaves.
+        public Task<IDisposable> WaitForTurnAsync() => EnterAsync();
+
+        public async Task<IDisposable> EnterAsync()
+        {
+            await _semaphore.WaitAsync().ConfigureAwait(false);
+            return new DisposeAction(() => _semaphore.Release());
+        }
+
+        public async Task<IDisposable> EnterAsync(AsyncTaskPriorityToken priority) => await EnterAsync().ConfigureAwait(false);
+
+        public IDisposable Enter()
+        {
+            _semaphore.Wait();
+            return new DisposeAction(() => _semaphore.Release());
+        }
+    }
+
+    /// Runs an action when disposed (once).
+    public sealed class DisposeAction : IDisposable
+    {
+        private Action _action;
+
+        public DisposeAction(Action action) { _action = action; }
+
+        public static DisposeAction DisabledInstance { get; } = new DisposeAction(null);
+
+        public void Dispose() => Interlocked.Exchange(ref _action, null)?.Invoke();
+    }
+
+    /// A task completion source with a name (for diagnostics).
+    public class NITaskCompletionSource<T> : TaskCompletionSource<T>
+    {
+        public NITaskCompletionSource() : base(TaskCreationOptions.RunContinuationsAsynchronously) { }
+        public NITaskCompletionSource(string name) : this() { Name = name; }
+        public string Name { get; }
+    }
+
+    // ---- Logging and events ------------------------------------------------------------------------------
+
+    /// The framework's diagnostic log: errors, assertions and usage data, written to the trace listeners and kept in memory.
+    public static class Log
+    {
+        private static readonly List<string> _entries = new List<string>();
+
+        /// The framework-wide verbose event log.
+        public static CoreEventLog Global { get; } = new CoreEventLog("Global");
+
+        public static IReadOnlyList<string> Entries
+        {
+            get { lock (_entries) return _entries.ToList(); }
+        }
+
+        private static void Write(string kind, uint code, string message, Exception ex = null)
+        {
+            var text = string.Format(CultureInfo.InvariantCulture, "{0} 0x{1:X8}: {2}{3}", kind, code, message, ex == null ? string.Empty : " (" + ex.GetType().Name + ": " + ex.Message + ")");
+            lock (_entries) _entries.Add(text);
+            Trace.WriteLine(text);
+        }
+
+        public static void LogError(uint code, Exception exception, string message) => Write("Error", code, message, exception);
+        public static void LogError(uint code, string message) => Write("Error", code, message);
+        public static void ReportError(Exception exception) => Write("Error", 0, exception?.Message, exception);
+        public static void ReportError(string message) => Write("Error", 0, message);
+        public static void ReportErrorInternal(uint code, string message) => Write("Internal error", code, message);
+        public static void ReportErrorInternal(uint code, Exception exception) => Write("Internal error", code, exception?.Message, exception);
+        public static void ReportErrorInternal(uint code, Exception exception, string message) => Write("Internal error", code, message, exception);
+        public static void ReportErrorInternal(string message) => Write("Internal error", 0, message);
+        public static void ReportErrorInternal(Exception exception, string message) => Write("Internal error", 0, message, exception);
+        public static void ReportErrorInternal(string detail, string message) => Write("Internal error", 0, message + ": " + detail);
+
+        public static void Assert(uint code, bool condition, string message)
+        {
+            if (!condition) Write("Assertion failed", code, message);
+        }
+
+        public static void AssertIsNotNull(uint code, object value, string message) => Assert(code, value != null, message);
+
+        public static void AssertAreEqual<T>(uint code, T expected, T actual, string message) =>
+            Assert(code, EqualityComparer<T>.Default.Equals(expected, actual), message + " (expected " + expected + ", actual " + actual + ")");
+
+        public static void LogUsage(string key, object data, string identifier) => Write("Usage", 0, key + "=" + data + " [" + identifier + "]");
+        public static void RecordUsageCount(string key) => Write("Usage", 0, key + "++");
+    }
+
+    /// Usage-data events of the framework.
+    public sealed class CoreEventSource
+    {
+        public static CoreEventSource Log { get; } = new CoreEventSource();
+        public void LogUsage(string key, object data, string identifier) => Core.Log.LogUsage(key, data, identifier);
+        public void RecordUsageCount(string key) => Core.Log.RecordUsageCount(key);
+    }
+
+    /// A verbose event log that a component writes to.
+    public class CoreEventLog
+    {
+        public CoreEventLog(string name) { Name = name; }
+        public string Name { get; }
+        public bool IsEnabled { get; set; }
+        public void WriteLine(string message)
+        {
+            if (IsEnabled) Trace.WriteLine(Name + ": " + message);
+        }
+    }
+
+    /// Names an event source of a component.
+    public interface IEventSourceProvider
+    {
+        string EventSourceName { get; }
+    }
+
+    /// Base for the components' event sources (ETW/EventPipe).
+    public abstract class EventSourceBase : EventSource
+    {
+        protected EventSourceBase() { }
+        protected EventSourceBase(string eventSourceName) : base(eventSourceName) { }
+    }
+
+    // ---- Errors ------------------------------------------------------------------------------------------
+
+    /// An exception carrying an error code.
+    public class CodedException : Exception
+    {
+        public CodedException() { }
+        public CodedException(string message) : base(message) { }
+        public CodedException(string message, Exception inner) : base(message, inner) { }
+        public CodedException(int code, string message) : base(message) { Code = code; }
+        public CodedException(int code, string message, Exception inner) : base(message, inner) { Code = code; }
+        public int Code { get; }
+
+        /// The message with the code resolved into text (here: the message, with the code when there is one).
+        public string ResolvedErrorMessage => Code == 0 ? Message : string.Format(CultureInfo.InvariantCulture, "{0} (error {1})", Message, Code);
+    }
+
+    public class InvalidStateException : InvalidOperationException
+    {
+        public InvalidStateException(string message) : base(message) { }
+    }
+
+    // ---- Misc helpers ------------------------------------------------------------------------------------
+
+    public static class StringUtilities
+    {
+        public static string RemoveAllWhiteSpace(string text) =>
+            text == null ? null : new string(text.Where(c => !char.IsWhiteSpace(c)).ToArray());
+
+        public static string GetFileNameExtension(string fileName)
+        {
+            if (string.IsNullOrEmpty(fileName)) return string.Empty;
+            var name = fileName.Substring(fileName.LastIndexOfAny(new[] { '\\', '/' }) + 1);
+            var dot = name.LastIndexOf('.');
+            return dot < 0 ? string.Empty : name.Substring(dot);
+        }
+
+        /// A file dialog filter entry: "Name (*.ext)|*.ext".
+        public static string MakeFileNameFilter(string name, string extension)
+        {
+            var ext = string.IsNullOrEmpty(extension) ? "*" : (extension.StartsWith(".", StringComparison.Ordinal) ? extension : "." + extension);
+            return string.Format(CultureInfo.InvariantCulture, "{0} (*{1})|*{1}", name, ext);
+        }
+    }
+
+    /// Test switches of the framework.
+    public static class GlobalTestingState
+    {
+        public static bool IsInTestCode { get; set; }
+        public static bool DisableAutomationPeers { get; set; }
+    }
+
+    /// User preferences kept per (type, name) in memory.
+    public class PreferencesHelper
+    {
+        private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
+
+        public static PreferencesHelper Instance { get; } = new PreferencesHelper();
+
+        private static string Key(Type owner, string name) => (owner?.FullName ?? string.Empty) + "/" + name;
+
+        public T GetPreference<T>(string name, T defaultValue) => GetPreference(null, name, defaultValue);
+
+        public static T GetPreference<T>(Type owner, string name, T defaultValue)
+        {
+            lock (Instance._values)
+                return Instance._values.TryGetValue(Key(owner, name), out var v) && v is T t ? t : defaultValue;
+        }
+
+        public static void SetPreference<T>(Type owner, string name, T value)
+        {
+            lock (Instance._values) Instance._values[Key(owner, name)] = value;
+        }
+    }
+
+    /// A dictionary that can be written to and read from XML by XmlSerializer (as a list of key/value items).
+    [Serializable]
+    public class SerializableDictionary<TKey, TValue> : Dictionary<TKey, TValue>, System.Xml.Serialization.IXmlSerializable
+    {
+        public System.Xml.Schema.XmlSchema GetSchema() => null;
+
+        public void ReadXml(System.Xml.XmlReader reader)
+        {
+            var keySerializer = new System.Xml.Serialization.XmlSerializer(typeof(TKey));
+            var valueSerializer = new System.Xml.Serialization.XmlSerializer(typeof(TValue));
+            bool empty = reader.IsEmptyElement;
+            reader.Read();
+            if (empty) return;
+            while (reader.NodeType != System.Xml.XmlNodeType.EndElement && !reader.EOF)
+            {
+                if (reader.NodeType != System.Xml.XmlNodeType.Element) { reader.Read(); continue; }
+                reader.ReadStartElement("item");
+                reader.ReadStartElement("key");
+                var key = (TKey)keySerializer.Deserialize(reader);
+                reader.ReadEndElement();
+                reader.ReadStartElement("value");
+                var value = (TValue)valueSerializer.Deserialize(reader);
+                reader.ReadEndElement();
+                this[key] = value;
+                reader.ReadEndElement();
+                reader.MoveToContent();
+            }
+            reader.ReadEndElement();
+        }
+
+        public void WriteXml(System.Xml.XmlWriter writer)
+        {
+            var keySerializer = new System.Xml.Serialization.XmlSerializer(typeof(TKey));
+            var valueSerializer = new System.Xml.Serialization.XmlSerializer(typeof(TValue));
+            foreach (var pair in this)
+            {
+                writer.WriteStartElement("item");
+                writer.WriteStartElement("key");
+                keySerializer.Serialize(writer, pair.Key);
+                writer.WriteEndElement();
+                writer.WriteStartElement("value");
+                valueSerializer.Serialize(writer, pair.Value);
+                writer.WriteEndElement();
+                writer.WriteEndElement();
+            }
+        }
+    }
+
+    /// A palette type (the kind of palette a document shows).
+    public abstract class PaletteType
+    {
+    }
+}
+
+namespace NationalInstruments.Core
+{
+    /// Whether screens are in edit or operate mode, and whether editing is allowed at all.
+    [Export(typeof(EditOperateHelper))]
+    [PartCreationPolicy(CreationPolicy.Shared)]
+    public class EditOperateHelper : INotifyPropertyChanged
+    {
+        private bool _editMode = true;
+        private bool _allowEditMode = true;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public bool EditMode
+        {
+            get => _editMode && _allowEditMode;
+            set
+            {
+                if (_editMode == value) return;
+                _editMode = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(EditMode)));
+            }
+        }
+
+        public bool AllowEditMode
+        {
+            get => _allowEditMode;
+            set
+            {
+                if (_allowEditMode == value) return;
+                _allowEditMode = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(AllowEditMode)));
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(EditMode)));
+            }
+        }
+    }
+}

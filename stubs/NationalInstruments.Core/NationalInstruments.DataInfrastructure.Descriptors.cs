@@ -1,0 +1,41 @@
+// Stand-in for NI's editor framework (namespaces NationalInstruments.DataInfrastructure.Descriptors[.Numeric]: operations on
+// numeric value types): written from the plug-in's callers; not NI code.
+namespace NationalInstruments.DataInfrastructure.Descriptors
+{
+    /// Describes a data type whose values are of type T.
+    public interface IDataTypeDescriptor<T>
+    {
+    }
+}
+
+namespace NationalInstruments.DataInfrastructure.Descriptors.Numeric
+{
+    public interface IOpComparison<T>
+    {
+        int Compare(T left, T right);
+    }
+
+    public interface IOpNumeric<T>
+    {
+        T Add(T left, T right);
+        T Subtract(T left, T right);
+        T Multiply(T left, T right);
+        T Divide(T left, T right);
+    }
+
+    public interface IOpBounded<T>
+    {
+        T MinValue { get; }
+        T MaxValue { get; }
+    }
+
+    public interface IOpSigned<T>
+    {
+        T Negate(T value);
+    }
+
+    public interface IOpInfinity<T>
+    {
+        T Infinity { get; }
+    }
+}

@@ -1,0 +1,45 @@
+// Stand-in for NI's HMI framework: namespaces the plug-in imports but takes no type from
+// (NationalInstruments.Hmi.Core.Controls.ScreenSupport, .Controls.ViewModel, .Controls.Models.Runtime, .Input,
+// .Services.SharedHostImplementation and NationalInstruments.Hmi.Controls.Utilities). Written from the plug-in's
+// using directives; not NI code. An internal type is enough for a namespace to exist for the importing assembly.
+namespace NationalInstruments.Hmi.Core.Controls.ScreenSupport
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace NationalInstruments.Hmi.Core.Controls.ViewModel
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace NationalInstruments.Hmi.Core.Controls.Models.Runtime
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace NationalInstruments.Hmi.Core.Input
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace NationalInstruments.Hmi.Core.Services.SharedHostImplementation
+{
+    internal static class NamespaceMarker
+    {
+    }
+}
+
+namespace NationalInstruments.Hmi.Controls.Utilities
+{
+    internal static class NamespaceMarker
+    {
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in for NI's editor framework (namespace NationalInstruments.Linking): written from the plug-in's callers; not NI code.
+// The plug-in imports this namespace but uses no type of it; the marker makes the namespace exist.
+namespace NationalInstruments.Linking
+{
+    internal static class LinkingNamespace
+    {
+    }
+}

@@ -1,0 +1,175 @@
+// Stand-in for NI's table controls (namespace NationalInstruments.Controls, the parts built on the Scalable Configuration Table): written from the plug-in's callers; not NI code.
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using NationalInstruments.Controls.Tables.Model;
+using NationalInstruments.Controls.Tables.View;
+using NationalInstruments.Controls.Tables.ViewModel;
+
+namespace NationalInstruments.Controls
+{
+    /// A popup editor placed over a table cell.
+    public class CellPopup : Popup, ICellPopup
+    {
+        private static readonly IDataColumn _notEditable = DataColumn.BlankDataColumnDescriptor.Column;
+
+        public CellPopup(IScalableConfigurationTable table, ICell cell)
+        {
+            Table = table;
+            Cell = cell;
+            PlacementTarget = table as UIElement;
+            Placement = PlacementMode.Relative;
+            StaysOpen = false;
+        }
+
+        public IScalableConfigurationTable Table { get; }
+
+        public ICell Cell { get; }
+
+        /// The key that closed the popup (Return, Tab, Escape), if any.
+        public Key ClosedKey { get; protected set; }
+
+        /// The column of the cell if the cell can be edited; otherwise a read-only column of no type.
+        public static IDataColumn GetColumnIfEditable(ICell cell)
+        {
+            return cell != null && cell.IsEditable && cell.Column != null ? cell.Column : _notEditable;
+        }
+
+        public virtual void Edit()
+        {
+            IsOpen = true;
+            SetPositionOverCell(0);
+        }
+
+        public virtual void Cancel()
+        {
+            IsOpen = false;
+        }
+
+        protected void SetPositionOverCell(double offset)
+        {
+            var bounds = Cell?.Bounds ?? Rect.Empty;
+            if (!bounds.IsEmpty)
+            {
+                HorizontalOffset = bounds.Left + offset;
+                VerticalOffset = bounds.Top + offset;
+            }
+        }
+
+        protected void SetSizeOverCell(FrameworkElement element)
+        {
+            var bounds = Cell?.Bounds ?? Rect.Empty;
+            if (element != null && !bounds.IsEmpty)
+            {
+                element.MinWidth = bounds.Width;
+                element.Height = bounds.Height;
+            }
+        }
+    }
+
+    /// The selection change of a data viewer.
+    public class SelectedCellsChangedEventArgs : EventArgs
+    {
+        public SelectedCellsChangedEventArgs(IList<object> addedRows, IList<object> removedRows)
+        {
+            AddedRows = addedRows ?? new List<object>();
+            RemovedRows = removedRows ?? new List<object>();
+        }
+
+        public IList<object> AddedRows { get; }
+        public IList<object> RemovedRows { get; }
+    }
+
+    /// The control that shows a table view model (its DataContext): rows, selection and cell popups.
+    public class DataViewer : Control
+    {
+        private SctDataViewerBehavior _behavior;
+
+        public DataViewer()
+        {
+            SelectedItems = new ObservableCollection<object>();
+        }
+
+        public event EventHandler<SelectedCellsChangedEventArgs> SelectedCellsChanged;
+
+        public SctViewModel ViewModel => DataContext as SctViewModel;
+
+        /// The selected row view models.
+        public ObservableCollection<object> SelectedItems { get; }
+
+        /// The row view models currently realized.
+        public IEnumerable<object> RowsInViewport => ViewModel?.ActiveRows ?? Enumerable.Empty<object>();
+
+        public SctDataViewerBehavior Behavior
+        {
+            get => _behavior;
+            set
+            {
+                if (_behavior != null)
+                {
+                    _behavior.DataViewer = null;
+                }
+                _behavior = value;
+                if (_behavior != null)
+                {
+                    _behavior.DataViewer = this;
+                }
+            }
+        }
+
+        /// Selects the given rows (view models) and reports the change.
+        public void Select(IEnumerable<object> rows)
+        {
+            var newRows = rows?.ToList() ?? new List<object>();
+            var removed = SelectedItems.Except(newRows).ToList();
+            var added = newRows.Except(SelectedItems).ToList();
+            SelectedItems.Clear();
+            foreach (var row in newRows)
+            {
+                SelectedItems.Add(row);
+            }
+            var viewModel = ViewModel;
+            if (viewModel != null)
+            {
+                viewModel.SelectedRowRanges.Clear();
+                for (int i = 0; i < viewModel.TotalRowCount; i++)
+                {
+                    if (newRows.Contains(viewModel.GetRowViewModel(i)))
+                    {
+                        viewModel.SelectedRowRanges.Add(DataRowRange.CreateWithLength(i, 1));
+                    }
+                }
+            }
+            SelectedCellsChanged?.Invoke(this, new SelectedCellsChangedEventArgs(added, removed));
+        }
+
+        /// Starts editing a cell: opens the behavior's popup for it, if it has one.
+        public ICellPopup EditCell(int rowIndex, IDataColumn column)
+        {
+            var row = ViewModel?.GetRowViewModel(rowIndex);
+            if (row == null || Behavior == null)
+            {
+                return null;
+            }
+            var cell = new TableCell(row, column);
+            if (!Behavior.CellHasPopup(cell))
+            {
+                return null;
+            }
+            var popup = Behavior.CreateCellPopup(this as IScalableConfigurationTable, cell);
+            popup?.Edit();
+            return popup;
+        }
+
+        internal void Refresh()
+        {
+            InvalidateMeasure();
+            InvalidateVisual();
+        }
+    }
+}
