@@ -4,13 +4,14 @@ using LocalizedExceptions = NationalInstruments.VeriStand.Resources.LocalizedStr
 using System;
 using NationalInstruments.Core;
 using NationalInstruments.SourceModel;
+using NationalInstruments.VeriStand.DataTypes;
 using Environment = System.Environment;
 
 namespace NationalInstruments.VeriStand.SourceModel
 {
     public static class ElementExtensions
     {
-        public static string CovertErrorToMessage(Exception error)
+        public static string CovertErrorToMessage(this Exception error)
         {
             //If this is a collection holding a single error then we use
             //that error instead of the collection.

@@ -7,6 +7,7 @@ using NationalInstruments.Core.IO;
 using NationalInstruments.Licensing;
 using NationalInstruments.Shell;
 using NationalInstruments.VeriStand.Internal;
+using DirectoryUtilities = NationalInstruments.VeriStand.Internal.DirectoryUtilities;
 
 namespace NationalInstruments.VeriStand.Application
 {

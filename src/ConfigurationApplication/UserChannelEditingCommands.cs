@@ -259,7 +259,7 @@ namespace NationalInstruments.VeriStand.Design
         }
 
         private static NationalInstruments.VeriStand.SystemStorage.BaseNodeType GetBaseNodeFromFirstSelection(IEnumerable<IViewModel> selection)
-            => (selection.FirstOrDefault() as SystemDefinitionPaletteElementViewModel)?.BaseNode;
+            => (selection.FirstOrDefault() as SystemDefinitionPaletteElementViewModel)?.Model?.BaseNodeType;
 
         #endregion
     }

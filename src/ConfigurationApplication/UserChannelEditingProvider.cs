@@ -60,7 +60,7 @@ namespace NationalInstruments.VeriStand.Design
             // In this method, the standard SelectionGroupChanged routed event is raised so that the
             // command bars are updated accordingly.
             var documentEditSite = DocumentEditSite.GetEditSite(sender as SystemDefinitionPaletteControl);
-            var selection = e.SelectedItems.Select(n => new SystemDefinitionPaletteElementViewModel(n));
+            var selection = e.SelectedItems.Select(n => n.CreatePaletteConfigurationViewModel(documentEditSite?.Host));
 
             // Raise routed event, forcing the UI to update command bars.
             var args = new SelectionGroupChangedEventArgs(documentEditSite.ActiveDocumentEditor, selection);
@@ -77,7 +77,7 @@ namespace NationalInstruments.VeriStand.Design
                 return;
             }
 
-            var first = selection.FirstOrDefault(vm => vm.BaseNode is ChannelType);
+            var first = selection.FirstOrDefault(vm => vm.Model?.BaseNodeType is ChannelType);
             using (context.AddConfigurationPaneHeaderContent())
             {
                 context.Add(UserChannelCommands.Name, TextBoxFactory.ForConfigurationPane);

@@ -3,6 +3,7 @@ using NationalInstruments.Composition;
 using NationalInstruments.Core;
 using NationalInstruments.Restricted.VeriStand.ClientAPI;
 using NationalInstruments.VeriStand.ClientAPI;
+using NationalInstruments.VeriStand.DataTypes;
 using NationalInstruments.VeriStand.ClientAPI.Logging;
 using NationalInstruments.VeriStand.ClientAPI.WaveformStreaming;
 using System.Threading.Tasks;

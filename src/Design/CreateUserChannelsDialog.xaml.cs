@@ -5,7 +5,7 @@ using NationalInstruments.VeriStand.ClientAPI;
 
 namespace NationalInstruments.VeriStand.Design
 {
-    internal partial class CreateUserChannelsDialog
+    internal partial class CreateUserChannelsDialog : BaseWindow
     {
         public static readonly DependencyProperty BaseNameProperty =
           DependencyProperty.Register("BaseName", typeof(string), typeof(CreateUserChannelsDialog), new PropertyMetadata("User Channel"));

@@ -43,8 +43,8 @@ namespace NationalInstruments.VeriStand.Design.Mapping
             using (context.AddConfigurationPaneContent())
             using (context.AddGroup(ConfigurationPaneCommands.BehaviorGroupCommand))
             {
-                context.Add(ResetCommand, new NumericTextBoxFactory(DataTypes.NITypes.UInt32));
-                context.Add(HysteresisCommand, new NumericTextBoxFactory(DataTypes.NITypes.Double));
+                context.Add(ResetCommand, new NumericTextBoxFactory(NationalInstruments.DataTypes.NITypes.UInt32));
+                context.Add(HysteresisCommand, new NumericTextBoxFactory(NationalInstruments.DataTypes.NITypes.Double));
 
                 Model model = (Model)this.Model;
                 VeriStandCommands.AddWritableChannelSelection(context, model, LocalizedStrings.PeakAndValley_ValleyChannel_LabelTitle, () => model.ValleyChannelNodePath, b => model.ValleyChannel = b, this.Host);

@@ -1,7 +1,7 @@
 using NationalInstruments.Design;
 using NationalInstruments.Shell;
 using NationalInstruments.SourceModel;
-using Model = NationalInstruments.VeriStand.SourceModel.TargetDefinition;
+using Model = NationalInstruments.VeriStand.SourceModel.Mapping.TargetDefinition;
 
 namespace NationalInstruments.VeriStand.Design.Mapping
 {

@@ -1,6 +1,7 @@
 using NationalInstruments.Composition;
 using NationalInstruments.Hmi.Core.Services;
 using NationalInstruments.VeriStand.ClientAPI;
+using NationalInstruments.VeriStand.SystemDefinitionAPI;
 using System;
 using System.Collections.Generic;
 using System.Linq;

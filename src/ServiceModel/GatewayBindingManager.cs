@@ -3,6 +3,7 @@ using NationalInstruments.Core;
 using NationalInstruments.Hmi.Core.Services;
 using NationalInstruments.SourceModel.Envoys;
 using NationalInstruments.VeriStand.ClientAPI;
+using NationalInstruments.VeriStand.DataTypes;
 using NationalInstruments.VeriStand.Resources;
 using NationalInstruments.VeriStand.SourceModel;
 using System;

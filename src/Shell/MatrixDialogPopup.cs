@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using NationalInstruments.Controls;
 using NationalInstruments.Controls.Tables.View;
 using NationalInstruments.VeriStand.SourceModel;
 using NationalInstruments.VeriStand.Tools;

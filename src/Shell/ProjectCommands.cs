@@ -21,6 +21,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Xml.Linq;
+using VeriStandException = NationalInstruments.VeriStand.DataTypes.VeriStandException;
 
 namespace NationalInstruments.VeriStand.Shell
 {
@@ -114,7 +115,7 @@ namespace NationalInstruments.VeriStand.Shell
         /// <param name="systemDefinition">The full path to an existing system definition, or <see cref="string.Empty"/>.</param>
         /// <param name="gateway">The name or IP address of the gateway.</param>
         /// <returns>A task, encapsulating an opened project.</returns>
-        public static async Task<Project> CreateProjectAsync(ICompositionHost host, string templatePath, string projectPath, string systemDefinition, string gateway = "")
+        public static async Task<Project> CreateProjectAsync(this ICompositionHost host, string templatePath, string projectPath, string systemDefinition, string gateway = "")
         {
             Project newProject;
             try
@@ -344,7 +345,7 @@ namespace NationalInstruments.VeriStand.Shell
         /// </summary>
         /// <param name="host">The Composition Host.</param>
         /// <returns>A Task that encapulates connecting to the VeriStand Gateway.</returns>
-        internal static Task ConnectFromCommandLineAsync(ICompositionHost host)
+        internal static Task ConnectFromCommandLineAsync(this ICompositionHost host)
         {
             host.GetGatewayProvider().HideDisconnectDialog = true;
             if (!CanExecuteGatewayConnect(host))
@@ -380,7 +381,7 @@ namespace NationalInstruments.VeriStand.Shell
             await host.ConnectActiveRunTimeServiceProviderAndReportErrorsAsync();
         }
 
-        internal static async Task GatewayDisconnectAsync(ICompositionHost host)
+        internal static async Task GatewayDisconnectAsync(this ICompositionHost host)
         {
             var helper = host.GetSharedExportedValue<VeriStandHelper>();
             if (!helper.IsSystemDefinitionValid || helper.UpdatingSystemDefinition)

@@ -45,7 +45,7 @@ namespace NationalInstruments.VeriStand.Shell
 
         private void OnSetSystemDefinition(ICommandParameter parameter)
         {
-            (Host ?? this.GetHost()).GetActiveProject().ShowFileDialogAndUpdateSystemDefinitionOnProjectAsync(LocalizedStrings.SelectSystemDefinition_Title).IgnoreAwait();
+            ProjectCommands.ShowFileDialogAndUpdateSystemDefinitionOnProjectAsync((Host ?? this.GetHost()).GetActiveProject(), LocalizedStrings.SelectSystemDefinition_Title).IgnoreAwait();
         }
     }
 }

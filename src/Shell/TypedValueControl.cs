@@ -12,6 +12,8 @@ using NationalInstruments.VeriStand.SourceModel;
 
 namespace NationalInstruments.VeriStand.Shell
 {
+    using DataTypes = global::NationalInstruments.DataTypes;
+
     /// <summary>
     /// Interaction logic for the TypedValueControl class
     /// </summary>

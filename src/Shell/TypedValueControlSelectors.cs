@@ -8,6 +8,8 @@ using NationalInstruments.VeriStand.SourceModel;
 
 namespace NationalInstruments.VeriStand.Shell
 {
+    using DataTypes = global::NationalInstruments.DataTypes;
+
     /// <summary>
     /// Default TypedValueControl selector
     /// </summary>

@@ -9,6 +9,7 @@ using NationalInstruments.VeriStand.ServiceModel;
 using NationalInstruments.VeriStand.SystemDefinitionAPI;
 using NationalInstruments.VeriStand.Tools.ModelSignalViewer;
 using System;
+using VeriStandException = NationalInstruments.VeriStand.DataTypes.VeriStandException;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Windows;
+using DragDrop = NationalInstruments.Core.DragDrop;
 using NationalInstruments.Annotations;
 using NationalInstruments.Composition;
 using NationalInstruments.ContextualHelp;

@@ -10,7 +10,7 @@ namespace NationalInstruments.VeriStand.Tools
     /// <summary>
     /// Interaction logic for ControlSelectionControl.xaml
     /// </summary>
-    public partial class ControlSelectionControl
+    public partial class ControlSelectionControl : Popup
     {
         private readonly SystemDefinitionPaletteControlViewModel _viewModel;
 

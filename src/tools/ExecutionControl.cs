@@ -22,7 +22,7 @@ namespace NationalInstruments.VeriStand.Tools
 
             StopButton.Content = new System.Windows.Controls.Image
             {
-                Source = VeriStand.Design.VeriStandResourceKey.Abort16
+                Source = VeriStandResourceKey.Abort16
             };
             RunButton.Content = new System.Windows.Controls.Image
             {
@@ -51,7 +51,7 @@ namespace NationalInstruments.VeriStand.Tools
         {
             return LogModel != null &&
                    host != null &&
-                   LogModel.LogState != LoggingConfigurationState.NoLogging &&
+                   LogModel.LogState != LoggingConfigurationState.Started &&
                    host.IsConnectedToRunningGateway();
         }
 

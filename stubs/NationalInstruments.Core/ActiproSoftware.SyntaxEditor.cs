@@ -13,7 +13,7 @@ using System.Windows.Media;
 namespace ActiproSoftware.Text
 {
     /// <summary>A language of a text document: a key and a set of services (completion, taggers ...).</summary>
-    public interface ISyntaxLanguage
+    public partial interface ISyntaxLanguage
     {
         string Key { get; }
 
@@ -21,7 +21,7 @@ namespace ActiproSoftware.Text
     }
 
     /// <summary>A text document.</summary>
-    public interface ITextDocument
+    public partial interface ITextDocument
     {
         string Text { get; set; }
 
@@ -34,7 +34,7 @@ namespace ActiproSoftware.Text.Implementation
     using ActiproSoftware.Text;
 
     /// <summary>A syntax language whose services are registered by type.</summary>
-    public class SyntaxLanguage : ISyntaxLanguage
+    public partial class SyntaxLanguage : ISyntaxLanguage
     {
         private readonly Dictionary<Type, object> _services = new Dictionary<Type, object>();
 
@@ -65,7 +65,7 @@ namespace ActiproSoftware.Text.Implementation
 namespace ActiproSoftware.Text.Tagging.Implementation
 {
     /// <summary>Creates a tagger of type <typeparamref name="T"/> for a document.</summary>
-    public class CodeDocumentTaggerProvider<T> where T : class
+    public partial class CodeDocumentTaggerProvider<T> where T : class
     {
         public CodeDocumentTaggerProvider(Type taggerType)
         {
@@ -91,7 +91,7 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
     }
 
     /// <summary>The selection of a view.</summary>
-    public interface ITextSelection
+    public partial interface ITextSelection
     {
         int StartOffset { get; }
 
@@ -101,7 +101,7 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
     }
 
     /// <summary>A view of an editor on its document.</summary>
-    public interface IEditorView
+    public partial interface IEditorView
     {
         SyntaxEditor SyntaxEditor { get; }
 
@@ -109,7 +109,7 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
     }
 
     /// <summary>The document of an editor: its text, language and read-only state.</summary>
-    public class EditorDocument : ITextDocument
+    public partial class EditorDocument : ITextDocument
     {
         public string Text { get; set; } = string.Empty;
 
@@ -119,7 +119,7 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
     }
 
     /// <summary>The routed commands of the editor.</summary>
-    public static class EditorCommands
+    public static partial class EditorCommands
     {
         public static RoutedUICommand CutToClipboard { get; } = new RoutedUICommand("Cut", "CutToClipboard", typeof(EditorCommands));
 
@@ -127,7 +127,7 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
     }
 
     /// <summary>Creates the adornment manager of type <typeparamref name="T"/> for a view.</summary>
-    public class AdornmentManagerProvider<T> where T : class
+    public partial class AdornmentManagerProvider<T> where T : class
     {
         public AdornmentManagerProvider(Type managerType)
         {
@@ -138,7 +138,7 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
     }
 
     /// <summary>The code editor: a text box that edits its <see cref="Document"/>.</summary>
-    public class SyntaxEditor : TextBox, IEditorView
+    public partial class SyntaxEditor : TextBox, IEditorView
     {
         public SyntaxEditor()
         {
@@ -175,7 +175,7 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
 
         ITextSelection IEditorView.Selection => new TextSelection(SelectionStart, SelectionStart + SelectionLength);
 
-        private sealed class TextSelection : ITextSelection
+        private sealed partial class TextSelection : ITextSelection
         {
             public TextSelection(int start, int end)
             {
@@ -195,7 +195,7 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
 namespace ActiproSoftware.Windows.Controls.SyntaxEditor.EditActions
 {
     /// <summary>An editing action that can be bound to a routed command.</summary>
-    public abstract class EditActionBase
+    public abstract partial class EditActionBase
     {
         public virtual bool CanExecute(IEditorView view) => view != null;
 
@@ -210,7 +210,7 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor.EditActions
     }
 
     /// <summary>Cuts the selection to the clipboard.</summary>
-    public class CutToClipboardAction : EditActionBase
+    public partial class CutToClipboardAction : EditActionBase
     {
         public override bool CanExecute(IEditorView view) => view?.SyntaxEditor != null && !view.SyntaxEditor.IsReadOnly;
 
@@ -218,7 +218,7 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor.EditActions
     }
 
     /// <summary>Copies the selection to the clipboard.</summary>
-    public class CopyToClipboardAction : EditActionBase
+    public partial class CopyToClipboardAction : EditActionBase
     {
         public override void Execute(IEditorView view) => view?.SyntaxEditor?.Copy();
     }
@@ -227,7 +227,7 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor.EditActions
 namespace ActiproSoftware.Windows.Controls.SyntaxEditor.Adornments.Implementation
 {
     /// <summary>Shows a hint text in an empty editor view.</summary>
-    public abstract class HintAdornmentManager
+    public abstract partial class HintAdornmentManager
     {
         protected HintAdornmentManager(IEditorView view)
         {
@@ -246,7 +246,7 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor.Adornments.Implementatio
 namespace ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt
 {
     /// <summary>An open or closed IntelliPrompt popup (completion list, quick info ...).</summary>
-    public interface IIntelliPromptSession
+    public partial interface IIntelliPromptSession
     {
         bool IsOpen { get; }
 
@@ -254,19 +254,19 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt
     }
 
     /// <summary>The IntelliPrompt sessions of an editor.</summary>
-    public interface IIntelliPromptManager
+    public partial interface IIntelliPromptManager
     {
         IList<IIntelliPromptSession> Sessions { get; }
     }
 
     /// <summary>Gives the image of a completion item.</summary>
-    public interface IImageSourceProvider
+    public partial interface IImageSourceProvider
     {
         ImageSource GetImageSource();
     }
 
     /// <summary>Gives the description of a completion item.</summary>
-    public interface IContentProvider
+    public partial interface IContentProvider
     {
         object GetContent();
     }
@@ -277,7 +277,7 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt.Implementa
     using ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt;
 
     /// <summary>An item of a completion list.</summary>
-    public class CompletionItem
+    public partial class CompletionItem
     {
         public CompletionItem(string text, IImageSourceProvider imageSourceProvider, IContentProvider descriptionProvider)
             : this(text, imageSourceProvider, descriptionProvider, text, null)
@@ -310,7 +310,7 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt.Implementa
     }
 
     /// <summary>Gives a fixed image.</summary>
-    public class DirectImageSourceProvider : IImageSourceProvider
+    public partial class DirectImageSourceProvider : IImageSourceProvider
     {
         public DirectImageSourceProvider(ImageSource imageSource)
         {
@@ -323,7 +323,7 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt.Implementa
     }
 
     /// <summary>Gives a description written in Actipro's HTML subset.</summary>
-    public class HtmlContentProvider : IContentProvider
+    public partial class HtmlContentProvider : IContentProvider
     {
         public HtmlContentProvider(string htmlSnippet)
         {
@@ -341,7 +341,7 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor.Implementation
     using ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt;
 
     /// <summary>The IntelliPrompt manager of an editor: the sessions opened on it.</summary>
-    public class IntelliPromptManager : IIntelliPromptManager
+    public partial class IntelliPromptManager : IIntelliPromptManager
     {
         public IList<IIntelliPromptSession> Sessions { get; } = new List<IIntelliPromptSession>();
     }

@@ -7,7 +7,7 @@ namespace Foundation
 {
     /// <summary>Tells a linker to keep the marked member (or, with <see cref="AllMembers"/>, all members of the type).</summary>
     [AttributeUsage(AttributeTargets.All, AllowMultiple = false)]
-    public sealed class PreserveAttribute : Attribute
+    public sealed partial class PreserveAttribute : Attribute
     {
         public bool AllMembers { get; set; }
 

@@ -17,7 +17,7 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
     }
 
     /// <summary>A filter of a file dialog: a display name and a list of extensions (";" or "," separated).</summary>
-    public class CommonFileDialogFilter
+    public partial class CommonFileDialogFilter
     {
         public CommonFileDialogFilter(string displayName, string extensionList)
         {
@@ -37,7 +37,7 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
     }
 
     /// <summary>The open file (or folder) dialog.</summary>
-    public sealed class CommonOpenFileDialog : IDisposable
+    public sealed partial class CommonOpenFileDialog : IDisposable
     {
         public string Title { get; set; }
 
@@ -100,7 +100,7 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
 namespace Microsoft.WindowsAPICodePack.Shell
 {
     // The plug-in imports this namespace but uses none of its types; an internal type is enough for the namespace to exist.
-    internal static class NamespaceMarker
+    internal static partial class NamespaceMarker
     {
     }
 }

@@ -5,7 +5,7 @@ namespace NationalInstruments.Annotations
 {
     /// Marks a member as used by reflection or binding although no code calls it.
     [AttributeUsage(AttributeTargets.All, AllowMultiple = false, Inherited = true)]
-    public sealed class UsedImplicitlyAttribute : Attribute
+    public sealed partial class UsedImplicitlyAttribute : Attribute
     {
     }
 }

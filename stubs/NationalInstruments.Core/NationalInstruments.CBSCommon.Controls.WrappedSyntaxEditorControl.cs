@@ -11,13 +11,13 @@ using NationalInstruments.Core;
 namespace NationalInstruments.CBSCommon.Controls.WrappedSyntaxEditorControl
 {
     /// An edit control that can commit an edit in progress.
-    public interface ICommitableEditControl
+    public partial interface ICommitableEditControl
     {
         void CommitPendingEdits();
     }
 
     /// A syntax editor used as the visual of a command: its text is the command parameter's value.
-    public class WrappedSyntaxEditor : ActiproSoftware.Windows.Controls.SyntaxEditor.SyntaxEditor
+    public partial class WrappedSyntaxEditor : ActiproSoftware.Windows.Controls.SyntaxEditor.SyntaxEditor
     {
         /// When the text is written back to the command parameter.
         public UpdateSourceTrigger CommandParameterUpdateSourceTrigger { get; private set; } = UpdateSourceTrigger.LostFocus;
@@ -35,7 +35,7 @@ namespace NationalInstruments.CBSCommon.Controls.WrappedSyntaxEditorControl
     }
 
     /// Makes wrapped syntax editors for commands.
-    public class WrappedSyntaxEditorFactory : VisualFactory
+    public partial class WrappedSyntaxEditorFactory : VisualFactory
     {
         public WrappedSyntaxEditorFactory(ISyntaxLanguage language)
         {

@@ -37,7 +37,7 @@ namespace NationalInstruments.CommonModel
     }
 
     /// <summary>Describes a kind of message: its text format ({0}, {1}... are the message's arguments).</summary>
-    public class MessageDescriptor
+    public partial class MessageDescriptor
     {
         public static readonly MessageDescriptor Empty = new MessageDescriptor(string.Empty, string.Empty);
 
@@ -53,7 +53,7 @@ namespace NationalInstruments.CommonModel
     }
 
     /// <summary>Identifies one revision of a file (e.g. its time stamp and size); Invalid when there is none.</summary>
-    public sealed class RevisionToken : IEquatable<RevisionToken>
+    public sealed partial class RevisionToken : IEquatable<RevisionToken>
     {
         public static readonly RevisionToken Invalid = new RevisionToken(string.Empty);
 
@@ -85,7 +85,7 @@ namespace NationalInstruments.CommonModel
     }
 
     /// <summary>Writes a revision token as its text.</summary>
-    public sealed class RevisionTokenSerializer : PropertySerializer
+    public sealed partial class RevisionTokenSerializer : PropertySerializer
     {
         public static readonly RevisionTokenSerializer Instance = new RevisionTokenSerializer();
 

@@ -16,7 +16,7 @@ using NationalInstruments.Core.IO;
 namespace NationalInstruments.Composition
 {
     /// The application's composition: it hands out the exported parts and creates objects with their imports satisfied.
-    public interface ICompositionHost
+    public partial interface ICompositionHost
     {
         bool IsDisposed { get; }
 
@@ -70,13 +70,13 @@ namespace NationalInstruments.Composition
     }
 
     /// Knows every composition host of the process.
-    public interface ICompositionHostManager
+    public partial interface ICompositionHostManager
     {
         IEnumerable<ICompositionHost> Hosts { get; }
     }
 
     /// The hosts made in this process (each host exports it so that parts can find the other hosts).
-    public sealed class CompositionHostManager : ICompositionHostManager
+    public sealed partial class CompositionHostManager : ICompositionHostManager
     {
         private static readonly List<CompositionHost> _hosts = new List<CompositionHost>();
 
@@ -109,7 +109,7 @@ namespace NationalInstruments.Composition
     }
 
     /// A composition host over a MEF CompositionContainer.
-    public class CompositionHost : ICompositionHost, IDisposable
+    public partial class CompositionHost : ICompositionHost, IDisposable
     {
         private readonly AggregateCatalog _catalog = new AggregateCatalog();
         private readonly CompositionContainer _container;
@@ -265,7 +265,7 @@ namespace NationalInstruments.Composition
 
         public bool AnyBusy() => System.Threading.Volatile.Read(ref _busyCount) > 0;
 
-        private sealed class BusyToken : IDisposable
+        private sealed partial class BusyToken : IDisposable
         {
             private CompositionHost _host;
 
@@ -397,7 +397,7 @@ namespace NationalInstruments.Composition
 
     /// Shows configuration content in a dialog. Without a UI here, the dialog shown is kept as the open dialog until it is
     /// accepted (when the OK check allows it) or cancelled.
-    public sealed class ConfigurationDialogManager
+    public sealed partial class ConfigurationDialogManager
     {
         private Action _onOk;
         private Action _onCancel;
@@ -461,7 +461,7 @@ namespace NationalInstruments.Composition
 
     /// The name of a part (e.g. of a tool window type).
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
-    public sealed class NameAttribute : Attribute
+    public sealed partial class NameAttribute : Attribute
     {
         public NameAttribute(string name)
         {
@@ -478,7 +478,7 @@ namespace NationalInstruments.Composition
 
     /// Imports the host's shared instance of the contract (the type of the member or parameter).
     [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.Property | AttributeTargets.Field, AllowMultiple = false)]
-    public sealed class SharedImportAttribute : ImportAttribute
+    public sealed partial class SharedImportAttribute : ImportAttribute
     {
         public SharedImportAttribute()
         {

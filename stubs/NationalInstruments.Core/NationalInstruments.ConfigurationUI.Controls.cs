@@ -4,12 +4,12 @@ using System;
 namespace NationalInstruments.ConfigurationUI.Controls
 {
     /// The data a formula editor completes and checks against.
-    public interface IFormulaDataService
+    public partial interface IFormulaDataService
     {
     }
 
     /// Completion for the formula editor: which characters open and close the completion list.
-    public abstract class FormulaCompletionProviderBase
+    public abstract partial class FormulaCompletionProviderBase
     {
         protected FormulaCompletionProviderBase(IFormulaDataService dataService)
         {
@@ -28,7 +28,7 @@ namespace NationalInstruments.ConfigurationUI.Controls
     }
 
     /// Marks the formula errors in the formula editor.
-    public class ErrorSquiggler
+    public partial class ErrorSquiggler
     {
     }
 }

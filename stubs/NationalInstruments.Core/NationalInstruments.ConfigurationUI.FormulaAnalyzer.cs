@@ -6,7 +6,7 @@ using Antlr.Runtime;
 namespace NationalInstruments.ConfigurationUI.FormulaAnalyzer
 {
     /// A diagnostic (error, warning) found while analyzing a formula.
-    public interface ISyntaxDiagnosticMessage
+    public partial interface ISyntaxDiagnosticMessage
     {
         int ErrorCode { get; }
         int StartIndex { get; }
@@ -23,7 +23,7 @@ namespace NationalInstruments.ConfigurationUI.FormulaAnalyzer
     }
 
     /// Formula diagnostic codes.
-    public static class SyntaxErrorCode
+    public static partial class SyntaxErrorCode
     {
         public const int NoError = 0;
         public const int LexerGenericError = 1;
@@ -49,7 +49,7 @@ namespace NationalInstruments.ConfigurationUI.FormulaAnalyzer
         Error,
     }
 
-    public static class SyntaxErrorCodeExtensions
+    public static partial class SyntaxErrorCodeExtensions
     {
         /// The kind of a diagnostic code: every code but NoError is an error.
         public static ErrorKind GetErrorKind(this int errorCode)
@@ -59,7 +59,7 @@ namespace NationalInstruments.ConfigurationUI.FormulaAnalyzer
     }
 
     /// Base of formula diagnostics: the code, the data for the message and the position in the formula.
-    public abstract class SyntaxDiagnosticMessageBase : ISyntaxDiagnosticMessage
+    public abstract partial class SyntaxDiagnosticMessageBase : ISyntaxDiagnosticMessage
     {
         protected SyntaxDiagnosticMessageBase(int code, IDictionary<ErrorMessageAttributes, object> attributes)
         {
@@ -104,14 +104,14 @@ namespace NationalInstruments.ConfigurationUI.FormulaAnalyzer
     }
 
     /// A formula lexer.
-    public interface IFormulaLexer
+    public partial interface IFormulaLexer
     {
         /// Character index where the token being lexed starts.
         int CurrentTokenStart { get; }
     }
 
     /// Turns ANTLR recognition errors into formula diagnostics.
-    public static class AntlrSourceExceptionHelper
+    public static partial class AntlrSourceExceptionHelper
     {
         public delegate ISyntaxDiagnosticMessage MessageCreator(int code, RecognitionException exception, IDictionary<ErrorMessageAttributes, object> attributes);
 
@@ -153,9 +153,9 @@ namespace NationalInstruments.ConfigurationUI.FormulaAnalyzer
     }
 
     /// The formula analyzer's texts.
-    public static class Resources
+    public static partial class Resources
     {
-        public static class LocalizedStrings
+        public static partial class LocalizedStrings
         {
             public static string Error_GenericErrorMessage => "The formula is not valid.";
             public static string Error_InvalidFunctionName => "'{0}' is not a valid function name.";

@@ -14,7 +14,7 @@ namespace NationalInstruments.ConfigurationUI.RuntimeSerialization
     }
 
     /// Registers (or unregisters) a channel for value updates with the run-time tag service and reports the outcome.
-    public class TagRegistrationAction
+    public partial class TagRegistrationAction
     {
         private readonly ICompositionHost _host;
         private readonly Action<ITagValue> _valueCallback;

@@ -15,27 +15,27 @@ using NationalInstruments.SourceModel.Envoys;
 namespace NationalInstruments.ContextualHelp
 {
     /// A document type: makes the document that edits an envoy.
-    public interface IDocumentType
+    public partial interface IDocumentType
     {
         Document CreateDocument(Envoy envoy);
         Envoy SelectAlternateEnvoyForDocument(Envoy envoy);
     }
 
     /// Kinds of help text.
-    public static class HelpTypes
+    public static partial class HelpTypes
     {
         public const string ContextHelp = "ContextHelp";
     }
 
     /// Gives the context help of a view model (attached to it as a service).
-    public interface IContextHelpInfoService
+    public partial interface IContextHelpInfoService
     {
         bool ProvidesContextHelp { get; }
         string GetHelpId();
     }
 
     /// Context help of an element view model: the help id is the model's type name.
-    public class ElementContextHelpInfoService : IContextHelpInfoService
+    public partial class ElementContextHelpInfoService : IContextHelpInfoService
     {
         public ElementContextHelpInfoService(object viewModel, bool providesContextHelp)
         {
@@ -55,7 +55,7 @@ namespace NationalInstruments.ContextualHelp
     }
 
     /// Help ids, CHM help links and the help commands.
-    public static class HelpCommonHelpers
+    public static partial class HelpCommonHelpers
     {
         private static readonly HashSet<Type> _overlayHelpDisabledTypes = new HashSet<Type>();
         private static readonly List<string> _invokedLinks = new List<string>();
@@ -125,7 +125,7 @@ namespace NationalInstruments.ContextualHelp
     }
 
     /// Info tips (title tool tips with a help id) of dialog elements.
-    public static class InfoTipProvider
+    public static partial class InfoTipProvider
     {
         public static readonly DependencyProperty HelpIdProperty =
             DependencyProperty.RegisterAttached("HelpId", typeof(string), typeof(InfoTipProvider), new PropertyMetadata(null));
@@ -156,7 +156,7 @@ namespace NationalInstruments.ContextualHelp
     }
 
     /// Info tips of controls.
-    public static class InfoTipHelper
+    public static partial class InfoTipHelper
     {
         public static void SetupInfoTip(this FrameworkElement element, string title, string helpId) =>
             InfoTipProvider.SetupInfoTipForDialogElement(element, title, helpId);
@@ -183,7 +183,7 @@ namespace NationalInstruments.ContextualHelp.View
     }
 
     /// One overlay help item of a document.
-    public class DocumentOverlayHelpContent
+    public partial class DocumentOverlayHelpContent
     {
         public DocumentOverlayHelpContent(OverlayHelpProviderVisualId visualId, string helpId, string title)
         {
@@ -198,13 +198,13 @@ namespace NationalInstruments.ContextualHelp.View
     }
 
     /// A document that offers overlay help.
-    public interface IProvideOverlayHelp
+    public partial interface IProvideOverlayHelp
     {
         IEnumerable<DocumentOverlayHelpContent> GetOverlayHelpContent();
     }
 
     /// The tool bar of a document.
-    public class DocumentToolBarViewModel
+    public partial class DocumentToolBarViewModel
     {
         public DocumentToolBarViewModel(Document document)
         {

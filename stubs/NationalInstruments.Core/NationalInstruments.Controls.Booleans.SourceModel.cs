@@ -2,7 +2,7 @@
 namespace NationalInstruments.Controls.Booleans.SourceModel
 {
     /// A find-and-replace request applied to the searchable text of an element.
-    public class ReplaceInfo
+    public partial class ReplaceInfo
     {
         public ReplaceInfo(string oldText, string newText)
         {

@@ -2,7 +2,7 @@
 namespace NationalInstruments.Controls.Design
 {
     /// A control view model that customizes its context menu.
-    public interface IControlContextMenuHelper
+    public partial interface IControlContextMenuHelper
     {
     }
 }

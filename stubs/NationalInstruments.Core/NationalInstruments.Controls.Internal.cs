@@ -6,7 +6,7 @@ using System.Windows.Controls;
 
 namespace NationalInstruments.Controls.Internal
 {
-    public class DependencyPropertyListenerChangedEventArgs : EventArgs
+    public partial class DependencyPropertyListenerChangedEventArgs : EventArgs
     {
         public DependencyPropertyListenerChangedEventArgs(object oldValue, object newValue)
         {
@@ -19,7 +19,7 @@ namespace NationalInstruments.Controls.Internal
     }
 
     /// Reports the changes of a dependency property of an object.
-    public sealed class DependencyPropertyListener : IDisposable
+    public sealed partial class DependencyPropertyListener : IDisposable
     {
         private readonly DependencyObject _target;
         private readonly DependencyPropertyDescriptor _descriptor;
@@ -50,7 +50,7 @@ namespace NationalInstruments.Controls.Internal
     }
 
     /// Shows the elements of an array value in a grid of visible rows and columns starting at a first index.
-    public class ArrayViewer : Control
+    public partial class ArrayViewer : Control
     {
         public static readonly DependencyProperty ValueProperty =
             DependencyProperty.Register(nameof(Value), typeof(Array), typeof(ArrayViewer), new FrameworkPropertyMetadata(null));

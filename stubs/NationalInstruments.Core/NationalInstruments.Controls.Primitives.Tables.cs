@@ -4,7 +4,7 @@ using System.Windows.Controls;
 namespace NationalInstruments.Controls.Primitives.Tables
 {
     /// The panel that lays out the rows of a table.
-    public class TabularView : Control
+    public partial class TabularView : Control
     {
     }
 }

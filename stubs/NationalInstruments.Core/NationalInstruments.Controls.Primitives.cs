@@ -9,7 +9,7 @@ using System.Windows.Input;
 namespace NationalInstruments.Controls.Primitives
 {
     /// A flag that is set for the lifetime of a scope (using (flag.SetFlag()) { ... }); scopes nest.
-    public sealed class ScopedFlag
+    public sealed partial class ScopedFlag
     {
         private int _count;
 
@@ -30,7 +30,7 @@ namespace NationalInstruments.Controls.Primitives
 
         public override string ToString() => Name + (IsSet ? " (set)" : string.Empty);
 
-        private sealed class Scope : IDisposable
+        private sealed partial class Scope : IDisposable
         {
             private ScopedFlag _flag;
 
@@ -51,14 +51,14 @@ namespace NationalInstruments.Controls.Primitives
     }
 
     /// A range of values (see NationalInstruments.Controls.Range).
-    public interface IRange
+    public partial interface IRange
     {
         object Minimum { get; }
         object Maximum { get; }
     }
 
     /// A numeric text box used in table cells.
-    public class SctNumericTextBox<T> : Control
+    public partial class SctNumericTextBox<T> : Control
     {
         public event EventHandler Committed;
 
@@ -80,7 +80,7 @@ namespace NationalInstruments.Controls.Primitives
     }
 
     /// While a popup edits a text box: a click outside the text box commits the edit and closes the popup.
-    public class PopupMouseCaptureHandler
+    public partial class PopupMouseCaptureHandler
     {
         private readonly Popup _popup;
         private TextBox _textBox;

@@ -22,7 +22,7 @@ namespace NationalInstruments.Controls.Shell
     #region Commands
 
     /// A shell command: handlers get the parameter, the composition host and the edit site the command runs in.
-    public class ShellRelayCommand : RelayCommandEx
+    public partial class ShellRelayCommand : RelayCommandEx
     {
         public delegate void ExecuteHandler(ICommandParameter parameter, NationalInstruments.Composition.ICompositionHost host, DocumentEditSite site);
 
@@ -89,7 +89,7 @@ namespace NationalInstruments.Controls.Shell
     }
 
     /// A shell command on the selection: handlers also get the selected view models.
-    public class ShellSelectionRelayCommand : ShellRelayCommand
+    public partial class ShellSelectionRelayCommand : ShellRelayCommand
     {
         public new delegate void ExecuteHandler(ICommandParameter parameter, IEnumerable<IViewModel> selection, NationalInstruments.Composition.ICompositionHost host, DocumentEditSite site);
 
@@ -142,49 +142,49 @@ namespace NationalInstruments.Controls.Shell
 
     #region Simple controls
 
-    public class ShellButton : Button
+    public partial class ShellButton : Button
     {
     }
 
-    public class ShellCheckBox : CheckBox
+    public partial class ShellCheckBox : CheckBox
     {
     }
 
-    public class ShellComboBox : ComboBox
+    public partial class ShellComboBox : ComboBox
     {
     }
 
-    public class ShellTextBox : TextBox
+    public partial class ShellTextBox : TextBox
     {
     }
 
-    public class ShellTextBlock : TextBlock
+    public partial class ShellTextBlock : TextBlock
     {
     }
 
-    public class ShellDataGrid : DataGrid
+    public partial class ShellDataGrid : DataGrid
     {
     }
 
-    public class ShellContentControl : ContentControl
+    public partial class ShellContentControl : ContentControl
     {
     }
 
-    public class ShellTreeView : TreeView
+    public partial class ShellTreeView : TreeView
     {
     }
 
-    public class ShellTreeViewItem : TreeViewItem
+    public partial class ShellTreeViewItem : TreeViewItem
     {
     }
 
     /// The shell's list view.
-    public class ListView : System.Windows.Controls.ListView
+    public partial class ListView : System.Windows.Controls.ListView
     {
     }
 
     /// A text box that edits a number: the text shows Value, and typing a number sets Value.
-    public class ShellNumericTextBox : TextBox
+    public partial class ShellNumericTextBox : TextBox
     {
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register(
             nameof(Value), typeof(double), typeof(ShellNumericTextBox),
@@ -224,7 +224,7 @@ namespace NationalInstruments.Controls.Shell
     }
 
     /// A dialog text box that edits a number of type T.
-    public abstract class DialogNumericTextBox<T> : TextBox where T : struct, IConvertible
+    public abstract partial class DialogNumericTextBox<T> : TextBox where T : struct, IConvertible
     {
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register(
             nameof(Value), typeof(T), typeof(DialogNumericTextBox<T>),
@@ -270,24 +270,24 @@ namespace NationalInstruments.Controls.Shell
         }
     }
 
-    public class DialogNumericTextBoxInt32 : DialogNumericTextBox<int>
+    public partial class DialogNumericTextBoxInt32 : DialogNumericTextBox<int>
     {
     }
 
-    public class DialogNumericTextBoxUInt16 : DialogNumericTextBox<ushort>
+    public partial class DialogNumericTextBoxUInt16 : DialogNumericTextBox<ushort>
     {
     }
 
-    public class DialogNumericTextBoxUInt64 : DialogNumericTextBox<ulong>
+    public partial class DialogNumericTextBoxUInt64 : DialogNumericTextBox<ulong>
     {
     }
 
-    public class DialogNumericTextBoxDouble : DialogNumericTextBox<double>
+    public partial class DialogNumericTextBoxDouble : DialogNumericTextBox<double>
     {
     }
 
     /// Multiple selection of a shell tree view (attached properties).
-    public static class ShellTreeViewMultiSelectionBehavior
+    public static partial class ShellTreeViewMultiSelectionBehavior
     {
         public static readonly DependencyProperty IsMultiSelectionEnabledProperty =
             DependencyProperty.RegisterAttached("IsMultiSelectionEnabled", typeof(bool), typeof(ShellTreeViewMultiSelectionBehavior), new PropertyMetadata(false));
@@ -317,14 +317,14 @@ namespace NationalInstruments.Controls.Shell
     #region Filtered tree views
 
     /// An item of a filtered tree view: what it shows, what it holds and its children.
-    public interface IFilteredTreeViewDataItem<T>
+    public partial interface IFilteredTreeViewDataItem<T>
     {
         T Content { get; }
         string DisplayContent { get; }
         IEnumerable<IFilteredTreeViewDataItem<T>> ChildItems { get; }
     }
 
-    public class FilteredTreeViewDataItem<T> : IFilteredTreeViewDataItem<T>
+    public partial class FilteredTreeViewDataItem<T> : IFilteredTreeViewDataItem<T>
     {
         private readonly List<FilteredTreeViewDataItem<T>> _childItems = new List<FilteredTreeViewDataItem<T>>();
         private readonly List<string> _searchContent = new List<string>();
@@ -390,7 +390,7 @@ namespace NationalInstruments.Controls.Shell
     }
 
     /// A tree with a search box; selection of leaves raises SelectionChanged.
-    public class FilteredTreeView : Control
+    public partial class FilteredTreeView : Control
     {
         public enum FilteredTreeViewSelectionMode
         {
@@ -443,7 +443,7 @@ namespace NationalInstruments.Controls.Shell
     }
 
     /// A dialog that shows a filtered tree view.
-    public class FilteredTreeViewDialog : Window
+    public partial class FilteredTreeViewDialog : Window
     {
         public FilteredTreeViewDialog()
         {
@@ -458,7 +458,7 @@ namespace NationalInstruments.Controls.Shell
     }
 
     /// View model of a filtered tree view dialog: gets the items, shows the dialog, updates the model with the selected leaves.
-    public abstract class FilteredTreeViewDialogViewModel<T>
+    public abstract partial class FilteredTreeViewDialogViewModel<T>
     {
         private List<T> _selectedLeafItems = new List<T>();
 
@@ -523,7 +523,7 @@ namespace NationalInstruments.Controls.Shell
     #region Visual factories
 
     /// Makes the visual that shows a command and attaches the command to it.
-    public class VisualFactory : ICommandVisualFactory
+    public partial class VisualFactory : ICommandVisualFactory
     {
         public bool CreateLabel { get; set; } = true;
 
@@ -565,7 +565,7 @@ namespace NationalInstruments.Controls.Shell
     #region Node list view
 
     /// A terminal as a node list view shows it.
-    public interface IListViewTerminalViewModel
+    public partial interface IListViewTerminalViewModel
     {
         string Name { get; }
         Brush TextBrush { get; }
@@ -577,12 +577,12 @@ namespace NationalInstruments.Controls.Shell
     }
 
     /// Base view model of a terminal (a node's or a list view's).
-    public class TerminalViewModel : ViewModelBase
+    public partial class TerminalViewModel : ViewModelBase
     {
     }
 
     /// A node drawn as a header and a list of terminals (one row each), terminals on the left or the right.
-    public class NodeListViewControl : Control
+    public partial class NodeListViewControl : Control
     {
         public enum MouseState
         {
@@ -744,7 +744,7 @@ namespace NationalInstruments.Controls.Shell
                 new Typeface(fontFamily, FontStyles.Normal, FontWeights.Normal, FontStretches.Normal), 12, brush ?? Brushes.Black,
                 VisualTreeHelper.GetDpi(this).PixelsPerDip)
             {
-                Trimming = TextTrimming.CharacterEllipsis,
+                Trimming = System.Windows.TextTrimming.CharacterEllipsis,
                 MaxLineCount = 1
             };
 
@@ -821,7 +821,7 @@ namespace NationalInstruments.Controls.Shell
 namespace NationalInstruments.Controls.Shell.Layout
 {
     /// Lays out a group of command visuals in columns.
-    public class NColumnLayoutFactory : ICommandVisualFactory
+    public partial class NColumnLayoutFactory : ICommandVisualFactory
     {
         public IEnumerable<ColumnDefinition> ColumnDefinitions { get; set; } = Enumerable.Empty<ColumnDefinition>();
 
@@ -843,7 +843,7 @@ namespace NationalInstruments.Controls.Shell.Layout
 namespace NationalInstruments.Controls.Shell.Diagram
 {
     // The namespace the plug-in aliases (using Diagram = NationalInstruments.Controls.Shell.Diagram); it names no type of its own.
-    internal static class DiagramNamespace
+    internal static partial class DiagramNamespace
     {
     }
 }

@@ -20,7 +20,7 @@ namespace NationalInstruments.Controls.SourceModel
     }
 
     /// A Boolean control: a value with a content (text) shown on it.
-    public abstract class BooleanControlModel : UIModel
+    public abstract partial class BooleanControlModel : UIModel
     {
         public static readonly PropertySymbol ValueSymbol = ExposePropertySymbol<BooleanControlModel>(nameof(Value), false);
         public static readonly PropertySymbol ContentSymbol = ExposePropertySymbol<BooleanControlModel>(nameof(Content), string.Empty);
@@ -42,12 +42,12 @@ namespace NationalInstruments.Controls.SourceModel
     }
 
     /// A Boolean LED.
-    public abstract class BooleanLEDModel : BooleanControlModel
+    public abstract partial class BooleanLEDModel : BooleanControlModel
     {
     }
 
     /// The view model of a Boolean LED.
-    public class BooleanLEDViewModel : ViewElementViewModel
+    public partial class BooleanLEDViewModel : ViewElementViewModel
     {
         public BooleanLEDViewModel(BooleanLEDModel model)
             : base(model)
@@ -56,27 +56,27 @@ namespace NationalInstruments.Controls.SourceModel
     }
 
     /// A plot that can be drawn on a graph.
-    public abstract class RenderablePlotModel : UIModel
+    public abstract partial class RenderablePlotModel : UIModel
     {
     }
 
     /// A plot of x/y data.
-    public abstract class CartesianPlotModel : RenderablePlotModel
+    public abstract partial class CartesianPlotModel : RenderablePlotModel
     {
     }
 
     /// A plot of a graph or chart.
-    public abstract class HmiGraphPlotModel : CartesianPlotModel
+    public abstract partial class HmiGraphPlotModel : CartesianPlotModel
     {
     }
 
     /// An axis of a graph.
-    public abstract class CartesianAxisModel : UIModel
+    public abstract partial class CartesianAxisModel : UIModel
     {
     }
 
     /// A chart: axes and plots; it follows the run time's connection state.
-    public abstract class HmiChartModel : UIModel
+    public abstract partial class HmiChartModel : UIModel
     {
         /// The plots of the chart.
         public IEnumerable<HmiGraphPlotModel> Plots => Components.OfType<HmiGraphPlotModel>();

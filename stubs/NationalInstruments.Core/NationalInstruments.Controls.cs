@@ -11,39 +11,39 @@ using NationalInstruments.Shell;
 namespace NationalInstruments.Controls
 {
     /// The view models placed by a drop or paste.
-    public class PlacementReleaseEventArgs : EventArgs
+    public partial class PlacementReleaseEventArgs : EventArgs
     {
-        public PlacementReleaseEventArgs(IEnumerable<object> newItems)
+        public PlacementReleaseEventArgs(IEnumerable<NationalInstruments.Core.IViewModel> newItems)
         {
-            NewItems = (newItems ?? Enumerable.Empty<object>()).ToList();
+            NewItems = (newItems ?? Enumerable.Empty<NationalInstruments.Core.IViewModel>()).ToList();
         }
 
-        public IReadOnlyList<object> NewItems { get; }
+        public IReadOnlyList<NationalInstruments.Core.IViewModel> NewItems { get; }
     }
 
     /// An editor of a document that shows several editors side by side (its content is the layout grid).
-    public class SplitEditControl : DocumentEditControl
+    public partial class SplitEditControl : DocumentEditControl
     {
         public object Content { get; set; }
     }
 
     /// Brushes of LabVIEW diagrams.
-    public static class LabVIEWBrushes
+    public static partial class LabVIEWBrushes
     {
     }
 
     /// A referenced file is about to be reloaded because it changed on disk.
-    public class ReferencedFileRefreshingEventArgs : EventArgs
+    public partial class ReferencedFileRefreshingEventArgs : EventArgs
     {
     }
 
     /// A referenced file was reloaded.
-    public class ReferencedFileRefreshedEventArgs : EventArgs
+    public partial class ReferencedFileRefreshedEventArgs : EventArgs
     {
     }
 
     /// The view model of the editor of a panel (screen) document.
-    public class PanelDocumentEditControlViewModel : DocumentEditControlViewModel
+    public partial class PanelDocumentEditControlViewModel : DocumentEditControlViewModel
     {
     }
 
@@ -60,7 +60,7 @@ namespace NationalInstruments.Controls
     }
 
     /// Formats values with a .NET format string.
-    public class GeneralValueFormatter
+    public partial class GeneralValueFormatter
     {
         public GeneralValueFormatter(string format)
         {
@@ -76,13 +76,13 @@ namespace NationalInstruments.Controls
     }
 
     /// A text box that edits a double.
-    public class NumericTextBoxDouble : Control
+    public partial class NumericTextBoxDouble : Control
     {
         public double Value { get; set; }
     }
 
     /// A value range.
-    public class Range<T> : Primitives.IRange
+    public partial class Range<T> : Primitives.IRange
         where T : IComparable<T>
     {
         public Range(T minimum, T maximum)
@@ -101,7 +101,7 @@ namespace NationalInstruments.Controls
         public override string ToString() => "[" + Minimum + ", " + Maximum + "]";
     }
 
-    public static class Range
+    public static partial class Range
     {
         public static Range<T> Create<T>(T minimum, T maximum)
             where T : IComparable<T>
@@ -111,7 +111,7 @@ namespace NationalInstruments.Controls
     }
 
     /// The index of an element of an array, one entry per dimension.
-    public class ArrayElementIndex
+    public partial class ArrayElementIndex
     {
         public ArrayElementIndex(params int[] indexData)
         {

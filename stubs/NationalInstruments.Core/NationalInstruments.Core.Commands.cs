@@ -11,7 +11,7 @@ using NationalInstruments.Shell;
 namespace NationalInstruments.Core
 {
     /// A command as the editor shows it: identity, label, images, menu placement and an ICommand behaviour.
-    public interface ICommandEx : ICommand
+    public partial interface ICommandEx : ICommand
     {
         string UniqueId { get; }
         string LabelTitle { get; set; }
@@ -28,7 +28,7 @@ namespace NationalInstruments.Core
 
     /// What a command handler receives: the command's argument, the services of the place it runs from, and the values the
     /// handler may set for its visual (label, tool tip, image, visibility).
-    public interface ICommandParameter
+    public partial interface ICommandParameter
     {
         object Parameter { get; set; }
         string LabelTitle { get; set; }
@@ -57,7 +57,7 @@ namespace NationalInstruments.Core
     }
 
     /// Base for command parameters: a plain holder of the values above.
-    public class CommandParameter : ICommandParameter
+    public partial class CommandParameter : ICommandParameter
     {
         private readonly List<KeyValuePair<Type, object>> _services = new List<KeyValuePair<Type, object>>();
 
@@ -87,7 +87,7 @@ namespace NationalInstruments.Core
     }
 
     /// Reading and writing the value a command's visual shows.
-    public static class CommandParameterExtensions
+    public static partial class CommandParameterExtensions
     {
         public static object GetValue(this ICommandParameter parameter) =>
             parameter is IValueCommandParameter v ? v.Value : parameter?.Parameter;
@@ -108,12 +108,12 @@ namespace NationalInstruments.Core
         }
     }
 
-    public interface IValueCommandParameter : ICommandParameter
+    public partial interface IValueCommandParameter : ICommandParameter
     {
         object Value { get; set; }
     }
 
-    public class ValueCommandParameter : CommandParameter, IValueCommandParameter
+    public partial class ValueCommandParameter : CommandParameter, IValueCommandParameter
     {
         public ValueCommandParameter() { }
         public ValueCommandParameter(object value) { Value = value; }
@@ -121,13 +121,13 @@ namespace NationalInstruments.Core
         public object PendingValue { get; set; }
     }
 
-    public interface ITextCommandParameter : ICommandParameter
+    public partial interface ITextCommandParameter : ICommandParameter
     {
         string Text { get; set; }
         PlatformBrush Brush { get; set; }
     }
 
-    public class TextCommandParameter : CommandParameter, ITextCommandParameter
+    public partial class TextCommandParameter : CommandParameter, ITextCommandParameter
     {
         public TextCommandParameter() { }
         public TextCommandParameter(string text) { Text = text; }
@@ -135,12 +135,12 @@ namespace NationalInstruments.Core
         public PlatformBrush Brush { get; set; }
     }
 
-    public interface ICheckableCommandParameter : ICommandParameter
+    public partial interface ICheckableCommandParameter : ICommandParameter
     {
         bool? IsChecked { get; set; }
     }
 
-    public class CheckableCommandParameter : CommandParameter, ICheckableCommandParameter
+    public partial class CheckableCommandParameter : CommandParameter, ICheckableCommandParameter
     {
         public bool? IsChecked { get; set; }
 
@@ -153,13 +153,13 @@ namespace NationalInstruments.Core
             (parameter as ICheckableCommandParameter)?.IsChecked ?? defaultValue;
     }
 
-    public interface IChoiceCommandParameter : ICommandParameter
+    public partial interface IChoiceCommandParameter : ICommandParameter
     {
         IEnumerable<ChoiceCommandParameterChoice> Choices { get; set; }
         object Chosen { get; set; }
     }
 
-    public class ChoiceCommandParameter : CommandParameter, IChoiceCommandParameter
+    public partial class ChoiceCommandParameter : CommandParameter, IChoiceCommandParameter
     {
         public ChoiceCommandParameter() { Choices = new List<ChoiceCommandParameterChoice>(); }
         public IEnumerable<ChoiceCommandParameterChoice> Choices { get; set; }
@@ -172,7 +172,7 @@ namespace NationalInstruments.Core
     }
 
     /// A command whose behaviour is the handlers it was built with.
-    public class RelayCommandEx : ICommandEx
+    public partial class RelayCommandEx : ICommandEx
     {
         private readonly Action<ICommandParameter> _execute;
         private readonly Func<ICommandParameter, bool> _canExecute;
@@ -223,7 +223,7 @@ namespace NationalInstruments.Core
     }
 
     /// One appearance of a command (in a menu, tool bar, pane) with its own label, weight and argument.
-    public class ShellCommandInstance : CommandParameter, ICommandEx
+    public partial class ShellCommandInstance : CommandParameter, ICommandEx
     {
         private string _labelTitle;
         private PlatformImage _smallImage;
@@ -265,7 +265,7 @@ namespace NationalInstruments.Core
         public override string ToString() => LabelTitle ?? UniqueId ?? base.ToString();
     }
 
-    public static class CommandHelpers
+    public static partial class CommandHelpers
     {
         /// The separator placed between groups of commands.
         public static readonly ICommandEx SeparatorItem = new RelayCommandEx(RelayCommandEx.HandleNoOp) { UniqueId = "NI.CommandHelpers:Separator" };
@@ -302,7 +302,7 @@ namespace NationalInstruments.Core
             | (keys.HasFlag(PlatformModifierKeys.Windows) ? ModifierKeys.Windows : 0);
     }
 
-    public static class CommandExtensions
+    public static partial class CommandExtensions
     {
         internal static event EventHandler RequerySuggested;
 
@@ -357,7 +357,7 @@ namespace NationalInstruments.Core
 
     /// Where commands are placed (menus, tool bars, configuration panes) together with the visual factory that shows them.
     /// Groups nest: what is added while a group is open (until its AddGroup result is disposed) goes into that group.
-    public interface ICommandPresentationContext
+    public partial interface ICommandPresentationContext
     {
         IEnumerable<IViewModel> Selection { get; }
         ICommandEx Add(ICommandEx command);
@@ -367,7 +367,7 @@ namespace NationalInstruments.Core
         IDisposable AddGroup(ICommandEx groupCommand, ICommandVisualFactory visualFactory);
     }
 
-    public static class CommandPresentationContextExtensions
+    public static partial class CommandPresentationContextExtensions
     {
         /// Whether exactly one item is selected and it is a T.
         public static bool IsSingleSelect<T>(this ICommandPresentationContext context)
@@ -379,16 +379,16 @@ namespace NationalInstruments.Core
         public static DocumentEditSite GetEditSite(this ICommandPresentationContext context) => (context as ICommandVisualFactoryContext)?.Site;
     }
 
-    public interface ICommandVisualFactoryContext : ICommandPresentationContext
+    public partial interface ICommandVisualFactoryContext : ICommandPresentationContext
     {
         ICompositionHost Host { get; }
         DocumentEditSite Site { get; }
     }
 
     /// A presentation context that records what is added, as a tree of commands and groups.
-    public class CommandPresentationContext : ICommandPresentationContext
+    public partial class CommandPresentationContext : ICommandPresentationContext
     {
-        public sealed class Entry
+        public sealed partial class Entry
         {
             internal Entry(ICommandEx command, ICommandVisualFactory visualFactory)
             {
@@ -454,7 +454,7 @@ namespace NationalInstruments.Core
     }
 
     /// The context a configuration pane or tool bar is built in.
-    public class CommandVisualFactoryContext : CommandPresentationContext, ICommandVisualFactoryContext
+    public partial class CommandVisualFactoryContext : CommandPresentationContext, ICommandVisualFactoryContext
     {
         public CommandVisualFactoryContext(object document, IEnumerable<IViewModel> selection, ICompositionHost host, DocumentEditSite site, object commandContents, bool isContextMenu)
             : base(selection)
@@ -462,35 +462,35 @@ namespace NationalInstruments.Core
             Document = document;
             Host = host;
             Site = site;
-            CommandContents = commandContents;
+            CommandContents = commandContents as IEnumerable<object> ?? (commandContents == null ? new object[0] : new[] { commandContents });
             IsContextMenu = isContextMenu;
         }
 
         public object Document { get; }
         public ICompositionHost Host { get; }
         public DocumentEditSite Site { get; }
-        public object CommandContents { get; }
+        public IEnumerable<object> CommandContents { get; }
         public bool IsContextMenu { get; }
     }
 
     /// Creates the visual that shows a command (implemented by the visual factories).
-    public interface ICommandVisualFactory
+    public partial interface ICommandVisualFactory
     {
     }
 
     /// What a visual factory gets when it attaches a command to a visual.
-    public interface ICommandAttachContext
+    public partial interface ICommandAttachContext
     {
         IEnumerable<T> QueryService<T>();
     }
 
     /// A visual that shows a command.
-    public interface ICommandSourceEx
+    public partial interface ICommandSourceEx
     {
     }
 
     /// Asks a view model for the commands of its context menu: they are added to the event arguments themselves.
-    public class CreateContextMenuRoutedEventArgs : CommandPresentationContext
+    public partial class CreateContextMenuRoutedEventArgs : CommandPresentationContext
     {
         public CreateContextMenuRoutedEventArgs(IEnumerable<IViewModel> selection, object viewModelSource) : base(selection)
         {

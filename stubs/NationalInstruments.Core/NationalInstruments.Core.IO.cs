@@ -12,7 +12,7 @@ using NationalInstruments.SourceModel.Envoys;
 
 namespace NationalInstruments.Core.IO
 {
-    public static class LongPath
+    public static partial class LongPath
     {
         public static readonly char DirectorySeparatorChar = Path.DirectorySeparatorChar;
 
@@ -46,7 +46,7 @@ namespace NationalInstruments.Core.IO
             Path.GetRelativePath(basePath, path);
     }
 
-    public static class LongPathFile
+    public static partial class LongPathFile
     {
         public static bool Exists(string path) => File.Exists(path);
         public static void Move(string source, string destination) => File.Move(source, destination);
@@ -65,7 +65,7 @@ namespace NationalInstruments.Core.IO
         }
     }
 
-    public static class LongPathDirectory
+    public static partial class LongPathDirectory
     {
         public static bool Exists(string path) => Directory.Exists(path);
         public static DirectoryInfo CreateDirectory(string path) => Directory.CreateDirectory(path);
@@ -88,7 +88,7 @@ namespace NationalInstruments.Core.IO
         CommonApplicationData
     }
 
-    public static class DirectoryUtilities
+    public static partial class DirectoryUtilities
     {
         public static string CommmonDocuments { get; } =
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) is { Length: > 0 } d ? d : Path.GetTempPath(), "National Instruments", "VeriStand");
@@ -140,7 +140,7 @@ namespace NationalInstruments.Core.IO
     }
 
     /// A folder that components (add-ons) are loaded from.
-    public class ComponentLocation
+    public partial class ComponentLocation
     {
         public ComponentLocation(string path, bool recursive, bool optional)
         {
@@ -161,7 +161,7 @@ namespace NationalInstruments.Core.IO
     }
 
     /// Base for file dialogs that accept long paths. No one can pick a file here without a UI: ShowDialog uses the WPF dialog.
-    public abstract class LongPathFileDialog
+    public abstract partial class LongPathFileDialog
     {
         public string Title { get; set; }
         public string Filter { get; set; }
@@ -187,18 +187,18 @@ namespace NationalInstruments.Core.IO
         }
     }
 
-    public class LongPathOpenFileDialog : LongPathFileDialog
+    public partial class LongPathOpenFileDialog : LongPathFileDialog
     {
         public LongPathOpenFileDialog() { CheckFileExists = true; }
         protected override Microsoft.Win32.FileDialog CreateDialog() => new Microsoft.Win32.OpenFileDialog();
     }
 
-    public class LongPathSaveFileDialog : LongPathFileDialog
+    public partial class LongPathSaveFileDialog : LongPathFileDialog
     {
         protected override Microsoft.Win32.FileDialog CreateDialog() => new Microsoft.Win32.SaveFileDialog();
     }
 
-    public class LongPathOpenFolderDialog
+    public partial class LongPathOpenFolderDialog
     {
         public string Title { get; set; }
         public string InitialDirectory { get; set; }
@@ -214,7 +214,7 @@ namespace NationalInstruments.Core.IO
     }
 
     /// Base of the storage helpers of referenced files: tied to the envoy of the file.
-    public abstract class DefaultReferencedFileStorageHelper
+    public abstract partial class DefaultReferencedFileStorageHelper
     {
         protected DefaultReferencedFileStorageHelper(Envoy associatedEnvoy)
         {

@@ -13,7 +13,7 @@ using System.Windows.Media.Imaging;
 namespace NationalInstruments.Core
 {
     /// A visual of the platform's UI toolkit (here: a WPF object), or none.
-    public sealed class PlatformVisual : IEquatable<PlatformVisual>
+    public sealed partial class PlatformVisual : IEquatable<PlatformVisual>
     {
         public PlatformVisual(object visual) { Visual = visual; }
 
@@ -50,7 +50,7 @@ namespace NationalInstruments.Core
     }
 
     /// A solid colour brush (ARGB); the WPF brush is made on first use.
-    public sealed class PlatformBrush
+    public sealed partial class PlatformBrush
     {
         private Brush _brush;
 
@@ -112,7 +112,7 @@ namespace NationalInstruments.Core
     }
 
     /// The framework's named colours.
-    public static class PlatformBrushes
+    public static partial class PlatformBrushes
     {
         public static PlatformBrush Text { get; } = PlatformBrush.FromArgb(0xFF, 0x32, 0x32, 0x32);
         public static PlatformBrush NITrueBlack { get; } = PlatformBrush.FromArgb(0xFF, 0x00, 0x00, 0x00);
@@ -121,7 +121,7 @@ namespace NationalInstruments.Core
     }
 
     /// An image: a resource location (pack URI) or an already made toolkit image, or none.
-    public sealed class PlatformImage
+    public sealed partial class PlatformImage
     {
         private ImageSource _image;
 
@@ -158,11 +158,12 @@ namespace NationalInstruments.Core
         public override string ToString() => Uri?.ToString() ?? Image?.ToString() ?? "NullImage";
     }
 
-    public readonly struct SMPoint : IEquatable<SMPoint>
+    /// A point of the source model (single precision, like the model's coordinates; mutable like NI's).
+    public struct SMPoint : IEquatable<SMPoint>
     {
-        public SMPoint(double x, double y) { X = x; Y = y; }
-        public double X { get; }
-        public double Y { get; }
+        public SMPoint(double x, double y) { X = (float)x; Y = (float)y; }
+        public float X { get; set; }
+        public float Y { get; set; }
 
         public static SMPoint Parse(string text)
         {
@@ -182,11 +183,11 @@ namespace NationalInstruments.Core
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0},{1}", X, Y);
     }
 
-    public readonly struct SMSize : IEquatable<SMSize>
+    public struct SMSize : IEquatable<SMSize>
     {
-        public SMSize(double width, double height) { Width = width; Height = height; }
-        public double Width { get; }
-        public double Height { get; }
+        public SMSize(double width, double height) { Width = (float)width; Height = (float)height; }
+        public float Width { get; set; }
+        public float Height { get; set; }
         public static implicit operator SMSize(Size s) => new SMSize(s.Width, s.Height);
         public bool Equals(SMSize other) => Width.Equals(other.Width) && Height.Equals(other.Height);
         public override bool Equals(object obj) => obj is SMSize s && Equals(s);
@@ -237,11 +238,12 @@ namespace NationalInstruments.Core
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", Left, Top, Right, Bottom);
     }
 
-    public readonly struct SMRect : IEquatable<SMRect>
+    /// A rectangle of the source model (single precision, like the model's coordinates; mutable like NI's).
+    public struct SMRect : IEquatable<SMRect>
     {
         public SMRect(double x, double y, double width, double height)
         {
-            X = x; Y = y; Width = Math.Max(0, width); Height = Math.Max(0, height);
+            X = (float)x; Y = (float)y; Width = (float)Math.Max(0, width); Height = (float)Math.Max(0, height);
         }
 
         public SMRect(SMPoint topLeft, SMPoint bottomRight)
@@ -251,14 +253,14 @@ namespace NationalInstruments.Core
 
         public static SMRect Zero => new SMRect(0, 0, 0, 0);
 
-        public double X { get; }
-        public double Y { get; }
-        public double Width { get; }
-        public double Height { get; }
-        public double Left => X;
-        public double Top => Y;
-        public double Right => X + Width;
-        public double Bottom => Y + Height;
+        public float X { get; set; }
+        public float Y { get; set; }
+        public float Width { get; set; }
+        public float Height { get; set; }
+        public float Left => X;
+        public float Top => Y;
+        public float Right => X + Width;
+        public float Bottom => Y + Height;
         public SMPoint Location => new SMPoint(X, Y);
         public SMSize Size => new SMSize(Width, Height);
         public bool IsEmpty => Width <= 0 || Height <= 0;
@@ -288,7 +290,7 @@ namespace NationalInstruments.Core
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", X, Y, Width, Height);
     }
 
-    internal static class SMGeometry
+    internal static partial class SMGeometry
     {
         public static double[] ParseNumbers(string text, params int[] allowedCounts)
         {
@@ -319,7 +321,7 @@ namespace NationalInstruments.Core
     }
 
     /// A keyboard shortcut of a command.
-    public sealed class ShellKeyGesture
+    public sealed partial class ShellKeyGesture
     {
         private readonly int _key;
 
@@ -344,7 +346,7 @@ namespace NationalInstruments.Core
     }
 
     /// Runs work for the UI. There is no UI thread here: work runs on the caller's thread, in order.
-    public sealed class PlatformDispatcher
+    public sealed partial class PlatformDispatcher
     {
         public static PlatformDispatcher UIDispatcher { get; } = new PlatformDispatcher();
 
@@ -375,7 +377,7 @@ namespace NationalInstruments.Core
     }
 
     /// A timer calling back at an interval while enabled.
-    public sealed class PlatformDispatcherTimer : IDisposable
+    public sealed partial class PlatformDispatcherTimer : IDisposable
     {
         private readonly EventHandler _callback;
         private Timer _timer;
@@ -442,7 +444,7 @@ namespace NationalInstruments.Core
 
     /// A message box. No one can answer it here: every message is recorded (LastMessage, Messages) and the answer is the
     /// cautious one (OK for OK-only boxes, otherwise Cancel or No), so nothing destructive is confirmed on the user's behalf.
-    public class NIMessageBox
+    public partial class NIMessageBox
     {
         private static readonly List<string> _messages = new List<string>();
 
@@ -507,7 +509,7 @@ namespace NationalInstruments.Core
     }
 
     /// Base class of the framework's dialog windows.
-    public class BaseWindow : Window
+    public partial class BaseWindow : Window
     {
         public bool? ShowModal(DependencyObject owner)
         {
@@ -524,9 +526,9 @@ namespace NationalInstruments.Core
     }
 
     /// Sets a control's data context.
-    public static class DataContext
+    public static partial class DataContext
     {
-        public static void SetDataContext(FrameworkElement element, object value)
+        public static void SetDataContext(this FrameworkElement element, object value)
         {
             if (element != null) element.DataContext = value;
         }

@@ -26,13 +26,13 @@ namespace NationalInstruments.Core
     }
 
     /// A view model: something shown for a model object.
-    public interface IViewModel : INotifyPropertyChanged
+    public partial interface IViewModel : INotifyPropertyChanged
     {
         object Model { get; }
     }
 
     /// Base for simple view models: the model shown, property change notification and attached services.
-    public class ViewModelBase : IViewModel
+    public partial class ViewModelBase : IViewModel
     {
         private Dictionary<Type, object> _services;
 
@@ -55,7 +55,7 @@ namespace NationalInstruments.Core
     }
 
     /// An identifier of a keyword (e.g. a model definition type: element name plus namespace).
-    public sealed class BindingKeyword : IEquatable<BindingKeyword>
+    public sealed partial class BindingKeyword : IEquatable<BindingKeyword>
     {
         public BindingKeyword(string name) : this(name, null) { }
 
@@ -81,7 +81,7 @@ namespace NationalInstruments.Core
     /// Binds a MEF part to a keyword (a file extension, a model type, a shell location...).
     [MetadataAttribute]
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Method | AttributeTargets.Property, AllowMultiple = true)]
-    public sealed class BindsToKeywordAttribute : Attribute
+    public sealed partial class BindsToKeywordAttribute : Attribute
     {
         public BindsToKeywordAttribute(string keyword) { Keyword = keyword; }
         public string Keyword { get; }
@@ -90,7 +90,7 @@ namespace NationalInstruments.Core
     /// Exports a type converter (string serializer) for a type under a name.
     [MetadataAttribute]
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
-    public sealed class ExportTypeConverterAttribute : ExportAttribute
+    public sealed partial class ExportTypeConverterAttribute : ExportAttribute
     {
         public ExportTypeConverterAttribute(Type convertedType, string name) : base(typeof(TypeConverter))
         {
@@ -104,7 +104,7 @@ namespace NationalInstruments.Core
     /// Orders exported parts: higher weights come first.
     [MetadataAttribute]
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Method | AttributeTargets.Property, AllowMultiple = false)]
-    public sealed class WeightAttribute : Attribute
+    public sealed partial class WeightAttribute : Attribute
     {
         public WeightAttribute(double weight) { Weight = weight; }
         public double Weight { get; }
@@ -113,7 +113,7 @@ namespace NationalInstruments.Core
     /// Marks a service with the identifier of its data model.
     [MetadataAttribute]
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
-    public sealed class DataModelTypeAttribute : Attribute
+    public sealed partial class DataModelTypeAttribute : Attribute
     {
         public DataModelTypeAttribute(string dataModelType) { DataModelType = dataModelType; }
         public string DataModelType { get; }
@@ -137,12 +137,12 @@ namespace NationalInstruments.Core
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public interface IQueryService
+    public partial interface IQueryService
     {
         QueryResult<T> QueryService<T>() where T : class;
     }
 
-    public interface IServiceScope
+    public partial interface IServiceScope
     {
         QueryResult<T> QueryInheritedService<T>() where T : class;
     }
@@ -178,7 +178,7 @@ namespace NationalInstruments.Core
     }
 
     /// The command line the application was started with: named arguments (-name value or /name:value) and loose values.
-    public class CommandLineArguments
+    public partial class CommandLineArguments
     {
         private readonly Dictionary<string, string> _named = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private readonly List<string> _loose = new List<string>();
@@ -215,7 +215,7 @@ namespace NationalInstruments.Core
     }
 
     /// A point in time with sub-tick precision: whole seconds since 1904-01-01 UTC plus a fraction.
-    public readonly struct PrecisionDateTime : IComparable<PrecisionDateTime>, IEquatable<PrecisionDateTime>
+    public readonly partial struct PrecisionDateTime : IComparable<PrecisionDateTime>, IEquatable<PrecisionDateTime>
     {
         private static readonly DateTime Epoch = new DateTime(1904, 1, 1, 0, 0, 0, DateTimeKind.Utc);
         private readonly double _seconds;
@@ -282,13 +282,13 @@ namespace NationalInstruments.Core
         public static implicit operator AsyncTaskPriority(AsyncTaskPriorityToken token) => token.Priority;
     }
 
-    public static class AsyncTaskPriorityHelpers
+    public static partial class AsyncTaskPriorityHelpers
     {
         public static AsyncTaskPriorityToken WorkerNormalOrInheritedPriority => AsyncTaskPriorityToken.WorkerNormal;
     }
 
     /// A unit of work: a description, a guard that says whether it is still worth running, and the work.
-    public abstract class ScheduledActivity
+    public abstract partial class ScheduledActivity
     {
         private readonly Func<bool> _isValid;
 
@@ -313,7 +313,7 @@ namespace NationalInstruments.Core
         public override string ToString() => Description;
     }
 
-    public class BasicActivity : ScheduledActivity
+    public partial class BasicActivity : ScheduledActivity
     {
         private readonly Action _action;
 
@@ -330,7 +330,7 @@ namespace NationalInstruments.Core
         }
     }
 
-    public class BasicAsyncActivity<T> : ScheduledActivity
+    public partial class BasicAsyncActivity<T> : ScheduledActivity
     {
         private readonly Func<Task<T>> _action;
 
@@ -351,7 +351,7 @@ namespace NationalInstruments.Core
         }
     }
 
-    public class BasicAsyncFuncActivity : ScheduledActivity
+    public partial class BasicAsyncFuncActivity : ScheduledActivity
     {
         private readonly Func<Task> _action;
 
@@ -367,7 +367,7 @@ namespace NationalInstruments.Core
     /// Runs activities. Without a UI thread here, "UI" activities run on the caller's context.
     [Export(typeof(ScheduledActivityManager))]
     [PartCreationPolicy(CreationPolicy.Shared)]
-    public class ScheduledActivityManager
+    public partial class ScheduledActivityManager
     {
         public bool IsShuttingDown { get; private set; }
 
@@ -401,7 +401,7 @@ namespace NationalInstruments.Core
     }
 
     /// Continuations on the "UI" or a background thread. Here the UI is the caller's context.
-    public static class ActivityHelpers
+    public static partial class ActivityHelpers
     {
         public static Task ContinueOnUI(this ICompositionHost host) => Task.CompletedTask;
         public static Task ContinueOnUI(this ICompositionHost host, string description) => Task.CompletedTask;
@@ -414,7 +414,7 @@ namespace NationalInstruments.Core
     }
 
     /// Listens for the periodic update tick.
-    public interface IPeriodicUpdateListener
+    public partial interface IPeriodicUpdateListener
     {
         void Update(PeriodicUpdateCondition condition);
     }
@@ -426,7 +426,7 @@ namespace NationalInstruments.Core
     }
 
     /// Calls its registered listeners periodically (every 500 ms) on a timer thread.
-    public static class DispatcherPeriodicUpdateManager
+    public static partial class DispatcherPeriodicUpdateManager
     {
         private static readonly List<IPeriodicUpdateListener> _listeners = new List<IPeriodicUpdateListener>();
         private static Timer _timer;
@@ -464,7 +464,7 @@ namespace NationalInstruments.Core
     }
 
     /// An async-friendly mutual exclusion section.
-    public sealed class PriorityCriticalSection
+    public sealed partial class PriorityCriticalSection
     {
         private readonly SemaphoreSlim _semaphore = new SemaphoreSlim(1, 1);
 
@@ -489,7 +489,7 @@ namespace NationalInstruments.Core
     }
 
     /// Runs an action when disposed (once).
-    public sealed class DisposeAction : IDisposable
+    public sealed partial class DisposeAction : IDisposable
     {
         private Action _action;
 
@@ -501,7 +501,7 @@ namespace NationalInstruments.Core
     }
 
     /// A task completion source with a name (for diagnostics).
-    public class NITaskCompletionSource<T> : TaskCompletionSource<T>
+    public partial class NITaskCompletionSource<T> : TaskCompletionSource<T>
     {
         public NITaskCompletionSource() : base(TaskCreationOptions.RunContinuationsAsynchronously) { }
         public NITaskCompletionSource(string name) : this() { Name = name; }
@@ -511,7 +511,7 @@ namespace NationalInstruments.Core
     // ---- Logging and events ------------------------------------------------------------------------------
 
     /// The framework's diagnostic log: errors, assertions and usage data, written to the trace listeners and kept in memory.
-    public static class Log
+    public static partial class Log
     {
         private static readonly List<string> _entries = new List<string>();
 
@@ -556,7 +556,7 @@ namespace NationalInstruments.Core
     }
 
     /// Usage-data events of the framework.
-    public sealed class CoreEventSource
+    public sealed partial class CoreEventSource
     {
         public static CoreEventSource Log { get; } = new CoreEventSource();
         public void LogUsage(string key, object data, string identifier) => Core.Log.LogUsage(key, data, identifier);
@@ -564,7 +564,7 @@ namespace NationalInstruments.Core
     }
 
     /// A verbose event log that a component writes to.
-    public class CoreEventLog
+    public partial class CoreEventLog
     {
         public CoreEventLog(string name) { Name = name; }
         public string Name { get; }
@@ -576,13 +576,13 @@ namespace NationalInstruments.Core
     }
 
     /// Names an event source of a component.
-    public interface IEventSourceProvider
+    public partial interface IEventSourceProvider
     {
         string EventSourceName { get; }
     }
 
     /// Base for the components' event sources (ETW/EventPipe).
-    public abstract class EventSourceBase : EventSource
+    public abstract partial class EventSourceBase : EventSource
     {
         protected EventSourceBase() { }
         protected EventSourceBase(string eventSourceName) : base(eventSourceName) { }
@@ -591,7 +591,7 @@ namespace NationalInstruments.Core
     // ---- Errors ------------------------------------------------------------------------------------------
 
     /// An exception carrying an error code.
-    public class CodedException : Exception
+    public partial class CodedException : Exception
     {
         public CodedException() { }
         public CodedException(string message) : base(message) { }
@@ -604,14 +604,14 @@ namespace NationalInstruments.Core
         public string ResolvedErrorMessage => Code == 0 ? Message : string.Format(CultureInfo.InvariantCulture, "{0} (error {1})", Message, Code);
     }
 
-    public class InvalidStateException : InvalidOperationException
+    public partial class InvalidStateException : InvalidOperationException
     {
         public InvalidStateException(string message) : base(message) { }
     }
 
     // ---- Misc helpers ------------------------------------------------------------------------------------
 
-    public static class StringUtilities
+    public static partial class StringUtilities
     {
         public static string RemoveAllWhiteSpace(string text) =>
             text == null ? null : new string(text.Where(c => !char.IsWhiteSpace(c)).ToArray());
@@ -633,14 +633,14 @@ namespace NationalInstruments.Core
     }
 
     /// Test switches of the framework.
-    public static class GlobalTestingState
+    public static partial class GlobalTestingState
     {
         public static bool IsInTestCode { get; set; }
         public static bool DisableAutomationPeers { get; set; }
     }
 
     /// User preferences kept per (type, name) in memory.
-    public class PreferencesHelper
+    public partial class PreferencesHelper
     {
         private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
 
@@ -664,7 +664,7 @@ namespace NationalInstruments.Core
 
     /// A dictionary that can be written to and read from XML by XmlSerializer (as a list of key/value items).
     [Serializable]
-    public class SerializableDictionary<TKey, TValue> : Dictionary<TKey, TValue>, System.Xml.Serialization.IXmlSerializable
+    public partial class SerializableDictionary<TKey, TValue> : Dictionary<TKey, TValue>, System.Xml.Serialization.IXmlSerializable
     {
         public System.Xml.Schema.XmlSchema GetSchema() => null;
 
@@ -711,7 +711,7 @@ namespace NationalInstruments.Core
     }
 
     /// A palette type (the kind of palette a document shows).
-    public abstract class PaletteType
+    public abstract partial class PaletteType
     {
     }
 }
@@ -721,7 +721,7 @@ namespace NationalInstruments.Core
     /// Whether screens are in edit or operate mode, and whether editing is allowed at all.
     [Export(typeof(EditOperateHelper))]
     [PartCreationPolicy(CreationPolicy.Shared)]
-    public class EditOperateHelper : INotifyPropertyChanged
+    public partial class EditOperateHelper : INotifyPropertyChanged
     {
         private bool _editMode = true;
         private bool _allowEditMode = true;

@@ -11,7 +11,7 @@ namespace NationalInstruments.DataBinding
     }
 
     /// The state of a wire being drawn: the terminal it started from and the wire made so far.
-    public class WiringContext
+    public partial class WiringContext
     {
         public WiringContext(Terminal startTerminal, WiringScope scope)
         {
@@ -25,7 +25,7 @@ namespace NationalInstruments.DataBinding
     }
 
     /// The outcome of finishing a wire.
-    public class WiringResult
+    public partial class WiringResult
     {
         public WiringResult(bool succeeded, Wire wire)
         {

@@ -3,19 +3,19 @@
 namespace NationalInstruments.DataInfrastructure.Descriptors
 {
     /// Describes a data type whose values are of type T.
-    public interface IDataTypeDescriptor<T>
+    public partial interface IDataTypeDescriptor<T>
     {
     }
 }
 
 namespace NationalInstruments.DataInfrastructure.Descriptors.Numeric
 {
-    public interface IOpComparison<T>
+    public partial interface IOpComparison<T>
     {
         int Compare(T left, T right);
     }
 
-    public interface IOpNumeric<T>
+    public partial interface IOpNumeric<T>
     {
         T Add(T left, T right);
         T Subtract(T left, T right);
@@ -23,18 +23,18 @@ namespace NationalInstruments.DataInfrastructure.Descriptors.Numeric
         T Divide(T left, T right);
     }
 
-    public interface IOpBounded<T>
+    public partial interface IOpBounded<T>
     {
         T MinValue { get; }
         T MaxValue { get; }
     }
 
-    public interface IOpSigned<T>
+    public partial interface IOpSigned<T>
     {
         T Negate(T value);
     }
 
-    public interface IOpInfinity<T>
+    public partial interface IOpInfinity<T>
     {
         T Infinity { get; }
     }

@@ -32,7 +32,7 @@ namespace NationalInstruments.DataTypes
         Cluster
     }
 
-    public sealed class NIType : IEquatable<NIType>
+    public sealed partial class NIType : IEquatable<NIType>
     {
         private readonly int[] _sizes;
         private readonly List<KeyValuePair<string, NIType>> _fields;
@@ -103,12 +103,12 @@ namespace NationalInstruments.DataTypes
     }
 
     /// Builds types (clusters).
-    public sealed class NITypeFactory
+    public sealed partial class NITypeFactory
     {
         internal NITypeFactory() { }
     }
 
-    public sealed class NIClusterBuilder
+    public sealed partial class NIClusterBuilder
     {
         private readonly List<KeyValuePair<string, NIType>> _fields = new List<KeyValuePair<string, NIType>>();
 
@@ -119,12 +119,12 @@ namespace NationalInstruments.DataTypes
         public NIType CreateType() => new NIType(NITypeKind.Cluster, Name ?? "Cluster", fields: _fields);
     }
 
-    public static class NITypeExtensions
+    public static partial class NITypeExtensions
     {
         public static NIClusterBuilder DefineCluster(this NITypeFactory factory) => new NIClusterBuilder();
     }
 
-    public static class NITypes
+    public static partial class NITypes
     {
         public static NIType Unknown { get; } = new NIType(NITypeKind.Unknown);
         public static NIType Void { get; } = new NIType(NITypeKind.Void);
@@ -148,7 +148,7 @@ namespace NationalInstruments.DataTypes
     }
 
     /// Maps NI types to .NET types.
-    public static class PFTypes
+    public static partial class PFTypes
     {
         private static readonly Dictionary<NITypeKind, Type> _runtimeTypes = new Dictionary<NITypeKind, Type>
         {
@@ -184,21 +184,21 @@ namespace NationalInstruments.DataTypes
     }
 
     /// An element that owns data types stored in its properties.
-    public interface IDataTypeReferenceOwner
+    public partial interface IDataTypeReferenceOwner
     {
         NIType GetOwnedDataType(PropertySymbol symbol);
         void SetOwnedDataType(NIType dataType, PropertySymbol symbol);
     }
 
     /// Provides services (e.g. type assets) for elements of given types.
-    public interface IElementTypeServiceProvider
+    public partial interface IElementTypeServiceProvider
     {
         QueryResult<T> QueryService<T>(NIType type, Element source) where T : class;
     }
 
     [MetadataAttribute]
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
-    public sealed class ExportElementTypeServiceProviderAttribute : ExportAttribute
+    public sealed partial class ExportElementTypeServiceProviderAttribute : ExportAttribute
     {
         public ExportElementTypeServiceProviderAttribute(Type serviceType) : base(typeof(IElementTypeServiceProvider))
         {
@@ -209,7 +209,7 @@ namespace NationalInstruments.DataTypes
     }
 
     /// The nodes selected in a mapping control (their paths).
-    public class SelectedNodesEventArgs : EventArgs
+    public partial class SelectedNodesEventArgs : EventArgs
     {
         public SelectedNodesEventArgs(IEnumerable<string> selectedNodes)
         {

@@ -2,7 +2,7 @@
 namespace NationalInstruments.DataValues
 {
     /// The data of one stream item (e.g. one waveform) in a stream packet.
-    public interface IStreamItemData
+    public partial interface IStreamItemData
     {
     }
 }

@@ -3,14 +3,14 @@
 // The plug-in imports these namespaces but uses no type of them; each holds only a marker so that the namespace exists.
 namespace NationalInstruments.Design.DocumentEditor
 {
-    internal static class DocumentEditorNamespace
+    internal static partial class DocumentEditorNamespace
     {
     }
 }
 
 namespace NationalInstruments.PlatformFramework.Modeling
 {
-    internal static class ModelingNamespace
+    internal static partial class ModelingNamespace
     {
     }
 }

@@ -20,7 +20,7 @@ using NationalInstruments.SourceModel;
 namespace NationalInstruments.Design
 {
     /// A view model of a model element.
-    public interface IElementViewModel : IViewModel
+    public partial interface IElementViewModel : IViewModel
     {
         Element Element { get; }
 
@@ -40,19 +40,19 @@ namespace NationalInstruments.Design
     }
 
     /// An item of a palette (e.g. a control type offered by a replace menu).
-    public interface IPaletteItemViewModel
+    public partial interface IPaletteItemViewModel
     {
         string Name { get; }
     }
 
     /// A view model of an element shown in a view (it can tell the visual it is shown by).
-    public interface IViewElementViewModel : IElementViewModel
+    public partial interface IViewElementViewModel : IElementViewModel
     {
         PlatformVisual GetVisualForViewModel();
     }
 
     /// The palette items offered to replace a control, registered by palette category id.
-    public static class ContextPaletteHelper
+    public static partial class ContextPaletteHelper
     {
         private static readonly Dictionary<string, List<IPaletteItemViewModel>> _items = new Dictionary<string, List<IPaletteItemViewModel>>(StringComparer.Ordinal);
 
@@ -80,7 +80,7 @@ namespace NationalInstruments.Design
     }
 
     /// Shows a numeric text box for a command in the configuration pane (the value type, its range and unit).
-    public class NumericTextBoxFactory : ICommandVisualFactory
+    public partial class NumericTextBoxFactory : ICommandVisualFactory
     {
         public NumericTextBoxFactory(NIType dataType, NationalInstruments.Controls.Primitives.IRange range = null)
         {
@@ -100,17 +100,20 @@ namespace NationalInstruments.Design
     }
 
     /// Lets a view model change the rectangle drawn when it is soft-selected (hovered).
-    public interface ICustomizeSoftSelectionRect
+    public partial interface ICustomizeSoftSelectionRect
     {
+        SMRect SoftSelectionRectangle { get; }
     }
 
     /// A control or view model that commands can be located from (for command routing).
-    public interface ICommandSourceLocator
+    public partial interface ICommandSourceLocator
     {
+        /// The visual that shows the command (null when this locator has none).
+        ICommandSourceEx FindCommandSource(ICommandEx command, DocumentEditSite editSite, bool show);
     }
 
     /// Base of the view models of model elements: the element, its view and its services.
-    public class ElementViewModel : IElementViewModel
+    public partial class ElementViewModel : IElementViewModel
     {
         private readonly Dictionary<Type, object> _services = new Dictionary<Type, object>();
         private PlatformVisual _view;
@@ -232,7 +235,7 @@ namespace NationalInstruments.Design
     }
 
     /// A view model of an element that is drawn (a control on a panel, a node on a diagram).
-    public class VisualViewModel : ElementViewModel
+    public partial class VisualViewModel : ElementViewModel
     {
         private SMRect _bounds;
 
@@ -250,6 +253,9 @@ namespace NationalInstruments.Design
                 NotifyPropertyChanged(nameof(Bounds));
             }
         }
+
+        /// The rectangle highlighted while the view model is hovered.
+        public virtual SMRect SoftSelectionRectangle => Bounds;
 
         public virtual bool CanDelete => Element?.CanDelete ?? false;
 
@@ -287,7 +293,7 @@ namespace NationalInstruments.Design
     }
 
     /// A view model of a node that grows (a list of terminals drawn as chunks).
-    public class GrowNodeViewModel : NodeViewModel
+    public partial class GrowNodeViewModel : NodeViewModel
     {
         public GrowNodeViewModel(Node node)
             : base(node)
@@ -330,7 +336,7 @@ namespace NationalInstruments.Design
     }
 
     /// A view model of a wire.
-    public class WireViewModel : ElementViewModel
+    public partial class WireViewModel : ElementViewModel
     {
         private readonly List<WireSegment> _selectedSegments = new List<WireSegment>();
 
@@ -406,7 +412,7 @@ namespace NationalInstruments.Design
     }
 
     /// A view model of a label on a diagram.
-    public class DiagramLabelViewModel : VisualViewModel
+    public partial class DiagramLabelViewModel : VisualViewModel
     {
         public DiagramLabelViewModel(DiagramLabel label)
             : base(label)
@@ -417,7 +423,7 @@ namespace NationalInstruments.Design
     }
 
     /// A view model of the root diagram of a definition.
-    public class RootDiagramViewModel : VisualViewModel
+    public partial class RootDiagramViewModel : VisualViewModel
     {
         public RootDiagramViewModel(RootDiagram diagram)
             : base(diagram)
@@ -426,17 +432,24 @@ namespace NationalInstruments.Design
     }
 
     /// A comment placed on a wire.
-    public class WireComment : Content
+    public partial class WireComment : Content
     {
+        [NationalInstruments.SourceModel.Persistence.XmlParserFactoryMethod("WireComment", XmlNamespace)]
+        public static WireComment Create(NationalInstruments.SourceModel.Persistence.IElementCreateInfo info)
+        {
+            var comment = new WireComment();
+            comment.Initialize(info);
+            return comment;
+        }
     }
 
     /// The root container of a logging specification's designer (used as part metadata).
-    public sealed class LoggingSpecDesignContainer
+    public sealed partial class LoggingSpecDesignContainer
     {
     }
 
     /// A glyph drawn in nine-grid fashion (corners kept, middle stretched).
-    public class NineGridData
+    public partial class NineGridData
     {
         public object VectorSource { get; set; }
 
@@ -458,7 +471,7 @@ namespace NationalInstruments.Design
     }
 
     /// Glyph data of a view model's icon, loaded on demand.
-    public abstract class ViewModelIconData : NineGridData
+    public abstract partial class ViewModelIconData : NineGridData
     {
         private bool _loaded;
 
@@ -483,7 +496,7 @@ namespace NationalInstruments.Design
     }
 
     /// Glyphs drawn together.
-    public class RenderDataCollection : List<NineGridData>
+    public partial class RenderDataCollection : List<NineGridData>
     {
         public RenderDataCollection(params NineGridData[] data)
             : base((data ?? Array.Empty<NineGridData>()).Where(d => d != null))
@@ -500,7 +513,7 @@ namespace NationalInstruments.Design
     }
 
     /// Loads images into glyph data.
-    public static class ZoomFidelity
+    public static partial class ZoomFidelity
     {
         public static void LoadDataImage(NineGridData data, ResourceUri imageUri, IconSize size)
         {
@@ -513,18 +526,18 @@ namespace NationalInstruments.Design
     }
 
     /// A tool of a designer (selection, placement...).
-    public interface IDesignerTool
+    public partial interface IDesignerTool
     {
     }
 
     /// The view model of a designer tool.
-    public interface IDesignerToolViewModel
+    public partial interface IDesignerToolViewModel
     {
         IDesignerTool Tool { get; }
     }
 
     /// A designer tool: it handles the mouse over the designer with its cursor.
-    public class DesignerTool : IDesignerTool
+    public partial class DesignerTool : IDesignerTool
     {
         public DesignerTool(IDesignerToolViewModel viewModel)
         {
@@ -537,7 +550,7 @@ namespace NationalInstruments.Design
     }
 
     /// The view model of a designer tool: it makes the tool once.
-    public abstract class DesignerToolViewModel : IDesignerToolViewModel
+    public abstract partial class DesignerToolViewModel : IDesignerToolViewModel
     {
         private IDesignerTool _tool;
 
@@ -546,22 +559,20 @@ namespace NationalInstruments.Design
         protected abstract IDesignerTool CreateTool();
     }
 
-    /// The view model of a tool that is made by its view model's CreateTool (the designer tools below are plain tools).
-    public class SimpleDesignerToolViewModel : DesignerToolViewModel
+    /// Pans and zooms the designer.
+    public partial class NavigateToolViewModel : DesignerToolViewModel
     {
         protected override IDesignerTool CreateTool() => new DesignerTool(this);
-    }
 
-    /// Pans and zooms the designer.
-    public class NavigateToolViewModel : SimpleDesignerToolViewModel
-    {
         /// Whether panning starts only with a modifier key held.
         public bool PanOnModifier { get; set; }
     }
 
     /// Places new content on the designer (also pastes).
-    public class PlacementViewModel : SimpleDesignerToolViewModel
+    public partial class PlacementViewModel : DesignerToolViewModel
     {
+        protected override IDesignerTool CreateTool() => new DesignerTool(this);
+
         /// Whether the current placement is a paste.
         public bool IsCopyPaste { get; set; }
 
@@ -574,18 +585,22 @@ namespace NationalInstruments.Design
     }
 
     /// Draws wires between terminals.
-    public class WiringToolViewModel : SimpleDesignerToolViewModel
+    public partial class WiringToolViewModel : DesignerToolViewModel
     {
+        protected override IDesignerTool CreateTool() => new DesignerTool(this);
     }
 
     /// Edits text (labels, comments).
-    public class TextToolViewModel : SimpleDesignerToolViewModel
+    public partial class TextToolViewModel : DesignerToolViewModel
     {
+        protected override IDesignerTool CreateTool() => new DesignerTool(this);
     }
 
     /// Selects content.
-    public class SelectionToolViewModel : SimpleDesignerToolViewModel
+    public partial class SelectionToolViewModel : DesignerToolViewModel
     {
+        protected override IDesignerTool CreateTool() => new DesignerTool(this);
+
         /// The view of the tool (the selection layer).
         public PlatformVisual View { get; set; }
 
@@ -595,8 +610,10 @@ namespace NationalInstruments.Design
     }
 
     /// Chooses among its tools by what is under the mouse.
-    public class AutoToolViewModel : SimpleDesignerToolViewModel
+    public partial class AutoToolViewModel : DesignerToolViewModel
     {
+        protected override IDesignerTool CreateTool() => new DesignerTool(this);
+
         public AutoToolViewModel(IEnumerable<IDesignerToolViewModel> tools)
         {
             Tools = (tools ?? Enumerable.Empty<IDesignerToolViewModel>()).ToList();
@@ -608,7 +625,7 @@ namespace NationalInstruments.Design
     }
 
     /// The wiring tool of a diagram designer and its commands.
-    public class WiringTool : DesignerTool
+    public partial class WiringTool : DesignerTool
     {
         public WiringTool(IDesignerToolViewModel viewModel)
             : base(viewModel)
@@ -620,7 +637,7 @@ namespace NationalInstruments.Design
     }
 
     /// The designer (diagram or panel editor) of a document.
-    public class DesignerEditControl : Control
+    public partial class DesignerEditControl : Control
     {
         private static readonly Dictionary<ICompositionHost, DesignerEditControl> _active = new Dictionary<ICompositionHost, DesignerEditControl>();
 
@@ -664,7 +681,7 @@ namespace NationalInstruments.Design
 namespace NationalInstruments.Design.RelayCommands
 {
     // The plug-in imports this namespace but uses no type of it; the marker makes the namespace exist.
-    internal static class RelayCommandsNamespace
+    internal static partial class RelayCommandsNamespace
     {
     }
 }
@@ -672,7 +689,7 @@ namespace NationalInstruments.Design.RelayCommands
 namespace NationalInstruments.Design.ToolWindows
 {
     // The plug-in imports this namespace but uses no type of it; the marker makes the namespace exist.
-    internal static class ToolWindowsNamespace
+    internal static partial class ToolWindowsNamespace
     {
     }
 }

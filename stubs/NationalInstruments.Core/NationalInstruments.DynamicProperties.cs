@@ -10,7 +10,7 @@ namespace NationalInstruments.DynamicProperties
 {
     /// Identifies a property of model elements: its name, owning type, value type and default value.
     /// Symbols are compared by reference; each exposed property has exactly one.
-    public class PropertySymbol
+    public partial class PropertySymbol
     {
         public PropertySymbol(string name, Type ownerType, Type propertyType, object defaultValue)
             : this(name, ownerType, propertyType, defaultValue, PropertySymbolAttributes.None)
@@ -36,7 +36,7 @@ namespace NationalInstruments.DynamicProperties
     }
 
     /// The metadata of a property symbol.
-    public sealed class PropertySymbolMetadata
+    public sealed partial class PropertySymbolMetadata
     {
         public PropertySymbolMetadata(object defaultValue)
         {
@@ -60,7 +60,7 @@ namespace NationalInstruments.DynamicProperties
     }
 
     /// A property symbol together with the XML name it is written under.
-    public class SerializablePropertySymbol
+    public partial class SerializablePropertySymbol
     {
         public SerializablePropertySymbol(PropertySymbol symbol, XName xmlName)
         {
@@ -73,32 +73,32 @@ namespace NationalInstruments.DynamicProperties
     }
 
     /// Where a property serializer writes to.
-    public interface IPropertyXmlGenerator
+    public partial interface IPropertyXmlGenerator
     {
         XmlWriter XmlWriter { get; }
     }
 
     /// The element and writer a property value is generated for.
-    public interface IElementPropertyGenerator
+    public partial interface IElementPropertyGenerator
     {
         Element Owner { get; }
         IPropertyXmlGenerator Generator { get; }
     }
 
     /// The text of a property being parsed.
-    public interface IPropertyParser
+    public partial interface IPropertyParser
     {
         string PropertyValue { get; }
     }
 
     /// The element and text a property value is parsed for.
-    public interface IElementPropertyParser : IPropertyParser
+    public partial interface IElementPropertyParser : IPropertyParser
     {
         Element Owner { get; }
     }
 
     /// Writes and reads the value of a property; the default writes the value's invariant text.
-    public class BasePropertySerializer
+    public partial class BasePropertySerializer
     {
         /// The XML namespaces (and versions) this serializer's output can be parsed from.
         public virtual IEnumerable<ParsableNamespaceVersionCompatibility> ParsableNamespaceVersionCompatibility
@@ -119,7 +119,7 @@ namespace NationalInstruments.DynamicProperties
     }
 
     /// An XML namespace a model can be parsed from, with the oldest schema version understood.
-    public class ParsableNamespaceVersionCompatibility
+    public partial class ParsableNamespaceVersionCompatibility
     {
         public ParsableNamespaceVersionCompatibility(string namespaceName, Version version)
         {
@@ -134,13 +134,13 @@ namespace NationalInstruments.DynamicProperties
     }
 
     /// Version information of a parsed file.
-    public interface IParsableVersionInformation
+    public partial interface IParsableVersionInformation
     {
     }
 
     /// Exposes the attached properties declared by a type on the class carrying the attribute, in the given XML namespace.
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
-    public sealed class ExposeAttachedPropertiesAttribute : Attribute
+    public sealed partial class ExposeAttachedPropertiesAttribute : Attribute
     {
         public ExposeAttachedPropertiesAttribute(Type type, string namespaceName)
         {
@@ -153,7 +153,7 @@ namespace NationalInstruments.DynamicProperties
     }
 
     /// How a model generates XAML for its properties.
-    public class XamlGenerationHelper
+    public partial class XamlGenerationHelper
     {
         /// The control type the model's XAML creates.
         public virtual Type ControlType => null;
@@ -174,7 +174,7 @@ namespace NationalInstruments.DynamicProperties
     public delegate void PropertySetter<T>(T value, TransactionItemCallbackReason reason);
 
     /// A property change recorded in a transaction; undo and redo call the setter with the old or new value.
-    public class TypedPropertyTransactionItem<T> : TransactionItem
+    public partial class TypedPropertyTransactionItem<T> : TransactionItem
     {
         private readonly PropertySetter<T> _setter;
 
@@ -209,7 +209,7 @@ namespace NationalInstruments.DynamicProperties
     }
 
     /// A change of a file's XML from one schema version to the next (and back).
-    public interface IXmlMutation
+    public partial interface IXmlMutation
     {
         MutationAttributes Attributes { get; }
         Version Version { get; }
@@ -219,13 +219,13 @@ namespace NationalInstruments.DynamicProperties
     }
 
     /// XML namespaces of VeriStand files.
-    public static class Namespaces
+    public static partial class Namespaces
     {
         public const string VeriStand = "http://www.ni.com/VeriStand";
     }
 
     /// XML namespace strings of VeriStand files.
-    public static class NamespaceString
+    public static partial class NamespaceString
     {
         public const string VeriStandNamespaceUri = "http://www.ni.com/VeriStand";
     }

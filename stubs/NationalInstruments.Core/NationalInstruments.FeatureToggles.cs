@@ -13,7 +13,7 @@ namespace NationalInstruments.FeatureToggles
 {
     /// Exposes a feature toggle on a provider class.
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public sealed class ExposeFeatureToggleAttribute : Attribute
+    public sealed partial class ExposeFeatureToggleAttribute : Attribute
     {
         public ExposeFeatureToggleAttribute(string category, string description, string featureName, CodeReadiness readiness)
         {
@@ -31,7 +31,7 @@ namespace NationalInstruments.FeatureToggles
 
     /// Exports a feature toggles provider so that the application finds its toggles.
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
-    public sealed class ExportFeatureTogglesAttribute : ExportAttribute
+    public sealed partial class ExportFeatureTogglesAttribute : ExportAttribute
     {
         public ExportFeatureTogglesAttribute()
             : base(typeof(FeatureTogglesProvider))
@@ -40,7 +40,7 @@ namespace NationalInstruments.FeatureToggles
     }
 
     /// The metadata of one toggle, as the application may adjust it.
-    public sealed class FilterableFeatureToggleMetadata
+    public sealed partial class FilterableFeatureToggleMetadata
     {
         public FilterableFeatureToggleMetadata(string featureName, string category, string description, CodeReadiness readiness)
         {
@@ -63,7 +63,7 @@ namespace NationalInstruments.FeatureToggles
     }
 
     /// The registry of feature toggles: their metadata, explicit settings and the application's readiness.
-    public static class FeatureToggleSupport
+    public static partial class FeatureToggleSupport
     {
         private static readonly object _lock = new object();
         private static readonly Dictionary<string, FilterableFeatureToggleMetadata> _metadata = new Dictionary<string, FilterableFeatureToggleMetadata>(StringComparer.Ordinal);
@@ -171,7 +171,7 @@ namespace NationalInstruments.FeatureToggles
     }
 
     /// The current value of one toggle.
-    public sealed class FeatureToggleValueCache
+    public sealed partial class FeatureToggleValueCache
     {
         public FeatureToggleValueCache(string featureName)
         {
@@ -184,7 +184,7 @@ namespace NationalInstruments.FeatureToggles
     }
 
     /// Base of the classes that expose feature toggles (the contract of [ExportFeatureToggles]).
-    public abstract class FeatureTogglesProvider
+    public abstract partial class FeatureTogglesProvider
     {
         /// The toggles this provider exposes.
         public IEnumerable<FilterableFeatureToggleMetadata> FeatureToggles
@@ -199,7 +199,7 @@ namespace NationalInstruments.FeatureToggles
     }
 
     /// Base of a provider of feature toggles; T is the provider class that carries the [ExposeFeatureToggle] attributes.
-    public abstract class FeatureTogglesProvider<T> : FeatureTogglesProvider
+    public abstract partial class FeatureTogglesProvider<T> : FeatureTogglesProvider
         where T : FeatureTogglesProvider<T>
     {
         protected static FeatureToggleValueCache CreateFeatureToggleValueCache(string featureName)

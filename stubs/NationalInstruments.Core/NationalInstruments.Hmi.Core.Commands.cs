@@ -13,7 +13,7 @@ using NationalInstruments.SourceModel;
 namespace NationalInstruments.Hmi.Core.Commands
 {
     /// <summary>A command that works on the selected view models.</summary>
-    public interface ISelectionCommand : ICommandEx
+    public partial interface ISelectionCommand : ICommandEx
     {
     }
 
@@ -22,7 +22,7 @@ namespace NationalInstruments.Hmi.Core.Commands
     /// CanExecute puts the value of the first selected model into the command parameter, Execute writes the
     /// parameter's value to every selected model in one transaction.
     /// </summary>
-    public class PropertySymbolCommand : ShellSelectionRelayCommand, ISelectionCommand
+    public partial class PropertySymbolCommand : ShellSelectionRelayCommand, ISelectionCommand
     {
         public PropertySymbolCommand(PropertySymbol propertySymbol, Func<Element, PropertySymbol, UIModelPropertySymbolDataModel> dataModelCreator)
             : this(propertySymbol, dataModelCreator, null)
@@ -90,7 +90,7 @@ namespace NationalInstruments.Hmi.Core.Commands
     }
 
     /// <summary>A <see cref="PropertySymbolCommand"/> whose availability is decided by a handler.</summary>
-    public class DynamicCanExecutePropertySymbolCommand : PropertySymbolCommand
+    public partial class DynamicCanExecutePropertySymbolCommand : PropertySymbolCommand
     {
         public DynamicCanExecutePropertySymbolCommand(PropertySymbol propertySymbol,
             Func<Element, PropertySymbol, UIModelPropertySymbolDataModel> dataModelCreator,
@@ -101,7 +101,7 @@ namespace NationalInstruments.Hmi.Core.Commands
     }
 
     /// <summary>Commands of the action button (run a file or program when pressed).</summary>
-    public static class ActionCommands
+    public static partial class ActionCommands
     {
         /// <summary>Action run type: start an executable.</summary>
         public const int ExecutableRunType = 0;
@@ -158,7 +158,7 @@ namespace NationalInstruments.Hmi.Core.Commands
     }
 
     /// <summary>Commands of graph and chart axes.</summary>
-    public static class HmiAxisCommands
+    public static partial class HmiAxisCommands
     {
         public static readonly ICommandEx ShowDateFormatCommand = new ShellSelectionRelayCommand(null)
         {
@@ -169,7 +169,7 @@ namespace NationalInstruments.Hmi.Core.Commands
     }
 
     /// <summary>Commands of graphs and charts.</summary>
-    public static class HmiGraphCommands
+    public static partial class HmiGraphCommands
     {
         public static readonly ICommandEx DataHistoryGroupCommand = new ShellSelectionRelayCommand(null)
         {

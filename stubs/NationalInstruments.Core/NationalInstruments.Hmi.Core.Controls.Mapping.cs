@@ -22,7 +22,7 @@ namespace NationalInstruments.Hmi.Core.Controls.Mapping
     public delegate IList<string> GetSelectedNodesHandler();
 
     /// <summary>Event data of <see cref="IMappingControlOptions.MappingControlOptionChanged"/>.</summary>
-    public class MappingControlOptionChangedEventArgs : EventArgs
+    public partial class MappingControlOptionChangedEventArgs : EventArgs
     {
         public MappingControlOptionChangedEventArgs(string mappingControlOption, object value)
         {
@@ -36,7 +36,7 @@ namespace NationalInstruments.Hmi.Core.Controls.Mapping
     }
 
     /// <summary>What a channel mapping control offers for selection.</summary>
-    public interface IMappingControlOptions
+    public partial interface IMappingControlOptions
     {
         bool AllowMultipleSelections { get; }
 
@@ -50,7 +50,7 @@ namespace NationalInstruments.Hmi.Core.Controls.Mapping
     }
 
     /// <summary>Options of a channel mapping control; changing the required capabilities raises an event.</summary>
-    public class MappingControlOptions : IMappingControlOptions
+    public partial class MappingControlOptions : IMappingControlOptions
     {
         private IReadOnlyList<ICapability> _requiredCapabilities = Array.Empty<ICapability>();
 
@@ -80,7 +80,7 @@ namespace NationalInstruments.Hmi.Core.Controls.Mapping
     }
 
     /// <summary>A control that lets the user pick the nodes (channels) a control is mapped to.</summary>
-    public interface IMappingControl
+    public partial interface IMappingControl
     {
         UIElement Visual { get; }
 
@@ -92,7 +92,7 @@ namespace NationalInstruments.Hmi.Core.Controls.Mapping
     }
 
     /// <summary>Creates mapping controls and the adorners that open them.</summary>
-    public interface IMappingControlProvider
+    public partial interface IMappingControlProvider
     {
         IMappingControl CreateMappingControl(GetSelectedNodesHandler selectedNodesHandler, IMappingControlOptions options);
 
@@ -102,7 +102,7 @@ namespace NationalInstruments.Hmi.Core.Controls.Mapping
     }
 
     /// <summary>An adorner that shows a control at a placement around the adorned element.</summary>
-    public class ControlAdorner : Adorner
+    public partial class ControlAdorner : Adorner
     {
         private readonly VisualCollection _children;
 
@@ -162,7 +162,7 @@ namespace NationalInstruments.Hmi.Core.Controls.Mapping
     }
 
     /// <summary>The button that opens a mapping control in a popup.</summary>
-    public class MappingButton : Button
+    public partial class MappingButton : Button
     {
         private readonly Popup _popup = new Popup { StaysOpen = false, Placement = PlacementMode.Bottom };
 
@@ -204,7 +204,7 @@ namespace NationalInstruments.Hmi.Core.Controls.Mapping
     }
 
     /// <summary>The adorner that shows a <see cref="MappingButton"/> next to a control.</summary>
-    public class MappingButtonAdorner : ControlAdorner
+    public partial class MappingButtonAdorner : ControlAdorner
     {
         public MappingButtonAdorner(PlatformVisual visual, MappingButton button, Placement placement)
             : base(visual?.AsUIElement, button, placement)
@@ -234,7 +234,7 @@ namespace NationalInstruments.Hmi.Core.Controls.Mapping
     }
 
     /// <summary>Shows a mapping control in the configuration pane.</summary>
-    public class SingleMappingVisualFactory : VisualFactory
+    public partial class SingleMappingVisualFactory : VisualFactory
     {
         public SingleMappingVisualFactory(IMappingControl mappingControl)
         {

@@ -22,13 +22,13 @@ using NationalInstruments.SourceModel.Persistence;
 namespace NationalInstruments.Hmi.Core.Controls.Models
 {
     /// <summary>A control that reads, writes or does both.</summary>
-    public interface IDirectionalControl
+    public partial interface IDirectionalControl
     {
         Directionality Directionality { get; set; }
     }
 
     /// <summary>The action behaviour of an action control, seen from its owning model.</summary>
-    public interface IActionControlModelImplementation<out TOwner>
+    public partial interface IActionControlModelImplementation<out TOwner>
     {
         TOwner OwningModel { get; }
 
@@ -40,7 +40,7 @@ namespace NationalInstruments.Hmi.Core.Controls.Models
     }
 
     /// <summary>A Boolean button that runs an action when pressed.</summary>
-    public abstract class ActionBooleanBaseButtonModel : ComposableBooleanButtonModel, IActionControlModel
+    public abstract partial class ActionBooleanBaseButtonModel : ComposableBooleanButtonModel, IActionControlModel
     {
         public abstract IActionControlModelImplementation<ActionBooleanBaseButtonModel> ActionControlModelImplementation { get; }
 
@@ -79,7 +79,7 @@ namespace NationalInstruments.Hmi.Core.Controls.Models
     }
 
     /// <summary>View model of an action button.</summary>
-    public abstract class ActionBooleanButtonViewModel : ActionBooleanBaseButtonViewModel
+    public abstract partial class ActionBooleanButtonViewModel : ActionBooleanBaseButtonViewModel
     {
         protected ActionBooleanButtonViewModel(ActionBooleanBaseButtonModel model)
             : base(model)
@@ -88,7 +88,7 @@ namespace NationalInstruments.Hmi.Core.Controls.Models
     }
 
     /// <summary>A string indicator that is part of a composed control.</summary>
-    public class ComposableStringControlModel : UIModel
+    public partial class ComposableStringControlModel : UIModel
     {
         public static readonly PropertySymbol TextValueSymbol = ExposePropertySymbol<ComposableStringControlModel>("TextValue", string.Empty);
 
@@ -108,7 +108,7 @@ namespace NationalInstruments.Hmi.Core.Controls.Models
     }
 
     /// <summary>A cluster: a container that groups controls.</summary>
-    public class ClusterModel : LayoutControlModel
+    public partial class ClusterModel : LayoutControlModel
     {
         public static readonly PropertySymbol AutoArrangeSymbol = ExposePropertySymbol<ClusterModel>("AutoArrange", ClusterAutoArrange.None);
 
@@ -127,7 +127,7 @@ namespace NationalInstruments.Hmi.Core.Controls.Models
     }
 
     /// <summary>Lays out the controls of a cluster in a row or a column and sizes the cluster around them.</summary>
-    public static class ClusterArrangeHelper
+    public static partial class ClusterArrangeHelper
     {
         public const double LeftMargin = 4;
         public const double TopMargin = 4;
@@ -173,7 +173,7 @@ namespace NationalInstruments.Hmi.Core.Controls.Models
     }
 
     /// <summary>View model of a cluster (a container of controls).</summary>
-    public class ClusterViewModel : ViewElementViewModel
+    public partial class ClusterViewModel : ViewElementViewModel
     {
         private readonly Dictionary<Type, object> _services = new Dictionary<Type, object>();
 
@@ -194,13 +194,13 @@ namespace NationalInstruments.Hmi.Core.Controls.Models
     }
 
     /// <summary>A model bound to one channel.</summary>
-    public interface IChannelBoundModel
+    public partial interface IChannelBoundModel
     {
         string Channel { get; set; }
     }
 
     /// <summary>A model bound to several channels (e.g. a chart).</summary>
-    public interface IMultipleChannelBoundModel
+    public partial interface IMultipleChannelBoundModel
     {
         IEnumerable<string> Channels { get; }
 
@@ -208,7 +208,7 @@ namespace NationalInstruments.Hmi.Core.Controls.Models
     }
 
     /// <summary>Channel binding of screen controls: the channel is the "Channel" property of the control's model.</summary>
-    public static class ChannelUtilities
+    public static partial class ChannelUtilities
     {
         public static readonly PropertySymbol ChannelSymbol = VisualModel.ExposePropertySymbol<VisualModel>("Channel", string.Empty);
 
@@ -253,7 +253,7 @@ namespace NationalInstruments.Hmi.Core.Controls.Models
             return IsSet(channel) ? new[] { channel } : Enumerable.Empty<string>();
         }
 
-        private sealed class ChannelBoundModel : IChannelBoundModel
+        private sealed partial class ChannelBoundModel : IChannelBoundModel
         {
             private readonly VisualModel _model;
 
@@ -271,7 +271,7 @@ namespace NationalInstruments.Hmi.Core.Controls.Models
     }
 
     /// <summary>An array indicator bound to a channel (vector or matrix).</summary>
-    public class ChannelArrayViewerModel : UIModel, IChannelBoundModel
+    public partial class ChannelArrayViewerModel : UIModel, IChannelBoundModel
     {
         public static readonly PropertySymbol RowsSymbol = ExposePropertySymbol<ChannelArrayViewerModel>("Rows", 1);
         public static readonly PropertySymbol ColumnsSymbol = ExposePropertySymbol<ChannelArrayViewerModel>("Columns", 1);
@@ -334,7 +334,7 @@ namespace NationalInstruments.Hmi.Core.Controls.Models
     }
 
     /// <summary>A ring (enumerated selector) bound to a channel.</summary>
-    public class ChannelRingSelectorModel : UIModel, IChannelBoundModel
+    public partial class ChannelRingSelectorModel : UIModel, IChannelBoundModel
     {
         public string Channel
         {
@@ -344,7 +344,7 @@ namespace NationalInstruments.Hmi.Core.Controls.Models
     }
 
     /// <summary>A view model of a UI model that shows its view through a proxied element.</summary>
-    public interface IUIViewModel
+    public partial interface IUIViewModel
     {
         void EnsureViewCreated();
 
@@ -352,7 +352,7 @@ namespace NationalInstruments.Hmi.Core.Controls.Models
     }
 
     /// <summary>A batch rule that keeps containers large enough for their controls.</summary>
-    public class ControlContainerMinimumSizeRule : BatchRule
+    public partial class ControlContainerMinimumSizeRule : BatchRule
     {
         /// <summary>The property changes of controls whose containers must grow. The base rule asks for none.</summary>
         protected virtual IEnumerable<CollapsedPropertyExpressionTransactionItem> GetContainersRequiringChanges(
@@ -363,12 +363,12 @@ namespace NationalInstruments.Hmi.Core.Controls.Models
     }
 
     /// <summary>Renames nodes of the system that the screen reflects.</summary>
-    public interface IRenameHelper
+    public partial interface IRenameHelper
     {
     }
 
     /// <summary>An axis of an HMI graph.</summary>
-    public abstract class HmiGraphAxisModel : CartesianAxisModel
+    public abstract partial class HmiGraphAxisModel : CartesianAxisModel
     {
         /// <summary>Label format of a horizontal axis that shows absolute time.</summary>
         public static readonly SMValueFormatter HorizontalTimeFormat = new SMValueFormatter("LVAbsoluteTime", "T");
@@ -409,18 +409,18 @@ namespace NationalInstruments.Hmi.Core.Controls.Models
     }
 
     /// <summary>Divisions of an axis: how their labels are formatted.</summary>
-    public class AxisDivisions
+    public partial class AxisDivisions
     {
         public SMValueFormatter LabelPresenter { get; set; }
     }
 
     /// <summary>The model of the plot legend of an HMI graph or chart.</summary>
-    public class HmiGraphPlotLegendModel : UIModel
+    public partial class HmiGraphPlotLegendModel : UIModel
     {
     }
 
     /// <summary>An axis of an HMI chart.</summary>
-    public class HmiChartAxisModel : HmiGraphAxisModel
+    public partial class HmiChartAxisModel : HmiGraphAxisModel
     {
         protected HmiChartAxisModel()
         {
@@ -437,7 +437,7 @@ namespace NationalInstruments.Hmi.Core.Controls.Models
     /// <summary>
     /// How a chart view model gets its data. It observes the chart's model; a change of a streaming property restarts streaming.
     /// </summary>
-    public class ChartDataStrategy : IModelObserver
+    public partial class ChartDataStrategy : IModelObserver
     {
         /// <summary>The chart view model this strategy works for.</summary>
         public ViewElementViewModel Owner { get; private set; }

@@ -19,7 +19,7 @@ using NationalInstruments.SourceModel;
 namespace NationalInstruments.Hmi.Core.Controls.ViewModels
 {
     /// <summary>What is being moved into a new owner during a drag and drop (reparenting) operation.</summary>
-    public class ReparentingInformation
+    public partial class ReparentingInformation
     {
         public ReparentingInformation(Element element)
         {
@@ -46,7 +46,7 @@ namespace NationalInstruments.Hmi.Core.Controls.ViewModels
     }
 
     /// <summary>Rules for dropping channel-bound controls onto other controls.</summary>
-    public static class ChannelPlacement
+    public static partial class ChannelPlacement
     {
         /// <summary>True if every dropped element is bound to a channel and the target can take it.</summary>
         public static bool IsValidChannelPlacement(IEnumerable<ReparentingInformation> infos, NodeDirectionality direction, Element target)
@@ -58,7 +58,7 @@ namespace NationalInstruments.Hmi.Core.Controls.ViewModels
     }
 
     /// <summary>The behaviour of an action button, seen from its view model.</summary>
-    public interface IBooleanActionControlViewModelImplementation<out TOwner>
+    public partial interface IBooleanActionControlViewModelImplementation<out TOwner>
     {
         void OnPressed();
 
@@ -66,7 +66,7 @@ namespace NationalInstruments.Hmi.Core.Controls.ViewModels
     }
 
     /// <summary>Base view model of action buttons.</summary>
-    public abstract class ActionBooleanBaseButtonViewModel : ViewElementViewModel
+    public abstract partial class ActionBooleanBaseButtonViewModel : ViewElementViewModel
     {
         protected ActionBooleanBaseButtonViewModel(ActionBooleanBaseButtonModel model)
             : base(model)
@@ -86,7 +86,7 @@ namespace NationalInstruments.Hmi.Core.Controls.ViewModels
     /// <summary>
     /// The configuration-pane and observer part of an action control's view model; <typeparamref name="TOwner"/> is the view model.
     /// </summary>
-    public abstract class ActionControlViewModelImplementation<TOwner> : IModelObserver
+    public abstract partial class ActionControlViewModelImplementation<TOwner> : IModelObserver
         where TOwner : VisualViewModel
     {
         protected ActionControlViewModelImplementation(TOwner viewModel)
@@ -130,7 +130,7 @@ namespace NationalInstruments.Hmi.Core.Controls.ViewModels
     }
 
     /// <summary>View model of an array indicator bound to a channel.</summary>
-    public class ChannelArrayViewerViewModel : ViewElementViewModel
+    public partial class ChannelArrayViewerViewModel : ViewElementViewModel
     {
         public ChannelArrayViewerViewModel(ChannelArrayViewerModel model)
             : base(model)
@@ -142,7 +142,7 @@ namespace NationalInstruments.Hmi.Core.Controls.ViewModels
     }
 
     /// <summary>View model of a channel ring selector.</summary>
-    public class ChannelRingSelectorViewModel : ViewElementViewModel
+    public partial class ChannelRingSelectorViewModel : ViewElementViewModel
     {
         public ChannelRingSelectorViewModel(ChannelRingSelectorModel model)
             : base(model)
@@ -151,12 +151,12 @@ namespace NationalInstruments.Hmi.Core.Controls.ViewModels
     }
 
     /// <summary>A view model of a control that is bound to a channel.</summary>
-    public interface IChannelControlViewModel
+    public partial interface IChannelControlViewModel
     {
     }
 
     /// <summary>View model of an axis of an HMI chart.</summary>
-    public class HmiChartAxisViewModel : ViewElementViewModel
+    public partial class HmiChartAxisViewModel : ViewElementViewModel
     {
         public HmiChartAxisViewModel(HmiChartAxisModel model)
             : base(model)
@@ -170,7 +170,7 @@ namespace NationalInstruments.Hmi.Core.Controls.ViewModels
     }
 
     /// <summary>View model of a plot of an HMI chart.</summary>
-    public class HmiChartPlotViewModel : ViewElementViewModel
+    public partial class HmiChartPlotViewModel : ViewElementViewModel
     {
         public HmiChartPlotViewModel(Element model)
             : base(model)
@@ -191,7 +191,7 @@ namespace NationalInstruments.Hmi.Core.Controls.ViewModels
     }
 
     /// <summary>View model of the plot legend of an HMI graph.</summary>
-    public class HmiGraphPlotLegendViewModel : ViewElementViewModel
+    public partial class HmiGraphPlotLegendViewModel : ViewElementViewModel
     {
         public HmiGraphPlotLegendViewModel(Element model)
             : base(model)
@@ -216,7 +216,7 @@ namespace NationalInstruments.Hmi.Core.Controls.ViewModels
     }
 
     /// <summary>View model of the surface of a screen.</summary>
-    public class BaseScreenSurfaceViewModel : ViewElementViewModel
+    public partial class BaseScreenSurfaceViewModel : ViewElementViewModel
     {
         public BaseScreenSurfaceViewModel(Element model)
             : base(model)
@@ -230,7 +230,7 @@ namespace NationalInstruments.Hmi.Core.Controls.ViewModels
     }
 
     /// <summary>Creates the view models of the models of an editor: a factory per model type.</summary>
-    public abstract class BaseViewModelProvider
+    public abstract partial class BaseViewModelProvider
     {
         private readonly List<KeyValuePair<Type, Func<Element, IElementViewModel>>> _factories = new List<KeyValuePair<Type, Func<Element, IElementViewModel>>>();
         private bool _initialized;

@@ -16,7 +16,7 @@ using NationalInstruments.SourceModel;
 namespace NationalInstruments.Hmi.Core.Controls
 {
     /// <summary>A control that runs an action (a file, program or sequence) when pressed.</summary>
-    public interface IActionControlModel
+    public partial interface IActionControlModel
     {
         /// <summary>Absolute path of the action's file.</summary>
         string FilePath { get; set; }
@@ -33,7 +33,7 @@ namespace NationalInstruments.Hmi.Core.Controls
     /// <summary>
     /// The action behaviour of an action control: its properties are attached properties of the owning model.
     /// </summary>
-    public class ActionControlModelImplementation<TOwner> : IActionControlModelImplementation<TOwner>
+    public partial class ActionControlModelImplementation<TOwner> : IActionControlModelImplementation<TOwner>
         where TOwner : VisualModel, IActionControlModel
     {
         public static readonly PropertySymbol ActionSymbol = VisualModel.ExposePropertySymbol<TOwner>("Action", string.Empty);
@@ -147,7 +147,7 @@ namespace NationalInstruments.Hmi.Core.Controls
     }
 
     /// <summary>Helpers for action controls.</summary>
-    public static class ActionUtilities
+    public static partial class ActionUtilities
     {
         /// <summary>The label shown for an action: the file name without folder and extension.</summary>
         public static string ConvertActionToLabel(string action)
@@ -165,7 +165,7 @@ namespace NationalInstruments.Hmi.Core.Controls
     }
 
     /// <summary>Paths of files that controls refer to, stored relative to the project when they lie under its folder.</summary>
-    public static class PathHelper
+    public static partial class PathHelper
     {
         private static string ProjectDirectory(ICompositionHost host)
         {
@@ -203,7 +203,7 @@ namespace NationalInstruments.Hmi.Core.Controls
     }
 
     /// <summary>XAML generation of canvas-like controls.</summary>
-    public class CanvasXamlHelper : XamlGenerationHelper
+    public partial class CanvasXamlHelper : XamlGenerationHelper
     {
         public CanvasXamlHelper(VisualModel model)
         {
@@ -214,12 +214,12 @@ namespace NationalInstruments.Hmi.Core.Controls
     }
 
     /// <summary>A control whose settings are shown in the configuration pane of its own.</summary>
-    public interface ICommonConfigurationPaneControl
+    public partial interface ICommonConfigurationPaneControl
     {
     }
 
     /// <summary>A popup that shows one element next to a placement target.</summary>
-    public class PopupControl : Popup
+    public partial class PopupControl : Popup
     {
         public PopupControl()
         {
@@ -241,7 +241,7 @@ namespace NationalInstruments.Hmi.Core.Controls
     }
 
     /// <summary>Keys of the resources of the HMI framework.</summary>
-    public static class HmiCoreResourceKeys
+    public static partial class HmiCoreResourceKeys
     {
         public static readonly ComponentResourceKey FilteredTreeViewDataTemplateKey =
             new ComponentResourceKey(typeof(HmiCoreResourceKeys), "FilteredTreeViewDataTemplate");

@@ -3,7 +3,7 @@
 namespace NationalInstruments.Hmi.Core.Resources
 {
     /// <summary>Localized texts of the HMI framework (English only).</summary>
-    public static class LocalizedStrings
+    public static partial class LocalizedStrings
     {
         public static string NoFile => "No file is specified for the action.";
 

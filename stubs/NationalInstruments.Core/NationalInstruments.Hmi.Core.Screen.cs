@@ -18,7 +18,7 @@ using NationalInstruments.SourceModel;
 namespace NationalInstruments.Hmi.Core.Screen
 {
     /// <summary>Priorities used by screens when they post work to the host.</summary>
-    public static class PriorityGroups
+    public static partial class PriorityGroups
     {
         public static readonly AsyncTaskPriority ErrorReportingPriority = AsyncTaskPriority.Normal;
         public static readonly AsyncTaskPriority DialogBoxPriority = AsyncTaskPriority.UI;
@@ -28,7 +28,7 @@ namespace NationalInstruments.Hmi.Core.Screen
     }
 
     /// <summary>Commands on channel-bound screen controls.</summary>
-    public static class ChannelCommands
+    public static partial class ChannelCommands
     {
         /// <summary>Selects the channels of the selected controls in the system explorer (through <see cref="SelectChannelCommandExecuted"/>).</summary>
         public static readonly ShellSelectionRelayCommand SelectChannelCommand = new ShellSelectionRelayCommand(SelectChannel, CanSelectChannel)
@@ -57,7 +57,7 @@ namespace NationalInstruments.Hmi.Core.Screen
     }
 
     /// <summary>Event data of <see cref="ChannelCommands.SelectChannelCommandExecuted"/>.</summary>
-    public class SelectChannelCommandExecutedEventArgs : EventArgs
+    public partial class SelectChannelCommandExecutedEventArgs : EventArgs
     {
         public SelectChannelCommandExecutedEventArgs(DocumentEditSite site, IEnumerable<string> channelsToSelect)
         {
@@ -73,7 +73,7 @@ namespace NationalInstruments.Hmi.Core.Screen
     /// <summary>
     /// Root model of a screen document. It observes the data engine and forwards the life cycle to its own virtual methods.
     /// </summary>
-    public abstract class BaseScreenModel : Definition, IDataEngineStateChangeObserver
+    public abstract partial class BaseScreenModel : Definition, IDataEngineStateChangeObserver
     {
         public virtual Task InitializeScreenAsync() => Task.CompletedTask;
 
@@ -95,11 +95,11 @@ namespace NationalInstruments.Hmi.Core.Screen
         public virtual Type GetPropertyType(PropertySymbol identifier) => null;
 
         /// <summary>The surface that holds the controls of the screen (the first child that is a visual model).</summary>
-        public virtual Element ScreenSurface => Components.OfType<Element>().FirstOrDefault();
+        public virtual Element ScreenSurface => Components.OfType<Element>().FirstOrDefault() ?? CreateScreenSurface();
     }
 
     /// <summary>Document of a screen file.</summary>
-    public abstract class BaseScreenDocument : SourceFileDocument
+    public abstract partial class BaseScreenDocument : SourceFileDocument
     {
         private readonly Dictionary<object, FileSystemWatcher> _watchers = new Dictionary<object, FileSystemWatcher>();
 
@@ -156,7 +156,7 @@ namespace NationalInstruments.Hmi.Core.Screen
     }
 
     /// <summary>Edit control of a screen document.</summary>
-    public abstract class BaseScreenEditControl : DocumentEditControl
+    public abstract partial class BaseScreenEditControl : DocumentEditControl
     {
         public const string UniqueId = "NI.Hmi.ScreenEditControl";
 
@@ -176,7 +176,7 @@ namespace NationalInstruments.Hmi.Core.Screen
     }
 
     /// <summary>A property change of an element, collapsed over one transaction (the first old and the last new value).</summary>
-    public class CollapsedPropertyExpressionTransactionItem
+    public partial class CollapsedPropertyExpressionTransactionItem
     {
         public CollapsedPropertyExpressionTransactionItem(Element targetModel, string propertyName, object oldValue, object newValue)
         {
@@ -196,7 +196,7 @@ namespace NationalInstruments.Hmi.Core.Screen
     }
 
     /// <summary>Creates batch rules of type <typeparamref name="TRule"/>.</summary>
-    public abstract class BatchRuleFactory<TRule> where TRule : new()
+    public abstract partial class BatchRuleFactory<TRule> where TRule : new()
     {
         public virtual TRule CreateRule() => new TRule();
     }
@@ -204,7 +204,7 @@ namespace NationalInstruments.Hmi.Core.Screen
     /// <summary>Exports a batch rule factory for the models of the given type.</summary>
     [MetadataAttribute]
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public sealed class ExportBatchRuleFactoryAttribute : ExportAttribute
+    public sealed partial class ExportBatchRuleFactoryAttribute : ExportAttribute
     {
         public const string ContractName = "NationalInstruments.Hmi.Core.Screen.BatchRuleFactory";
 

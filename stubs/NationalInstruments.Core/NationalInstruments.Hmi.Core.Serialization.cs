@@ -7,7 +7,7 @@ using NationalInstruments.DynamicProperties;
 namespace NationalInstruments.Hmi.Core.Serialization
 {
     /// <summary>Formats axis values: a format type (e.g. "LVRelativeSeconds") and a .NET format string.</summary>
-    public sealed class SMValueFormatter : IEquatable<SMValueFormatter>
+    public sealed partial class SMValueFormatter : IEquatable<SMValueFormatter>
     {
         public SMValueFormatter(string formatType, string formatString)
         {
@@ -35,7 +35,7 @@ namespace NationalInstruments.Hmi.Core.Serialization
     }
 
     /// <summary>XAML generation of HMI charts: properties keep their default attribute names.</summary>
-    public class HmiChartXamlHelper : XamlGenerationHelper
+    public partial class HmiChartXamlHelper : XamlGenerationHelper
     {
     }
 }

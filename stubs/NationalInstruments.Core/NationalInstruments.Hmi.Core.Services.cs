@@ -29,13 +29,13 @@ namespace NationalInstruments.Hmi.Core.Services
     }
 
     /// <summary>A service offered by a run-time service provider while it is connected.</summary>
-    public interface IRunTimeService
+    public partial interface IRunTimeService
     {
         Guid UniqueId { get; }
     }
 
     /// <summary>Observes the connection life cycle of the data engine.</summary>
-    public interface IDataEngineStateChangeObserver
+    public partial interface IDataEngineStateChangeObserver
     {
         Task OnConnectingAsync();
         Task OnConnectedAsync();
@@ -46,7 +46,7 @@ namespace NationalInstruments.Hmi.Core.Services
     }
 
     /// <summary>Connects the editor to a run-time system and offers its services.</summary>
-    public interface IRunTimeServiceProvider
+    public partial interface IRunTimeServiceProvider
     {
         Guid UniqueId { get; }
         string Name { get; }
@@ -63,7 +63,7 @@ namespace NationalInstruments.Hmi.Core.Services
     }
 
     /// <summary>Knows the run-time service providers of the application and which one is active.</summary>
-    public interface IRunTimeServiceProviderAggregator
+    public partial interface IRunTimeServiceProviderAggregator
     {
         IRunTimeServiceProvider ActiveProvider { get; }
         IEnumerable<IRunTimeServiceProvider> Providers { get; }
@@ -72,7 +72,7 @@ namespace NationalInstruments.Hmi.Core.Services
     /// <summary>MEF part that collects the exported providers; the first one is the active provider.</summary>
     [Export(typeof(IRunTimeServiceProviderAggregator))]
     [PartCreationPolicy(CreationPolicy.Shared)]
-    public class RunTimeServiceProviderAggregator : IRunTimeServiceProviderAggregator
+    public partial class RunTimeServiceProviderAggregator : IRunTimeServiceProviderAggregator
     {
         [ImportMany(typeof(IRunTimeServiceProvider))]
         public IEnumerable<IRunTimeServiceProvider> Providers { get; set; } = Enumerable.Empty<IRunTimeServiceProvider>();
@@ -81,7 +81,7 @@ namespace NationalInstruments.Hmi.Core.Services
     }
 
     /// <summary>Base class of run-time service providers: keeps the services and the status listeners.</summary>
-    public abstract class BaseRunTimeServiceProvider : IRunTimeServiceProvider, IPartImportsSatisfiedNotification
+    public abstract partial class BaseRunTimeServiceProvider : IRunTimeServiceProvider, IPartImportsSatisfiedNotification
     {
         private readonly List<IDataEngineStateChangeObserver> _listeners = new List<IDataEngineStateChangeObserver>();
 
@@ -152,7 +152,7 @@ namespace NationalInstruments.Hmi.Core.Services
     }
 
     /// <summary>Finds the active provider and its services through the composition host.</summary>
-    public static class RunTimeServiceProviderExtensions
+    public static partial class RunTimeServiceProviderExtensions
     {
         public static IRunTimeServiceProvider ActiveRunTimeServiceProvider(this ICompositionHost host)
         {
@@ -166,7 +166,7 @@ namespace NationalInstruments.Hmi.Core.Services
     }
 
     /// <summary>A value read from or written to a tag (channel or parameter): a scalar, vector or matrix of doubles.</summary>
-    public interface ITagValue
+    public partial interface ITagValue
     {
         /// <summary>A double, a double[] (vector) or a double[,] (matrix).</summary>
         object Value { get; }
@@ -181,7 +181,7 @@ namespace NationalInstruments.Hmi.Core.Services
     }
 
     /// <summary>Creates tag values.</summary>
-    public static class TagFactory
+    public static partial class TagFactory
     {
         public static ITagValue CreateTag(double value) => new TagValue(value);
 
@@ -189,7 +189,7 @@ namespace NationalInstruments.Hmi.Core.Services
 
         public static ITagValue CreateTag(double[,] value) => new TagValue(value);
 
-        private sealed class TagValue : ITagValue
+        private sealed partial class TagValue : ITagValue
         {
             public TagValue(object value)
             {
@@ -231,7 +231,7 @@ namespace NationalInstruments.Hmi.Core.Services
     }
 
     /// <summary>Reads, writes and monitors tags of the run-time system.</summary>
-    public interface ITagService : IRunTimeService
+    public partial interface ITagService : IRunTimeService
     {
         Task RegisterTagAsync(string tag, Action<ITagValue> callback);
         Task UnregisterTagAsync(string tag, Action<ITagValue> callback);
@@ -240,13 +240,13 @@ namespace NationalInstruments.Hmi.Core.Services
     }
 
     /// <summary>Describes one item to stream (a channel or a waveform).</summary>
-    public interface IStreamItemSpecification : IEquatable<IStreamItemSpecification>
+    public partial interface IStreamItemSpecification : IEquatable<IStreamItemSpecification>
     {
         string StreamItem { get; }
     }
 
     /// <summary>Base class of stream item specifications: equality is defined by the derived class.</summary>
-    public abstract class BaseStreamSpecification : IStreamItemSpecification
+    public abstract partial class BaseStreamSpecification : IStreamItemSpecification
     {
         protected BaseStreamSpecification(string streamItem)
         {
@@ -263,21 +263,21 @@ namespace NationalInstruments.Hmi.Core.Services
     }
 
     /// <summary>A packet of streamed data for one or more stream items.</summary>
-    public interface IStreamPacket
+    public partial interface IStreamPacket
     {
         IList<string> StreamItemNames { get; }
         IList<IStreamItemData> StreamData { get; }
     }
 
     /// <summary>Streams data of channels and waveforms from the run-time system.</summary>
-    public interface IStreamService : IRunTimeService
+    public partial interface IStreamService : IRunTimeService
     {
         Task RegisterStreamItemsAsync(IList<IStreamItemSpecification> streamItems, Action<IStreamPacket> callback);
         Task UnregisterStreamItemsAsync(IList<IStreamItemSpecification> streamItems, Action<IStreamPacket> callback);
     }
 
     /// <summary>Envoy service with hooks for saving and closing the project.</summary>
-    public abstract class BaseEnvoyService : EnvoyService
+    public abstract partial class BaseEnvoyService : EnvoyService
     {
         protected virtual Task OnProjectSaveAsync(Envoy associatedEnvoy) => Task.CompletedTask;
     }
@@ -285,7 +285,7 @@ namespace NationalInstruments.Hmi.Core.Services
     /// <summary>
     /// Collates actions per key: only the latest action of a key runs, at most once per throttle time.
     /// </summary>
-    public class ActionCollator : IDisposable
+    public partial class ActionCollator : IDisposable
     {
         private readonly object _lock = new object();
         private readonly List<object> _order = new List<object>();
@@ -385,7 +385,7 @@ namespace NationalInstruments.Hmi.Core.Services
     /// </summary>
     [Export(typeof(CondensingActionCollator))]
     [PartCreationPolicy(CreationPolicy.Shared)]
-    public class CondensingActionCollator
+    public partial class CondensingActionCollator
     {
         private readonly object _lock = new object();
         private readonly List<TagRegistrationAction> _pending = new List<TagRegistrationAction>();

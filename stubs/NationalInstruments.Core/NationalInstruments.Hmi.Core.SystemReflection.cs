@@ -10,13 +10,13 @@ using NationalInstruments.Hmi.Core.Controls.Models;
 namespace NationalInstruments.Hmi.Core.SystemReflection
 {
     /// <summary>Something a node or a control can do (be read, be written, be graphed).</summary>
-    public interface ICapability
+    public partial interface ICapability
     {
         string Name { get; }
     }
 
     /// <summary>The capabilities of HMI controls.</summary>
-    public static class HmiCapabilities
+    public static partial class HmiCapabilities
     {
         public static ICapability Control { get; } = new Capability("Control");
 
@@ -24,7 +24,7 @@ namespace NationalInstruments.Hmi.Core.SystemReflection
 
         public static ICapability Graph { get; } = new Capability("Graph");
 
-        private sealed class Capability : ICapability
+        private sealed partial class Capability : ICapability
         {
             public Capability(string name)
             {
@@ -47,7 +47,7 @@ namespace NationalInstruments.Hmi.Core.SystemReflection
     }
 
     /// <summary>A batch of node changes.</summary>
-    public class NodesChangedBatchedEventArgs : EventArgs
+    public partial class NodesChangedBatchedEventArgs : EventArgs
     {
         public NodesChangedBatchedEventArgs(IList<string> nodeNames, NodeChangedAction action)
         {
@@ -61,7 +61,7 @@ namespace NationalInstruments.Hmi.Core.SystemReflection
     }
 
     /// <summary>A node of the reflected system.</summary>
-    public interface ISystemNode
+    public partial interface ISystemNode
     {
         ISystemNode Parent { get; }
 
@@ -77,7 +77,7 @@ namespace NationalInstruments.Hmi.Core.SystemReflection
     }
 
     /// <summary>Describes the system (its nodes, their types and units) that screens bind to.</summary>
-    public interface ISystemReflector
+    public partial interface ISystemReflector
     {
         bool SystemConfigurationExists { get; }
 
@@ -107,7 +107,7 @@ namespace NationalInstruments.Hmi.Core.SystemReflection
     }
 
     /// <summary>Finds the system reflector through the composition host.</summary>
-    public static class SystemReflectorExtensions
+    public static partial class SystemReflectorExtensions
     {
         public static ISystemReflector ActiveSystemReflector(this ICompositionHost host) => host?.GetSharedExportedValue<ISystemReflector>();
     }

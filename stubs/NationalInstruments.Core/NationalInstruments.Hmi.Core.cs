@@ -6,7 +6,7 @@ using NationalInstruments.DynamicProperties;
 namespace NationalInstruments.Hmi.Core
 {
     /// <summary>An XML name (local name and namespace) of a serialized property.</summary>
-    public sealed class NameWithNamespace : IEquatable<NameWithNamespace>
+    public sealed partial class NameWithNamespace : IEquatable<NameWithNamespace>
     {
         public NameWithNamespace(string name, string namespaceName)
         {
@@ -28,7 +28,7 @@ namespace NationalInstruments.Hmi.Core
     }
 
     /// <summary>Data types of HMI values that have no LabVIEW equivalent.</summary>
-    public static class CustomTypes
+    public static partial class CustomTypes
     {
         /// <summary>The type of an alarm reference (a cluster named "Alarm" holding the alarm path).</summary>
         public static NIType Alarm { get; } = CreateAlarmType();
@@ -43,7 +43,7 @@ namespace NationalInstruments.Hmi.Core
     }
 
     /// <summary>XAML generation of HMI chart plots: properties keep their default attribute names.</summary>
-    public class HmiChartPlotXamlHelper : XamlGenerationHelper
+    public partial class HmiChartPlotXamlHelper : XamlGenerationHelper
     {
     }
 }

@@ -4,42 +4,42 @@
 // using directives; not NI code. An internal type is enough for a namespace to exist for the importing assembly.
 namespace NationalInstruments.Hmi.Core.Controls.ScreenSupport
 {
-    internal static class NamespaceMarker
+    internal static partial class NamespaceMarker
     {
     }
 }
 
 namespace NationalInstruments.Hmi.Core.Controls.ViewModel
 {
-    internal static class NamespaceMarker
+    internal static partial class NamespaceMarker
     {
     }
 }
 
 namespace NationalInstruments.Hmi.Core.Controls.Models.Runtime
 {
-    internal static class NamespaceMarker
+    internal static partial class NamespaceMarker
     {
     }
 }
 
 namespace NationalInstruments.Hmi.Core.Input
 {
-    internal static class NamespaceMarker
+    internal static partial class NamespaceMarker
     {
     }
 }
 
 namespace NationalInstruments.Hmi.Core.Services.SharedHostImplementation
 {
-    internal static class NamespaceMarker
+    internal static partial class NamespaceMarker
     {
     }
 }
 
 namespace NationalInstruments.Hmi.Controls.Utilities
 {
-    internal static class NamespaceMarker
+    internal static partial class NamespaceMarker
     {
     }
 }

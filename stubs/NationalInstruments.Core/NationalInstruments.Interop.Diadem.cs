@@ -4,14 +4,14 @@ using System.Runtime.InteropServices;
 
 namespace NationalInstruments.Interop.Diadem
 {
-    public interface ITOCommand
+    public partial interface ITOCommand
     {
         bool bInterfaceLocked { get; }
         bool CmdExecuteSync(string command);
         bool IntegerVarGet(string name, ref object value);
     }
 
-    public class TOCommandClass : ITOCommand
+    public partial class TOCommandClass : ITOCommand
     {
         private const int REGDB_E_CLASSNOTREG = unchecked((int)0x80040154);
 

@@ -24,7 +24,7 @@ namespace NationalInstruments.LabVIEW.Design.Mapping.CommandUtilities
     }
 
     /// What the save dialog asks about: the modified files, and its texts and buttons.
-    public class SaveDialogOptions
+    public partial class SaveDialogOptions
     {
         public SaveDialogOptions(IEnumerable<IReferencedFileService> files, CloseActionType closeAction, string title, string message,
             bool showCancel, bool showSave, bool showDontSave)
@@ -48,7 +48,7 @@ namespace NationalInstruments.LabVIEW.Design.Mapping.CommandUtilities
     }
 
     /// Asks whether to save modified files: Save, Don't Save or Cancel (State).
-    public class SaveDialog : Window
+    public partial class SaveDialog : Window
     {
         private SaveDialogOptions _options;
 

@@ -14,7 +14,7 @@ namespace NationalInstruments.Licensing
     }
 
     /// A licensed feature of a package: package identifier, feature name and licence version.
-    public sealed class FeatureInfo
+    public sealed partial class FeatureInfo
     {
         public FeatureInfo(string packageIdentifier, string featureName, string version)
         {
@@ -29,7 +29,7 @@ namespace NationalInstruments.Licensing
         public override string ToString() => FeatureName;
     }
 
-    public sealed class ComponentLicenseInformation
+    public sealed partial class ComponentLicenseInformation
     {
         public ComponentLicenseInformation(string featureName, string packageIdentifier, string version)
         {
@@ -44,7 +44,7 @@ namespace NationalInstruments.Licensing
         public override string ToString() => FeatureName;
     }
 
-    public sealed class PackageLicenseInformation
+    public sealed partial class PackageLicenseInformation
     {
         public PackageLicenseInformation(string familyId, string version, LicenseRequestType requestType)
         {
@@ -59,7 +59,7 @@ namespace NationalInstruments.Licensing
     }
 
     /// What an application tells the licence manager about its licences.
-    public interface ILicenseInfo
+    public partial interface ILicenseInfo
     {
         string ApplicationName { get; }
         string ApplicationPrefix { get; }
@@ -72,7 +72,7 @@ namespace NationalInstruments.Licensing
 
     /// The outcome of one licence check. Each check gives a new object, and statuses compare by reference (== is not
     /// overloaded), so two refusals never compare equal: "feature status == application status" cannot pass by refusing both.
-    public sealed class LicenseStatus
+    public sealed partial class LicenseStatus
     {
         private LicenseStatus(bool isLicensed, string featureName, string message)
         {
@@ -97,7 +97,7 @@ namespace NationalInstruments.Licensing
     }
 
     /// Checks licences.
-    public interface ILicensingProvider
+    public partial interface ILicensingProvider
     {
         ILicenseInfo LicenseInfo { get; }
 
@@ -112,7 +112,7 @@ namespace NationalInstruments.Licensing
     }
 
     /// The provider backed by the NI License Manager. Here the manager is absent: every check is refused.
-    public sealed class NILicenseManagerLicensingProvider : ILicensingProvider
+    public sealed partial class NILicenseManagerLicensingProvider : ILicensingProvider
     {
         private readonly object _lock = new object();
         private string _lastRefusedFeature;
@@ -142,14 +142,14 @@ namespace NationalInstruments.Licensing
         }
     }
 
-    public static class NILicenseManagerLicensingProviderHelper
+    public static partial class NILicenseManagerLicensingProviderHelper
     {
         public static ILicensingProvider CreateLicensingProvider(ILicenseInfo licenseInfo) => new NILicenseManagerLicensingProvider(licenseInfo);
     }
 
     /// Lets the user configure licensing interactively (activate, choose a licence server). Nothing can be configured here;
     /// it only reports what the provider refused.
-    public sealed class InteractiveLicenseConfigurationManager
+    public sealed partial class InteractiveLicenseConfigurationManager
     {
         public InteractiveLicenseConfigurationManager(NILicenseManagerLicensingProvider licensingProvider)
         {

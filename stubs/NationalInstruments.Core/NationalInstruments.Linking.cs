@@ -2,7 +2,7 @@
 // The plug-in imports this namespace but uses no type of it; the marker makes the namespace exist.
 namespace NationalInstruments.Linking
 {
-    internal static class LinkingNamespace
+    internal static partial class LinkingNamespace
     {
     }
 }

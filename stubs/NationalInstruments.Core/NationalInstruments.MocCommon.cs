@@ -4,7 +4,7 @@ using NationalInstruments.SourceModel;
 namespace NationalInstruments.MocCommon
 {
     // The plug-in imports this namespace; nothing of it is used by name.
-    internal static class MocCommonNamespace
+    internal static partial class MocCommonNamespace
     {
     }
 }
@@ -12,7 +12,7 @@ namespace NationalInstruments.MocCommon
 namespace NationalInstruments.MocCommon.Design
 {
     // The plug-in imports this namespace; nothing of it is used by name.
-    internal static class MocCommonDesignNamespace
+    internal static partial class MocCommonDesignNamespace
     {
     }
 }
@@ -20,7 +20,7 @@ namespace NationalInstruments.MocCommon.Design
 namespace NationalInstruments.MocCommon.Generics
 {
     // The plug-in imports this namespace; nothing of it is used by name.
-    internal static class MocCommonGenericsNamespace
+    internal static partial class MocCommonGenericsNamespace
     {
     }
 }
@@ -28,7 +28,7 @@ namespace NationalInstruments.MocCommon.Generics
 namespace NationalInstruments.MocCommon.LegacyTypeSerialization
 {
     /// <summary>A table read from an older file format that can be merged with another one.</summary>
-    public interface IParseTable
+    public partial interface IParseTable
     {
         void Merge(IParseTable other);
 
@@ -41,7 +41,7 @@ namespace NationalInstruments.MocCommon.LegacyTypeSerialization
 namespace NationalInstruments.MocCommon.SourceModel
 {
     /// <summary>The rules of the common panel models (kept for definitions that add it; it has nothing to check here).</summary>
-    public class MocCommonBatchRule : BatchRule
+    public partial class MocCommonBatchRule : BatchRule
     {
         public override ModelBatchRuleExecuteLevels InitializeForTransaction(IRuleInitializeContext context) => ModelBatchRuleExecuteLevels.None;
     }

@@ -16,7 +16,7 @@ using NationalInstruments.SourceModel;
 namespace NationalInstruments.PanelCommon
 {
     /// <summary>Drag and drop of panel content (the panel's own helpers are not needed here).</summary>
-    public static class DragDrop
+    public static partial class DragDrop
     {
     }
 }
@@ -24,7 +24,7 @@ namespace NationalInstruments.PanelCommon
 namespace NationalInstruments.PanelCommon.Design
 {
     /// <summary>The grid that lays out the screen surface with its margins.</summary>
-    public class PanelMarginGrid : System.Windows.Controls.Grid
+    public partial class PanelMarginGrid : System.Windows.Controls.Grid
     {
     }
 }
@@ -32,7 +32,7 @@ namespace NationalInstruments.PanelCommon.Design
 namespace NationalInstruments.PanelCommon.SourceModel
 {
     /// <summary>A model that gives names to panel models (Model Explorer).</summary>
-    public interface IUIModelNameableService
+    public partial interface IUIModelNameableService
     {
         string GetName(UIModel forModel);
 
@@ -40,7 +40,7 @@ namespace NationalInstruments.PanelCommon.SourceModel
     }
 
     /// <summary>A model that is told when panel models are added to or removed from it.</summary>
-    public interface IUIModelContext
+    public partial interface IUIModelContext
     {
         void AddToContext(IEnumerable<UIModel> addedModels);
 
@@ -50,18 +50,18 @@ namespace NationalInstruments.PanelCommon.SourceModel
     }
 
     /// <summary>A panel control that lays out children.</summary>
-    public class LayoutControlModel : UIModel
+    public partial class LayoutControlModel : UIModel
     {
         public IEnumerable<Element> Children => Components;
     }
 
     /// <summary>The canvas of a screen surface: a layout of panel controls.</summary>
-    public class ScreenSurfaceCanvasModel : LayoutControlModel
+    public partial class ScreenSurfaceCanvasModel : LayoutControlModel
     {
     }
 
     /// <summary>The text label of a panel control; its owner is given by an expression.</summary>
-    public class LabelModel : UIModel
+    public partial class LabelModel : UIModel
     {
         private const string LabelNamespace = "http://www.ni.com/PanelCommon";
 
@@ -114,7 +114,7 @@ namespace NationalInstruments.PanelCommon.SourceModel
     }
 
     /// <summary>A boolean button made of parts (used as start/pause/stop buttons).</summary>
-    public class ComposableBooleanButtonModel : UIModel
+    public partial class ComposableBooleanButtonModel : UIModel
     {
         public static readonly PropertySymbol ValueSymbol = ExposePropertySymbol<ComposableBooleanButtonModel>("Value", false);
 
@@ -126,7 +126,7 @@ namespace NationalInstruments.PanelCommon.SourceModel
     }
 
     /// <summary>View model of a screen surface canvas: child view models, placement and context help hooks.</summary>
-    public class ScreenSurfaceCanvasViewModel : ViewElementViewModel
+    public partial class ScreenSurfaceCanvasViewModel : ViewElementViewModel
     {
         private readonly Dictionary<Type, object> _services = new Dictionary<Type, object>();
         private readonly List<IUIViewModel> _components = new List<IUIViewModel>();
@@ -138,8 +138,7 @@ namespace NationalInstruments.PanelCommon.SourceModel
         /// <summary>The editor that shows the document of this view model.</summary>
         public DocumentEditControl DocumentEditor { get; set; }
 
-        /// <summary>The view element that stands for this view model on screen.</summary>
-        public object ProxiedElement { get; set; }
+        // ProxiedElement (the view element that stands for this view model on screen) is inherited from VisualViewModel.
 
         public IEnumerable<IUIViewModel> ComponentViewModels => _components;
 
@@ -171,6 +170,6 @@ namespace NationalInstruments.PanelCommon.SourceModel
 
         public T GetService<T>() where T : class => _services.TryGetValue(typeof(T), out var s) ? s as T : null;
 
-        public object FindOrCreateChildViewModel(Element modelElement) => FindOrCreateChildViewModelForElement(modelElement);
+        public NationalInstruments.Design.IElementViewModel FindOrCreateChildViewModel(Element modelElement) => FindOrCreateChildViewModelForElement(modelElement);
     }
 }

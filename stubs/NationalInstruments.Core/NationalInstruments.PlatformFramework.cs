@@ -3,7 +3,7 @@
 namespace NationalInstruments.PlatformFramework.Resources
 {
     /// The framework's localized strings (English).
-    public static class LocalizedStrings
+    public static partial class LocalizedStrings
     {
         public static string DocumentCommands_Rename => "Rename \"{0}\"...";
         public static string DocumentRenameDialog_Title => "Rename {0}";

@@ -20,7 +20,7 @@ using NationalInstruments.SourceModel.Envoys;
 namespace NationalInstruments.ProjectExplorer
 {
     /// What the project explorer shows and allows for an envoy (a service of the envoy).
-    public interface IProjectItemInfo
+    public partial interface IProjectItemInfo
     {
         string DisplayName { get; }
 
@@ -38,21 +38,19 @@ namespace NationalInstruments.ProjectExplorer
 
         bool Hidden { get; }
 
-        FontWeight? ProjectItemFontWeight { get; }
-
         Task RenameAsync(ProjectItemViewModel projectItemViewModel, string name);
 
         void EditDocument(ProjectItemViewModel projectItemViewModel, EditDocumentInfo info);
     }
 
     /// Items that add commands to their context menu in the project explorer.
-    public interface IProjectItemProvideContextMenuItems
+    public partial interface IProjectItemProvideContextMenuItems
     {
         IEnumerable<ICommandEx> GetContextMenuItems(ProjectItemViewModel projectItemViewModel);
     }
 
     /// Items that can be dragged or take drops in the project explorer.
-    public interface IProjectDragDropSupport
+    public partial interface IProjectDragDropSupport
     {
         bool CanDrag();
 
@@ -66,7 +64,7 @@ namespace NationalInstruments.ProjectExplorer
     }
 
     /// The item information of the project itself (the root item); renaming renames the project file.
-    public class ProjectRootItemInfoService : ProjectItemInfoDefaultService, IProjectItemProvideContextMenuItems
+    public partial class ProjectRootItemInfoService : ProjectItemInfoDefaultService, IProjectItemProvideContextMenuItems
     {
         public override string DisplayName => Project?.ProjectFileName;
 
@@ -106,7 +104,7 @@ namespace NationalInstruments.ProjectExplorer
     }
 
     /// Tags a transaction after which the project explorer unselects all its items.
-    public class UnselectAllProjectItemsTag : BasicTag
+    public partial class UnselectAllProjectItemsTag : BasicTag
     {
         public UnselectAllProjectItemsTag()
             : base("UnselectAllProjectItems")
@@ -115,7 +113,7 @@ namespace NationalInstruments.ProjectExplorer
     }
 
     /// The commands of the project explorer.
-    public static class ProjectExplorerCommands
+    public static partial class ProjectExplorerCommands
     {
         /// The weight of the Open command in item menus.
         public const double OpenWeight = 0.1;
@@ -128,7 +126,7 @@ namespace NationalInstruments.ProjectExplorer
     }
 
     /// Renaming of the files of envoys.
-    public static class ProjectItemFileHelpers
+    public static partial class ProjectItemFileHelpers
     {
         /// Renames an envoy: for a file envoy the file is renamed (keeping its extension when the name has none) and the
         /// envoy points at it; an embedded envoy just takes the name.
@@ -174,7 +172,7 @@ namespace NationalInstruments.ProjectExplorer
 namespace NationalInstruments.ProjectExplorer.Design
 {
     /// An item of the project explorer: an envoy.
-    public class ProjectItemViewModel
+    public partial class ProjectItemViewModel
     {
         public ProjectItemViewModel(Envoy envoy, ProjectExplorerViewModel projectExplorerViewModel)
         {
@@ -217,13 +215,13 @@ namespace NationalInstruments.ProjectExplorer.Design
     }
 
     /// The document of a project (the project file opened in the editor).
-    public class ProjectDocument : Document
+    public partial class ProjectDocument : Document
     {
         public Project Project => Envoy?.Project;
     }
 
     /// The project explorer of an edit site: the items of the project and the selected ones.
-    public class ProjectExplorerViewModel
+    public partial class ProjectExplorerViewModel
     {
         private readonly ConditionalWeakTable<Envoy, ProjectItemViewModel> _items = new ConditionalWeakTable<Envoy, ProjectItemViewModel>();
         private readonly List<ProjectItemViewModel> _selected = new List<ProjectItemViewModel>();
@@ -248,7 +246,7 @@ namespace NationalInstruments.ProjectExplorer.Design
     }
 
     /// Finds the project explorer of an edit site.
-    public static class ProjectExplorerViewModelUtilities
+    public static partial class ProjectExplorerViewModelUtilities
     {
         private static readonly ConditionalWeakTable<DocumentEditSite, ProjectExplorerViewModel> _explorers = new ConditionalWeakTable<DocumentEditSite, ProjectExplorerViewModel>();
 
@@ -265,7 +263,7 @@ namespace NationalInstruments.ProjectExplorer.Design
 namespace NationalInstruments.ProjectExplorer.Persistence
 {
     // The plug-in imports this namespace but uses no type of it; the marker makes the namespace exist.
-    internal static class ProjectExplorerPersistenceNamespace
+    internal static partial class ProjectExplorerPersistenceNamespace
     {
     }
 }

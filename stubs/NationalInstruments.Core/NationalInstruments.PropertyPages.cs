@@ -4,7 +4,7 @@ using NationalInstruments.SourceModel;
 namespace NationalInstruments.PropertyPages
 {
     /// A definition (model root of a file) whose content can be merged into other definitions; it behaves as any Definition.
-    public abstract class MergeableDefinition : Definition
+    public abstract partial class MergeableDefinition : Definition
     {
     }
 }

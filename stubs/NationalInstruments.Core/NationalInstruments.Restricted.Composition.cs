@@ -2,7 +2,7 @@
 // not NI code. The plug-in imports this namespace but uses no type of it; the marker makes the namespace exist.
 namespace NationalInstruments.Restricted.Composition
 {
-    internal static class RestrictedCompositionNamespace
+    internal static partial class RestrictedCompositionNamespace
     {
     }
 }

@@ -4,7 +4,7 @@ using System;
 namespace NationalInstruments.Restricted.DataTypes
 {
     /// Gives the user-facing message of an exception it knows, or null.
-    public interface IExceptionMessageProvider
+    public partial interface IExceptionMessageProvider
     {
         string GetMessage(Exception exception);
     }

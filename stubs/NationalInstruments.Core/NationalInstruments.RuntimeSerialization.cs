@@ -7,7 +7,7 @@ using NationalInstruments.Core;
 namespace NationalInstruments.RuntimeSerialization
 {
     /// Converts an enum to and from its name (flags as "A, B").
-    public class EnumSerializer<T> : TypeConverter where T : struct, Enum
+    public partial class EnumSerializer<T> : TypeConverter where T : struct, Enum
     {
         public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType) =>
             sourceType == typeof(string) || base.CanConvertFrom(context, sourceType);
@@ -33,7 +33,7 @@ namespace NationalInstruments.RuntimeSerialization
     }
 
     /// Converts an SMThickness to and from "left,top,right,bottom".
-    public class SMThicknessConverter : TypeConverter
+    public partial class SMThicknessConverter : TypeConverter
     {
         public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType) =>
             sourceType == typeof(string) || base.CanConvertFrom(context, sourceType);

@@ -4,7 +4,7 @@ using NationalInstruments.SourceModel;
 namespace NationalInstruments.SCTCommon.Logging
 {
     /// An open top-level transaction that is committed asynchronously (ITransactionManager.BeginTopLevelTransactionAsync).
-    public interface IAsyncActiveTransaction : IActiveTransaction
+    public partial interface IAsyncActiveTransaction : IActiveTransaction
     {
     }
 }

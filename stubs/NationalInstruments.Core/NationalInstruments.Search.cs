@@ -5,33 +5,33 @@ using System.ComponentModel.Composition;
 namespace NationalInstruments.Search
 {
     /// Actions on search hits of a category.
-    public abstract class HitActions
+    public abstract partial class HitActions
     {
     }
 
     [MetadataAttribute]
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
-    public sealed class HitActionsMetadataAttribute : Attribute
+    public sealed partial class HitActionsMetadataAttribute : Attribute
     {
         public HitActionsMetadataAttribute(string categoryId) { CategoryId = categoryId; }
         public string CategoryId { get; }
     }
 
     /// Hit actions for palette entries: a hit is placed like a palette item of the named palette.
-    public abstract class PaletteActionPluginForUnifiedSearchPane : HitActions
+    public abstract partial class PaletteActionPluginForUnifiedSearchPane : HitActions
     {
         public abstract string PaletteIdentifier { get; }
         public abstract string ClipboardDataFormat { get; }
     }
 
     /// Builds a search index in memory (not persisted).
-    public abstract class IndexGeneratorNonPersistent
+    public abstract partial class IndexGeneratorNonPersistent
     {
     }
 
     [MetadataAttribute]
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
-    public sealed class IndexMetadataAttribute : Attribute
+    public sealed partial class IndexMetadataAttribute : Attribute
     {
         public IndexMetadataAttribute(string categoryId, Type resourceType, string displayNameResourceKey, string guid, double weight)
         {
@@ -50,7 +50,7 @@ namespace NationalInstruments.Search
     }
 
     /// Indexes the entries of a palette.
-    public abstract class PaletteIndexPlugin : IndexGeneratorNonPersistent
+    public abstract partial class PaletteIndexPlugin : IndexGeneratorNonPersistent
     {
         /// The palette whose entries are indexed.
         protected virtual string LimitToPaletteBase => null;

@@ -20,7 +20,7 @@ using NationalInstruments.SourceModel.Envoys;
 namespace NationalInstruments.Shell
 {
     /// Identity of the application: identifier, display name, version and copyright owner.
-    public sealed class ApplicationInfo
+    public sealed partial class ApplicationInfo
     {
         public ApplicationInfo(string identifier, string displayName, Version version, int firstReleaseYear, string companyName)
         {
@@ -49,13 +49,13 @@ namespace NationalInstruments.Shell
     }
 
     /// The splash screen shown while the application starts.
-    public interface ISplashScreen
+    public partial interface ISplashScreen
     {
     }
 
     /// What the application starts with: readiness, identity, splash screen, and the factories of its feature set and
     /// licensing provider.
-    public class StartupInfo
+    public partial class StartupInfo
     {
         public StartupInfo(CodeReadiness readiness, ApplicationInfo applicationInfo, ISplashScreen splashScreen)
         {
@@ -90,24 +90,24 @@ namespace NationalInstruments.Shell
     }
 
     /// Describes a storage manager type the application may allow.
-    public interface IStorageTypeInfo
+    public partial interface IStorageTypeInfo
     {
         string UniqueId { get; }
     }
 
     /// Describes a tool window type (from its export metadata).
-    public interface IToolWindowTypeInfo
+    public partial interface IToolWindowTypeInfo
     {
         string UniqueID { get; }
     }
 
     /// Wraps the running application object.
-    public class PlatformApplication
+    public partial class PlatformApplication
     {
     }
 
     /// Default application behaviour; applications derive from it and override what they change.
-    public class ApplicationFeatureSet : IApplicationFeatureSet
+    public partial class ApplicationFeatureSet : IApplicationFeatureSet
     {
         private readonly List<object> _services = new List<object>();
         private ILicensingProvider _licensingProvider;
@@ -292,14 +292,14 @@ namespace NationalInstruments.Shell
     }
 
     /// Runs when the application starts and when it shuts down.
-    public interface IApplicationInitializer
+    public partial interface IApplicationInitializer
     {
         Task InitializeAsync();
         Task CleanUpAsync();
     }
 
     /// Application-specific steps of creating, parsing and loading a project.
-    public interface IProjectInitialization
+    public partial interface IProjectInitialization
     {
         void InitializeNewProject(Project project, ProjectCreateInfo projectCreateInfo);
         void InitializeFromCommandLine(Project project, CommandLineArguments arguments);
@@ -308,7 +308,7 @@ namespace NationalInstruments.Shell
         ITargetScopeService CreateDefaultTarget(Project project);
     }
 
-    public interface IProjectInitializationMetadata
+    public partial interface IProjectInitializationMetadata
     {
         [System.ComponentModel.DefaultValue(0.5f)]
         float Order { get; }
@@ -317,7 +317,7 @@ namespace NationalInstruments.Shell
     /// Exports an IProjectInitialization; initializations run in ascending Order.
     [MetadataAttribute]
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
-    public sealed class ExportProjectInitializationAttribute : ExportAttribute, IProjectInitializationMetadata
+    public sealed partial class ExportProjectInitializationAttribute : ExportAttribute, IProjectInitializationMetadata
     {
         public ExportProjectInitializationAttribute(float order = 0.5f)
             : base(typeof(IProjectInitialization))
@@ -329,7 +329,7 @@ namespace NationalInstruments.Shell
     }
 
     /// Settings of the error and warning (message) window.
-    public static class MessageWindowHelpers
+    public static partial class MessageWindowHelpers
     {
         public static readonly Guid SourceFileMessageWindowId = new Guid("{3B1D2A7C-6F0E-4B8A-9C55-0D8E2F4A1B61}");
 
@@ -343,7 +343,7 @@ namespace NationalInstruments.Shell
 namespace NationalInstruments
 {
     /// Resource keys of the framework (application strings, styles); the type also anchors the framework's resources.
-    public static class PlatformFrameworkResourceKey
+    public static partial class PlatformFrameworkResourceKey
     {
         public const string ApplicationMainWindowTitle = "ApplicationMainWindowTitle";
         public const string DropDownForTitleBarStyle = "DropDownForTitleBarStyle";
@@ -355,7 +355,7 @@ namespace NationalInstruments.Core
     using NationalInstruments.Licensing;
 
     /// The application's behaviour switches, asked by the shell at start-up and while running.
-    public interface IApplicationFeatureSet
+    public partial interface IApplicationFeatureSet
     {
         string ApplicationDisplayName { get; }
         string VersionString { get; }
@@ -376,7 +376,7 @@ namespace NationalInstruments.Core
 namespace NationalInstruments.SourceModel.Envoys
 {
     /// The target a project works with (created by IProjectInitialization.CreateDefaultTarget).
-    public interface ITargetScopeService
+    public partial interface ITargetScopeService
     {
     }
 }

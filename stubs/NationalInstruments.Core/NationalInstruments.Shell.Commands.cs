@@ -13,7 +13,7 @@ using NationalInstruments.SourceModel;
 namespace NationalInstruments.Shell
 {
     /// One choice of a choice command parameter: the value, its image and label.
-    public class ChoiceCommandParameterChoice
+    public partial class ChoiceCommandParameterChoice
     {
         public ChoiceCommandParameterChoice(object value, PlatformImage image, string label, bool isEnabled = true)
         {
@@ -32,7 +32,7 @@ namespace NationalInstruments.Shell
     }
 
     /// The shell's own commands.
-    public static class ShellCommands
+    public static partial class ShellCommands
     {
         public static readonly ICommandEx NewProject = Command("NI.ShellCommands:NewProject", "_New project");
         public static readonly ICommandEx CloseProject = Command("NI.ShellCommands:CloseProject", "_Close project");
@@ -53,7 +53,7 @@ namespace NationalInstruments.Shell
     }
 
     /// The menus of the application (commands are placed under them with MenuParent).
-    public static class MenuPathCommands
+    public static partial class MenuPathCommands
     {
         public static readonly ICommandEx RootMenu = ShellCommands.Command("NI.MenuPathCommands:Root", null);
         public static readonly ICommandEx FileMenu = ShellCommands.Command("NI.MenuPathCommands:File", "_File", RootMenu);
@@ -66,7 +66,7 @@ namespace NationalInstruments.Shell
     }
 
     /// Helpers of command handlers: the models of a selection, common values, transactions over the selection.
-    public static class ShellCommandHelpers
+    public static partial class ShellCommandHelpers
     {
         /// The models (view model Model, or the item itself) of the selection that are T.
         public static IEnumerable<T> GetSelectedModels<T>(this IEnumerable<IViewModel> selection)
@@ -151,7 +151,7 @@ namespace NationalInstruments.Shell
     }
 
     /// Helpers of document commands.
-    public static class ShellDocumentCommandHelpers
+    public static partial class ShellDocumentCommandHelpers
     {
         /// Handler of commands that only show a value.
         public static void HandleNoop(ICommandParameter parameter, IEnumerable<IViewModel> selection, ICompositionHost host, DocumentEditSite site)
@@ -184,7 +184,7 @@ namespace NationalInstruments.Shell
     }
 
     /// Visual factory of tool bar buttons.
-    public class ShellToolBarButtonVisualFactory : ICommandVisualFactory
+    public partial class ShellToolBarButtonVisualFactory : ICommandVisualFactory
     {
         /// A factory that draws the button image in its own colours.
         public static ShellToolBarButtonVisualFactory NoMask { get; } = new ShellToolBarButtonVisualFactory { RenderImageAsMask = false };
@@ -214,13 +214,13 @@ namespace NationalInstruments.Shell
     }
 
     /// The tool launcher's content: the factory of its command visuals.
-    public static class ToolLauncherContentBuilder
+    public static partial class ToolLauncherContentBuilder
     {
         public static ICommandVisualFactory ToolLauncherVisualFactoryInstance { get; } = new ShellToolBarButtonVisualFactory { ShowContentLabel = true, RenderImageAsMask = false };
     }
 
     /// Content the shell asks from the application (menus, tool bars, context menus, configuration panes) and the commands it handles.
-    public abstract class PushCommandContent
+    public abstract partial class PushCommandContent
     {
         public virtual System.Windows.Input.InputBindingCollection InputBindings => null;
 
@@ -253,7 +253,7 @@ namespace NationalInstruments.Shell
 
     /// Exports a PushCommandContent.
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
-    public sealed class ExportPushCommandContentAttribute : ExportAttribute
+    public sealed partial class ExportPushCommandContentAttribute : ExportAttribute
     {
         public ExportPushCommandContentAttribute()
             : base(typeof(PushCommandContent))
@@ -262,7 +262,7 @@ namespace NationalInstruments.Shell
     }
 
     /// A laid-out group of command content: the command that names it and the commands it holds.
-    public class VisualLayoutCommandContent
+    public partial class VisualLayoutCommandContent
     {
         public VisualLayoutCommandContent(ICommandEx command, IEnumerable<ICommandEx> content)
         {
@@ -276,7 +276,7 @@ namespace NationalInstruments.Shell
     }
 
     /// The content of a shell tool bar: its left and right groups.
-    public class ShellToolBarContent
+    public partial class ShellToolBarContent
     {
         public ShellToolBarContent(IEnumerable<VisualLayoutCommandContent> groups)
         {
@@ -290,7 +290,7 @@ namespace NationalInstruments.Shell
     }
 
     /// Collects the command content of one place (a tool bar, a pane): what is added while its group is open.
-    public class RootCommandContentBuilder
+    public partial class RootCommandContentBuilder
     {
         /// The command that names the content's group.
         public ICommandEx Command { get; set; }
@@ -307,7 +307,7 @@ namespace NationalInstruments.Shell
     }
 
     /// A presentation context whose content is collected by root content builders.
-    public class CommandContentBuilder : CommandPresentationContext
+    public partial class CommandContentBuilder : CommandPresentationContext
     {
         private readonly List<RootCommandContentBuilder> _rootContentBuilders = new List<RootCommandContentBuilder>();
 
@@ -346,7 +346,7 @@ namespace NationalInstruments.Shell
             return found;
         }
 
-        private sealed class CloseAction : IDisposable
+        private sealed partial class CloseAction : IDisposable
         {
             private Action _action;
 
@@ -365,7 +365,7 @@ namespace NationalInstruments.Shell
     }
 
     /// Builds shell tool bar content from the left and right groups collected for it.
-    public class ShellToolBarContentBuilder : RootCommandContentBuilder
+    public partial class ShellToolBarContentBuilder : RootCommandContentBuilder
     {
         public static readonly ICommandEx ToolBarContentCommand = ShellCommands.Command("NI.ShellToolBar:Content", "Tool bar");
 
@@ -389,7 +389,7 @@ namespace NationalInstruments.Shell
     }
 
     /// Data model of a property (symbol) of the selected UI models, used by property commands.
-    public class UIModelPropertySymbolDataModel
+    public partial class UIModelPropertySymbolDataModel
     {
         public UIModelPropertySymbolDataModel(Element model, PropertySymbol propertySymbol)
         {
@@ -415,7 +415,7 @@ namespace NationalInstruments.Shell
     }
 
     /// A page of the preferences dialog.
-    public abstract class UserPreferencesPage
+    public abstract partial class UserPreferencesPage
     {
         /// The control the page shows.
         public abstract PlatformVisual Visual { get; }
@@ -432,7 +432,7 @@ namespace NationalInstruments.Shell
     }
 
     /// Makes a preferences page; exported with ExportUserPreferences.
-    public abstract class UserPreferencesProvider
+    public abstract partial class UserPreferencesProvider
     {
         [Import(AllowDefault = true)]
         public ICompositionHost Host { get; set; }
@@ -442,7 +442,7 @@ namespace NationalInstruments.Shell
         public abstract UserPreferencesPage CreatePage();
     }
 
-    public interface IUserPreferencesMetadata
+    public partial interface IUserPreferencesMetadata
     {
         [DefaultValue(0.0)]
         double Weight { get; }
@@ -451,7 +451,7 @@ namespace NationalInstruments.Shell
     /// Exports a UserPreferencesProvider; pages are ordered by Weight.
     [MetadataAttribute]
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
-    public sealed class ExportUserPreferencesAttribute : ExportAttribute, IUserPreferencesMetadata
+    public sealed partial class ExportUserPreferencesAttribute : ExportAttribute, IUserPreferencesMetadata
     {
         public ExportUserPreferencesAttribute()
             : base(typeof(UserPreferencesProvider))

@@ -14,7 +14,7 @@ using NationalInstruments.SourceModel;
 namespace NationalInstruments.Shell
 {
     /// An editor of a document: a WPF control attached to an editor info, an optional view model and an edit site.
-    public class DocumentEditControl : Control, IWeakEventListener
+    public partial class DocumentEditControl : Control, IWeakEventListener
     {
         private bool _isReadOnly;
         private bool _isActive;
@@ -140,12 +140,12 @@ namespace NationalInstruments.Shell
     }
 
     /// A button of a shell tool bar.
-    public class ShellToolBarButton : Button
+    public partial class ShellToolBarButton : Button
     {
     }
 
     /// The tool bar of documents and tool windows; commands are placed in its left and right groups.
-    public class ShellToolBar : ItemsControl
+    public partial class ShellToolBar : ItemsControl
     {
         public static readonly ICommandEx LeftGroupCommand = new RelayCommandEx(RelayCommandEx.HandleNoOp) { UniqueId = "NI.ShellToolBar:LeftGroup" };
         public static readonly ICommandEx RightGroupCommand = new RelayCommandEx(RelayCommandEx.HandleNoOp) { UniqueId = "NI.ShellToolBar:RightGroup" };
@@ -155,7 +155,7 @@ namespace NationalInstruments.Shell
     }
 
     /// View model of a shell tool bar: the commands it shows.
-    public class ShellToolBarViewModel
+    public partial class ShellToolBarViewModel
     {
         private readonly List<ICommandEx> _commands = new List<ICommandEx>();
 
@@ -197,12 +197,12 @@ namespace NationalInstruments.Shell
     }
 
     /// View model of a tool bar filled with content of type TContent.
-    public class ShellToolBarViewModel<TContent> : ShellToolBarViewModel where TContent : ShellToolBarContent
+    public partial class ShellToolBarViewModel<TContent> : ShellToolBarViewModel where TContent : ShellToolBarContent
     {
     }
 
     /// Splash window that shows the product name and start-up progress.
-    public class UpdatingSplashScreen : Window, ISplashScreen
+    public partial class UpdatingSplashScreen : Window, ISplashScreen
     {
         public ApplicationInfo ApplicationInfo { get; set; }
 

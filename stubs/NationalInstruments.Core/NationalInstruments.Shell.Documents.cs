@@ -21,7 +21,7 @@ using NationalInstruments.SourceModel.Envoys;
 namespace NationalInstruments.Shell
 {
     /// How and why a document is opened for editing.
-    public sealed class EditDocumentInfo
+    public sealed partial class EditDocumentInfo
     {
         private EditDocumentInfo(string reason, bool activate)
         {
@@ -40,7 +40,7 @@ namespace NationalInstruments.Shell
     }
 
     /// Describes one editor (edit control) of a document.
-    public interface IDocumentEditControlInfo
+    public partial interface IDocumentEditControlInfo
     {
         string UniqueId { get; }
         Document Document { get; }
@@ -49,7 +49,7 @@ namespace NationalInstruments.Shell
     }
 
     /// Common part of the edit control infos: identity, document, edited element, display data, and the factory of the control.
-    public abstract class DocumentEditControlInfo : IDocumentEditControlInfo
+    public abstract partial class DocumentEditControlInfo : IDocumentEditControlInfo
     {
         private readonly Func<Element> _modelElementProvider;
         private Element _modelElement;
@@ -91,7 +91,7 @@ namespace NationalInstruments.Shell
     }
 
     /// Edit control info for an editor control of type TControl.
-    public class DocumentEditControlInfo<TControl> : DocumentEditControlInfo where TControl : DocumentEditControl
+    public partial class DocumentEditControlInfo<TControl> : DocumentEditControlInfo where TControl : DocumentEditControl
     {
         public DocumentEditControlInfo(string uniqueId, Document document, Element modelElement, string displayName, string displayCaption)
             : base(uniqueId, document, modelElement, null, displayName, displayCaption, null, null, null)
@@ -113,7 +113,7 @@ namespace NationalInstruments.Shell
     }
 
     /// Edit control info for an editor whose control of type TControl has a view model of type TViewModel.
-    public class DocumentEditControlViewModelInfo<TViewModel, TControl> : DocumentEditControlInfo
+    public partial class DocumentEditControlViewModelInfo<TViewModel, TControl> : DocumentEditControlInfo
         where TViewModel : DocumentEditControlViewModel
         where TControl : DocumentEditControl
     {
@@ -144,7 +144,7 @@ namespace NationalInstruments.Shell
     }
 
     /// View model of an edit control: knows the editor info and the document; listens to weak events.
-    public class DocumentEditControlViewModel : INotifyPropertyChanged, System.Windows.IWeakEventListener
+    public partial class DocumentEditControlViewModel : INotifyPropertyChanged, System.Windows.IWeakEventListener
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -168,7 +168,7 @@ namespace NationalInstruments.Shell
     }
 
     /// A document open in the editor: the envoy and definition it edits, its editors and the commands it offers.
-    public class Document : INotifyPropertyChanged
+    public partial class Document : INotifyPropertyChanged
     {
         // Kept as objects so that making a document does not load the WPF edit control type.
         private readonly List<object> _editors = new List<object>();
@@ -369,12 +369,12 @@ namespace NationalInstruments.Shell
     }
 
     /// A document that edits a source file.
-    public class SourceFileDocument : Document
+    public partial class SourceFileDocument : Document
     {
     }
 
     /// Creates the view models of the elements shown by an edit control: a factory per model type, the most derived one wins.
-    public abstract class ViewModelProvider
+    public abstract partial class ViewModelProvider
     {
         private readonly Dictionary<Type, Func<Element, object>> _factories = new Dictionary<Type, Func<Element, object>>();
         private bool _initialized;
@@ -432,7 +432,7 @@ namespace NationalInstruments.Shell
         }
     }
 
-    public interface IProvideViewModelsMetadata
+    public partial interface IProvideViewModelsMetadata
     {
         Type EditControlType { get; }
         [DefaultValue(null)]
@@ -442,7 +442,7 @@ namespace NationalInstruments.Shell
     /// Exports a ViewModelProvider for the edit controls of a type (optionally restricted to a model namespace).
     [MetadataAttribute]
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public sealed class ExportProvideViewModelsAttribute : ExportAttribute, IProvideViewModelsMetadata
+    public sealed partial class ExportProvideViewModelsAttribute : ExportAttribute, IProvideViewModelsMetadata
     {
         public ExportProvideViewModelsAttribute(Type editControlType)
             : this(editControlType, null)
@@ -461,7 +461,7 @@ namespace NationalInstruments.Shell
     }
 
     /// Arguments of a view model's ViewChanged event.
-    public class ViewChangedArgs : EventArgs
+    public partial class ViewChangedArgs : EventArgs
     {
         public ViewChangedArgs(PlatformVisual oldView, PlatformVisual view)
         {
@@ -474,7 +474,7 @@ namespace NationalInstruments.Shell
     }
 
     /// Arguments of the edit site's SelectedChanged event.
-    public class SelectedChangedEventArgs : EventArgs
+    public partial class SelectedChangedEventArgs : EventArgs
     {
         public SelectedChangedEventArgs(IEnumerable<IViewModel> oldSelection, IEnumerable<IViewModel> selectedItems)
         {
@@ -487,7 +487,7 @@ namespace NationalInstruments.Shell
     }
 
     /// Arguments of the document manager's DocumentOpened / DocumentClosed property notifications.
-    public class OpenCloseDocumentPropertyChangedEventArgs : PropertyChangedEventArgs
+    public partial class OpenCloseDocumentPropertyChangedEventArgs : PropertyChangedEventArgs
     {
         public OpenCloseDocumentPropertyChangedEventArgs(string propertyName, Document document)
             : base(propertyName)
@@ -500,7 +500,7 @@ namespace NationalInstruments.Shell
     }
 
     /// The application's documents and its active project.
-    public interface IDocumentManager : INotifyPropertyChanged
+    public partial interface IDocumentManager : INotifyPropertyChanged
     {
         Project ActiveProject { get; }
         string ActiveProjectStoragePath { get; }
@@ -522,7 +522,7 @@ namespace NationalInstruments.Shell
     /// Projects are opened by whoever owns the project (ProjectOpener); without one, opening reports failure.
     [Export(typeof(IDocumentManager))]
     [PartCreationPolicy(CreationPolicy.Shared)]
-    public class DocumentManager : IDocumentManager
+    public partial class DocumentManager : IDocumentManager
     {
         private readonly List<Document> _documents = new List<Document>();
         private Project _activeProject;
@@ -685,7 +685,7 @@ namespace NationalInstruments.Shell
     }
 
     /// The commands offered for a selection and the locators that find the visuals showing them.
-    public class CommandContentManager
+    public partial class CommandContentManager
     {
         private readonly List<ICommandSourceLocator> _locators = new List<ICommandSourceLocator>();
 
@@ -704,6 +704,12 @@ namespace NationalInstruments.Shell
         {
             var builder = new CommandContentBuilder(selection);
             Site?.ActiveDocument?.CreateCommandContent(builder);
+            // View models that provide their own content add it once per editing context (e.g. System Definition palette items).
+            foreach (var provider in (selection ?? Enumerable.Empty<IViewModel>()).OfType<IProvideCommandContent>().GroupBy(p => p.EditingContext).Select(g => g.First()))
+            {
+                provider.CreateCommandContent(builder);
+            }
+
             var contents = builder.RootContentBuilders.Select(b => b.Content).Where(c => c != null).ToList();
             var context = new CommandVisualFactoryContext(Site?.ActiveDocument, selection, Site?.Host, Site, contents, false);
             foreach (var entry in builder.Entries)
@@ -731,7 +737,7 @@ namespace NationalInstruments.Shell
     }
 
     /// The place documents are edited in: active document and editor, selection, busy state, tool windows.
-    public class DocumentEditSite
+    public partial class DocumentEditSite
     {
         private static readonly List<WeakReference<DocumentEditSite>> _sites = new List<WeakReference<DocumentEditSite>>();
         private static readonly ConditionalWeakTable<object, DocumentEditSite> _visualSites = new ConditionalWeakTable<object, DocumentEditSite>();
@@ -945,7 +951,7 @@ namespace NationalInstruments.Shell
 
         #endregion
 
-        private sealed class BusyToken : IDisposable
+        private sealed partial class BusyToken : IDisposable
         {
             private DocumentEditSite _site;
 

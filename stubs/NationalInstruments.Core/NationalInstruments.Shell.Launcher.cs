@@ -32,7 +32,7 @@ namespace NationalInstruments.Shell.Launcher
     }
 
     /// Ids of the launcher's standard pages.
-    public static class CommonPageIdentifiers
+    public static partial class CommonPageIdentifiers
     {
         public static readonly Guid WelcomeMatId = new Guid("{0B5A8B62-3F1D-4C7E-9A2B-6E4D1C8F7A30}");
         public static readonly Guid ProjectsPageId = new Guid("{6C2E9F14-8D3A-4B5C-A1E7-2F9B0D4C6E81}");
@@ -40,7 +40,7 @@ namespace NationalInstruments.Shell.Launcher
     }
 
     /// Product strings of the launcher pages.
-    public static class ProductDefinitionStrings
+    public static partial class ProductDefinitionStrings
     {
         public static string ProjectsPageLongTitle => "Projects";
         public static string ProjectsPageDescription => "Create a new project or open an existing one.";
@@ -49,7 +49,7 @@ namespace NationalInstruments.Shell.Launcher
     }
 
     /// Application-specific look and text of the launcher.
-    public interface ILauncherSetupService
+    public partial interface ILauncherSetupService
     {
         PlatformImage GetApplicationSpecificImage(LauncherApplicationSpecificImage kind);
         bool ShowNetworkSystemsPage { get; }
@@ -58,7 +58,7 @@ namespace NationalInstruments.Shell.Launcher
         Guid DefaultLauncherPageId { get; }
     }
 
-    public interface IOrderMetadata
+    public partial interface IOrderMetadata
     {
         [DefaultValue(0.5)]
         double Order { get; }
@@ -67,7 +67,7 @@ namespace NationalInstruments.Shell.Launcher
     /// Exports an ILauncherSetupService; the one with the highest Order is used.
     [MetadataAttribute]
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
-    public sealed class ExportSetupServiceAttribute : ExportAttribute, IOrderMetadata
+    public sealed partial class ExportSetupServiceAttribute : ExportAttribute, IOrderMetadata
     {
         public ExportSetupServiceAttribute(double order)
             : base(typeof(ILauncherSetupService))
@@ -92,7 +92,7 @@ namespace NationalInstruments.Shell.Launcher.Data
 namespace NationalInstruments.Shell.Launcher.Model
 {
     /// A featured content item of the launcher.
-    public abstract class FeaturedContentEntry
+    public abstract partial class FeaturedContentEntry
     {
         protected FeaturedContentEntry(string title, string description, string entryIdentifier)
         {
@@ -109,7 +109,7 @@ namespace NationalInstruments.Shell.Launcher.Model
     }
 
     /// Featured content on the web.
-    public class WebFeaturedContentEntry : FeaturedContentEntry
+    public partial class WebFeaturedContentEntry : FeaturedContentEntry
     {
         public WebFeaturedContentEntry(string title, string description, Uri link, string entryIdentifier)
             : base(title, description, entryIdentifier)
@@ -123,14 +123,14 @@ namespace NationalInstruments.Shell.Launcher.Model
     }
 
     /// Provides featured content entries (attached to the feature set or exported).
-    public interface IFeaturedContentFactory
+    public partial interface IFeaturedContentFactory
     {
         event EventHandler FeaturedContentChanged;
         Task<IEnumerable<FeaturedContentEntry>> CreateFeaturedContentEntriesAsync(ICompositionHost host);
     }
 
     /// A launcher leaf (template, example): what it shows and the file it stands for.
-    public interface ILauncherLeafModel
+    public partial interface ILauncherLeafModel
     {
         string Title { get; }
         string Description { get; }
@@ -138,7 +138,7 @@ namespace NationalInstruments.Shell.Launcher.Model
     }
 
     /// The view model of a launcher leaf.
-    public interface ILauncherLeafViewModel
+    public partial interface ILauncherLeafViewModel
     {
         string Title { get; }
         string Description { get; }
@@ -146,13 +146,13 @@ namespace NationalInstruments.Shell.Launcher.Model
     }
 
     /// Makes the view models of leaves.
-    public interface ILeafFactory
+    public partial interface ILeafFactory
     {
         ILauncherLeafViewModel CreateLeaf(ILauncherLeafModel leafModel, ICompositionHost host);
     }
 
     /// A leaf factory from a function.
-    public class LeafFactory : ILeafFactory
+    public partial class LeafFactory : ILeafFactory
     {
         private readonly Func<ILauncherLeafModel, ICompositionHost, ILauncherLeafViewModel> _create;
 
@@ -164,7 +164,7 @@ namespace NationalInstruments.Shell.Launcher.Model
         public ILauncherLeafViewModel CreateLeaf(ILauncherLeafModel leafModel, ICompositionHost host) => _create?.Invoke(leafModel, host);
     }
 
-    public interface IIdentifierOrderMetadata
+    public partial interface IIdentifierOrderMetadata
     {
         string Identifier { get; }
         [DefaultValue(0.5)]
@@ -174,7 +174,7 @@ namespace NationalInstruments.Shell.Launcher.Model
     /// Exports an ILeafFactory (for the leaves of a page section); factories run in ascending Order.
     [MetadataAttribute]
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
-    public sealed class ExportLeafFactoryAttribute : ExportAttribute, IIdentifierOrderMetadata
+    public sealed partial class ExportLeafFactoryAttribute : ExportAttribute, IIdentifierOrderMetadata
     {
         public ExportLeafFactoryAttribute(string identifier, double order = 0.5)
             : base(typeof(ILeafFactory))
@@ -190,7 +190,7 @@ namespace NationalInstruments.Shell.Launcher.Model
     /// Exports a LearningSubpageFactory; sub pages are shown in ascending Order.
     [MetadataAttribute]
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
-    public sealed class ExportSubpageFactoryAttribute : ExportAttribute, IIdentifierOrderMetadata
+    public sealed partial class ExportSubpageFactoryAttribute : ExportAttribute, IIdentifierOrderMetadata
     {
         public ExportSubpageFactoryAttribute(string identifier, double order = 0.5)
             : base(typeof(LearningSubpageFactory))
@@ -204,12 +204,12 @@ namespace NationalInstruments.Shell.Launcher.Model
     }
 
     /// The model of a launcher page.
-    public interface ILauncherPageModel
+    public partial interface ILauncherPageModel
     {
     }
 
     /// A page model that holds leaves.
-    public interface ILauncherItemContainer
+    public partial interface ILauncherItemContainer
     {
         ObservableCollection<ILauncherLeafModel> Leaves { get; }
     }
@@ -217,24 +217,24 @@ namespace NationalInstruments.Shell.Launcher.Model
     /// The examples page: the example leaves known to the launcher.
     [Export(typeof(ExamplesPage))]
     [PartCreationPolicy(CreationPolicy.Shared)]
-    public class ExamplesPage : ILauncherPageModel, ILauncherItemContainer
+    public partial class ExamplesPage : ILauncherPageModel, ILauncherItemContainer
     {
         public ObservableCollection<ILauncherLeafModel> Leaves { get; } = new ObservableCollection<ILauncherLeafModel>();
     }
 
     /// A part of a componentized page.
-    public interface ILauncherPageComponentViewModel
+    public partial interface ILauncherPageComponentViewModel
     {
     }
 
     /// A page made of components.
-    public interface ILauncherComponentizedPageViewModel
+    public partial interface ILauncherComponentizedPageViewModel
     {
         ObservableCollection<ILauncherPageComponentViewModel> PageComponents { get; }
     }
 
     /// Leaves shown by a page component.
-    public class LeafViewModelCollection : ObservableCollection<ILauncherLeafViewModel>
+    public partial class LeafViewModelCollection : ObservableCollection<ILauncherLeafViewModel>
     {
         public LeafViewModelCollection()
         {
@@ -255,12 +255,12 @@ namespace NationalInstruments.Shell.Launcher.Model
     }
 
     /// A page component that shows leaves.
-    public interface ILauncherLeavesComponentViewModel : ILauncherPageComponentViewModel
+    public partial interface ILauncherLeavesComponentViewModel : ILauncherPageComponentViewModel
     {
         LeafViewModelCollection Leaves { get; }
     }
 
-    public class BaseLeavesComponentViewModel : ILauncherLeavesComponentViewModel
+    public partial class BaseLeavesComponentViewModel : ILauncherLeavesComponentViewModel
     {
         public BaseLeavesComponentViewModel(IEnumerable<ILauncherLeafViewModel> leaves)
         {
@@ -271,7 +271,7 @@ namespace NationalInstruments.Shell.Launcher.Model
     }
 
     /// A learning sub page: leaves made by its leaf factory from the leaves of its page model.
-    public class LearningSubpageViewModel : ILauncherComponentizedPageViewModel, IPartImportsSatisfiedNotification, System.Windows.IWeakEventListener
+    public partial class LearningSubpageViewModel : ILauncherComponentizedPageViewModel, IPartImportsSatisfiedNotification, System.Windows.IWeakEventListener
     {
         [Import(AllowDefault = true)]
         public ICompositionHost Host { get; set; }
@@ -301,7 +301,7 @@ namespace NationalInstruments.Shell.Launcher.Model
     }
 
     /// Makes a learning sub page.
-    public abstract class LearningSubpageFactory
+    public abstract partial class LearningSubpageFactory
     {
         private ILauncherComponentizedPageViewModel _subpage;
 
@@ -321,7 +321,7 @@ namespace NationalInstruments.Shell.Launcher.Model
     }
 
     /// Base view model of a launcher leaf.
-    public class BaseLauncherLeafViewModel : ILauncherLeafViewModel, INotifyPropertyChanged
+    public partial class BaseLauncherLeafViewModel : ILauncherLeafViewModel, INotifyPropertyChanged
     {
         public BaseLauncherLeafViewModel(ILauncherLeafModel model, ICompositionHost host)
         {
@@ -349,7 +349,7 @@ namespace NationalInstruments.Shell.Launcher.Model
     }
 
     /// An example leaf.
-    public class ExampleLeafViewModel : BaseLauncherLeafViewModel
+    public partial class ExampleLeafViewModel : BaseLauncherLeafViewModel
     {
         public ExampleLeafViewModel(ILauncherLeafModel model, ICompositionHost host)
             : base(model, host)
@@ -360,7 +360,7 @@ namespace NationalInstruments.Shell.Launcher.Model
     }
 
     /// A leaf that creates a project from a template: project name, save location, template file.
-    public class CreateLauncherLeafViewModel : BaseLauncherLeafViewModel
+    public partial class CreateLauncherLeafViewModel : BaseLauncherLeafViewModel
     {
         private string _projectName;
         private string _projectSaveDirectory;
@@ -449,7 +449,7 @@ namespace NationalInstruments.Shell.Launcher.Model
 namespace NationalInstruments.Shell.Launcher.View
 {
     /// View model of a featured content entry: shows it and opens it.
-    public class FeaturedContentEntryViewModel
+    public partial class FeaturedContentEntryViewModel
     {
         private static readonly List<string> _opened = new List<string>();
 
@@ -487,7 +487,7 @@ namespace NationalInstruments.Shell.Launcher.View
     }
 
     /// The control that opens a create-project leaf: project name box and location.
-    public class CreateLauncherLeafOpenControl : System.Windows.Controls.Control
+    public partial class CreateLauncherLeafOpenControl : System.Windows.Controls.Control
     {
         protected System.Windows.Controls.TextBox ProjectNameTextBox { get; private set; }
 
@@ -499,7 +499,7 @@ namespace NationalInstruments.Shell.Launcher.View
     }
 
     /// The launcher (lobby) control of the application window.
-    public class LauncherControl : System.Windows.Controls.Control
+    public partial class LauncherControl : System.Windows.Controls.Control
     {
         public ICompositionHost Host { get; private set; }
 
@@ -507,7 +507,7 @@ namespace NationalInstruments.Shell.Launcher.View
     }
 
     /// The launcher's control styles.
-    public class DefaultLauncherControls : System.Windows.ResourceDictionary
+    public partial class DefaultLauncherControls : System.Windows.ResourceDictionary
     {
     }
 }
@@ -515,7 +515,7 @@ namespace NationalInstruments.Shell.Launcher.View
 namespace NationalInstruments.Shell.Launcher.ViewModel
 {
     /// Content of the evaluation banner: where the editions are compared.
-    public class EvaluationBannerContentProvider
+    public partial class EvaluationBannerContentProvider
     {
         public EvaluationBannerContentProvider(ICompositionHost host, Uri compareEditionsUri)
         {

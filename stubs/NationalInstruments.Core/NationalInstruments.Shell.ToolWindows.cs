@@ -10,7 +10,7 @@ using NationalInstruments.Core;
 namespace NationalInstruments.Shell
 {
     /// Ids of the framework's own tool windows.
-    public static class StandardToolWindowIDs
+    public static partial class StandardToolWindowIDs
     {
         public static readonly Guid ProjectExplorerWindowID = new Guid("{1A2E5F3B-4C6D-4E7F-8A9B-0C1D2E3F4A5B}");
         public const string ToolLauncherWindowID = "{5D1C9E2A-7B3F-4A6E-9C8D-2F4B6A8C0E1D}";
@@ -18,7 +18,7 @@ namespace NationalInstruments.Shell
     }
 
     /// The output window tool window.
-    public static class OutputWindowControlType
+    public static partial class OutputWindowControlType
     {
         public static readonly Guid WindowId = new Guid("{810F9A4D-A873-4297-8506-0909C9D4C255}");
     }
@@ -74,7 +74,7 @@ namespace NationalInstruments.Shell
     }
 
     /// The site a tool window is shown in: it belongs to the document edit site of the window.
-    public class ToolWindowEditSite
+    public partial class ToolWindowEditSite
     {
         public ToolWindowEditSite(DocumentEditSite rootEditSite, Guid toolWindowId)
         {
@@ -90,7 +90,7 @@ namespace NationalInstruments.Shell
     }
 
     /// The view model of a tool window.
-    public interface IToolWindowViewModel
+    public partial interface IToolWindowViewModel
     {
         ToolWindowEditSite EditSite { get; }
 
@@ -99,13 +99,13 @@ namespace NationalInstruments.Shell
     }
 
     /// A tool window type (exported with its metadata: UniqueID, DefaultLocation, ...).
-    public interface IToolWindowType
+    public partial interface IToolWindowType
     {
         IToolWindowViewModel CreateToolWindow(ToolWindowEditSite editSite);
     }
 
     /// Base of the exported tool window types.
-    public abstract class ToolWindowType : IToolWindowType
+    public abstract partial class ToolWindowType : IToolWindowType
     {
         [Import(AllowDefault = true)]
         public ICompositionHost Host { get; set; }
@@ -114,7 +114,7 @@ namespace NationalInstruments.Shell
     }
 
     /// Base of tool window view models: host, edit site, bound view, change notification and disposal.
-    public abstract class ToolWindowViewModelBase : IToolWindowViewModel, INotifyPropertyChanged, IDisposable
+    public abstract partial class ToolWindowViewModelBase : IToolWindowViewModel, INotifyPropertyChanged, IDisposable
     {
         private bool _disposed;
 

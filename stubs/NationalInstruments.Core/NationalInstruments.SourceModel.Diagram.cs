@@ -52,7 +52,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>A diagram coordinate.</summary>
-    public struct DiagramPoint
+    public partial struct DiagramPoint
     {
         public DiagramPoint(float x, float y)
         {
@@ -66,7 +66,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>An element with an identifier and bounds on a diagram.</summary>
-    public class Content : Element
+    public partial class Content : Element
     {
         private ContentId _identifier;
         private bool _hasIdentifier;
@@ -136,7 +136,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>Makes content identifiers.</summary>
-    public static class ContentIds
+    public static partial class ContentIds
     {
         private static int _next;
 
@@ -148,7 +148,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>Something wires can connect to (a node).</summary>
-    public abstract class Wireable : Content
+    public abstract partial class Wireable : Content
     {
         /// <summary>The terminals of the node, in order.</summary>
         public IEnumerable<Terminal> Terminals => ComponentStore.OfType<Terminal>().ToList();
@@ -165,7 +165,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>A node of a diagram; it has a label and terminals.</summary>
-    public class Node : Wireable
+    public partial class Node : Wireable
     {
         private DiagramLabel _label;
 
@@ -268,7 +268,7 @@ namespace NationalInstruments.SourceModel
     /// <summary>
     /// A node whose terminals are laid out in vertical chunks (a list view): its height follows the number of chunks.
     /// </summary>
-    public abstract class VerticalGrowNode : Node
+    public abstract partial class VerticalGrowNode : Node
     {
         private int _verticalChunkCount;
 
@@ -348,13 +348,13 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>Extensions of vertical grow nodes.</summary>
-    public static class VerticalGrowNodeExtensions
+    public static partial class VerticalGrowNodeExtensions
     {
         public static float GetFixedSizeVerticalChunkHeight(this VerticalGrowNode node) => node.GetVerticalChunkHeight(0);
     }
 
     /// <summary>Where terminals of a list-view node sit: one slot per terminal below the header.</summary>
-    public sealed class ListViewTerminalCollection
+    public sealed partial class ListViewTerminalCollection
     {
         private readonly VerticalGrowNode _node;
 
@@ -401,7 +401,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>A terminal seen in its list-view slot.</summary>
-    public sealed class ListViewTerminal
+    public sealed partial class ListViewTerminal
     {
         private ListViewTerminal(ListViewTerminalCollection collection, NodeTerminal terminal)
         {
@@ -421,7 +421,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>One slot of a list view: the terminal shown there and its vertical hotspot.</summary>
-    public sealed class ListViewTerminalSlot
+    public sealed partial class ListViewTerminalSlot
     {
         public ListViewTerminalSlot(ListViewTerminal terminal)
         {
@@ -434,14 +434,14 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>Standard terminal hotspot offsets.</summary>
-    public static class TerminalHotspots
+    public static partial class TerminalHotspots
     {
         public const float SmallTerminalHotspotOffset = 4f;
         public const float LargeTerminalHotspotOffset = 7f;
     }
 
     /// <summary>A diagram: nodes, wires and other content.</summary>
-    public class Diagram : Content
+    public partial class Diagram : Content
     {
         public IEnumerable<Node> Nodes => ComponentStore.OfType<Node>().ToList();
 
@@ -488,7 +488,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>The outcome of wiring two terminals.</summary>
-    public class WireBetweenResult
+    public partial class WireBetweenResult
     {
         public WireBetweenResult(Wire wire)
         {
@@ -499,7 +499,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>The top diagram of a definition.</summary>
-    public class RootDiagram : Diagram
+    public partial class RootDiagram : Diagram
     {
         [XmlParserFactoryMethod("RootDiagram", XmlNamespace)]
         public static RootDiagram Create(IElementCreateInfo info)
@@ -511,7 +511,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>A top-level model (a document's content): it owns a root diagram and the batch rules of its transactions.</summary>
-    public class Definition : Content
+    public partial class Definition : Content
     {
         public virtual BindingKeyword ModelDefinitionType => default(BindingKeyword);
 
@@ -540,7 +540,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>The text label of a node.</summary>
-    public class DiagramLabel : Content
+    public partial class DiagramLabel : Content
     {
         private string _text = string.Empty;
 
@@ -573,7 +573,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>A connection point of a node or a wire.</summary>
-    public abstract class Terminal : Content
+    public abstract partial class Terminal : Content
     {
         private Direction _direction;
         private string _identifier;
@@ -619,7 +619,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>Direction helpers of terminals.</summary>
-    public static class TerminalExtensions
+    public static partial class TerminalExtensions
     {
         public static bool IsInput(this Terminal terminal) => terminal != null && (terminal.Direction == Direction.Input || terminal.Direction == Direction.InputOutput);
 
@@ -640,7 +640,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>A terminal that a wire can connect to.</summary>
-    public abstract class WireableTerminal : Terminal
+    public abstract partial class WireableTerminal : Terminal
     {
         private SMPoint _hotspot;
 
@@ -698,7 +698,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>A terminal of a node.</summary>
-    public class NodeTerminal : WireableTerminal
+    public partial class NodeTerminal : WireableTerminal
     {
         private NIType _dataType;
 
@@ -769,19 +769,19 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>A hint on how to route a wire.</summary>
-    public class WireRouteHint
+    public partial class WireRouteHint
     {
         public static readonly WireRouteHint None = new WireRouteHint();
     }
 
     /// <summary>How wires are created and cleaned up.</summary>
-    public interface IWiringBehavior
+    public partial interface IWiringBehavior
     {
         void CleanUpWire(Wire wire);
     }
 
     /// <summary>The default wiring behaviour: nothing to route, so cleaning up does nothing.</summary>
-    public class DefaultWiringBehavior : IWiringBehavior
+    public partial class DefaultWiringBehavior : IWiringBehavior
     {
         public static readonly DefaultWiringBehavior Instance = new DefaultWiringBehavior();
 
@@ -791,7 +791,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>The end of a wire; it connects to a node terminal.</summary>
-    public class WireTerminal : Terminal
+    public partial class WireTerminal : Terminal
     {
         private WireableTerminal _connected;
 
@@ -842,7 +842,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>A point of a wire's route: a terminal end, a branch or a bend.</summary>
-    public class WireJoint
+    public partial class WireJoint
     {
         private readonly List<WireJoint> _adjacent = new List<WireJoint>();
 
@@ -876,7 +876,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>A segment of a wire between two joints.</summary>
-    public struct WireSegment
+    public partial struct WireSegment
     {
         public WireSegment(WireJoint joint0, WireJoint joint1)
         {
@@ -890,7 +890,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>Two neighbours in a walk (previous may be null for the first).</summary>
-    public struct AdjacentOrderedPair<T>
+    public partial struct AdjacentOrderedPair<T>
     {
         public AdjacentOrderedPair(T previous, T current)
         {
@@ -907,7 +907,7 @@ namespace NationalInstruments.SourceModel
     /// A wire: one source wire terminal (connected to an output) and sink wire terminals (connected to inputs), joined at a
     /// branch joint when there is more than one sink.
     /// </summary>
-    public class Wire : Content
+    public partial class Wire : Content
     {
         private WireJoint _hub;
 
@@ -1032,8 +1032,8 @@ namespace NationalInstruments.SourceModel
             return new[] { segment };
         }
 
-        /// <summary>Deletes segments: the wire terminals at their terminating ends are removed.</summary>
-        public void DeleteSegments(IEnumerable<WireSegment> segments, IWiringBehavior wiringBehavior)
+        /// <summary>Deletes segments: the wire terminals at their terminating ends are removed. Returns the wires that remain.</summary>
+        public IEnumerable<Wire> DeleteSegments(IEnumerable<WireSegment> segments, IWiringBehavior wiringBehavior)
         {
             foreach (var s in segments.ToList())
             {
@@ -1046,6 +1046,7 @@ namespace NationalInstruments.SourceModel
                 }
             }
             wiringBehavior?.CleanUpWire(this);
+            return Owner != null ? new[] { this } : Enumerable.Empty<Wire>();
         }
 
         /// <summary>Deletes the branch with the segment; returns the wires that remain.</summary>

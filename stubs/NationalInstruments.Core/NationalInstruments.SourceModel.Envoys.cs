@@ -27,7 +27,7 @@ namespace NationalInstruments.SourceModel.Envoys
     #region Names, states and options
 
     /// A dotted name of an envoy; Last is its own (last) part.
-    public sealed class QualifiedName : IEquatable<QualifiedName>
+    public sealed partial class QualifiedName : IEquatable<QualifiedName>
     {
         public QualifiedName(params string[] parts)
         {
@@ -86,20 +86,20 @@ namespace NationalInstruments.SourceModel.Envoys
     }
 
     /// Options of loading an envoy's file.
-    public class EnvoyLoadOptions
+    public partial class EnvoyLoadOptions
     {
         public AsyncTaskPriority OpenPriority { get; set; } = AsyncTaskPriority.Normal;
     }
 
     /// Options of saving an envoy's file.
-    public class EnvoySaveOptions
+    public partial class EnvoySaveOptions
     {
         /// Where to save (null: the envoy's storage path).
         public string StoragePath { get; set; }
     }
 
     /// Loading an envoy's file failed.
-    public class EnvoyLoadException : Exception
+    public partial class EnvoyLoadException : Exception
     {
         public EnvoyLoadException(string message)
             : base(message)
@@ -113,7 +113,7 @@ namespace NationalInstruments.SourceModel.Envoys
     }
 
     /// The view model sort and grouping of an envoy's messages in the message window.
-    public interface IModifyMessageDisplay
+    public partial interface IModifyMessageDisplay
     {
         IEnumerable<SortDescription> SortDescriptions { get; }
 
@@ -121,7 +121,7 @@ namespace NationalInstruments.SourceModel.Envoys
     }
 
     /// What may be done with an envoy's document (a service of the envoy).
-    public interface IEnvoyPermissions : INotifyPropertyChanged
+    public partial interface IEnvoyPermissions : INotifyPropertyChanged
     {
         EnvoyPermissions Permissions { get; }
 
@@ -129,7 +129,7 @@ namespace NationalInstruments.SourceModel.Envoys
     }
 
     /// The project that is active in the application.
-    public interface IActiveProjectProvider
+    public partial interface IActiveProjectProvider
     {
         Project ActiveProject { get; }
     }
@@ -137,7 +137,7 @@ namespace NationalInstruments.SourceModel.Envoys
     /// The active project is the one of the document manager.
     [Export(typeof(IActiveProjectProvider))]
     [PartCreationPolicy(CreationPolicy.Shared)]
-    public sealed class ActiveProjectProvider : IActiveProjectProvider
+    public sealed partial class ActiveProjectProvider : IActiveProjectProvider
     {
         private readonly ICompositionHost _host;
 
@@ -151,7 +151,7 @@ namespace NationalInstruments.SourceModel.Envoys
     }
 
     /// What a new envoy is made from: its model definition type, name, file and services.
-    public sealed class EnvoyCreateInfo
+    public sealed partial class EnvoyCreateInfo
     {
         private readonly Dictionary<Type, object> _services = new Dictionary<Type, object>();
 
@@ -196,7 +196,7 @@ namespace NationalInstruments.SourceModel.Envoys
     }
 
     /// A new envoy and its loaded file.
-    public sealed class EnvoyAndLoadResult
+    public sealed partial class EnvoyAndLoadResult
     {
         public EnvoyAndLoadResult(Envoy envoy, ILockedSourceFile lockedSourceFile)
         {
@@ -214,7 +214,7 @@ namespace NationalInstruments.SourceModel.Envoys
     #region Definition factories
 
     /// Finds the factory methods of definitions ([ExportDefinitionFactory], else [XmlParserFactoryMethod]) by model definition type.
-    public static class DefinitionFactories
+    public static partial class DefinitionFactories
     {
         private static readonly object _lock = new object();
         private static readonly HashSet<Assembly> _scanned = new HashSet<Assembly>();
@@ -292,7 +292,7 @@ namespace NationalInstruments.SourceModel.Envoys
     #region Envoys
 
     /// Stands for one definition: embedded in its manager, or in a file it refers to.
-    public class Envoy : Content
+    public partial class Envoy : Content
     {
         private readonly List<BindingKeyword> _bindingKeywords = new List<BindingKeyword>();
         private readonly List<EnvoyService> _envoyServices = new List<EnvoyService>();
@@ -499,11 +499,12 @@ namespace NationalInstruments.SourceModel.Envoys
         #region Loading and saving
 
         /// Loads the envoy's definition: through its referenced file service, else from its file, else it is made new.
-        public async Task LoadAsync(EnvoyLoadOptions loadOptions = null)
+        /// Returns a lock on the loaded file (disposing it releases the lock, not the definition).
+        public async Task<ILockedSourceFile> LoadAsync(EnvoyLoadOptions loadOptions = null)
         {
             if (ReferencedFileLoaded)
             {
-                return;
+                return LockLoadedFile();
             }
 
             var fileService = GetReferencedFileService();
@@ -513,7 +514,7 @@ namespace NationalInstruments.SourceModel.Envoys
                 {
                 }
 
-                return;
+                return LockLoadedFile();
             }
 
             if (IsFileEnvoy)
@@ -538,11 +539,14 @@ namespace NationalInstruments.SourceModel.Envoys
                 }
 
                 SetReferenceDefinition((Element)file.MainDefinition ?? file);
-                return;
+                return LockLoadedFile();
             }
 
             EnsureEmbeddedDefinition();
+            return LockLoadedFile();
         }
+
+        private ILockedSourceFile LockLoadedFile() => new LockedSourceFile(_referenceDefinition?.File as SourceFile);
 
         /// Loads the envoy in the background and calls back with the loaded file (or the error).
         public void BeginLoad(Action<ILockedSourceFile, Exception> loadComplete, PlatformDispatcher dispatcher, EnvoyLoadOptions loadOptions)
@@ -785,7 +789,7 @@ namespace NationalInstruments.SourceModel.Envoys
     }
 
     /// Finds the envoy service factories of the composition that bind to an envoy.
-    internal static class EnvoyServiceBinding
+    internal static partial class EnvoyServiceBinding
     {
         public static IEnumerable<Lazy<IEnvoyServiceFactory, IDictionary<string, object>>> FindFactories(ICompositionHost host, Envoy envoy)
         {
@@ -841,7 +845,7 @@ namespace NationalInstruments.SourceModel.Envoys
     }
 
     /// A manager of envoys: the envoys under it (and under their envoys).
-    public class EnvoyManager : Definition
+    public partial class EnvoyManager : Definition
     {
         private ProjectRootEnvoy _rootEnvoy;
 
@@ -902,8 +906,17 @@ namespace NationalInstruments.SourceModel.Envoys
         }
     }
 
+    /// The target scope of an envoy manager: the envoy under which its definitions are added.
+    public partial interface ITargetScopeService
+    {
+        Envoy Envoy { get; }
+
+        /// Whether names that are not found in the scope are looked up in the enclosing scopes.
+        bool AutomaticallyResolveUp { get; set; }
+    }
+
     /// A scope of an envoy manager (e.g. a target) whose envoy holds embedded definitions.
-    public class NameTrackingScope : Element, ITargetScopeService
+    public partial class NameTrackingScope : Element, ITargetScopeService
     {
         private Envoy _envoy;
 
@@ -914,7 +927,7 @@ namespace NationalInstruments.SourceModel.Envoys
             {
                 if (_envoy == null)
                 {
-                    _envoy = new Envoy(EnvoyCreateInfo.CreateForNew(new BindingKeyword("NameTrackingScope"), "Scope")) { Host = Host };
+                    _envoy = new TargetScopeEnvoy { Host = Host };
                     AddComponent(_envoy);
                 }
 
@@ -926,8 +939,17 @@ namespace NationalInstruments.SourceModel.Envoys
         public bool AutomaticallyResolveUp { get; set; }
     }
 
+    /// The envoy of a target scope: the definitions of the scope are added under it.
+    public sealed partial class TargetScopeEnvoy : Envoy
+    {
+        public TargetScopeEnvoy()
+            : base(EnvoyCreateInfo.CreateForNew(new BindingKeyword("NameTrackingScope"), "Scope"))
+        {
+        }
+    }
+
     /// The manager of the envoys of a system definition (or other envoy manager file).
-    public class EnvoyManagerFile : EnvoyManager
+    public partial class EnvoyManagerFile : EnvoyManager
     {
         public const string ElementName = "EnvoyManagerFile";
 
@@ -943,12 +965,12 @@ namespace NationalInstruments.SourceModel.Envoys
     }
 
     /// A definition whose content is a diagram.
-    public class DiagramDefinition : Definition
+    public partial class DiagramDefinition : Definition
     {
     }
 
     /// The envoy of the project itself (services bound to "EnvoyManagerRootEnvoy" or to the project data manager attach to it).
-    public sealed class ProjectRootEnvoy : Envoy
+    public sealed partial class ProjectRootEnvoy : Envoy
     {
         public const string ModelDefinitionTypeString = "EnvoyManagerRootEnvoy";
         public const string ProjectDataManagerTypeString = "NationalInstruments.ProjectExplorer.Modeling.ProjectDataManager";
@@ -961,7 +983,7 @@ namespace NationalInstruments.SourceModel.Envoys
     }
 
     /// Resolves storage paths and tells the revision (version on disk) of stored files.
-    public interface IStorageManager
+    public partial interface IStorageManager
     {
         string MakeFullStoragePath(string storagePath);
 
@@ -971,7 +993,7 @@ namespace NationalInstruments.SourceModel.Envoys
     }
 
     /// Resolves the relative storage paths of a project's files.
-    public sealed class ProjectStorageManager : IStorageManager
+    public sealed partial class ProjectStorageManager : IStorageManager
     {
         private readonly Project _project;
 
@@ -1009,7 +1031,7 @@ namespace NationalInstruments.SourceModel.Envoys
     }
 
     /// What a new project is made from.
-    public sealed class ProjectCreateInfo
+    public sealed partial class ProjectCreateInfo
     {
         public ProjectCreateInfo(string storagePath)
         {
@@ -1023,7 +1045,7 @@ namespace NationalInstruments.SourceModel.Envoys
     }
 
     /// A project: the envoys of its files and embedded definitions, saved as XML at its storage path.
-    public class Project : EnvoyManager
+    public partial class Project : EnvoyManager
     {
         public const string ProjectElementName = "Project";
         private const string EnvoyElementName = "Envoy";
@@ -1069,7 +1091,7 @@ namespace NationalInstruments.SourceModel.Envoys
         public bool IsDefault => string.IsNullOrEmpty(StoragePath);
 
         /// The envoys of all targets (scopes) of the project.
-        public IEnumerable<Envoy> AllQualifiedTargets => Envoys.Where(e => !(e is ProjectRootEnvoy)).ToList();
+        public IEnumerable<Envoy> AllQualifiedTargets => Envoys.Where(e => !(e is ProjectRootEnvoy) && !(e is TargetScopeEnvoy)).ToList();
 
         /// The default target: the scope under which files and definitions are added.
         public Envoy ActiveTargetEnvoy => DefaultTarget.Envoy;
@@ -1077,7 +1099,7 @@ namespace NationalInstruments.SourceModel.Envoys
         public NameTrackingScope DefaultTarget => _defaultTarget ?? (_defaultTarget = Components.OfType<NameTrackingScope>().FirstOrDefault() ?? AddNewNameTrackingScope());
 
         /// The envoys saved in the project file.
-        public IEnumerable<Envoy> EnvoysInSourceFile => Envoys.Where(e => !(e is ProjectRootEnvoy) && e.GetEnvoyManager() == this).ToList();
+        public IEnumerable<Envoy> EnvoysInSourceFile => Envoys.Where(e => !(e is ProjectRootEnvoy) && !(e is TargetScopeEnvoy) && e.GetEnvoyManager() == this).ToList();
 
         /// The envoys of files that hold envoy managers (e.g. system definitions).
         public IEnumerable<Envoy> EnvoyManagerReferencesInSourceFile => EnvoysInSourceFile.Where(e => e.IsFileEnvoy).ToList();
@@ -1200,7 +1222,7 @@ namespace NationalInstruments.SourceModel.Envoys
     #region Envoy services
 
     /// A service that lives with an envoy: it is told when it is attached, when the envoy's model loads, saves and closes.
-    public abstract class EnvoyService
+    public abstract partial class EnvoyService
     {
         private ICompositionHost _host;
 
@@ -1264,7 +1286,7 @@ namespace NationalInstruments.SourceModel.Envoys
     }
 
     /// Makes envoy services (exported with [ExportEnvoyServiceFactory]).
-    public interface IEnvoyServiceFactory
+    public partial interface IEnvoyServiceFactory
     {
         /// The factory used for one envoy (shared factories return themselves).
         IEnvoyServiceFactory Clone();
@@ -1274,7 +1296,7 @@ namespace NationalInstruments.SourceModel.Envoys
     }
 
     /// Base of the envoy service factories.
-    public abstract class EnvoyServiceFactory : IEnvoyServiceFactory
+    public abstract partial class EnvoyServiceFactory : IEnvoyServiceFactory
     {
         /// The composition host (set by composition).
         [Import(AllowDefault = true)]
@@ -1297,14 +1319,14 @@ namespace NationalInstruments.SourceModel.Envoys
     }
 
     /// A factory of services of the project (they attach to the project's own envoy).
-    public abstract class ProjectEnvoyServiceFactory : EnvoyServiceFactory
+    public abstract partial class ProjectEnvoyServiceFactory : EnvoyServiceFactory
     {
     }
 
     /// Exports an envoy service factory that provides services of the given type.
     [MetadataAttribute]
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
-    public sealed class ExportEnvoyServiceFactoryAttribute : ExportAttribute
+    public sealed partial class ExportEnvoyServiceFactoryAttribute : ExportAttribute
     {
         public const string MetadataKey = "ServiceInterface";
 
@@ -1320,7 +1342,7 @@ namespace NationalInstruments.SourceModel.Envoys
     /// Binds an envoy service factory to the envoys of a model definition type.
     [MetadataAttribute]
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
-    public sealed class BindsToModelDefinitionTypeAttribute : Attribute
+    public sealed partial class BindsToModelDefinitionTypeAttribute : Attribute
     {
         public const string MetadataKey = "ModelDefinitionType";
 
@@ -1340,7 +1362,7 @@ namespace NationalInstruments.SourceModel.Envoys
     /// The service is made as soon as its envoy is attached (not when first asked for).
     [MetadataAttribute]
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
-    public sealed class ImmediateBindAttribute : Attribute
+    public sealed partial class ImmediateBindAttribute : Attribute
     {
         public const string MetadataKey = "ImmediateBind";
 
@@ -1350,7 +1372,7 @@ namespace NationalInstruments.SourceModel.Envoys
     /// An interface that the services of a factory also provide.
     [MetadataAttribute]
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public sealed class ProvidedInterfaceAttribute : Attribute
+    public sealed partial class ProvidedInterfaceAttribute : Attribute
     {
         public const string MetadataKey = "ProvidedInterface";
 
@@ -1367,7 +1389,7 @@ namespace NationalInstruments.SourceModel.Envoys
     #region Referenced files
 
     /// Loads, saves and refreshes the file an envoy refers to.
-    public interface IReferencedFileService
+    public partial interface IReferencedFileService
     {
         Envoy AssociatedEnvoy { get; }
 
@@ -1384,7 +1406,7 @@ namespace NationalInstruments.SourceModel.Envoys
     }
 
     /// The referenced file service of a source file: its storage helper reads and writes the file.
-    public abstract class ReferencedFileService : EnvoyService, IReferencedFileService, INotifyPropertyChanged
+    public abstract partial class ReferencedFileService : EnvoyService, IReferencedFileService, INotifyPropertyChanged
     {
         private DefaultReferencedFileStorageHelper _storageHelper;
 
@@ -1432,7 +1454,7 @@ namespace NationalInstruments.SourceModel.Envoys
             }
 
             helper.StoragePath = options?.StoragePath ?? AssociatedEnvoy?.GetFilePath();
-            return WriteThroughHelperAsync(helper);
+            return helper.WriteToStorageCoreAsync(options ?? new EnvoySaveOptions());
         }
 
         /// Reads the file again from its storage (unsaved changes are dropped unless the mode keeps them).
@@ -1462,17 +1484,10 @@ namespace NationalInstruments.SourceModel.Envoys
             return stream;
         }
 
-        private static async Task WriteThroughHelperAsync(SourceFileStorageHelper helper)
-        {
-            using (var stream = System.IO.File.Create(helper.StoragePath))
-            {
-                await helper.WriteToStreamAsync(stream);
-            }
-        }
     }
 
     /// The referenced file service of an envoy whose file is a source file (read and written by a SourceFileStorageHelper).
-    public abstract class SourceFileReferencedFileService : ReferencedFileService
+    public abstract partial class SourceFileReferencedFileService : ReferencedFileService
     {
     }
 
@@ -1481,7 +1496,7 @@ namespace NationalInstruments.SourceModel.Envoys
     #region File types and document types
 
     /// A type of file that can be added to a project.
-    public interface IFileType
+    public partial interface IFileType
     {
         Envoy AddEnvoyForFile(Element parent, EnvoyCreateInfo createInfo);
 
@@ -1491,7 +1506,7 @@ namespace NationalInstruments.SourceModel.Envoys
     }
 
     /// The file types of the composition, by model definition type.
-    public interface IFileTypeManager
+    public partial interface IFileTypeManager
     {
         IFileType GetFileType(BindingKeyword modelDefinitionType);
     }
@@ -1499,7 +1514,7 @@ namespace NationalInstruments.SourceModel.Envoys
     /// Finds the exported file types ([ExportFileType], [ExportDocumentAndFileType]) by their key.
     [Export(typeof(IFileTypeManager))]
     [PartCreationPolicy(CreationPolicy.Shared)]
-    public sealed class FileTypeManager : IFileTypeManager
+    public sealed partial class FileTypeManager : IFileTypeManager
     {
         private readonly ICompositionHost _host;
 
@@ -1510,18 +1525,45 @@ namespace NationalInstruments.SourceModel.Envoys
         }
 
         /// The file type exported with the key (model definition type name), else the generic file type.
-        public IFileType GetFileType(BindingKeyword modelDefinitionType)
+        public IFileType GetFileType(BindingKeyword modelDefinitionType) =>
+            FindExport(modelDefinitionType == null ? Enumerable.Empty<string>() : new[] { modelDefinitionType.Name, modelDefinitionType.ToString() }, null)
+            ?? new SourceFileType(modelDefinitionType);
+
+        /// The exported document type that edits the envoy (by its model definition type, else by its file extension).
+        public NationalInstruments.ContextualHelp.IDocumentType GetDocumentType(Envoy envoy)
+        {
+            if (envoy == null)
+            {
+                return null;
+            }
+
+            var keys = envoy.ModelDefinitionType == null ? Enumerable.Empty<string>() : new[] { envoy.ModelDefinitionType.Name, envoy.ModelDefinitionType.ToString() };
+            var extension = Path.GetExtension(envoy.GetFilePath() ?? string.Empty);
+            return FindExport(keys, extension, requireDocumentType: true) as NationalInstruments.ContextualHelp.IDocumentType;
+        }
+
+        /// Makes the document of an envoy with its document type (null when there is none).
+        public Document CreateDocument(Envoy envoy) => GetDocumentType(envoy)?.CreateDocument(envoy);
+
+        private IFileType FindExport(IEnumerable<string> keys, string extension, bool requireDocumentType = false)
         {
             var container = _host?.NotPreferredGetCompositionContainer();
-            var match = container?.GetExports<IFileType, IDictionary<string, object>>()
-                .FirstOrDefault(e => e.Metadata.TryGetValue("FileTypeKey", out var key) && modelDefinitionType != null
-                                     && (Equals(key, modelDefinitionType.Name) || Equals(key, modelDefinitionType.ToString())));
-            return match?.Value ?? new SourceFileType(modelDefinitionType);
+            if (container == null)
+            {
+                return null;
+            }
+
+            var keySet = new HashSet<string>(keys.Where(k => !string.IsNullOrEmpty(k)), StringComparer.Ordinal);
+            var exports = container.GetExports<IFileType, IDictionary<string, object>>().ToList();
+            var match = exports.FirstOrDefault(e => e.Metadata.TryGetValue("FileTypeKey", out var key) && key is string k && keySet.Contains(k) && (!requireDocumentType || e.Value is NationalInstruments.ContextualHelp.IDocumentType))
+                ?? (string.IsNullOrEmpty(extension) ? null : exports.FirstOrDefault(e => e.Metadata.TryGetValue("FileExtension", out var ext) && ext is string x
+                        && string.Equals(x, extension, StringComparison.OrdinalIgnoreCase) && (!requireDocumentType || e.Value is NationalInstruments.ContextualHelp.IDocumentType)));
+            return match?.Value;
         }
     }
 
     /// A file type that adds envoys for files of a model definition type.
-    public class SourceFileType : IFileType
+    public partial class SourceFileType : IFileType
     {
         public SourceFileType(BindingKeyword modelDefinitionType)
         {
@@ -1560,7 +1602,7 @@ namespace NationalInstruments.SourceModel.Envoys
     }
 
     /// Files that are not model files (e.g. data files): the project keeps only their path.
-    public static class ExternalFile
+    public static partial class ExternalFile
     {
         public static readonly BindingKeyword ModelDefinitionTypeKeyword = new BindingKeyword("ExternalFile", Element.XmlNamespace);
     }
@@ -1568,7 +1610,7 @@ namespace NationalInstruments.SourceModel.Envoys
     /// Exports a file type. The metadata says what files of the type are and how they are opened.
     [MetadataAttribute]
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
-    public class ExportFileTypeAttribute : ExportAttribute
+    public partial class ExportFileTypeAttribute : ExportAttribute
     {
         public ExportFileTypeAttribute(
             string fileTypeKey,
@@ -1647,7 +1689,7 @@ namespace NationalInstruments.SourceModel.Envoys
     /// Exports a document type that is also a file type.
     [MetadataAttribute]
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
-    public sealed class ExportDocumentAndFileTypeAttribute : ExportFileTypeAttribute
+    public sealed partial class ExportDocumentAndFileTypeAttribute : ExportFileTypeAttribute
     {
         public ExportDocumentAndFileTypeAttribute(string fileTypeKey, string friendlyPrefix, string newFileNameSpec, string xmlNamespaceUri)
             : base(fileTypeKey, friendlyPrefix, newFileNameSpec, xmlNamespaceUri)
@@ -1724,7 +1766,7 @@ namespace NationalInstruments.SourceModel.Envoys
     }
 
     /// A document type of source files: it adds envoys for files and makes the documents that edit them.
-    public abstract class SourceFileDocumentType : IFileType, NationalInstruments.ContextualHelp.IDocumentType
+    public abstract partial class SourceFileDocumentType : IFileType, NationalInstruments.ContextualHelp.IDocumentType
     {
         /// The composition host (set by composition).
         [Import(AllowDefault = true)]
@@ -1751,7 +1793,7 @@ namespace NationalInstruments.SourceModel.Envoys
     }
 
     /// The document type of files that hold envoy managers; documents are made through CreateDocumentCore.
-    public abstract class EnvoyManagerDocumentType : SourceFileDocumentType
+    public abstract partial class EnvoyManagerDocumentType : SourceFileDocumentType
     {
         public sealed override Document CreateDocument(Envoy envoy) => CreateDocumentCore(envoy);
 
@@ -1759,7 +1801,7 @@ namespace NationalInstruments.SourceModel.Envoys
     }
 
     /// How a view model of an element is looked for.
-    public sealed class FindViewModelOptions
+    public sealed partial class FindViewModelOptions
     {
         public FindViewModelOptions(bool bringIntoView, bool select, bool activateDocument)
         {
@@ -1778,7 +1820,7 @@ namespace NationalInstruments.SourceModel.Envoys
     #region Project items
 
     /// The project item information of an envoy (a service of the envoy): what the project explorer shows and allows.
-    public class ProjectItemInfoDefaultService : EnvoyService, IProjectItemInfo, INotifyPropertyChanged
+    public partial class ProjectItemInfoDefaultService : EnvoyService, IProjectItemInfo, INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -1820,7 +1862,7 @@ namespace NationalInstruments.SourceModel.Envoys
     }
 
     /// The project item information of an envoy that refers to a source file.
-    public class ProjectItemInfoSourceFileReferenceDefaultService : ProjectItemInfoDefaultService
+    public partial class ProjectItemInfoSourceFileReferenceDefaultService : ProjectItemInfoDefaultService
     {
     }
 
@@ -1830,7 +1872,7 @@ namespace NationalInstruments.SourceModel.Envoys
 namespace NationalInstruments.SourceModel.Envoys.Serialization
 {
     // The plug-in imports this namespace but uses no type of it; the marker makes the namespace exist.
-    internal static class EnvoysSerializationNamespace
+    internal static partial class EnvoysSerializationNamespace
     {
     }
 }

@@ -24,7 +24,7 @@ namespace NationalInstruments.SourceModel
     #region Messages
 
     /// <summary>A message (error, warning, information) reported on an element.</summary>
-    public interface IMessage
+    public partial interface IMessage
     {
         Element ReportingElement { get; }
 
@@ -44,12 +44,12 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>A message whose payload has a type.</summary>
-    public interface IMessage<out T> : IMessage
+    public partial interface IMessage<out T> : IMessage
     {
         T Payload { get; }
     }
 
-    public class Message : IMessage
+    public partial class Message : IMessage
     {
         public Message(Element reportingElement, MessageSeverity severity, string category, MessageDescriptor descriptor, params string[] arguments)
             : this(reportingElement, null, severity, category, descriptor, arguments)
@@ -68,7 +68,7 @@ namespace NationalInstruments.SourceModel
 
         public Element ReportingElement { get; }
 
-        public Element OriginatingSource { get; }
+        public Element OriginatingSource { get; set; }
 
         public MessageSeverity Severity { get; }
 
@@ -88,7 +88,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>A message and the element it is reported on.</summary>
-    public class MessageInfo
+    public partial class MessageInfo
     {
         public MessageInfo(Element element, IMessage message)
         {
@@ -102,7 +102,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>The messages of a scope, per element.</summary>
-    public class MessageCollection : IEnumerable<MessageInfo>, System.Collections.Specialized.INotifyCollectionChanged
+    public partial class MessageCollection : IEnumerable<MessageInfo>, System.Collections.Specialized.INotifyCollectionChanged
     {
         private readonly List<MessageInfo> _items = new List<MessageInfo>();
 
@@ -152,18 +152,18 @@ namespace NationalInstruments.SourceModel
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public interface IMessageGroupScope
+    public partial interface IMessageGroupScope
     {
         MessageCollection AllMessages { get; }
     }
 
-    public class MessageGroupScope : IMessageGroupScope
+    public partial class MessageGroupScope : IMessageGroupScope
     {
         public MessageCollection AllMessages { get; } = new MessageCollection();
     }
 
     /// <summary>Messages helpers on elements.</summary>
-    public static class ElementMessageExtensions
+    public static partial class ElementMessageExtensions
     {
         public static Message ReportError(this Element element, string category, Element originatingSource, MessageDescriptor descriptor, params string[] arguments)
         {
@@ -183,7 +183,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>What a view shows of the messages of an element (glyph).</summary>
-    public class MessageRenderData
+    public partial class MessageRenderData
     {
         public MessageRenderData(IEnumerable<IMessage> messages)
         {
@@ -202,7 +202,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>Lets an editor change how message glyphs look.</summary>
-    public interface IMessageGlyphCustomizer
+    public partial interface IMessageGlyphCustomizer
     {
         void CustomizeMessageVisual(MessageRenderData data);
     }
@@ -212,7 +212,7 @@ namespace NationalInstruments.SourceModel
     #region Documentation
 
     /// <summary>Name and description of an element, for tool tips and help.</summary>
-    public class Documentation : IDocumentation
+    public partial class Documentation : IDocumentation
     {
         public Documentation()
         {
@@ -234,7 +234,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>Documentation read from resources; here there are none, so it is empty.</summary>
-    public static class ResourceBasedDocumentation
+    public static partial class ResourceBasedDocumentation
     {
         public static IDocumentation RetrieveForTerminal(ICompositionHost host, Terminal terminal, string terminalKey)
         {
@@ -252,7 +252,7 @@ namespace NationalInstruments.SourceModel
     #region User settings
 
     /// <summary>A setting kept per user (not in the document); it is an element with serializable properties.</summary>
-    public abstract class UserSetting : Element
+    public abstract partial class UserSetting : Element
     {
         protected UserSetting()
         {
@@ -270,7 +270,7 @@ namespace NationalInstruments.SourceModel
         public Element Element { get; internal set; }
     }
 
-    public interface IUserSettingsManager
+    public partial interface IUserSettingsManager
     {
         ITransactionManager TransactionManager { get; }
 
@@ -286,7 +286,7 @@ namespace NationalInstruments.SourceModel
         bool ClearUserSetting(UserSetting setting);
     }
 
-    internal sealed class UserSettingsManager : IUserSettingsManager
+    internal sealed partial class UserSettingsManager : IUserSettingsManager
     {
         private readonly Element _root;
 
@@ -313,7 +313,7 @@ namespace NationalInstruments.SourceModel
     #region Files
 
     /// <summary>The boundary of the definitions loaded together (a file); an envoy refers to it.</summary>
-    public abstract class DefinitionBoundary : Element
+    public abstract partial class DefinitionBoundary : Element
     {
         public Envoy ReferencingEnvoy { get; set; }
 
@@ -322,7 +322,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>A source file: it owns definitions, and reads/writes itself as XML.</summary>
-    public class SourceFile : DefinitionBoundary
+    public partial class SourceFile : SourceFileBase
     {
         public const string ElementName = "SourceFile";
 
@@ -376,12 +376,12 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>A loaded source file held open; disposing releases it.</summary>
-    public interface ILockedSourceFile : IDisposable
+    public partial interface ILockedSourceFile : IDisposable
     {
         SourceFile SourceFile { get; }
     }
 
-    public sealed class LockedSourceFile : ILockedSourceFile
+    public sealed partial class LockedSourceFile : ILockedSourceFile
     {
         public LockedSourceFile(SourceFile sourceFile)
         {
@@ -396,11 +396,12 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>Loads and saves the source file of an envoy from/to its storage path.</summary>
-    public abstract class SourceFileStorageHelper : INotifyPropertyChanged
+    public abstract partial class SourceFileStorageHelper : INotifyPropertyChanged
     {
         private SourceFile _loaded;
 
         protected SourceFileStorageHelper(Envoy envoy)
+            : base(envoy)
         {
             Envoy = envoy;
         }
@@ -452,25 +453,25 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>Files and folders the project explorer hides.</summary>
-    public interface IFilesAndFoldersBlacklist
+    public partial interface IFilesAndFoldersBlacklist
     {
-        IEnumerable<string> BlacklistedFileExtensions { get; }
-
-        IEnumerable<string> BlacklistedFolders { get; }
+        /// File extensions and folder names the project explorer does not show.
+        IEnumerable<string> BlacklistedFilesAndFolders { get; }
     }
 
     #endregion
 
     #region Palettes
 
-    public static class KnownPalettes
+    public static partial class KnownPalettes
     {
         public const string NewWidgets = "NewWidgets";
+        public const string NewWidgetsPaletteType = "NewWidgetsPaletteType";
         public const string Diagram = "Diagram";
     }
 
     /// <summary>The elements of a palette.</summary>
-    public class Palette
+    public partial class Palette
     {
         public Palette(ICompositionHost host, string paletteType)
         {
@@ -502,7 +503,7 @@ namespace NationalInstruments.SourceModel
         }
     }
 
-    public abstract class PaletteElement
+    public abstract partial class PaletteElement
     {
         protected PaletteElement(string name, string imagePath, string uniqueId, double weight)
         {
@@ -523,7 +524,7 @@ namespace NationalInstruments.SourceModel
         public virtual string Target => null;
     }
 
-    public class PaletteElementLeaf : PaletteElement
+    public partial class PaletteElementLeaf : PaletteElement
     {
         private readonly string _target;
 
@@ -536,7 +537,7 @@ namespace NationalInstruments.SourceModel
         public override string Target => _target;
     }
 
-    public class PaletteElementCategory : PaletteElement
+    public partial class PaletteElementCategory : PaletteElement
     {
         private readonly List<PaletteElement> _elements = new List<PaletteElement>();
 
@@ -554,13 +555,13 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>Loads palette elements.</summary>
-    public interface IPaletteLoader
+    public partial interface IPaletteLoader
     {
         Task<IEnumerable<PaletteElement>> GetPaletteElementsAsync(Palette palette);
     }
 
     /// <summary>Loads palette elements from an XML resource of the loader's assembly.</summary>
-    public abstract class ResourcePaletteLoader : IPaletteLoader
+    public abstract partial class ResourcePaletteLoader : IPaletteLoader
     {
         protected abstract string ResourcePath { get; }
 
@@ -602,7 +603,7 @@ namespace NationalInstruments.SourceModel
 
     [MetadataAttribute]
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public class ExportPaletteLoaderAttribute : ExportAttribute
+    public partial class ExportPaletteLoaderAttribute : ExportAttribute
     {
         public ExportPaletteLoaderAttribute(string paletteType)
             : base(typeof(IPaletteLoader))
@@ -615,7 +616,7 @@ namespace NationalInstruments.SourceModel
 
     [MetadataAttribute]
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public class ExportPaletteTypeAttribute : ExportAttribute
+    public partial class ExportPaletteTypeAttribute : ExportAttribute
     {
         public ExportPaletteTypeAttribute(string paletteType, string paletteTypeName, Type resourceType, string displayNameResourceKey)
             : base(typeof(IPaletteType))
@@ -636,7 +637,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>The contract under which palette types are exported.</summary>
-    public interface IPaletteType
+    public partial interface IPaletteType
     {
     }
 
@@ -645,7 +646,7 @@ namespace NationalInstruments.SourceModel
     #region Miscellaneous model services
 
     /// <summary>Makes the path picker shown in a configuration pane.</summary>
-    public class PathSelectorFactory
+    public partial class PathSelectorFactory
     {
         public static PathSelectorFactory ForConfigurationPane => new PathSelectorFactory();
 
@@ -659,12 +660,12 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>Colors and images used for a type on a diagram.</summary>
-    public interface ITypeAssetProvider
+    public partial interface ITypeAssetProvider
     {
         object WireColor { get; }
     }
 
-    public class TypeAssetProvider : ITypeAssetProvider
+    public partial class TypeAssetProvider : ITypeAssetProvider
     {
         public TypeAssetProvider(object smallImage, object largeImage, object wireColor)
         {
@@ -681,7 +682,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>A resource (image) of an assembly, named by a type of that assembly and a path.</summary>
-    public class ResourceUri
+    public partial class ResourceUri
     {
         public ResourceUri(Type type, string path)
         {
@@ -708,7 +709,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>The elements selected in an editor.</summary>
-    public class ElementSelection : IEnumerable<Element>
+    public partial class ElementSelection : IEnumerable<Element>
     {
         private readonly List<Element> _items = new List<Element>();
 
@@ -727,7 +728,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>An expression whose value is a model (e.g. the owner of a label).</summary>
-    public class ModelExpression
+    public partial class ModelExpression
     {
         public ModelExpression(Element target)
         {
@@ -751,7 +752,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>A text of an element that search looks at.</summary>
-    public class SearchableProperty
+    public partial class SearchableProperty
     {
         public SearchableProperty(string value)
         {
@@ -764,7 +765,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>How an element takes part in search and replace.</summary>
-    public interface ISearchable
+    public partial interface ISearchable
     {
         bool Searchable { get; set; }
 
@@ -784,7 +785,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>The default search service of an element: it searches the given properties.</summary>
-    public class DefaultSearchableService : ISearchable
+    public partial class DefaultSearchableService : ISearchable
     {
         public DefaultSearchableService(Element element)
         {
@@ -818,7 +819,7 @@ namespace NationalInstruments.SourceModel
         }
     }
 
-    public static class SearchableHelper
+    public static partial class SearchableHelper
     {
         /// <summary>Replaces every occurrence of oldText (ignoring case) in the field.</summary>
         public static string ReplaceTextInField(string field, string oldText, string newText)
@@ -843,12 +844,12 @@ namespace NationalInstruments.SourceModel
     #region Visual models
 
     /// <summary>A model that is shown (panel controls and the like).</summary>
-    public interface IViewElement
+    public partial interface IViewElement
     {
     }
 
     /// <summary>A model element with dynamic (symbol-keyed) properties that is shown.</summary>
-    public abstract class VisualModel : Content, IViewElement
+    public abstract partial class VisualModel : Content, IViewElement
     {
         private readonly Dictionary<PropertySymbol, object> _values = new Dictionary<PropertySymbol, object>();
 
@@ -930,7 +931,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>A panel (screen) model; it has a name (shown in the model explorer).</summary>
-    public abstract class UIModel : VisualModel, INameable
+    public abstract partial class UIModel : VisualModel, INameable
     {
         private string _name = string.Empty;
 
@@ -952,7 +953,7 @@ namespace NationalInstruments.SourceModel
     /// A plot of a chart: it shows the values of one channel. (Both the plot model and the chart commands use it with
     /// NationalInstruments.SourceModel imported, so it lives here.)
     /// </summary>
-    public class HmiChartPlotModel : HmiGraphPlotModel
+    public partial class HmiChartPlotModel : HmiGraphPlotModel
     {
         private string _channel = string.Empty;
 

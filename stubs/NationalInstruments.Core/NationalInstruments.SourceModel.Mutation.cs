@@ -11,7 +11,7 @@ using NationalInstruments.DynamicProperties;
 namespace NationalInstruments.SourceModel.Mutation
 {
     /// <summary>A mutation that only upgrades (forward); going back is not supported and changes nothing.</summary>
-    public abstract class ForwardMutation : IXmlMutation
+    public abstract partial class ForwardMutation : IXmlMutation
     {
         protected ForwardMutation(string version, DateTime dateAdded)
             : this(VersionExtensions.Parse(version), dateAdded, default(MutationAttributes))
@@ -49,7 +49,7 @@ namespace NationalInstruments.SourceModel.Mutation
     }
 
     /// <summary>Renames elements.</summary>
-    public class ElementRenameMutation : ForwardMutation
+    public partial class ElementRenameMutation : ForwardMutation
     {
         public ElementRenameMutation(XName oldName, XName newName, Version version, DateTime dateAdded, MutationAttributes attributes = default(MutationAttributes))
             : base(version, dateAdded, attributes)
@@ -81,7 +81,7 @@ namespace NationalInstruments.SourceModel.Mutation
     }
 
     /// <summary>Renames the element that holds a definition of a model type (e.g. when it moves to another namespace).</summary>
-    public class ModelDefinitionTypeRenameMutation : ElementRenameMutation
+    public partial class ModelDefinitionTypeRenameMutation : ElementRenameMutation
     {
         public ModelDefinitionTypeRenameMutation(ICompositionHost host, XName oldName, XName newName, Version version, DateTime dateAdded, Version newNamespaceVersion)
             : base(oldName, newName, version, dateAdded)
@@ -111,7 +111,7 @@ namespace NationalInstruments.SourceModel.Mutation
     }
 
     /// <summary>Renames an attribute of the elements of one name.</summary>
-    public class AttributeRenameMutation : ForwardMutation
+    public partial class AttributeRenameMutation : ForwardMutation
     {
         public AttributeRenameMutation(XName elementName, XName oldAttributeName, XName newAttributeName, Version version, DateTime dateAdded, MutationAttributes attributes = default(MutationAttributes))
             : base(version, dateAdded, attributes)
@@ -144,7 +144,7 @@ namespace NationalInstruments.SourceModel.Mutation
     }
 
     /// <summary>Replaces the value of an attribute of the elements of one name.</summary>
-    public class AttributeValueForwardMutation : ForwardMutation
+    public partial class AttributeValueForwardMutation : ForwardMutation
     {
         private readonly Func<string, string> _convert;
 
@@ -180,7 +180,7 @@ namespace NationalInstruments.SourceModel.Mutation
     }
 
     /// <summary>Moves every element and attribute of one XML namespace into another.</summary>
-    public class NamespaceMergeMutation : ForwardMutation
+    public partial class NamespaceMergeMutation : ForwardMutation
     {
         public NamespaceMergeMutation(string oldNamespace, string newNamespace, Version version, DateTime dateAdded, Version newNamespaceVersion)
             : base(version, dateAdded)
@@ -234,7 +234,7 @@ namespace NationalInstruments.SourceModel.Mutation
     /// <summary>
     /// Moves the Font* attributes of the elements of one name into a child Font element (the font became a component).
     /// </summary>
-    public class ConvertFontPropertyToComponentMutation : ForwardMutation
+    public partial class ConvertFontPropertyToComponentMutation : ForwardMutation
     {
         public ConvertFontPropertyToComponentMutation(XName elementName, Version version, DateTime dateAdded)
             : base(version, dateAdded)
@@ -266,7 +266,7 @@ namespace NationalInstruments.SourceModel.Mutation
     }
 
     /// <summary>Helpers for mutations working on the XML of a file.</summary>
-    public static class MutationHelpers
+    public static partial class MutationHelpers
     {
         private static int _nextId;
 

@@ -21,7 +21,7 @@ using NationalInstruments.SourceModel.Envoys;
 namespace NationalInstruments.SourceModel.Persistence
 {
     /// <summary>What an element is created with.</summary>
-    public interface IElementCreateInfo
+    public partial interface IElementCreateInfo
     {
         ICompositionHost Host { get; }
 
@@ -33,7 +33,7 @@ namespace NationalInstruments.SourceModel.Persistence
     }
 
     /// <summary>Registers work to do once parsing is over.</summary>
-    public interface IParseFixupRegistrar
+    public partial interface IParseFixupRegistrar
     {
         void RegisterPostParseFixup(Element element, Action<Element, IElementServices> fixup);
 
@@ -41,7 +41,7 @@ namespace NationalInstruments.SourceModel.Persistence
     }
 
     /// <summary>Services of the tree an element belongs to.</summary>
-    public interface IElementServices
+    public partial interface IElementServices
     {
         ICompositionHost Host { get; }
 
@@ -51,11 +51,11 @@ namespace NationalInstruments.SourceModel.Persistence
     }
 
     /// <summary>A diagram that content can be merged (pasted) into.</summary>
-    public interface IMergeTarget
+    public partial interface IMergeTarget
     {
     }
 
-    public interface IDocumentation
+    public partial interface IDocumentation
     {
         string Name { get; }
 
@@ -65,7 +65,7 @@ namespace NationalInstruments.SourceModel.Persistence
     }
 
     /// <summary>Options of generating (saving) elements.</summary>
-    public class ElementGenerationOptions
+    public partial class ElementGenerationOptions
     {
         public static readonly ElementGenerationOptions Default = new ElementGenerationOptions();
 
@@ -88,7 +88,7 @@ namespace NationalInstruments.SourceModel.Persistence
         Visual = 2,
     }
 
-    public static class XmlNamespaces
+    public static partial class XmlNamespaces
     {
         public const string VeriStandNamespace = "http://www.ni.com/VeriStand";
         public const string SourceModelNamespace = "http://www.ni.com/PlatformFramework";
@@ -96,7 +96,7 @@ namespace NationalInstruments.SourceModel.Persistence
 
     /// <summary>Marks the static factory method that creates an element when its XML element is read.</summary>
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
-    public sealed class XmlParserFactoryMethodAttribute : Attribute
+    public sealed partial class XmlParserFactoryMethodAttribute : Attribute
     {
         public XmlParserFactoryMethodAttribute(string elementName, string namespaceName)
         {
@@ -114,7 +114,7 @@ namespace NationalInstruments.SourceModel.Persistence
     /// <summary>Exports the static factory method of a definition (model definition type, optional XML namespace).</summary>
     [MetadataAttribute]
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = false)]
-    public sealed class ExportDefinitionFactoryAttribute : ExportAttribute
+    public sealed partial class ExportDefinitionFactoryAttribute : ExportAttribute
     {
         public const string ContractName = "NationalInstruments.SourceModel.DefinitionFactory";
 
@@ -138,7 +138,7 @@ namespace NationalInstruments.SourceModel.Persistence
     /// <summary>Exports a namespace schema (the versions and upgrade mutations of an XML namespace).</summary>
     [MetadataAttribute]
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
-    public sealed class ParsableNamespaceSchemaAttribute : ExportAttribute
+    public sealed partial class ParsableNamespaceSchemaAttribute : ExportAttribute
     {
         public ParsableNamespaceSchemaAttribute(string namespaceName, string version)
             : base(typeof(NamespaceSchema))
@@ -156,7 +156,7 @@ namespace NationalInstruments.SourceModel.Persistence
     /// The versions of an XML namespace and the mutations that upgrade older files of it. <see cref="Upgrade"/> runs, in version
     /// order, the forward mutations newer than the file's version.
     /// </summary>
-    public abstract class NamespaceSchema
+    public abstract partial class NamespaceSchema
     {
         public static readonly Version VersionZero = new Version(0, 0, 0, 0);
 
@@ -203,7 +203,7 @@ namespace NationalInstruments.SourceModel.Persistence
     }
 
     /// <summary>Turns a property value into the text of an XML attribute ("[tag]text") and back.</summary>
-    public class PropertySerializer : BasePropertySerializer
+    public partial class PropertySerializer : BasePropertySerializer
     {
         private readonly Func<object, string> _toText;
         private readonly Func<string, object> _fromText;
@@ -257,7 +257,7 @@ namespace NationalInstruments.SourceModel.Persistence
     }
 
     /// <summary>Writes a reference to another content as its identifier.</summary>
-    public sealed class IdentifierReferenceSerializer : PropertySerializer
+    public sealed partial class IdentifierReferenceSerializer : PropertySerializer
     {
         public IdentifierReferenceSerializer() : base("ContentId", v => (v as Content)?.Identifier.ToString() ?? string.Empty, t => t)
         {
@@ -266,7 +266,7 @@ namespace NationalInstruments.SourceModel.Persistence
         public override bool IsReference => true;
     }
 
-    public static class PropertySerializers
+    public static partial class PropertySerializers
     {
         private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
 
@@ -316,7 +316,7 @@ namespace NationalInstruments.SourceModel.Persistence
     }
 
     /// <summary>An element read from XML that no factory knows: its XML is kept and written back as it was.</summary>
-    public sealed class UnknownElement : Element
+    public sealed partial class UnknownElement : Element
     {
         public UnknownElement(XElement xml)
         {
@@ -329,7 +329,7 @@ namespace NationalInstruments.SourceModel.Persistence
     }
 
     /// <summary>Writes elements to XML and reads them back.</summary>
-    public static class ElementSerializer
+    public static partial class ElementSerializer
     {
         private const string IdAttribute = "Id";
         private static readonly ConcurrentDictionary<XName, MethodInfo> _factories = new ConcurrentDictionary<XName, MethodInfo>();
@@ -502,7 +502,7 @@ namespace NationalInstruments.SourceModel.Persistence
             return XElement.Parse("<v>" + text + "</v>").Value;
         }
 
-        private sealed class PropertyXmlGenerator : IPropertyXmlGenerator
+        private sealed partial class PropertyXmlGenerator : IPropertyXmlGenerator
         {
             public PropertyXmlGenerator(XmlWriter writer)
             {
@@ -512,7 +512,7 @@ namespace NationalInstruments.SourceModel.Persistence
             public XmlWriter XmlWriter { get; }
         }
 
-        private sealed class ElementPropertyGenerator : IElementPropertyGenerator
+        private sealed partial class ElementPropertyGenerator : IElementPropertyGenerator
         {
             public ElementPropertyGenerator(Element owner, XmlWriter writer)
             {
@@ -525,7 +525,7 @@ namespace NationalInstruments.SourceModel.Persistence
             public IPropertyXmlGenerator Generator { get; }
         }
 
-        private sealed class ElementPropertyParser : IElementPropertyParser
+        private sealed partial class ElementPropertyParser : IElementPropertyParser
         {
             public ElementPropertyParser(Element owner, string value)
             {
@@ -600,7 +600,7 @@ namespace NationalInstruments.SourceModel.Persistence
     }
 
     /// <summary>Extensions to write and read elements as XML.</summary>
-    public static class ElementPersistenceExtensions
+    public static partial class ElementPersistenceExtensions
     {
         public static XElement ToXml(this Element element) => ElementSerializer.Generate(element);
     }

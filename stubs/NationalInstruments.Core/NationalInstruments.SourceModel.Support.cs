@@ -17,13 +17,13 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>What a delete operation works in (the elements being deleted together).</summary>
-    public interface IDeleteContext
+    public partial interface IDeleteContext
     {
         IEnumerable<Element> ElementsToDelete { get; }
     }
 
     /// <summary>Something with a user-visible name.</summary>
-    public interface INameable
+    public partial interface INameable
     {
         string GetName();
 
@@ -31,13 +31,13 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>Names of tags used by the editor.</summary>
-    public static class TransactionTagNames
+    public static partial class TransactionTagNames
     {
         public const string SelectProjectItemTag = "SelectProjectItem";
     }
 
     /// <summary>Helpers on transaction managers (also usable as static calls).</summary>
-    public static class ITransactionManagerExtensions
+    public static partial class ITransactionManagerExtensions
     {
         public static IActiveTransaction BeginTransactionIfNecessary(ITransactionManager manager, string name, TransactionPurpose purpose)
         {
@@ -46,7 +46,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>A change of a dynamic property of a visual model (see VisualModel.SetOrReplaceImmediateValue).</summary>
-    public class PropertyExpressionTransactionItem : TransactionItem
+    public partial class PropertyExpressionTransactionItem : TransactionItem
     {
         private readonly object _oldValue;
         private readonly object _newValue;
@@ -75,7 +75,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>Lets listeners follow the TransactionStateChanged event of a transaction manager (WPF weak event pattern).</summary>
-    public static class TransactionStateChangedEventManager
+    public static partial class TransactionStateChangedEventManager
     {
         private static readonly List<Tuple<WeakReference<ITransactionManager>, WeakReference<System.Windows.IWeakEventListener>, EventHandler<TransactionEventArgs>>> _subscriptions =
             new List<Tuple<WeakReference<ITransactionManager>, WeakReference<System.Windows.IWeakEventListener>, EventHandler<TransactionEventArgs>>>();
@@ -112,7 +112,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>The recruiter used when no element tree is at hand (e.g. scratch models).</summary>
-    public sealed class NullRecruiter
+    public sealed partial class NullRecruiter
     {
         public static NullRecruiter Current { get; } = new NullRecruiter();
 
@@ -125,13 +125,13 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>Keeps the names of panel models unique within their context; nothing to fix here.</summary>
-    public class UIModelContextBatchRule : BatchRule
+    public partial class UIModelContextBatchRule : BatchRule
     {
         public override ModelBatchRuleExecuteLevels InitializeForTransaction(IRuleInitializeContext context) => ModelBatchRuleExecuteLevels.None;
     }
 
     /// <summary>Removes wires left without terminals after a transaction.</summary>
-    public class WiringBatchRule : BatchRule
+    public partial class WiringBatchRule : BatchRule
     {
         public override ModelBatchRuleExecuteLevels InitializeForTransaction(IRuleInitializeContext context) => ModelBatchRuleExecuteLevels.Final;
 
@@ -146,25 +146,25 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>Keeps wire comments with their wires; nothing to do without comments.</summary>
-    public class WireCommentBatchRule : BatchRule
+    public partial class WireCommentBatchRule : BatchRule
     {
         public override ModelBatchRuleExecuteLevels InitializeForTransaction(IRuleInitializeContext context) => ModelBatchRuleExecuteLevels.None;
     }
 
     /// <summary>Options of the wire router.</summary>
-    public class WireRouterOptions
+    public partial class WireRouterOptions
     {
         public bool RouteEvenIfDestinationsOverlap { get; set; }
     }
 
     /// <summary>Routes wires around nodes (here: straight connections, only the options are kept).</summary>
-    public class HightowerRouter
+    public partial class HightowerRouter
     {
         public WireRouterOptions Options { get; } = new WireRouterOptions();
     }
 
     /// <summary>Wiring with right-angle routes; cleaning up keeps the wire connected and drops it when it lost its ends.</summary>
-    public class ManhattanWiringBehavior : IWiringBehavior
+    public partial class ManhattanWiringBehavior : IWiringBehavior
     {
         public object Router { get; set; } = new HightowerRouter();
 

@@ -92,10 +92,11 @@ namespace NationalInstruments.SourceModel
         Paste,
         Drop,
         Wiring,
+        Move,
     }
 
     /// <summary>A tag attached to a transaction to tell listeners and rules about it.</summary>
-    public interface ITag
+    public partial interface ITag
     {
         string TagName { get; }
 
@@ -103,7 +104,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>A plain tag with a name.</summary>
-    public class BasicTag : ITag
+    public partial class BasicTag : ITag
     {
         public BasicTag(string tagName)
         {
@@ -116,7 +117,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>Tags a transaction made by automatic layout.</summary>
-    public class AutoLayoutTag : BasicTag
+    public partial class AutoLayoutTag : BasicTag
     {
         public AutoLayoutTag() : base("AutoLayout")
         {
@@ -124,7 +125,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>Tags a transaction that replaces content.</summary>
-    public class ReplaceTag : BasicTag
+    public partial class ReplaceTag : BasicTag
     {
         public ReplaceTag() : base("Replace")
         {
@@ -136,7 +137,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>Tags a transaction made by an interactive operation (load, duplicate, paste...).</summary>
-    public class InteractiveOperationTag : BasicTag
+    public partial class InteractiveOperationTag : BasicTag
     {
         public InteractiveOperationTag(InteractiveOperationKind kind) : base("InteractiveOperation:" + kind)
         {
@@ -147,7 +148,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>Information about a (composite) transaction: its name, purpose, tags and items.</summary>
-    public interface ITransactionInfo
+    public partial interface ITransactionInfo
     {
         string Name { get; }
 
@@ -169,7 +170,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>An open transaction; dispose without Commit rolls it back.</summary>
-    public interface IActiveTransaction : ITransactionInfo, IDisposable
+    public partial interface IActiveTransaction : ITransactionInfo, IDisposable
     {
         void Commit();
 
@@ -183,7 +184,7 @@ namespace NationalInstruments.SourceModel
     }
 
 
-    public interface ITransactionManager
+    public partial interface ITransactionManager
     {
         event EventHandler<TransactionEventArgs> TransactionStateChanged;
 
@@ -226,7 +227,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>Records changes into the open transaction of a tree.</summary>
-    public interface ITransactionRecruiter
+    public partial interface ITransactionRecruiter
     {
         bool IsRecording { get; }
 
@@ -234,7 +235,7 @@ namespace NationalInstruments.SourceModel
 
         void EnlistPropertyItem<T>(Element targetElement, string propertyName, T oldValue, T newValue, Action<T, TransactionItemCallbackReason> setter, TransactionHints hints = TransactionHints.Semantic);
 
-        void EnlistPropertyChanged(Element targetElement, string propertyName);
+        void EnlistPropertyChanged(Element targetElement, [System.Runtime.CompilerServices.CallerMemberName] string propertyName = null);
 
         void EnlistDictionaryItem<TKey, TValue>(Element targetElement, Func<Element, IDictionary<TKey, TValue>> dictionary, DictionaryChangeType changeType, TValue oldValue, TValue newValue, TKey key, TransactionHints hints);
 
@@ -245,7 +246,7 @@ namespace NationalInstruments.SourceModel
         IDictionary<ContentId, Content> IdentifierDictionary { get; }
     }
 
-    public class TransactionEventArgs : EventArgs
+    public partial class TransactionEventArgs : EventArgs
     {
         public TransactionEventArgs(ITransactionInfo info, TransactionChangeReason reason, IEnumerable<TransactionItem> transactions)
         {
@@ -264,7 +265,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>One recorded change; Undo/Redo put the old/new state back.</summary>
-    public class TransactionItem
+    public partial class TransactionItem
     {
         public TransactionItem()
         {
@@ -302,7 +303,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>A property change with a setter that restores either value.</summary>
-    public class PropertyTransactionItem<T> : TransactionItem
+    public partial class PropertyTransactionItem<T> : PropertyTransactionItem
     {
         private readonly Action<T, TransactionItemCallbackReason> _setter;
 
@@ -328,7 +329,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>Tells that a property changed without carrying values (used to trigger rules and notifications).</summary>
-    public class TagTransactionItem : TransactionItem
+    public partial class TagTransactionItem : TransactionItem
     {
         public TagTransactionItem(Element targetElement, string propertyName) : base(targetElement, propertyName)
         {
@@ -336,7 +337,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>A change in one entry of a dictionary kept by an element.</summary>
-    public class DictionaryTransactionItem<TKey, TValue> : TransactionItem
+    public partial class DictionaryTransactionItem<TKey, TValue> : TransactionItem
     {
         private readonly Func<Element, IDictionary<TKey, TValue>> _dictionary;
 
@@ -374,7 +375,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>An element changed owner (added, removed or moved).</summary>
-    public class OwnerComponentTransactionItem : TransactionItem
+    public partial class OwnerComponentTransactionItem : TransactionItem
     {
         public OwnerComponentTransactionItem(Element targetElement, Element oldOwner, Element newOwner, int index)
             : base(targetElement, "Owner")
@@ -406,7 +407,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>The items of a transaction given to batch rules.</summary>
-    public class TransactionItemCollection : IEnumerable<TransactionItem>
+    public partial class TransactionItemCollection : IEnumerable<TransactionItem>
     {
         private readonly List<TransactionItem> _items;
 
@@ -424,7 +425,7 @@ namespace NationalInstruments.SourceModel
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    internal sealed class Transaction : IAsyncActiveTransaction
+    internal sealed partial class Transaction : IAsyncActiveTransaction
     {
         private readonly TransactionManager _manager;
         private readonly List<ITag> _tags = new List<ITag>();
@@ -497,7 +498,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>The transactions of one element tree, with undo/redo stacks.</summary>
-    public class TransactionManager : ITransactionManager
+    public partial class TransactionManager : ITransactionManager
     {
         private readonly Element _root;
         private readonly Stack<Transaction> _open = new Stack<Transaction>();
@@ -757,7 +758,7 @@ namespace NationalInstruments.SourceModel
         }
     }
 
-    internal sealed class TransactionRecruiter : ITransactionRecruiter
+    internal sealed partial class TransactionRecruiter : ITransactionRecruiter
     {
         private readonly TransactionManager _manager;
 
@@ -788,7 +789,7 @@ namespace NationalInstruments.SourceModel
             _manager.Record(new PropertyTransactionItem<T>(targetElement, propertyName, oldValue, newValue, setter) { Hints = hints });
         }
 
-        public void EnlistPropertyChanged(Element targetElement, string propertyName)
+        public void EnlistPropertyChanged(Element targetElement, [System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
         {
             _manager.Record(new TagTransactionItem(targetElement, propertyName));
         }
@@ -804,7 +805,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>Extensions that enlist changes of an element into its transaction.</summary>
-    public static class ElementTransactionExtensions
+    public static partial class ElementTransactionExtensions
     {
         public static void EnlistPropertyItem<T>(this Element element, string propertyName, T oldValue, T newValue, Action<T, TransactionItemCallbackReason> setter, TransactionHints hints = TransactionHints.Semantic)
         {
@@ -819,7 +820,7 @@ namespace NationalInstruments.SourceModel
 
     #region Batch rules
 
-    public interface IRuleInitializeContext
+    public partial interface IRuleInitializeContext
     {
         Element RootElement { get; }
 
@@ -830,7 +831,7 @@ namespace NationalInstruments.SourceModel
         bool HasTag(Type tagType);
     }
 
-    public interface IRuleExecuteContext : IRuleInitializeContext
+    public partial interface IRuleExecuteContext : IRuleInitializeContext
     {
         ModelBatchRuleExecuteLevels CommitLevel { get; }
 
@@ -846,13 +847,13 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>Merges the items of a transaction into one result per target (e.g. one bounds change per node).</summary>
-    public interface ITransactionItemMerger
+    public partial interface ITransactionItemMerger
     {
         /// <summary>Takes the items of one target element; false when the merger is not interested in that element.</summary>
         bool Merge(Element targetElement, IEnumerable<TransactionItem> items);
     }
 
-    internal sealed class RuleExecuteContext : IRuleExecuteContext
+    internal sealed partial class RuleExecuteContext : IRuleExecuteContext
     {
         private readonly Transaction _transaction;
 
@@ -895,7 +896,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>A rule run when a transaction of a definition commits.</summary>
-    public abstract class ModelBatchRule
+    public abstract partial class ModelBatchRule
     {
         public virtual ModelBatchRuleExecuteLevels InitializeForTransaction(IRuleInitializeContext context) => ModelBatchRuleExecuteLevels.Final;
 
@@ -906,18 +907,18 @@ namespace NationalInstruments.SourceModel
         }
     }
 
-    public abstract class BatchRule : ModelBatchRule
+    public abstract partial class BatchRule : ModelBatchRule
     {
     }
 
     /// <summary>The framework's own rules of a definition (kept for callers that add it; it does nothing more).</summary>
-    public class CoreBatchRule : BatchRule
+    public partial class CoreBatchRule : BatchRule
     {
         public override ModelBatchRuleExecuteLevels InitializeForTransaction(IRuleInitializeContext context) => ModelBatchRuleExecuteLevels.None;
     }
 
     /// <summary>Keeps a vertical grow node tall enough for its terminals after a transaction.</summary>
-    public class VerticalGrowNodeBoundsRule : BatchRule
+    public partial class VerticalGrowNodeBoundsRule : BatchRule
     {
         public override ModelBatchRuleExecuteLevels InitializeForTransaction(IRuleInitializeContext context) => ModelBatchRuleExecuteLevels.Final;
 
@@ -932,7 +933,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>A node whose bounds changed in a transaction (old and new bounds).</summary>
-    public class BoundsChange<T> where T : Content
+    public partial class BoundsChange<T> where T : Content
     {
         public T TargetElement { get; protected set; }
 
@@ -946,7 +947,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>Merges the Left/Top/Width/Height items of one element into one bounds change.</summary>
-    public class BoundsChangeMerger<T> : BoundsChange<T>, ITransactionItemMerger where T : Content
+    public partial class BoundsChangeMerger<T> : BoundsChange<T>, ITransactionItemMerger where T : Content
     {
         public bool Merge(Element targetElement, IEnumerable<TransactionItem> items)
         {
@@ -965,7 +966,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>Moves nodes out of the way of a node that grew.</summary>
-    public class MakeSpaceHelperTag : BasicTag
+    public partial class MakeSpaceHelperTag : BasicTag
     {
         private readonly List<Content> _sizing = new List<Content>();
 
@@ -1007,7 +1008,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>Helpers about the root element being edited in a transaction.</summary>
-    public static class RootEditElementTagHelpers
+    public static partial class RootEditElementTagHelpers
     {
         public static bool IsRootElementUnsetOrMatches<T>(this IRuleInitializeContext context) where T : class
         {

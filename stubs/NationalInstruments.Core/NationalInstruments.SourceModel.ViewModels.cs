@@ -18,7 +18,7 @@ using NationalInstruments.Shell;
 namespace NationalInstruments.SourceModel
 {
     /// <summary>Common part of the view models here: a model element and change notification.</summary>
-    public abstract class ModelViewModelBase : INotifyPropertyChanged, IModelObserver
+    public abstract partial class ModelViewModelBase : INotifyPropertyChanged, IModelObserver
     {
         protected ModelViewModelBase(Element model)
         {
@@ -75,7 +75,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>View model of a node terminal.</summary>
-    public class NodeTerminalViewModel : ModelViewModelBase
+    public partial class NodeTerminalViewModel : ModelViewModelBase
     {
         public NodeTerminalViewModel(NodeTerminal terminal) : base(terminal)
         {
@@ -101,7 +101,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>View model of a comment on a wire.</summary>
-    public class WireCommentViewModel : ModelViewModelBase
+    public partial class WireCommentViewModel : ModelViewModelBase
     {
         public WireCommentViewModel(Element wireComment) : base(wireComment)
         {
@@ -117,7 +117,7 @@ namespace NationalInstruments.SourceModel
     /// View model of a shown element (panel control, node): it follows its model, keeps child view models, glyphs and services.
     /// It derives from the designer's VisualViewModel (NationalInstruments.Design) as the plug-in's view models expect.
     /// </summary>
-    public class ViewElementViewModel : VisualViewModel, INotifyPropertyChanged, IModelObserver
+    public partial class ViewElementViewModel : VisualViewModel, INotifyPropertyChanged, IModelObserver
     {
         private readonly Dictionary<Element, object> _children = new Dictionary<Element, object>();
         private Element _model;
@@ -172,7 +172,7 @@ namespace NationalInstruments.SourceModel
         public new virtual object CreateView() => null;
 
         /// <summary>The child view model of a child element, made on demand.</summary>
-        public virtual object FindOrCreateChildViewModelForElement(Element element)
+        public virtual IElementViewModel FindOrCreateChildViewModelForElement(Element element)
         {
             if (element == null) return null;
             if (!_children.TryGetValue(element, out var vm))
@@ -180,12 +180,12 @@ namespace NationalInstruments.SourceModel
                 vm = new ViewElementViewModel(element);
                 _children[element] = vm;
             }
-            return vm;
+            return vm as IElementViewModel;
         }
     }
 
     /// <summary>View model of a node.</summary>
-    public class NodeViewModel : ViewElementViewModel
+    public partial class NodeViewModel : ViewElementViewModel
     {
         public NodeViewModel(Element model) : base(model)
         {
@@ -197,7 +197,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>Adorners of a designer, per owner.</summary>
-    public class DesignerAdornerManager
+    public partial class DesignerAdornerManager
     {
         private readonly List<Tuple<object, object>> _adorners = new List<Tuple<object, object>>();
 
@@ -209,21 +209,21 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>View model of a designer: the view models of the elements it shows.</summary>
-    public class DesignerEditControlViewModel
+    public partial class DesignerEditControlViewModel
     {
         private readonly Dictionary<Element, object> _viewModels = new Dictionary<Element, object>();
 
         public DesignerAdornerManager AdornerManager { get; } = new DesignerAdornerManager();
 
-        public IEnumerable<object> ViewModels => _viewModels.Values.ToList();
+        public IEnumerable<IElementViewModel> ViewModels => _viewModels.Values.OfType<IElementViewModel>().ToList();
 
         public void AddViewModel(Element model, object viewModel) => _viewModels[model] = viewModel;
 
-        public object TryGetViewModelForModel(Element model) => model != null && _viewModels.TryGetValue(model, out var vm) ? vm : null;
+        public IElementViewModel TryGetViewModelForModel(Element model) => model != null && _viewModels.TryGetValue(model, out var vm) ? vm as IElementViewModel : null;
     }
 
     /// <summary>Shows some content (a visual) over an element of a view (a WPF adorner, as the editor's adorner layer takes it).</summary>
-    public class ContentAdorner : System.Windows.Documents.Adorner
+    public partial class ContentAdorner : System.Windows.Documents.Adorner
     {
         public ContentAdorner(object adornedElement, object child)
             : base(ToUIElement(adornedElement))
@@ -255,7 +255,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>A mouse position, read relative to a visual when asked.</summary>
-    public struct UIPosition
+    public partial struct UIPosition
     {
         private readonly object _source;
         private readonly object _eventArgs;
@@ -279,7 +279,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>How a wire is drawn: a brush and a thickness per layer.</summary>
-    public class WireRenderInfoEnumerable : IEnumerable<Tuple<object, double>>
+    public partial class WireRenderInfoEnumerable : IEnumerable<Tuple<object, double>>
     {
         private readonly List<Tuple<object, double>> _layers = new List<Tuple<object, double>>();
 
@@ -296,7 +296,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>View model of a plot of a chart.</summary>
-    public class HmiGraphPlotViewModel : ModelViewModelBase
+    public partial class HmiGraphPlotViewModel : ModelViewModelBase
     {
         public HmiGraphPlotViewModel(Element model) : base(model)
         {
@@ -304,7 +304,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>View model of a chart: command content and plot information hooks.</summary>
-    public class HmiChartViewModel : ViewElementViewModel
+    public partial class HmiChartViewModel : NationalInstruments.Hmi.Core.Controls.ViewModels.HmiGraphViewModel
     {
         public HmiChartViewModel(Element model) : base(model)
         {

@@ -19,7 +19,7 @@ using NationalInstruments.SourceModel.Persistence;
 namespace NationalInstruments.SourceModel
 {
     /// <summary>Describes one property exposed by ExposeStaticProperty / ExposePropertySymbol / ExposeEnlistedAttachedProperty.</summary>
-    public sealed class PropertyDescriptorInfo
+    public sealed partial class PropertyDescriptorInfo
     {
         internal PropertyDescriptorInfo(PropertySymbol symbol, string name, XName attachedName, Type ownerType, Type valueType,
             Func<Element, object> getter, Action<Element, object> setter, object serializer, object defaultValue, PropertySymbolAttributes attributes)
@@ -43,7 +43,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>The registry of exposed properties: a symbol maps to its descriptor, a type to its properties.</summary>
-    public static class PropertyRegistry
+    public static partial class PropertyRegistry
     {
         private static readonly Dictionary<PropertySymbol, PropertyDescriptorInfo> _bySymbol =
             new Dictionary<PropertySymbol, PropertyDescriptorInfo>(ReferenceEqualityComparer.Instance as IEqualityComparer<PropertySymbol> ?? EqualityComparer<PropertySymbol>.Default);
@@ -100,7 +100,7 @@ namespace NationalInstruments.SourceModel
     /// <summary>
     /// Base of every model object: owner, children (components), exposed properties, transactions, messages and user settings.
     /// </summary>
-    public abstract class Element : INotifyPropertyChanged
+    public abstract partial class Element : INotifyPropertyChanged
     {
         public const string XmlNamespace = "http://www.ni.com/PlatformFramework";
 
@@ -644,7 +644,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>Services of an element tree.</summary>
-    public class ElementServices : IElementServices
+    public partial class ElementServices : IElementServices
     {
         private readonly Element _root;
 
@@ -663,7 +663,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>A live view of the components of an owner; adding and removing goes through the owner.</summary>
-    public class OwnerComponentCollection : IList<Element>, IReadOnlyList<Element>
+    public partial class OwnerComponentCollection : IList<Element>, IReadOnlyList<Element>
     {
         private readonly Element _owner;
 
@@ -703,7 +703,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>The components of an owner that are of type T.</summary>
-    public class OwnerComponentSubsetCollection<T> : ICollection<T>, IReadOnlyCollection<T> where T : Element
+    public partial class OwnerComponentSubsetCollection<T> : ICollection<T>, IReadOnlyCollection<T> where T : Element
     {
         private readonly Element _owner;
 
@@ -740,7 +740,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>Creation information: the host, whether the element is being parsed, services to attach.</summary>
-    public class ElementCreateInfo : IElementCreateInfo
+    public partial class ElementCreateInfo : IElementCreateInfo
     {
         public static readonly ElementCreateInfo ForNew = new ElementCreateInfo(null);
 
@@ -789,7 +789,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>Keeps the fix-ups registered while parsing and runs them when parsing is done.</summary>
-    public class ParseFixupRegistrar : IParseFixupRegistrar
+    public partial class ParseFixupRegistrar : IParseFixupRegistrar
     {
         private readonly List<Action> _postParse = new List<Action>();
         private readonly List<Action> _parseComplete = new List<Action>();
@@ -814,7 +814,7 @@ namespace NationalInstruments.SourceModel
     }
 
     /// <summary>Observes changes of an element.</summary>
-    public interface IModelObserver
+    public partial interface IModelObserver
     {
         void ModelPropertyChanged(Element modelElement, string propertyName, TransactionItem transactionItem);
 
@@ -825,7 +825,7 @@ namespace NationalInstruments.SourceModel
         bool ModelDetached(Element modelElement);
     }
 
-    internal sealed class DisposableAction : IDisposable
+    internal sealed partial class DisposableAction : IDisposable
     {
         private Action _action;
 

@@ -4,7 +4,7 @@ using NationalInstruments.Shell.Launcher.Data;
 namespace NationalInstruments.UsageDataLogging
 {
     /// An application that logs usage data, and by which mechanism.
-    public interface IUsageDataLoggingClient
+    public partial interface IUsageDataLoggingClient
     {
         UsageDataLoggingMechanism UsageDataLoggingMechanism { get; }
     }

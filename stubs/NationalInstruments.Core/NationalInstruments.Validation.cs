@@ -8,7 +8,7 @@ namespace NationalInstruments.Validation
 {
     /// Creates and reuses the visuals that show commands (e.g. in a configuration pane). No visuals are made here; it keeps
     /// the command sources it was given.
-    public class VisualRecycler
+    public partial class VisualRecycler
     {
         private readonly List<ICommandSourceEx> _sources = new List<ICommandSourceEx>();
 

@@ -11,7 +11,7 @@ namespace NationalInstruments
 {
     /// Fire-and-forget for tasks. (In this namespace rather than NationalInstruments.Core so that it wins over
     /// System.Runtime.CompilerServices.AsyncHelpers in files that import both.)
-    public static class AsyncHelpers
+    public static partial class AsyncHelpers
     {
         /// Lets a task run without awaiting it; its failure is logged, not lost.
         public static void IgnoreAwait(this System.Threading.Tasks.Task task) => IgnoreAwait(task, null);
@@ -23,10 +23,10 @@ namespace NationalInstruments
         }
     }
 
-    public static class ExceptionHelper
+    public static partial class ExceptionHelper
     {
         /// Whether a catch-all handler may swallow this exception: not for fatal runtime conditions.
-        public static bool ShouldExceptionBeCaught(Exception exception) =>
+        public static bool ShouldExceptionBeCaught(this Exception exception) =>
             !(exception is OutOfMemoryException
               || exception is StackOverflowException
               || exception is AccessViolationException
@@ -35,12 +35,12 @@ namespace NationalInstruments
               || exception is System.Runtime.InteropServices.SEHException);
     }
 
-    public static class VersionExtensions
+    public static partial class VersionExtensions
     {
         private static readonly Regex _nxgVersion = new Regex(@"^(\d+)\.(\d+)(?:\.(\d+))?(?:([a-zA-Z])(\d+))?(?:\.(\d+))?$");
 
         /// Parses a version such as "4.6.0d21" (major.minor.fix, then a phase letter d/a/b/f and a build number) or "1.2.3.4".
-        public static Version Parse(string text)
+        public static Version Parse(this string text)
         {
             if (text == null) throw new ArgumentNullException(nameof(text));
             var m = _nxgVersion.Match(text.Trim());
@@ -62,7 +62,7 @@ namespace NationalInstruments
         }
     }
 
-    public static class ResourceHelpers
+    public static partial class ResourceHelpers
     {
         /// The pack URI of a resource file compiled into the assembly of the given type.
         public static Uri MakeResourceUri(Type type, string relativePath) =>
@@ -71,24 +71,46 @@ namespace NationalInstruments
         public static PlatformImage LoadImage(Type type, string relativePath) => PlatformImage.FromUri(MakeResourceUri(type, relativePath));
     }
 
-    public static class Verifier
+    public static partial class Verifier
     {
-        public static void VerifyArgumentIsNotNull(object value, string name)
+        public static void VerifyArgumentIsNotNull(this object value, string name)
         {
             if (value == null) throw new ArgumentNullException(name);
         }
 
-        public static void VerifyValueIsNotNull(object value, string name)
+        public static void VerifyValueIsNotNull(this object value, string name)
         {
             if (value == null) throw new InvalidOperationException(name + " must not be null.");
         }
     }
 
-    public static class EnumerableHelper
+    public static partial class EnumerableHelper
     {
         public static IEnumerable<T> ToEnumerable<T>(params T[] items) => items ?? Enumerable.Empty<T>();
 
         public static IEnumerable<T> ToSafeEnumerable<T>(this IEnumerable<T> items) => items ?? Enumerable.Empty<T>();
+
+        public static IEnumerable<T> ToEnumerable<T>(this T item)
+        {
+            yield return item;
+        }
+
+        public static bool HasExactly<T>(this IEnumerable<T> items, int count) => items.Take(count + 1).Count() == count;
+
+        public static bool HasMoreThan<T>(this IEnumerable<T> items, int count) => items.Skip(count).Any();
+
+        public static bool IsEmpty<T>(this IEnumerable<T> items) => !items.Any();
+
+        public static bool IsEmpty(this string text) => string.IsNullOrEmpty(text);
+
+        public static IEnumerable<T> WhereNotNull<T>(this IEnumerable<T> items) where T : class => items.Where(item => item != null);
+
+        /// The value the selector gives for every item, or the default value when the items disagree or there are none.
+        public static TValue GetCommonValue<T, TValue>(this IEnumerable<T> items, Func<T, TValue> selector)
+        {
+            var values = items.Select(selector).Distinct().Take(2).ToList();
+            return values.Count == 1 ? values[0] : default(TValue);
+        }
 
         public static void AddRange<T>(this ICollection<T> collection, IEnumerable<T> items)
         {
@@ -99,7 +121,7 @@ namespace NationalInstruments
             first.Zip(second, selector);
     }
 
-    public static class HashCodeHelper
+    public static partial class HashCodeHelper
     {
         public static int CombineHashCodes(params object[] values)
         {
@@ -113,7 +135,7 @@ namespace NationalInstruments
     }
 
     /// A plain ICommand built from delegates.
-    public class RelayCommand : ICommand
+    public partial class RelayCommand : ICommand
     {
         private readonly Action<object> _execute;
         private readonly Func<object, bool> _canExecute;
@@ -134,22 +156,28 @@ namespace NationalInstruments
         public void Execute(object parameter) => _execute?.Invoke(parameter);
     }
 
+
+}
+
+namespace NationalInstruments.Core
+{
     public enum DebugMessageSeverity
     {
         Normal,
         Warning,
-        Error
+        Error,
+        Critical
     }
 
     /// A message for the user's message/debug output.
-    public interface IDebugMessage
+    public partial interface IDebugMessage
     {
         string Source { get; }
         DebugMessageSeverity Severity { get; }
         string Message { get; }
     }
 
-    public class DebugMessage : IDebugMessage
+    public partial class DebugMessage : IDebugMessage
     {
         public DebugMessage(string source, DebugMessageSeverity severity, string message)
         {

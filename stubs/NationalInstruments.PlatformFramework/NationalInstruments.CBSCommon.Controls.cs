@@ -5,7 +5,7 @@ using System.Windows.Controls.Primitives;
 namespace NationalInstruments.CBSCommon.Controls
 {
     /// A popup shown over its placement target (the plug-in's popups derive from it and open/close it with IsOpen).
-    public class PopupAdorner : Popup
+    public partial class PopupAdorner : Popup
     {
         public PopupAdorner()
         {

@@ -6,7 +6,7 @@ using NationalInstruments.Controls.Tables.View;
 namespace NationalInstruments.Controls.Shell
 {
     /// The shell's behavior of data viewer tables (the table's defaults; derived behaviors override them).
-    public class ShellSctDataViewerBehavior : SctDataViewerBehavior
+    public partial class ShellSctDataViewerBehavior : SctDataViewerBehavior
     {
     }
 }

@@ -11,7 +11,7 @@ using NationalInstruments.SourceModel;
 namespace NationalInstruments.Controls.Tables.Model
 {
     /// A column of a table: its identity, value type and editing rules.
-    public interface IDataColumn
+    public partial interface IDataColumn
     {
         Type Type { get; }
         bool IsReadOnly { get; }
@@ -19,7 +19,7 @@ namespace NationalInstruments.Controls.Tables.Model
     }
 
     /// The content of one table row: a value per column.
-    public interface IRowContent
+    public partial interface IRowContent
     {
         IReadOnlyDictionary<IDataColumn, object> Values { get; }
         bool IsSet(IDataColumn column);
@@ -30,13 +30,13 @@ namespace NationalInstruments.Controls.Tables.Model
     }
 
     /// Receives change notifications about the rows of a data source.
-    public interface IDataNotificationManager<T>
+    public partial interface IDataNotificationManager<T>
     {
         void NotifyRowColumnValueChanged(T row, int index, IDataColumn column, object oldValue, object newValue);
     }
 
     /// A plain column identified by an XML name.
-    public class DataColumn : IDataColumn
+    public partial class DataColumn : IDataColumn
     {
         private static readonly DataColumn _blankColumn = new DataColumn(XName.Get("Blank", "http://www.ni.com/Controls/Tables"), string.Empty, typeof(object), isReadOnly: true);
 
@@ -64,7 +64,7 @@ namespace NationalInstruments.Controls.Tables.Model
     }
 
     /// The hierarchy (tree) column of a table; its cell shows the row itself.
-    public class TreeColumn : DataColumn
+    public partial class TreeColumn : DataColumn
     {
         public TreeColumn() : base(XName.Get("Tree", "http://www.ni.com/Controls/Tables"), string.Empty, typeof(object), isReadOnly: true)
         {
@@ -72,7 +72,7 @@ namespace NationalInstruments.Controls.Tables.Model
     }
 
     /// Exposes a column as a property of the rows, so that WPF bindings and sorting can reach the cell values.
-    public class ColumnDescriptor : PropertyDescriptor
+    public partial class ColumnDescriptor : PropertyDescriptor
     {
         public ColumnDescriptor(IDataColumn column)
             : base(NameOf(column), null)
@@ -129,7 +129,7 @@ namespace NationalInstruments.Controls.Tables.Model
     }
 
     /// The columns a data source exposes, in display order.
-    public class ColumnDescriptorCollection : PropertyDescriptorCollection
+    public partial class ColumnDescriptorCollection : PropertyDescriptorCollection
     {
         public ColumnDescriptorCollection()
             : base(null, false)
@@ -150,7 +150,7 @@ namespace NationalInstruments.Controls.Tables.Model
     }
 
     /// A row of a table that holds its values in a dictionary keyed by column.
-    public abstract class RowContent : IRowContent
+    public abstract partial class RowContent : IRowContent
     {
         private readonly Dictionary<IDataColumn, object> _values = new Dictionary<IDataColumn, object>();
 
@@ -179,12 +179,12 @@ namespace NationalInstruments.Controls.Tables.Model
     }
 
     /// The rows of a table: a list of row contents that can be filtered, sorted and grouped.
-    public class ContentDataSource : DataSource<IRowContent>
+    public partial class ContentDataSource : DataSource<IRowContent>
     {
     }
 
     /// Sort order of one column.
-    public class SortDescription
+    public partial class SortDescription
     {
         public SortDescription(ColumnDescriptor columnDescriptor, ListSortDirection direction)
             : this(columnDescriptor?.Column, direction)
@@ -207,7 +207,7 @@ namespace NationalInstruments.Controls.Tables.Model
     }
 
     /// A row filter: rows for which the predicate answers false are hidden.
-    public class FilterDescription
+    public partial class FilterDescription
     {
         public FilterDescription(Func<object, bool> rowFilter, IDataColumn column = null)
         {
@@ -222,7 +222,7 @@ namespace NationalInstruments.Controls.Tables.Model
     }
 
     /// A contiguous range of row indices.
-    public class DataRowRange
+    public partial class DataRowRange
     {
         public DataRowRange(int startIndex, int length)
         {
@@ -242,7 +242,7 @@ namespace NationalInstruments.Controls.Tables.Model
     }
 
     /// A group of consecutive rows sharing a label.
-    public class GroupDescription
+    public partial class GroupDescription
     {
         public GroupDescription(string label, object key, DataRowRange rowRange)
         {
@@ -257,7 +257,7 @@ namespace NationalInstruments.Controls.Tables.Model
     }
 
     /// Book-keeping for a group produced by a data source.
-    public class GroupInfo
+    public partial class GroupInfo
     {
         public GroupInfo(GroupDescription groupDescription)
         {
@@ -268,7 +268,7 @@ namespace NationalInstruments.Controls.Tables.Model
     }
 
     /// The view model of a model element that is not drawn itself (e.g. a row of a table).
-    public class NonVisualUIViewModel : ViewElementViewModel
+    public partial class NonVisualUIViewModel : ViewElementViewModel
     {
         public NonVisualUIViewModel(Element model)
             : base(model)
@@ -277,7 +277,7 @@ namespace NationalInstruments.Controls.Tables.Model
     }
 
     /// A message (error, warning) attached to a row, optionally to one of its cells.
-    public class Message<T>
+    public partial class Message<T>
     {
         public Message(T row, IDataColumn column, MessageSeverity severity, string text)
         {

@@ -9,7 +9,7 @@ using NationalInstruments.Controls.Tables.ViewModel;
 namespace NationalInstruments.Controls.Tables.View
 {
     /// A cell of a table: one column of one row.
-    public interface ICell
+    public partial interface ICell
     {
         IDataColumn Column { get; }
         SctRowViewModel Row { get; }
@@ -19,31 +19,31 @@ namespace NationalInstruments.Controls.Tables.View
     }
 
     /// A popup editor opened on a cell.
-    public interface ICellPopup
+    public partial interface ICellPopup
     {
         void Edit();
         void Cancel();
     }
 
     /// A table control.
-    public interface IScalableConfigurationTable
+    public partial interface IScalableConfigurationTable
     {
     }
 
     /// Supplies the templates of column headers and cells.
-    public interface ISctCellTemplateProvider
+    public partial interface ISctCellTemplateProvider
     {
         DataTemplate GetHeaderTemplate(IDataColumn column);
         DataTemplate GetCellTemplate(IDataColumn column);
     }
 
     /// The table control: a data viewer bound (through its DataContext) to a table view model.
-    public class ScalableConfigurationTable : DataViewer, IScalableConfigurationTable
+    public partial class ScalableConfigurationTable : DataViewer, IScalableConfigurationTable
     {
     }
 
     /// A cell of a row view model.
-    public class TableCell : ICell
+    public partial class TableCell : ICell
     {
         public TableCell(SctRowViewModel row, IDataColumn column, Rect bounds = default(Rect))
         {
@@ -65,7 +65,7 @@ namespace NationalInstruments.Controls.Tables.View
     }
 
     /// A cell popup that shows an editor with OK and Cancel buttons; OK writes the edited value into the cell.
-    public abstract class DialogPopup : CellPopup
+    public abstract partial class DialogPopup : CellPopup
     {
         protected DialogPopup(IScalableConfigurationTable table, ICell cell)
             : base(table, cell)
@@ -106,7 +106,7 @@ namespace NationalInstruments.Controls.Tables.View
     }
 
     /// The view model of a layout control (a panel control that contains other controls).
-    public class LayoutControlViewModel : NationalInstruments.SourceModel.ViewElementViewModel
+    public partial class LayoutControlViewModel : NationalInstruments.SourceModel.ViewElementViewModel
     {
         public LayoutControlViewModel(NationalInstruments.SourceModel.Element model)
             : base(model)
@@ -115,7 +115,7 @@ namespace NationalInstruments.Controls.Tables.View
     }
 
     /// Customizes a data viewer: cell templates and cell popups.
-    public class SctDataViewerBehavior : DependencyObject
+    public partial class SctDataViewerBehavior : DependencyObject
     {
         private static readonly ISctCellTemplateProvider _defaultTemplates = new DefaultCellTemplateProvider();
 
@@ -135,7 +135,7 @@ namespace NationalInstruments.Controls.Tables.View
     }
 
     /// Plain templates: the column name as header, the cell value as text.
-    public class DefaultCellTemplateProvider : ISctCellTemplateProvider
+    public partial class DefaultCellTemplateProvider : ISctCellTemplateProvider
     {
         public DataTemplate GetHeaderTemplate(IDataColumn column)
         {
@@ -153,7 +153,7 @@ namespace NationalInstruments.Controls.Tables.View
         }
     }
 
-    public static class BehaviorHelpers
+    public static partial class BehaviorHelpers
     {
         /// Makes a data viewer re-read its rows and re-measure its columns.
         public static void ResetDataViewer(DataViewer dataViewer)

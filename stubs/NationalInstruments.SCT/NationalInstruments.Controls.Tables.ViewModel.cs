@@ -14,7 +14,7 @@ namespace NationalInstruments.Controls.Tables.ViewModel
 {
     /// The rows behind a table: the underlying rows in insertion order and the visible view of them
     /// (filtered by the filter descriptions, ordered by the group and sort descriptions).
-    public class DataSource<T> : IEnumerable<T>, IDataNotificationManager<T>
+    public partial class DataSource<T> : IEnumerable<T>, IDataNotificationManager<T>
         where T : class, IRowContent
     {
         private readonly List<T> _rows = new List<T>();
@@ -285,7 +285,7 @@ namespace NationalInstruments.Controls.Tables.ViewModel
             _view = (ordered ?? rows).ToList();
         }
 
-        private sealed class ValueComparer : IComparer<object>
+        private sealed partial class ValueComparer : IComparer<object>
         {
             public static readonly ValueComparer Instance = new ValueComparer();
 
@@ -305,7 +305,7 @@ namespace NationalInstruments.Controls.Tables.ViewModel
     }
 
     /// Base of the table view models: what tools use without knowing the row type.
-    public abstract class SctViewModel : INotifyPropertyChanged
+    public abstract partial class SctViewModel : INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -356,7 +356,7 @@ namespace NationalInstruments.Controls.Tables.ViewModel
     }
 
     /// A table view model over a data source of rows of type T; row view models are created by a generator.
-    public class SctViewModel<T> : SctViewModel
+    public partial class SctViewModel<T> : SctViewModel
         where T : class, IRowContent
     {
         private readonly Func<SctViewModel<T>, T, SctRowViewModel<T>> _rowViewModelGenerator;
@@ -523,7 +523,7 @@ namespace NationalInstruments.Controls.Tables.ViewModel
     }
 
     /// A table view model over content rows.
-    public class ContentSctViewModel : SctViewModel<IRowContent>
+    public partial class ContentSctViewModel : SctViewModel<IRowContent>
     {
         public ContentSctViewModel(DataSource<IRowContent> dataSource)
             : base(dataSource, null)
@@ -532,11 +532,11 @@ namespace NationalInstruments.Controls.Tables.ViewModel
     }
 
     /// The rows of a group, by group-local index; an entry is null until its row view model is created.
-    public interface ISctRowViewModelCollection : IList
+    public partial interface ISctRowViewModelCollection : IList
     {
     }
 
-    internal sealed class SctRowViewModelCollection : ISctRowViewModelCollection
+    internal sealed partial class SctRowViewModelCollection : ISctRowViewModelCollection
     {
         private readonly SctGroupViewModel _group;
 
@@ -595,7 +595,7 @@ namespace NationalInstruments.Controls.Tables.ViewModel
     }
 
     /// A group of rows in a table view model.
-    public class SctGroupViewModel : INotifyPropertyChanged
+    public partial class SctGroupViewModel : INotifyPropertyChanged
     {
         private bool _isExpanded = true;
 
@@ -656,7 +656,7 @@ namespace NationalInstruments.Controls.Tables.ViewModel
     }
 
     /// Base of the row view models.
-    public abstract class SctRowViewModel : INotifyPropertyChanged
+    public abstract partial class SctRowViewModel : INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -681,7 +681,7 @@ namespace NationalInstruments.Controls.Tables.ViewModel
     }
 
     /// The view model of one row: reads and writes the cells of its row content.
-    public class SctRowViewModel<T> : SctRowViewModel, ICustomTypeDescriptor, IQueryService
+    public partial class SctRowViewModel<T> : SctRowViewModel, ICustomTypeDescriptor, IQueryService
         where T : class, IRowContent
     {
         public SctRowViewModel(T rowContent, SctViewModel<T> tableViewModel)
@@ -758,7 +758,7 @@ namespace NationalInstruments.Controls.Tables.ViewModel
     }
 
     /// A message shown on a row.
-    public class MessageViewModel
+    public partial class MessageViewModel
     {
         public MessageViewModel(Message<IRowContent> message)
         {

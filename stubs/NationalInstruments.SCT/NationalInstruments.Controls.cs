@@ -14,7 +14,7 @@ using NationalInstruments.Controls.Tables.ViewModel;
 namespace NationalInstruments.Controls
 {
     /// A popup editor placed over a table cell.
-    public class CellPopup : Popup, ICellPopup
+    public partial class CellPopup : Popup, ICellPopup
     {
         private static readonly IDataColumn _notEditable = DataColumn.BlankDataColumnDescriptor.Column;
 
@@ -73,7 +73,7 @@ namespace NationalInstruments.Controls
     }
 
     /// The selection change of a data viewer.
-    public class SelectedCellsChangedEventArgs : EventArgs
+    public partial class SelectedCellsChangedEventArgs : EventArgs
     {
         public SelectedCellsChangedEventArgs(IList<object> addedRows, IList<object> removedRows)
         {
@@ -86,7 +86,7 @@ namespace NationalInstruments.Controls
     }
 
     /// The control that shows a table view model (its DataContext): rows, selection and cell popups.
-    public class DataViewer : Control
+    public partial class DataViewer : Control
     {
         private SctDataViewerBehavior _behavior;
 

@@ -8,7 +8,7 @@ using NationalInstruments.Controls.Tables.Model;
 namespace NationalInstruments.Hmi.Core.Controls.Models
 {
     /// <summary>A column of a channel table (name, path, units, value ...).</summary>
-    public class ChannelDataColumn : DataColumn
+    public partial class ChannelDataColumn : DataColumn
     {
         public ChannelDataColumn(XName name, string displayName, Type type, bool isReadOnly, bool forceUpdate)
             : base(name, displayName, type, isReadOnly)
@@ -24,7 +24,7 @@ namespace NationalInstruments.Hmi.Core.Controls.Models
     }
 
     /// <summary>Event data of a changed cell: the row, its column and the row's index.</summary>
-    public class ColumnValueChangedEventArgs<T> : EventArgs
+    public partial class ColumnValueChangedEventArgs<T> : EventArgs
     {
         public ColumnValueChangedEventArgs(T row, IDataColumn column)
         {

@@ -18,7 +18,7 @@ namespace NationalInstruments.Restricted.VeriStand.ClientAPI
     }
 
     /// <summary>The data engine (PE framework) that runs system definitions with data-engine targets.</summary>
-    public interface IVeriStandPefEngine
+    public partial interface IVeriStandPefEngine
     {
         VeriStandPefEngineStatus Status { get; }
 
@@ -28,7 +28,7 @@ namespace NationalInstruments.Restricted.VeriStand.ClientAPI
     }
 
     /// <summary>Holds the composition the data engine's parts come from.</summary>
-    public static class CompositionManager
+    public static partial class CompositionManager
     {
         public static ExportProvider ExportProvider { get; private set; }
 
@@ -44,7 +44,7 @@ namespace NationalInstruments.Restricted.VeriStand.ClientAPI
     }
 
     /// <summary>The targets of a system definition that run on the data engine.</summary>
-    public sealed class DataEngineTargets
+    public sealed partial class DataEngineTargets
     {
         private DataEngineTargets(IReadOnlyList<string> targetNames)
         {
@@ -74,7 +74,7 @@ namespace NationalInstruments.Restricted.VeriStand.ClientAPI
         }
     }
 
-    public static class DataEngineExtensions
+    public static partial class DataEngineExtensions
     {
         public const string DataEnginePrefix = "dataengine://";
 

@@ -3,7 +3,7 @@
 // declared in NationalInstruments.VeriStand.Internal (also imported by that file); not NI code.
 namespace NationalInstruments.Restricted.VeriStand.SystemDefinitionAPI
 {
-    internal static class NamespaceAnchor
+    internal static partial class NamespaceAnchor
     {
     }
 }

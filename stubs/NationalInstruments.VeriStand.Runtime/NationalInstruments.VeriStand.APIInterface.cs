@@ -5,7 +5,7 @@ using NationalInstruments.VeriStand.ClientAPI;
 namespace NationalInstruments.VeriStand.APIInterface
 {
     /// <summary>A monitored channel's new value.</summary>
-    public class ChannelValueChangeEventArgs : EventArgs
+    public partial class ChannelValueChangeEventArgs : EventArgs
     {
         public ChannelValueChangeEventArgs(string channel, DataArray newValue)
         {

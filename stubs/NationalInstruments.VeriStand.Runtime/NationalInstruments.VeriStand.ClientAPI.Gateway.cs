@@ -18,7 +18,7 @@ using SysDef = NationalInstruments.VeriStand.SystemDefinitionAPI;
 namespace NationalInstruments.VeriStand.ClientAPI
 {
     /// <summary>The state of the gateway at one address.</summary>
-    internal sealed class GatewayServer
+    internal sealed partial class GatewayServer
     {
         private static readonly ConcurrentDictionary<string, GatewayServer> Servers =
             new ConcurrentDictionary<string, GatewayServer>(StringComparer.OrdinalIgnoreCase);
@@ -553,7 +553,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
     /// What the gateway reads from the deployed system definition file, through the SystemDefinitionAPI stand-in:
     /// targets, their alarms, aliases and node lookups.
     /// </summary>
-    internal sealed class DeployedSystemDefinition
+    internal sealed partial class DeployedSystemDefinition
     {
         private readonly SysDef.SystemDefinition _definition;
         private readonly Dictionary<string, string> _aliases = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -637,7 +637,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
             return info;
         }
 
-        internal sealed class TargetNode
+        internal sealed partial class TargetNode
         {
             public string Name { get; set; }
 
@@ -646,7 +646,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
             public List<AlarmNode> Alarms { get; set; }
         }
 
-        internal sealed class AlarmNode
+        internal sealed partial class AlarmNode
         {
             public string Name { get; set; }
 
@@ -654,7 +654,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
         }
     }
 
-    internal sealed class Workspace : IWorkspace2
+    internal sealed partial class Workspace : IWorkspace2
     {
         private readonly GatewayServer _server;
 
@@ -832,7 +832,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
         }
     }
 
-    internal sealed class ChannelMonitor : IChannelMonitor
+    internal sealed partial class ChannelMonitor : IChannelMonitor
     {
         private readonly GatewayServer _server;
         private readonly Dictionary<string, List<EventHandler<ChannelValueChangeEventArgs>>> _handlers =
@@ -895,7 +895,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
         }
     }
 
-    internal sealed class ChannelFaultManager : IChannelFault
+    internal sealed partial class ChannelFaultManager : IChannelFault
     {
         private readonly GatewayServer _server;
 
@@ -959,7 +959,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
         }
     }
 
-    internal sealed class ModelManager : IModelManager2
+    internal sealed partial class ModelManager : IModelManager2
     {
         private readonly GatewayServer _server;
         private readonly List<Tuple<string, string, EventHandler<ParameterValueChangeEventArgs>>> _registrations =
@@ -1079,7 +1079,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
         }
     }
 
-    internal sealed class CalibrationManager : ICalibration2
+    internal sealed partial class CalibrationManager : ICalibration2
     {
         private readonly GatewayServer _server;
         private readonly Dictionary<string, double[]> _coefficients = new Dictionary<string, double[]>(StringComparer.OrdinalIgnoreCase);
@@ -1128,7 +1128,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
     }
 
     /// <summary>One deployed alarm and its state machine (normal, active, unacknowledged, disabled).</summary>
-    internal sealed class AlarmRecord
+    internal sealed partial class AlarmRecord
     {
         private readonly GatewayServer _server;
         private readonly List<EventHandler<AlarmChangeEventArgs>> _handlers = new List<EventHandler<AlarmChangeEventArgs>>();
@@ -1279,7 +1279,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
         }
     }
 
-    internal sealed class AlarmManager : IAlarmManager2
+    internal sealed partial class AlarmManager : IAlarmManager2
     {
         private readonly GatewayServer _server;
 
@@ -1359,7 +1359,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
     }
 
     /// <summary>An <see cref="IAlarm"/> bound to a target and alarm name of one gateway.</summary>
-    internal sealed class AlarmHandle : IAlarm
+    internal sealed partial class AlarmHandle : IAlarm
     {
         private readonly GatewayServer _server;
         private readonly string _target;
@@ -1410,7 +1410,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
     }
 
     /// <summary>A stimulus profile session: its sequences are deployed together and then run as state machines.</summary>
-    internal sealed class StimulusProfileSession : IStimulusProfileSession
+    internal sealed partial class StimulusProfileSession : IStimulusProfileSession
     {
         private readonly GatewayServer _server;
         private readonly Dictionary<string, SequenceControl> _sequences = new Dictionary<string, SequenceControl>(StringComparer.OrdinalIgnoreCase);
@@ -1492,7 +1492,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
     /// A deployed real-time sequence as the gateway reports it. The stand-in engine executes no steps: the sequence
     /// runs until it is stopped or aborted, and its time counts while it runs.
     /// </summary>
-    internal sealed class SequenceControl : ISequenceControl
+    internal sealed partial class SequenceControl : ISequenceControl
     {
         private readonly object _sync = new object();
         private readonly Stopwatch _runTime = new Stopwatch();
@@ -1619,7 +1619,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
     }
 
     /// <summary>A legacy project held by the gateway's project server.</summary>
-    internal sealed class LegacyProject : IProject
+    internal sealed partial class LegacyProject : IProject
     {
         private readonly GatewayServer _server;
         private readonly HashSet<string> _openTools = new HashSet<string>(StringComparer.OrdinalIgnoreCase);

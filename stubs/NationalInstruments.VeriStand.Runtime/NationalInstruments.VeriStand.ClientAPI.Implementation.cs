@@ -2,7 +2,7 @@
 // The plug-in imports this namespace but uses none of its types; this public marker makes the namespace exist.
 namespace NationalInstruments.VeriStand.ClientAPI.Implementation
 {
-    public static class ImplementationMarker
+    public static partial class ImplementationMarker
     {
     }
 }

@@ -68,7 +68,7 @@ namespace NationalInstruments.VeriStand.ClientAPI.Logging
         Tab,
     }
 
-    public class DataLoggingSessionStateChangeEventArgs : EventArgs
+    public partial class DataLoggingSessionStateChangeEventArgs : EventArgs
     {
         public DataLoggingSessionStateChangeEventArgs(string sessionName, DataLoggingSessionState state)
         {
@@ -81,7 +81,7 @@ namespace NationalInstruments.VeriStand.ClientAPI.Logging
         public DataLoggingSessionState State { get; }
     }
 
-    public class TdmsProperty
+    public partial class TdmsProperty
     {
         public TdmsProperty(string name, TdmsPropertyDataType dataType, object value)
         {
@@ -102,7 +102,7 @@ namespace NationalInstruments.VeriStand.ClientAPI.Logging
     }
 
     /// <summary>A log file of a logging specification.</summary>
-    public abstract class LogFile
+    public abstract partial class LogFile
     {
         protected LogFile(string baseFilePath, FileConflictOperation fileConflictOperation)
         {
@@ -118,7 +118,7 @@ namespace NationalInstruments.VeriStand.ClientAPI.Logging
         internal abstract IEnumerable<KeyValuePair<string, string>> LoggedChannels { get; }
     }
 
-    public class TdmsChannel
+    public partial class TdmsChannel
     {
         public TdmsChannel(string name, string channelPath)
         {
@@ -135,7 +135,7 @@ namespace NationalInstruments.VeriStand.ClientAPI.Logging
         public void AddProperty(string name, TdmsPropertyDataType dataType, object value) => Properties.Add(new TdmsProperty(name, dataType, value));
     }
 
-    public class TdmsChannelGroup
+    public partial class TdmsChannelGroup
     {
         private readonly List<TdmsChannel> _channels = new List<TdmsChannel>();
 
@@ -164,7 +164,7 @@ namespace NationalInstruments.VeriStand.ClientAPI.Logging
         public string[] GetChannelNames() => _channels.Select(c => c.Name).ToArray();
     }
 
-    public class TdmsLogFile : LogFile
+    public partial class TdmsLogFile : LogFile
     {
         private readonly List<TdmsProperty> _properties = new List<TdmsProperty>();
         private readonly List<TdmsChannelGroup> _groups = new List<TdmsChannelGroup>();
@@ -196,7 +196,7 @@ namespace NationalInstruments.VeriStand.ClientAPI.Logging
             _groups.SelectMany(g => g.Channels).Select(c => new KeyValuePair<string, string>(c.Name, c.ChannelPath));
     }
 
-    public class TextLogFile : LogFile
+    public partial class TextLogFile : LogFile
     {
         private readonly List<KeyValuePair<string, string>> _channels = new List<KeyValuePair<string, string>>();
 
@@ -219,7 +219,7 @@ namespace NationalInstruments.VeriStand.ClientAPI.Logging
         internal override IEnumerable<KeyValuePair<string, string>> LoggedChannels => _channels;
     }
 
-    public class SegmentingSpecification
+    public partial class SegmentingSpecification
     {
         public SegmentingSpecification(int maximumNumberOfFiles)
         {
@@ -230,7 +230,7 @@ namespace NationalInstruments.VeriStand.ClientAPI.Logging
     }
 
     /// <summary>Segments log files by size.</summary>
-    public class FootprintSegmentingSpecification : SegmentingSpecification
+    public partial class FootprintSegmentingSpecification : SegmentingSpecification
     {
         public FootprintSegmentingSpecification(int maximumNumberOfFiles, ulong fileSizeInBytes, int checkIntervalInMilliseconds)
             : base(maximumNumberOfFiles)
@@ -245,12 +245,12 @@ namespace NationalInstruments.VeriStand.ClientAPI.Logging
     }
 
     /// <summary>Start or stop condition of a logging session.</summary>
-    public abstract class LoggingTrigger
+    public abstract partial class LoggingTrigger
     {
     }
 
     /// <summary>The unconditional trigger: fires (true) or never fires (false).</summary>
-    public class DefaultTrigger : LoggingTrigger
+    public partial class DefaultTrigger : LoggingTrigger
     {
         public DefaultTrigger(bool value)
         {
@@ -261,7 +261,7 @@ namespace NationalInstruments.VeriStand.ClientAPI.Logging
     }
 
     /// <summary>A trigger given by a formula whose variables map to channels.</summary>
-    public class FormulaTrigger : LoggingTrigger
+    public partial class FormulaTrigger : LoggingTrigger
     {
         private readonly Dictionary<string, string> _mappings = new Dictionary<string, string>();
 
@@ -274,7 +274,7 @@ namespace NationalInstruments.VeriStand.ClientAPI.Logging
         public string GetMappedChannel(string variableName) => _mappings.TryGetValue(variableName, out var channel) ? channel : null;
     }
 
-    public class DataLoggingSpecification
+    public partial class DataLoggingSpecification
     {
         public DataLoggingSpecification(LogFile logFile)
         {
@@ -313,7 +313,7 @@ namespace NationalInstruments.VeriStand.ClientAPI.Logging
         public bool CreateTemporaryLogFiles { get; set; }
     }
 
-    public interface IDataLogging
+    public partial interface IDataLogging
     {
         event EventHandler<DataLoggingSessionStateChangeEventArgs> DataLoggingSessionStateChange;
 
@@ -334,7 +334,7 @@ namespace NationalInstruments.VeriStand.ClientAPI.Logging
         Error GetLastError(string sessionName, out BaseError lastError);
     }
 
-    internal sealed class DataLoggingManager : IDataLogging
+    internal sealed partial class DataLoggingManager : IDataLogging
     {
         /// <summary>Rate used when logging "at the target rate".</summary>
         private const double TargetRate = 100d;
@@ -496,7 +496,7 @@ namespace NationalInstruments.VeriStand.ClientAPI.Logging
             }
         }
 
-        private sealed class Session
+        private sealed partial class Session
         {
             private readonly DataLoggingManager _owner;
             private readonly object _sync = new object();
@@ -665,7 +665,7 @@ namespace NationalInstruments.VeriStand.ClientAPI.Logging
     }
 
     /// <summary>Writes a TDMS 2.0 segment (metadata and non-interleaved raw data, little-endian).</summary>
-    internal static class TdmsWriter
+    internal static partial class TdmsWriter
     {
         private const uint TocMetaData = 1 << 1;
         private const uint TocNewObjectList = 1 << 2;
@@ -673,7 +673,7 @@ namespace NationalInstruments.VeriStand.ClientAPI.Logging
         private const uint NoRawData = 0xFFFFFFFF;
         private static readonly DateTime Epoch1904 = new DateTime(1904, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
-        private sealed class TdmsObject
+        private sealed partial class TdmsObject
         {
             public string Path;
             public List<TdmsProperty> Properties = new List<TdmsProperty>();

@@ -2,7 +2,7 @@
 // The plug-in imports this namespace but uses none of its types; this public marker makes the namespace exist.
 namespace NationalInstruments.VeriStand.ClientAPI.NIMaxConversion
 {
-    public static class NIMaxConversionMarker
+    public static partial class NIMaxConversionMarker
     {
     }
 }

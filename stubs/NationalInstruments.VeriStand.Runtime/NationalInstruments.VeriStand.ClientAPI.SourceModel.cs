@@ -2,7 +2,7 @@
 namespace NationalInstruments.VeriStand.ClientAPI.SourceModel
 {
     /// <summary>A target's configuration as the client API models it (the plug-in only names the type).</summary>
-    public class TargetConfiguration
+    public partial class TargetConfiguration
     {
     }
 }

@@ -15,7 +15,7 @@ using Code = NationalInstruments.VeriStand.ErrorCode;
 
 namespace NationalInstruments.VeriStand.ClientAPI
 {
-    internal sealed class UdpChannelStreamSession : IUDPChannelStreamSession
+    internal sealed partial class UdpChannelStreamSession : IUDPChannelStreamSession
     {
         private const int MaxDatagramBytes = 65000;
         private static int _lastPacketId;
@@ -179,7 +179,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
             return writer.Bytes;
         }
 
-        private sealed class PacketWriter
+        private sealed partial class PacketWriter
         {
             private readonly bool _bigEndian;
             private int _position;

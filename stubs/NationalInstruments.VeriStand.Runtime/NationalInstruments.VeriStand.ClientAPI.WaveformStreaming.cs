@@ -11,13 +11,13 @@ using Code = NationalInstruments.VeriStand.ErrorCode;
 namespace NationalInstruments.VeriStand.ClientAPI.WaveformStreaming
 {
     /// <summary>Decides which samples of a waveform are streamed.</summary>
-    public abstract class WaveformStreamCondition
+    public abstract partial class WaveformStreamCondition
     {
         /// <summary>True if the sample taken <paramref name="time"/> seconds after streaming started is streamed.</summary>
         internal abstract bool Accepts(double time, double value);
     }
 
-    public class StreamAllData : WaveformStreamCondition
+    public partial class StreamAllData : WaveformStreamCondition
     {
         internal override bool Accepts(double time, double value) => true;
 
@@ -27,7 +27,7 @@ namespace NationalInstruments.VeriStand.ClientAPI.WaveformStreaming
     }
 
     /// <summary>Streams the first N seconds of every M seconds.</summary>
-    public class StreamNOfMSeconds : WaveformStreamCondition
+    public partial class StreamNOfMSeconds : WaveformStreamCondition
     {
         public StreamNOfMSeconds(uint n, uint m)
         {
@@ -46,7 +46,7 @@ namespace NationalInstruments.VeriStand.ClientAPI.WaveformStreaming
         public override int GetHashCode() => (int)(N * 397 ^ M);
     }
 
-    public class StreamFirstNSeconds : WaveformStreamCondition
+    public partial class StreamFirstNSeconds : WaveformStreamCondition
     {
         public StreamFirstNSeconds(uint n)
         {
@@ -63,7 +63,7 @@ namespace NationalInstruments.VeriStand.ClientAPI.WaveformStreaming
     }
 
     /// <summary>Streams samples inside [low, high], or outside it when <see cref="OutOfRange"/> is set.</summary>
-    public class StreamInRangeDBL : WaveformStreamCondition
+    public partial class StreamInRangeDBL : WaveformStreamCondition
     {
         public StreamInRangeDBL(double high, double low, bool outOfRange)
         {
@@ -85,7 +85,7 @@ namespace NationalInstruments.VeriStand.ClientAPI.WaveformStreaming
         public override int GetHashCode() => High.GetHashCode() ^ Low.GetHashCode() ^ OutOfRange.GetHashCode();
     }
 
-    public class WaveformStreamSpecification
+    public partial class WaveformStreamSpecification
     {
         public WaveformStreamSpecification(string waveformPath)
         {
@@ -103,7 +103,7 @@ namespace NationalInstruments.VeriStand.ClientAPI.WaveformStreaming
         public WaveformStreamCondition StreamCondition { get; set; } = new StreamAllData();
     }
 
-    public class WaveformDataDBLEventArgs : EventArgs
+    public partial class WaveformDataDBLEventArgs : EventArgs
     {
         public WaveformDataDBLEventArgs(WaveformStreamSpecification specification, double[] data, double secondsSinceEpoch, long offsetFromStartInSamples, double dt)
         {
@@ -126,7 +126,7 @@ namespace NationalInstruments.VeriStand.ClientAPI.WaveformStreaming
         public double Dt { get; }
     }
 
-    public interface IWaveformStreaming
+    public partial interface IWaveformStreaming
     {
         Error StartStreamingWaveforms(WaveformStreamSpecification[] waveforms);
 
@@ -137,7 +137,7 @@ namespace NationalInstruments.VeriStand.ClientAPI.WaveformStreaming
         Error UnregisterForDBLWaveformData(WaveformStreamSpecification[] waveforms, EventHandler<WaveformDataDBLEventArgs> callback);
     }
 
-    internal sealed class WaveformStreamingManager : IWaveformStreaming
+    internal sealed partial class WaveformStreamingManager : IWaveformStreaming
     {
         /// <summary>Rate used for "acquisition rate" streaming.</summary>
         private const double AcquisitionRate = 1000d;
@@ -251,7 +251,7 @@ namespace NationalInstruments.VeriStand.ClientAPI.WaveformStreaming
             }
         }
 
-        private sealed class Stream
+        private sealed partial class Stream
         {
             private readonly Stopwatch _clock = Stopwatch.StartNew();
             private readonly double _startSince1904 = GatewayServer.NowSince1904;

@@ -14,7 +14,7 @@ using BaseError = NationalInstruments.VeriStand.Error;
 namespace NationalInstruments.VeriStand.ClientAPI
 {
     /// <summary>The gateway error as the client API names it; same data as <see cref="NationalInstruments.VeriStand.Error"/>.</summary>
-    public class Error : BaseError
+    public partial class Error : BaseError
     {
         public Error()
         {
@@ -122,13 +122,13 @@ namespace NationalInstruments.VeriStand.ClientAPI
     public delegate void DOnGatewayErrorNotification(BaseError error);
 
     /// <summary>XML namespaces used by VeriStand documents.</summary>
-    public static class VeriStandNamespaces
+    public static partial class VeriStandNamespaces
     {
         public const string VeriStand = "http://www.ni.com/VeriStand";
     }
 
     /// <summary>A channel or parameter value: a row-major matrix of doubles with its dimensions (rows, columns).</summary>
-    public class DataArray
+    public partial class DataArray
     {
         public DataArray()
         {
@@ -195,7 +195,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
     }
 
     /// <summary>How <see cref="IWorkspace2.ConnectToSystem"/> deploys or connects.</summary>
-    public class DeployOptions
+    public partial class DeployOptions
     {
         public bool DeploySystemDefinition { get; set; } = true;
 
@@ -209,7 +209,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
     }
 
     /// <summary>What the gateway knows about one node of the deployed system definition; Name is null for unknown paths.</summary>
-    public class NodeInfo
+    public partial class NodeInfo
     {
         public string Name { get; set; }
 
@@ -229,7 +229,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
         public bool IsFaultable { get; set; }
     }
 
-    public class TargetStateChangeEventArgs : EventArgs
+    public partial class TargetStateChangeEventArgs : EventArgs
     {
         public TargetStateChangeEventArgs(string target, TargetState targetState)
         {
@@ -243,7 +243,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
         public TargetState TargetState { get; }
     }
 
-    public class ParameterValueChangeEventArgs : EventArgs
+    public partial class ParameterValueChangeEventArgs : EventArgs
     {
         public ParameterValueChangeEventArgs(string target, string parameterName, DataArray newValue)
         {
@@ -260,7 +260,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
     }
 
     /// <summary>Configuration and live state of one alarm.</summary>
-    public class AlarmInfo
+    public partial class AlarmInfo
     {
         public AlarmInfo()
         {
@@ -318,7 +318,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
         }
     }
 
-    public class AlarmChangeEventArgs : EventArgs
+    public partial class AlarmChangeEventArgs : EventArgs
     {
         public AlarmChangeEventArgs(string target, AlarmInfo alarmInfo, AlarmFlag flag)
         {
@@ -344,7 +344,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
         public AlarmFlagData AcknowledgeFlag => AlarmInfo?.AcknowledgeFlag;
     }
 
-    public class AlarmTriggerEventArgs : EventArgs
+    public partial class AlarmTriggerEventArgs : EventArgs
     {
         public AlarmTriggerEventArgs(string alarmName)
         {
@@ -354,7 +354,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
         public readonly string alarmName;
     }
 
-    public class SequenceParameterAssignmentInfo
+    public partial class SequenceParameterAssignmentInfo
     {
         public SequenceParameterAssignmentInfo(string parameterName, DataResource value)
         {
@@ -368,7 +368,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
     }
 
     /// <summary>One real-time sequence to run in a stimulus profile session.</summary>
-    public class SequenceCallInfo
+    public partial class SequenceCallInfo
     {
         public SequenceCallInfo(string sequencePath, string target, SequenceParameterAssignmentInfo[] parameters, bool autoStart, double timeout)
         {
@@ -391,7 +391,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
     }
 
     /// <summary>A sequence call for a remote gateway: the sequence travels as a distribution made in <see cref="DistributionPath"/>.</summary>
-    public class RemoteSequenceCallInfo : SequenceCallInfo
+    public partial class RemoteSequenceCallInfo : SequenceCallInfo
     {
         public RemoteSequenceCallInfo(string sequencePath, string target, SequenceParameterAssignmentInfo[] parameters, bool autoStart, double timeout, string distributionPath)
             : base(sequencePath, target, parameters, autoStart, timeout)
@@ -402,7 +402,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
         public string DistributionPath { get; }
     }
 
-    public class SequenceStateChangeEventArgs : EventArgs
+    public partial class SequenceStateChangeEventArgs : EventArgs
     {
         public SequenceStateChangeEventArgs(SequenceState state, bool isSingleStep)
         {
@@ -415,7 +415,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
         public readonly bool isSingleStep;
     }
 
-    public class SequenceCompleteEventArgs : EventArgs
+    public partial class SequenceCompleteEventArgs : EventArgs
     {
         public SequenceCompleteEventArgs(object returnValue, bool aborted)
         {
@@ -429,7 +429,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
     }
 
     /// <summary>Workspace calls shared by all gateway versions.</summary>
-    public interface IWorkspace
+    public partial interface IWorkspace
     {
         Error GetAliasList(out string[] aliases, out string[] channels);
 
@@ -437,7 +437,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
     }
 
     /// <summary>Deployment, system state and channel values of one gateway.</summary>
-    public interface IWorkspace2 : IWorkspace
+    public partial interface IWorkspace2 : IWorkspace
     {
         event EventHandler<TargetStateChangeEventArgs> TargetStateChangeEvent;
 
@@ -472,7 +472,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
         IUDPChannelStreamSession GetIUDPChannelStreamSession(string[] channels);
     }
 
-    public interface IModelManager2
+    public partial interface IModelManager2
     {
         event EventHandler<ParameterValueChangeEventArgs> ParameterValueChanged;
 
@@ -491,7 +491,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
         Error GetSignalValues(string target, string model, int[] signalIndices, out double[] values);
     }
 
-    public interface IAlarmManager2
+    public partial interface IAlarmManager2
     {
         event DOnAlarmTrigger2 OnAlarmTrigger2;
 
@@ -507,7 +507,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
     }
 
     /// <summary>One deployed alarm.</summary>
-    public interface IAlarm
+    public partial interface IAlarm
     {
         Error GetAlarmData(out AlarmInfo data, int timeout);
 
@@ -518,14 +518,14 @@ namespace NationalInstruments.VeriStand.ClientAPI
         Error SetAcknowledgementStatus(AcknowledgementStatus status);
     }
 
-    public interface ICalibration2
+    public partial interface ICalibration2
     {
         Error GetCalibration(string channel, out double[] coefficients);
 
         Error IsUsingLegacyCalibration(out bool usingLegacyCalibration);
     }
 
-    public interface IChannelFault
+    public partial interface IChannelFault
     {
         Error SetFaultValue(string channel, double value);
 
@@ -543,7 +543,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
     }
 
     /// <summary>Channel value change notifications (the misspelt names are the API's).</summary>
-    public interface IChannelMonitor
+    public partial interface IChannelMonitor
     {
         Error RegisterChannelValueMontior(string channel, EventHandler<ChannelValueChangeEventArgs> callback);
 
@@ -551,7 +551,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
     }
 
     /// <summary>A UDP channel stream: once deployed the gateway sends UDP datagrams to the client port on this machine.</summary>
-    public interface IUDPChannelStreamSession
+    public partial interface IUDPChannelStreamSession
     {
         ByteOrder ByteOrder { get; set; }
 
@@ -568,7 +568,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
     }
 
     /// <summary>A group of real-time sequences deployed together.</summary>
-    public interface IStimulusProfileSession
+    public partial interface IStimulusProfileSession
     {
         string[] SequenceNames { get; }
 
@@ -577,7 +577,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
         void Deploy(bool waitForDeployment, out string sessionGuid, out Error error);
     }
 
-    public interface ISequenceControl
+    public partial interface ISequenceControl
     {
         event DOnSequenceComplete SequenceComplete;
 
@@ -597,7 +597,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
     }
 
     /// <summary>A legacy (.nivsproj) project opened on the gateway's project server.</summary>
-    public interface IProject
+    public partial interface IProject
     {
         bool Visible { get; set; }
 
@@ -621,7 +621,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
     }
 
     /// <summary>Implemented by the application feature set for the ni.com product services.</summary>
-    public interface INiDotComProductServicesClient
+    public partial interface INiDotComProductServicesClient
     {
         bool SupportsLicenseCompliance { get; }
 
@@ -631,7 +631,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
     }
 
     /// <summary>Implemented by the application feature set to say whether host and studio window are recycled between projects.</summary>
-    public interface IProjectRecycler
+    public partial interface IProjectRecycler
     {
         bool ShouldRecycleHostAndStudioWindow { get; }
     }
@@ -640,7 +640,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
     /// Entry point of the client API: hands out the interfaces of the gateway at an address. Every address names its own
     /// in-memory gateway; all factories share them.
     /// </summary>
-    public class Factory
+    public partial class Factory
     {
         public IWorkspace2 GetIWorkspace2(string gatewayIpAddress) => GatewayServer.Get(gatewayIpAddress).Workspace;
 

@@ -2,14 +2,14 @@
 // imports these namespaces but uses no type from them; not NI code.
 namespace NationalInstruments.VeriStand.Common
 {
-    internal static class NamespaceAnchor
+    internal static partial class NamespaceAnchor
     {
     }
 }
 
 namespace NationalInstruments.VeriStand.Common.Diagnostics
 {
-    internal static class NamespaceAnchor
+    internal static partial class NamespaceAnchor
     {
     }
 }

@@ -7,7 +7,7 @@ using System.Xml.Linq;
 namespace NationalInstruments.VeriStand.Contracts
 {
     /// <summary>The gateway's port settings, kept in an XML file in the user's application data.</summary>
-    public class ServiceConfiguration
+    public partial class ServiceConfiguration
     {
         private const int DefaultServerPort = 2015;
         private const int DefaultProjectPort = 2014;

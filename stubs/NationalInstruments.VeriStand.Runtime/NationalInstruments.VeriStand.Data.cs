@@ -8,51 +8,51 @@ namespace NationalInstruments.VeriStand.Data
     public enum DataType { Boolean, Float64, I32, I64, U32, U64, String, Array, ChannelReference }
 
     /// <summary>Something a sequence parameter can be bound to: a value or a channel.</summary>
-    public abstract class DataResource
+    public abstract partial class DataResource
     {
     }
 
-    public abstract class DataValue : DataResource
+    public abstract partial class DataValue : DataResource
     {
         public abstract DataType Type { get; }
     }
 
-    public class BooleanValue : DataValue
+    public partial class BooleanValue : DataValue
     {
         public BooleanValue(bool value) { Value = value; }
         public bool Value { get; }
         public override DataType Type => DataType.Boolean;
     }
 
-    public class DoubleValue : DataValue
+    public partial class DoubleValue : DataValue
     {
         public DoubleValue(double value) { Value = value; }
         public double Value { get; }
         public override DataType Type => DataType.Float64;
     }
 
-    public class I32Value : DataValue
+    public partial class I32Value : DataValue
     {
         public I32Value(int value) { Value = value; }
         public int Value { get; }
         public override DataType Type => DataType.I32;
     }
 
-    public class I64Value : DataValue
+    public partial class I64Value : DataValue
     {
         public I64Value(long value) { Value = value; }
         public long Value { get; }
         public override DataType Type => DataType.I64;
     }
 
-    public class U32Value : DataValue
+    public partial class U32Value : DataValue
     {
         public U32Value(uint value) { Value = value; }
         public uint Value { get; }
         public override DataType Type => DataType.U32;
     }
 
-    public class U64Value : DataValue
+    public partial class U64Value : DataValue
     {
         public U64Value(ulong value) { Value = value; }
         public ulong Value { get; }
@@ -60,7 +60,7 @@ namespace NationalInstruments.VeriStand.Data
     }
 
     /// <summary>A reference to a system definition channel by its node path.</summary>
-    public class SystemDefinitionChannelResource : DataResource, INotifyPropertyChanged
+    public partial class SystemDefinitionChannelResource : DataResource, INotifyPropertyChanged
     {
         private string _channel = string.Empty;
 

@@ -4,7 +4,7 @@ using System;
 
 namespace NationalInstruments.VeriStand.DataTypes
 {
-    public class VeriStandException : Exception
+    public partial class VeriStandException : Exception
     {
         public VeriStandException(uint code, string message) : base(message)
         {
@@ -29,7 +29,7 @@ namespace NationalInstruments.VeriStand.DataTypes
 namespace NationalInstruments.VeriStand.DataTypes.Deployment
 {
     // The plug-in imports this namespace; no type of it is used.
-    internal static class NamespaceAnchor
+    internal static partial class NamespaceAnchor
     {
     }
 }

@@ -35,7 +35,7 @@ namespace NationalInstruments.VeriStand
     }
 
     /// <summary>Result of a gateway call: a code (0 = no error) and its message.</summary>
-    public class Error
+    public partial class Error
     {
         private static readonly Dictionary<ErrorCode, string> Descriptions = new Dictionary<ErrorCode, string>
         {
@@ -104,7 +104,7 @@ namespace NationalInstruments.VeriStand
     }
 
     /// <summary>Helpers on gateway errors.</summary>
-    public static class VeriStandExtensions
+    public static partial class VeriStandExtensions
     {
         public static void ThrowIfError(this Error error)
         {

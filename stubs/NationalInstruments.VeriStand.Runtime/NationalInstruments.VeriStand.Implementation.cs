@@ -2,7 +2,7 @@
 namespace NationalInstruments.VeriStand.Implementation
 {
     /// <summary>VeriStand's DataSocket binding implementation (the plug-in only names the type).</summary>
-    public class DataSocketImplementation
+    public partial class DataSocketImplementation
     {
     }
 }

@@ -2,7 +2,7 @@
 // The plug-in imports this namespace but uses none of its types; this public marker makes the namespace exist.
 namespace NationalInstruments.VeriStand.Internal.SourceModel
 {
-    public static class SourceModelMarker
+    public static partial class SourceModelMarker
     {
     }
 }

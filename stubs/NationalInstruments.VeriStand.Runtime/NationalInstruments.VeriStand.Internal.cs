@@ -9,7 +9,7 @@ using NationalInstruments.VeriStand.SystemStorage;
 namespace NationalInstruments.VeriStand.Internal
 {
     /// <summary>The product's name and version numbers.</summary>
-    public static class ProductVersion
+    public static partial class ProductVersion
     {
         public const string Name = "VeriStand";
 
@@ -38,7 +38,7 @@ namespace NationalInstruments.VeriStand.Internal
     }
 
     /// <summary>VeriStand's folders and symbolic ("&lt;Project&gt;/...") paths.</summary>
-    public static class DirectoryUtilities
+    public static partial class DirectoryUtilities
     {
         private static readonly string ProductFolder = "NI VeriStand " + ProductVersion.Major;
 
@@ -109,7 +109,7 @@ namespace NationalInstruments.VeriStand.Internal
         }
     }
 
-    public static class MD5Utilities
+    public static partial class MD5Utilities
     {
         /// <summary>Lower-case hex MD5 of the file's bytes; empty if the file does not exist.</summary>
         public static string getMD5ForFile(string path)
@@ -126,7 +126,7 @@ namespace NationalInstruments.VeriStand.Internal
         }
     }
 
-    public static class PathUtilities
+    public static partial class PathUtilities
     {
         /// <summary>The path that leads from <paramref name="fromPath"/> to <paramref name="toPath"/> ("a/b" below it, "../c" beside it).</summary>
         public static string FindRelativePath(string fromPath, string toPath, char separator)
@@ -144,7 +144,7 @@ namespace NationalInstruments.VeriStand.Internal
     }
 
     /// <summary>Filters aliases by the node they link to; other nodes by themselves.</summary>
-    public class TravNdAliasDependentFilter : ITraverseNodeFilter
+    public partial class TravNdAliasDependentFilter : ITraverseNodeFilter
     {
         private readonly ITraverseNodeFilter _filter;
 

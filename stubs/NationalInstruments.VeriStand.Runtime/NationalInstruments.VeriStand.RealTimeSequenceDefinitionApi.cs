@@ -11,7 +11,7 @@ using NationalInstruments.VeriStand.Data;
 
 namespace NationalInstruments.VeriStand.RealTimeSequenceDefinitionApi
 {
-    public class RealTimeSequence
+    public partial class RealTimeSequence
     {
         public const string NamespaceName = "http://www.ni.com/VeriStand/RealTimeSequence";
 
@@ -54,23 +54,23 @@ namespace NationalInstruments.VeriStand.RealTimeSequenceDefinitionApi
         }
     }
 
-    public class SequenceVariables
+    public partial class SequenceVariables
     {
         public ParameterDeclarations Parameters { get; } = new ParameterDeclarations();
     }
 
-    public class ParameterDeclarations
+    public partial class ParameterDeclarations
     {
         public IList<ParameterDeclaration> Variables { get; } = new List<ParameterDeclaration>();
     }
 
     /// <summary>What a parameter is assigned to by default: a channel, or nothing (then its default value).</summary>
-    public class ParameterAssignment
+    public partial class ParameterAssignment
     {
         public string Channel { get; set; } = string.Empty;
     }
 
-    public class ParameterDeclaration
+    public partial class ParameterDeclaration
     {
         public ParameterDeclaration(string identifier, DataType dataType, string defaultValue, string defaultChannel)
         {

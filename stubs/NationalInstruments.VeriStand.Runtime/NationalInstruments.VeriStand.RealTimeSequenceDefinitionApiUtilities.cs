@@ -4,7 +4,7 @@ using System.IO.Compression;
 
 namespace NationalInstruments.VeriStand.RealTimeSequenceDefinitionApiUtilities
 {
-    public static class RealTimeSequenceUtilities
+    public static partial class RealTimeSequenceUtilities
     {
         /// <summary>
         /// Packs a sequence for a remote gateway: creates <paramref name="distributionDirectory"/> and writes
@@ -31,12 +31,12 @@ namespace NationalInstruments.VeriStand.RealTimeSequenceDefinitionApiUtilities
     }
 
     /// <summary>Service that tells which properties of a control are bound (queried by the logging configuration model; no member is used).</summary>
-    public interface IPropertyBindingInfoService
+    public partial interface IPropertyBindingInfoService
     {
     }
 
     /// <summary>Service that tells which controls are grouped (queried by the logging configuration model; no member is used).</summary>
-    public interface IGroupedControlInfoService
+    public partial interface IGroupedControlInfoService
     {
     }
 }

@@ -2,7 +2,7 @@
 namespace NationalInstruments.VeriStand.ScriptingAPI
 {
     /// <summary>One flag of an alarm (set, cleared, acknowledged): whether it is raised and when.</summary>
-    public class AlarmFlagData
+    public partial class AlarmFlagData
     {
         public AlarmFlagData()
         {

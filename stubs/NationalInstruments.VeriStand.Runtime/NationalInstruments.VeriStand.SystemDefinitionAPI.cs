@@ -13,14 +13,14 @@ using NationalInstruments.VeriStand.SystemStorage;
 namespace NationalInstruments.VeriStand.SystemDefinitionAPI
 {
     /// <summary>Codes of the errors the API reports (negative, like the gateway's, so Error.IsError is true).</summary>
-    internal static class ErrorCodes
+    internal static partial class ErrorCodes
     {
         public const uint InvalidArgument = unchecked((uint)-307610);
         public const uint NotFound = unchecked((uint)-307604);
     }
 
     /// <summary>The type GUIDs VeriStand gives its node kinds (the plug-in searches nodes by them).</summary>
-    internal static class TypeGuids
+    internal static partial class TypeGuids
     {
         public const string Root = "03D3BA22-1485-13A6-56BD17DA950CCD00";
         public const string Targets = "eb379619-68d7-4d81-be90-c0bc511cdc10";
@@ -87,7 +87,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         public const string Channel = "7755074B-1485-13A6-566C0AE4675FBA4A";
     }
 
-    public interface IChannel
+    public partial interface IChannel
     {
         BaseNode DataSource { get; set; }
         bool IsReadable { get; }
@@ -100,7 +100,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
     }
 
     /// <summary>A node of a system definition; a thin typed view over a SystemStorage node (one view per node).</summary>
-    public class BaseNode
+    public partial class BaseNode
     {
         internal BaseNode(BaseNodeType node)
         {
@@ -285,14 +285,14 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
     }
 
     /// <summary>Extension methods over collections of nodes.</summary>
-    public static class BaseNodeExtensions
+    public static partial class BaseNodeExtensions
     {
         public static IEnumerable<BaseNode> GetDescendantChannels(this IEnumerable<BaseNode> nodes, Predicate<IChannel> filter = null) =>
             (nodes ?? Enumerable.Empty<BaseNode>()).SelectMany(n => n.GetDescendantChannels(filter)).Distinct();
     }
 
     /// <summary>A generic folder node.</summary>
-    public class Section : BaseNode
+    public partial class Section : BaseNode
     {
         internal Section(BaseNodeType node) : base(node)
         {
@@ -304,7 +304,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
     }
 
     /// <summary>A channel: a value the engine reads or writes, with units, dimensions and an optional data source (mapping).</summary>
-    public class Channel : BaseNode, IChannel
+    public partial class Channel : BaseNode, IChannel
     {
         internal const string DataSourceProperty = "DataSource";
         internal const string ScaleUnitsProperty = "Scale Units";
@@ -381,7 +381,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         }
     }
 
-    public class UserChannel : Channel
+    public partial class UserChannel : Channel
     {
         internal UserChannel(BaseNodeType node) : base(node)
         {
@@ -399,7 +399,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         }
     }
 
-    public class SystemChannel : Channel
+    public partial class SystemChannel : Channel
     {
         internal SystemChannel(BaseNodeType node) : base(node)
         {
@@ -412,7 +412,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
     }
 
     /// <summary>A second name for a channel; reads and maps through to the linked channel.</summary>
-    public class Alias : BaseNode, IChannel
+    public partial class Alias : BaseNode, IChannel
     {
         internal Alias(BaseNodeType node) : base(node)
         {
@@ -481,7 +481,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         }
     }
 
-    public class Aliases : Section
+    public partial class Aliases : Section
     {
         internal Aliases(BaseNodeType node) : base(node)
         {
@@ -541,7 +541,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         }
     }
 
-    internal static class SectionExtensions
+    internal static partial class SectionExtensions
     {
         internal static BaseNode AddFolder(this BaseNode parent, BaseNode folder)
         {
@@ -550,7 +550,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         }
     }
 
-    public class AliasFolder : Section
+    public partial class AliasFolder : Section
     {
         internal AliasFolder(BaseNodeType node) : base(node)
         {
@@ -570,7 +570,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
     }
 
     /// <summary>The root node of a system definition.</summary>
-    public class Root : Section
+    public partial class Root : Section
     {
         internal Root(BaseNodeType node) : base(node)
         {
@@ -624,7 +624,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         }
     }
 
-    public class Targets : Section
+    public partial class Targets : Section
     {
         internal Targets(BaseNodeType node) : base(node)
         {
@@ -640,7 +640,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
     }
 
     /// <summary>A real-time target (controller) with its sections.</summary>
-    public class Target : Section
+    public partial class Target : Section
     {
         internal Target(BaseNodeType node) : base(node)
         {
@@ -693,7 +693,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         public XNETDatabases GetXNETDatabases() => GetOrAddSection("XNET Databases", () => new XNETDatabases());
     }
 
-    public class SystemChannels : Section
+    public partial class SystemChannels : Section
     {
         internal SystemChannels(BaseNodeType node) : base(node)
         {
@@ -706,7 +706,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         public SystemChannel[] GetSystemChannelList() => ChildrenOf<SystemChannel>();
     }
 
-    public class UserChannels : Section
+    public partial class UserChannels : Section
     {
         internal UserChannels(BaseNodeType node) : base(node)
         {
@@ -725,7 +725,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         public UserChannelsFolder[] GetUserChannelFolderList() => ChildrenOf<UserChannelsFolder>();
     }
 
-    public class UserChannelsFolder : Section
+    public partial class UserChannelsFolder : Section
     {
         internal UserChannelsFolder(BaseNodeType node) : base(node)
         {
@@ -746,7 +746,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
 
     // ----- alarms -----
 
-    public class Alarms : Section
+    public partial class Alarms : Section
     {
         internal Alarms(BaseNodeType node) : base(node)
         {
@@ -765,7 +765,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         public AlarmFolder[] GetAlarmFolderList() => ChildrenOf<AlarmFolder>();
     }
 
-    public class AlarmFolder : Section
+    public partial class AlarmFolder : Section
     {
         internal AlarmFolder(BaseNodeType node) : base(node)
         {
@@ -784,7 +784,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         public AlarmFolder[] GetAlarmFolderList() => ChildrenOf<AlarmFolder>();
     }
 
-    public class Alarm : Section
+    public partial class Alarm : Section
     {
         internal Alarm(BaseNodeType node) : base(node)
         {
@@ -804,7 +804,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
 
     // ----- calculated channels -----
 
-    public class CalculatedChannels : Section
+    public partial class CalculatedChannels : Section
     {
         internal CalculatedChannels(BaseNodeType node) : base(node)
         {
@@ -819,7 +819,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         public CalculatedChannel[] GetCalculatedChannelList(bool recursive = false) => ChildrenOf<CalculatedChannel>(recursive);
     }
 
-    public class CalculatedChannelFolder : Section
+    public partial class CalculatedChannelFolder : Section
     {
         internal CalculatedChannelFolder(BaseNodeType node) : base(node)
         {
@@ -831,7 +831,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
     }
 
     /// <summary>A channel computed on the target from input channels (held as node-reference properties).</summary>
-    public class CalculatedChannel : Channel
+    public partial class CalculatedChannel : Channel
     {
         internal CalculatedChannel(BaseNodeType node) : base(node)
         {
@@ -849,7 +849,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         public CalculatedChannel Downcast() => this;
     }
 
-    public class Formula : CalculatedChannel
+    public partial class Formula : CalculatedChannel
     {
         internal const string FormulaStringProperty = "CalcCh:Formula:FormulaString";
 
@@ -869,7 +869,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         }
     }
 
-    public class Average : CalculatedChannel
+    public partial class Average : CalculatedChannel
     {
         internal const string PointsProperty = "CC:Ave:NPoints";
         internal const string ChannelProperty = "CC:Ave:Chan";
@@ -887,7 +887,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         public uint NumberOfPoints => BaseNodeType.GetU32Property(PointsProperty, out var points) ? points : 0u;
     }
 
-    public class Acceleration : CalculatedChannel
+    public partial class Acceleration : CalculatedChannel
     {
         internal const string ChannelProperty = "CC:Accel:XChan";
         internal const string VelocityProperty = "CC:Accel:VelChan";
@@ -905,7 +905,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         public BaseNode VelocityChannel => GetDependent(VelocityProperty);
     }
 
-    public class Maximum : CalculatedChannel
+    public partial class Maximum : CalculatedChannel
     {
         internal Maximum(BaseNodeType node) : base(node)
         {
@@ -924,7 +924,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         public double YConstantValue => GetDouble("CC:Max:YConstValue");
     }
 
-    public class Minimum : CalculatedChannel
+    public partial class Minimum : CalculatedChannel
     {
         internal Minimum(BaseNodeType node) : base(node)
         {
@@ -945,7 +945,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         public double YConstantValue => GetDouble("CC:Min:YConstValue");
     }
 
-    public class PeakAndValley : CalculatedChannel
+    public partial class PeakAndValley : CalculatedChannel
     {
         internal PeakAndValley(BaseNodeType node) : base(node)
         {
@@ -970,7 +970,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         public double Hysteresis => GetDouble("CC:Peak:Hysteresis");
     }
 
-    public class LowpassFilter : CalculatedChannel
+    public partial class LowpassFilter : CalculatedChannel
     {
         internal LowpassFilter(BaseNodeType node) : base(node)
         {
@@ -988,7 +988,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         public int FilterOrder => BaseNodeType.GetI32Property("CC:Lowpass:AnalysisOrder", out var order) ? order : 0;
     }
 
-    public class Conditional : CalculatedChannel
+    public partial class Conditional : CalculatedChannel
     {
         internal Conditional(BaseNodeType node) : base(node)
         {
@@ -1010,7 +1010,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
 
     // ----- hardware -----
 
-    public class Hardware : Section
+    public partial class Hardware : Section
     {
         internal Hardware(BaseNodeType node) : base(node)
         {
@@ -1027,7 +1027,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         public SLSC GetSLSC() => GetOrAddSection("SLSC", () => new SLSC());
     }
 
-    public class Chassis : Section
+    public partial class Chassis : Section
     {
         internal Chassis(BaseNodeType node) : base(node)
         {
@@ -1048,7 +1048,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         public DataSharing GetDataSharing() => GetOrAddSection("Data Sharing", () => new DataSharing());
     }
 
-    public class DataSharing : Section
+    public partial class DataSharing : Section
     {
         internal DataSharing(BaseNodeType node) : base(node)
         {
@@ -1061,7 +1061,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         public ReflectiveMemory GetReflectiveMemory() => ChildrenOf<ReflectiveMemory>().FirstOrDefault();
     }
 
-    public class ReflectiveMemory : Section
+    public partial class ReflectiveMemory : Section
     {
         internal ReflectiveMemory(BaseNodeType node) : base(node)
         {
@@ -1072,7 +1072,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         }
     }
 
-    public class DAQ : Section
+    public partial class DAQ : Section
     {
         internal DAQ(BaseNodeType node) : base(node)
         {
@@ -1089,7 +1089,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         public DAQTasks GetTasks() => GetOrAddSection("Tasks", () => new DAQTasks());
     }
 
-    public class DAQDevice : Section
+    public partial class DAQDevice : Section
     {
         internal DAQDevice(BaseNodeType node) : base(node)
         {
@@ -1100,7 +1100,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         }
     }
 
-    public class DAQTasks : Section
+    public partial class DAQTasks : Section
     {
         internal DAQTasks(BaseNodeType node) : base(node)
         {
@@ -1115,7 +1115,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         public bool AddTask(DAQTask task, out Error error) => AddNode(task, out error);
     }
 
-    public class DAQTask : Section
+    public partial class DAQTask : Section
     {
         internal DAQTask(BaseNodeType node) : base(node)
         {
@@ -1126,7 +1126,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         }
     }
 
-    public class FPGA : Section
+    public partial class FPGA : Section
     {
         internal FPGA(BaseNodeType node) : base(node)
         {
@@ -1146,7 +1146,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         }
     }
 
-    public class FPGADevice : Section
+    public partial class FPGADevice : Section
     {
         internal FPGADevice(BaseNodeType node) : base(node)
         {
@@ -1160,7 +1160,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         public DependentFile FPGAConfigFile => DependentFile.Read(BaseNodeType, "FPGA Config File");
     }
 
-    public class TimingAndSync : Section
+    public partial class TimingAndSync : Section
     {
         internal TimingAndSync(BaseNodeType node) : base(node)
         {
@@ -1175,7 +1175,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         public bool AddTimingAndSyncDevice(TimingAndSyncDevice device, out Error error) => AddNode(device, out error);
     }
 
-    public class TimingAndSyncDevice : Section
+    public partial class TimingAndSyncDevice : Section
     {
         internal TimingAndSyncDevice(BaseNodeType node) : base(node)
         {
@@ -1186,7 +1186,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         }
     }
 
-    public class XNET : Section
+    public partial class XNET : Section
     {
         internal XNET(BaseNodeType node) : base(node)
         {
@@ -1203,7 +1203,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         public LIN GetLIN() => GetOrAddSection("LIN", () => new LIN());
     }
 
-    public class CAN : Section
+    public partial class CAN : Section
     {
         internal CAN(BaseNodeType node) : base(node)
         {
@@ -1218,7 +1218,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         public bool AddCANPort(CANPort port, out Error error) => AddNode(port, out error);
     }
 
-    public class FlexRay : Section
+    public partial class FlexRay : Section
     {
         internal FlexRay(BaseNodeType node) : base(node)
         {
@@ -1233,7 +1233,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         public bool AddFlexRayPort(FlexRayPort port, out Error error) => AddNode(port, out error);
     }
 
-    public class LIN : Section
+    public partial class LIN : Section
     {
         internal LIN(BaseNodeType node) : base(node)
         {
@@ -1249,7 +1249,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
     }
 
     /// <summary>An XNET port; its database is held in the "Database" node-reference property.</summary>
-    public class CANPort : Section
+    public partial class CANPort : Section
     {
         internal CANPort(BaseNodeType node) : base(node)
         {
@@ -1266,7 +1266,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         }
     }
 
-    public class FlexRayPort : Section
+    public partial class FlexRayPort : Section
     {
         internal FlexRayPort(BaseNodeType node) : base(node)
         {
@@ -1283,7 +1283,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         }
     }
 
-    public class LINPort : Section
+    public partial class LINPort : Section
     {
         internal LINPort(BaseNodeType node) : base(node)
         {
@@ -1300,7 +1300,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         }
     }
 
-    public class SLSC : Section
+    public partial class SLSC : Section
     {
         internal SLSC(BaseNodeType node) : base(node)
         {
@@ -1315,7 +1315,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         public bool AddSLSCChassis(SLSCChassis chassis, out Error error) => AddNode(chassis, out error);
     }
 
-    public class SLSCChassis : Section
+    public partial class SLSCChassis : Section
     {
         internal SLSCChassis(BaseNodeType node) : base(node)
         {
@@ -1326,7 +1326,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         }
     }
 
-    public class XNETDatabases : Section
+    public partial class XNETDatabases : Section
     {
         internal XNETDatabases(BaseNodeType node) : base(node)
         {
@@ -1342,7 +1342,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
     }
 
     /// <summary>An XNET database file; MD5 is the hash of the file's contents (empty when the file cannot be read).</summary>
-    public class Database : Section
+    public partial class Database : Section
     {
         internal Database(BaseNodeType node) : base(node)
         {
@@ -1360,7 +1360,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
 
     // ----- custom devices, procedures, scales -----
 
-    public class CustomDevices : Section
+    public partial class CustomDevices : Section
     {
         internal CustomDevices(BaseNodeType node) : base(node)
         {
@@ -1376,7 +1376,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
     }
 
     /// <summary>A custom device; its type GUID is the one of its kind of device.</summary>
-    public class CustomDevice : Section
+    public partial class CustomDevice : Section
     {
         internal CustomDevice(BaseNodeType node) : base(node)
         {
@@ -1387,7 +1387,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         }
     }
 
-    public class SLSCModuleCustomDevice : CustomDevice
+    public partial class SLSCModuleCustomDevice : CustomDevice
     {
         internal SLSCModuleCustomDevice(BaseNodeType node) : base(node)
         {
@@ -1398,7 +1398,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         }
     }
 
-    public class Procedures : Section
+    public partial class Procedures : Section
     {
         internal Procedures(BaseNodeType node) : base(node)
         {
@@ -1413,7 +1413,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         public bool AddProcedure(Procedure procedure, out Error error) => AddNode(procedure, out error);
     }
 
-    public class Procedure : Section
+    public partial class Procedure : Section
     {
         internal Procedure(BaseNodeType node) : base(node)
         {
@@ -1424,7 +1424,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         }
     }
 
-    public class Scales : Section
+    public partial class Scales : Section
     {
         internal Scales(BaseNodeType node) : base(node)
         {
@@ -1443,7 +1443,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         public bool AddScaleFolder(ScaleFolder folder, out Error error) => AddNode(folder, out error);
     }
 
-    public class ScaleFolder : Section
+    public partial class ScaleFolder : Section
     {
         internal ScaleFolder(BaseNodeType node) : base(node)
         {
@@ -1462,7 +1462,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         public bool AddScaleFolder(ScaleFolder folder, out Error error) => AddNode(folder, out error);
     }
 
-    public class Scale : Section
+    public partial class Scale : Section
     {
         internal Scale(BaseNodeType node) : base(node)
         {
@@ -1477,7 +1477,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
 
     public enum ModelCommandState { Default, Running, Paused }
 
-    public class SimulationModels : Section
+    public partial class SimulationModels : Section
     {
         internal SimulationModels(BaseNodeType node) : base(node)
         {
@@ -1490,7 +1490,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         public Models GetModels() => GetOrAddSection("Models", () => new Models());
     }
 
-    public class Models : Section
+    public partial class Models : Section
     {
         internal Models(BaseNodeType node) : base(node)
         {
@@ -1507,7 +1507,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
 
     /// <summary>A simulation model. The stand-in cannot open compiled models: loading succeeds when the model file
     /// exists and leaves the port, signal and parameter sections as they are.</summary>
-    public class Model : Section
+    public partial class Model : Section
     {
         internal Model(BaseNodeType node) : base(node)
         {
@@ -1553,7 +1553,8 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
 
         public DependentFile DLLPath => DependentFile.Read(BaseNodeType, "Model Path");
 
-        public byte[] MD5 => DependentFile.Hash(DLLPath?.GetAbsolutePath(Utilities.StripPath(GetDocumentPath())));
+        /// <summary>Lower-case hex MD5 of the model file (as the file watchers compute it); empty if there is no file.</summary>
+        public string MD5 => Internal.MD5Utilities.getMD5ForFile(DLLPath?.GetAbsolutePath(Utilities.StripPath(GetDocumentPath())));
 
         public void ReloadModelFromPath(string modelPath, bool segmentVectors, out string[] unloadedElements)
         {
@@ -1649,7 +1650,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         }
     }
 
-    public class Execution : Section
+    public partial class Execution : Section
     {
         internal Execution(BaseNodeType node) : base(node)
         {
@@ -1662,7 +1663,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         public ModelCommand GetModelCommand() => GetOrAddSection("Command", () => new ModelCommand());
     }
 
-    public class ModelCommand : Channel
+    public partial class ModelCommand : Channel
     {
         internal ModelCommand(BaseNodeType node) : base(node)
         {
@@ -1679,7 +1680,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         }
     }
 
-    public class Inports : Section
+    public partial class Inports : Section
     {
         internal Inports(BaseNodeType node) : base(node)
         {
@@ -1692,7 +1693,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         public Inport[] GetInports(bool recursive) => ChildrenOf<Inport>(recursive);
     }
 
-    public class Outports : Section
+    public partial class Outports : Section
     {
         internal Outports(BaseNodeType node) : base(node)
         {
@@ -1705,7 +1706,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         public Outport[] GetOutports(bool recursive) => ChildrenOf<Outport>(recursive);
     }
 
-    public class Inport : Channel
+    public partial class Inport : Channel
     {
         internal Inport(BaseNodeType node) : base(node)
         {
@@ -1716,7 +1717,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         }
     }
 
-    public class Outport : Channel
+    public partial class Outport : Channel
     {
         internal Outport(BaseNodeType node) : base(node)
         {
@@ -1727,7 +1728,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         }
     }
 
-    public class ModelParameters : Section
+    public partial class ModelParameters : Section
     {
         internal ModelParameters(BaseNodeType node) : base(node)
         {
@@ -1740,7 +1741,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         public ModelParameter[] GetParameters(bool recursive) => ChildrenOf<ModelParameter>(recursive);
     }
 
-    public class ModelSignals : Section
+    public partial class ModelSignals : Section
     {
         internal ModelSignals(BaseNodeType node) : base(node)
         {
@@ -1753,7 +1754,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         public ModelSignal[] GetSignals(bool recursive) => ChildrenOf<ModelSignal>(recursive);
     }
 
-    public class ModelParameter : Channel
+    public partial class ModelParameter : Channel
     {
         internal ModelParameter(BaseNodeType node) : base(node)
         {
@@ -1778,7 +1779,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         }
     }
 
-    public class ModelSignal : Channel
+    public partial class ModelSignal : Channel
     {
         internal ModelSignal(BaseNodeType node) : base(node)
         {
@@ -1804,7 +1805,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
     }
 
     /// <summary>A file a node depends on (model, FPGA bitfile, database).</summary>
-    public class DependentFile
+    public partial class DependentFile
     {
         public DependentFile(string path, bool isRelative)
         {
@@ -1840,7 +1841,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
     }
 
     /// <summary>A system definition file (.nivssdf): a SystemStorage document whose root is a <see cref="Root"/>.</summary>
-    public class SystemDefinition
+    public partial class SystemDefinition
     {
         /// <summary>Opens a system definition file.</summary>
         public SystemDefinition(string filePath)
@@ -1895,7 +1896,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
     }
 
     /// <summary>Helpers of the API: wrapping storage nodes, paths and automatic mapping.</summary>
-    public static class Utilities
+    public static partial class Utilities
     {
         private static readonly Dictionary<string, ConstructorInfo> s_constructors = new Dictionary<string, ConstructorInfo>();
 
@@ -1972,15 +1973,15 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
     }
 
     /// <summary>Splits node paths into names and joins them back.</summary>
-    public static class StringArrayToNodePathUtils
+    public static partial class StringArrayToNodePathUtils
     {
-        public static string[] NodePathToStringArray(string nodePath) => StringArrayToNodePath.Split(nodePath);
+        public static string[] NodePathToStringArray(this string nodePath) => StringArrayToNodePath.Split(nodePath);
 
         public static string PathArrayToString(string[] names) => StringArrayToNodePath.Join(names ?? new string[0]);
     }
 
     /// <summary>Finds nodes by their <see cref="BaseNode.NodeID"/>.</summary>
-    public static class NodeIDUtil
+    public static partial class NodeIDUtil
     {
         public static BaseNode IDToBaseNode(ulong id)
         {
@@ -2003,7 +2004,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
     }
 
     /// <summary>XML namespace of the plug-in's application definition elements.</summary>
-    public static class ApplicationDefinition
+    public static partial class ApplicationDefinition
     {
         public const string XmlNamespace = "http://www.ni.com/VeriStand";
     }
@@ -2011,7 +2012,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
 
 namespace NationalInstruments.VeriStand.SystemDefinitionAPI.Interfaces
 {
-    internal static class NamespaceAnchor
+    internal static partial class NamespaceAnchor
     {
     }
 }
@@ -2019,7 +2020,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI.Interfaces
 namespace NationalInstruments.VeriStand.SystemDefinitionAPI.APIWrapper
 {
     /// <summary>Node path helpers as seen from the API wrapper namespace.</summary>
-    public static class StringArrayToNodePathUtils
+    public static partial class StringArrayToNodePathUtils
     {
         public static string[] NodePathToStringArray(string nodePath) => SystemDefinitionAPI.StringArrayToNodePathUtils.NodePathToStringArray(nodePath);
 

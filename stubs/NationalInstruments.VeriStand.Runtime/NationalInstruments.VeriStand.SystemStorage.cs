@@ -29,13 +29,13 @@ namespace NationalInstruments.VeriStand.SystemStorage
     public enum ChannelNodeType { Channel, Alias, Waveform, Parameter }
 
     /// <summary>The XML namespace of system diagram elements stored in the plug-in's files.</summary>
-    public static class SystemDiagramNamespaceLookup
+    public static partial class SystemDiagramNamespaceLookup
     {
         public const string Namespace = "http://www.ni.com/SystemDiagram";
     }
 
     /// <summary>Reference to another node held in a node property (the path follows the node when it moves).</summary>
-    public class DependentNodeProperty
+    public partial class DependentNodeProperty
     {
         private string _path;
         internal BaseNodeType Node { get; set; }
@@ -43,28 +43,28 @@ namespace NationalInstruments.VeriStand.SystemStorage
     }
 
     /// <summary>The channel a channel reads from (a mapping), held in a node property.</summary>
-    public class DataSourceNodeProperty
+    public partial class DataSourceNodeProperty
     {
         private string _channel;
         internal BaseNodeType Node { get; set; }
         public string Channel { get => Node?.NodePath ?? _channel; set { _channel = value; Node = null; } }
     }
 
-    public class DependentFileProperty
+    public partial class DependentFileProperty
     {
         public string Path { get; set; }
         public DependentFilePropertyType Type { get; set; }
         public string RelativeTo { get; set; }
     }
 
-    public class PropertyType
+    public partial class PropertyType
     {
         public string Name { get; set; }
         public PropertyContent Type { get; set; }
         public object Item { get; set; }
     }
 
-    public class ErrorEntry
+    public partial class ErrorEntry
     {
         public ErrorEntry(string key, bool isError, int code, string message)
         {
@@ -80,13 +80,13 @@ namespace NationalInstruments.VeriStand.SystemStorage
         public string Message { get; }
     }
 
-    public interface ITraverseNodeFilter
+    public partial interface ITraverseNodeFilter
     {
         bool CheckWithFilter(BaseNodeType node);
     }
 
     /// <summary>A node of a system storage document: name, properties, errors and child nodes.</summary>
-    public class BaseNodeType
+    public partial class BaseNodeType
     {
         private static long s_lastId;
         private static readonly ConcurrentDictionary<ulong, WeakReference<BaseNodeType>> s_nodesById = new ConcurrentDictionary<ulong, WeakReference<BaseNodeType>>();
@@ -822,7 +822,7 @@ namespace NationalInstruments.VeriStand.SystemStorage
     }
 
     /// <summary>A folder-like node that holds other nodes.</summary>
-    public class SectionType : BaseNodeType
+    public partial class SectionType : BaseNodeType
     {
         public void AddMultipleChannelType(ref ChannelType[] channels, DuplicateOp op) => AddMultiple(channels);
 
@@ -843,7 +843,7 @@ namespace NationalInstruments.VeriStand.SystemStorage
     }
 
     /// <summary>A channel: a value with units, dimensions and access.</summary>
-    public class ChannelType : BaseNodeType
+    public partial class ChannelType : BaseNodeType
     {
         private string _units = string.Empty;
         private double[] _defaultValue = { 0.0 };
@@ -907,7 +907,7 @@ namespace NationalInstruments.VeriStand.SystemStorage
     }
 
     /// <summary>A model parameter that has not been imported as a channel.</summary>
-    public class ParameterType : BaseNodeType
+    public partial class ParameterType : BaseNodeType
     {
         public int RowDim { get; set; } = 1;
 
@@ -933,7 +933,7 @@ namespace NationalInstruments.VeriStand.SystemStorage
     }
 
     /// <summary>A waveform channel.</summary>
-    public class WaveformType : BaseNodeType
+    public partial class WaveformType : BaseNodeType
     {
         public string Units { get; set; } = string.Empty;
 
@@ -960,7 +960,7 @@ namespace NationalInstruments.VeriStand.SystemStorage
     }
 
     /// <summary>An alias: a second name for a channel, held in its "Referenced Channel" property.</summary>
-    public class AliasType : BaseNodeType
+    public partial class AliasType : BaseNodeType
     {
         public const string ReferencedChannelProperty = "Referenced Channel";
 
@@ -971,7 +971,7 @@ namespace NationalInstruments.VeriStand.SystemStorage
         public override NodeType GetNodeType() => NodeType.Alias;
     }
 
-    public class OnErrorChangeEventArgs : EventArgs
+    public partial class OnErrorChangeEventArgs : EventArgs
     {
         public OnErrorChangeEventArgs(BaseNodeType node)
         {
@@ -982,7 +982,7 @@ namespace NationalInstruments.VeriStand.SystemStorage
     }
 
     /// <summary>Reports modifications and error changes of one document.</summary>
-    public class SystemStorageWatcher
+    public partial class SystemStorageWatcher
     {
         private readonly DocumentType _document;
 
@@ -1018,7 +1018,7 @@ namespace NationalInstruments.VeriStand.SystemStorage
     }
 
     /// <summary>A system storage document (system definition, project or settings file) kept as XML.</summary>
-    public class DocumentType
+    public partial class DocumentType
     {
         internal const string RootElementName = "SystemStorage";
         private BaseNodeType _item;
@@ -1133,7 +1133,7 @@ namespace NationalInstruments.VeriStand.SystemStorage
     }
 
     /// <summary>Combines several filters with a logical and/or.</summary>
-    public class TravNdCompoundFilter : ITraverseNodeFilter
+    public partial class TravNdCompoundFilter : ITraverseNodeFilter
     {
         public enum CompoundEvaluation { And, Or }
 
@@ -1152,7 +1152,7 @@ namespace NationalInstruments.VeriStand.SystemStorage
     }
 
     /// <summary>Accepts nodes whose type GUID is one of the given ones.</summary>
-    public class TravNdMatchGUIDFilter : ITraverseNodeFilter
+    public partial class TravNdMatchGUIDFilter : ITraverseNodeFilter
     {
         private readonly HashSet<string> _guids;
 
@@ -1165,7 +1165,7 @@ namespace NationalInstruments.VeriStand.SystemStorage
     }
 
     /// <summary>Accepts channels by access (readable, writable, input or output).</summary>
-    public class TravNdMatchChannelFilter : ITraverseNodeFilter
+    public partial class TravNdMatchChannelFilter : ITraverseNodeFilter
     {
         public enum ChannelFilterType { ReadableOnly, WritableOnly, WriteChannelsOnly, InputChannelsOnly }
 
@@ -1197,7 +1197,7 @@ namespace NationalInstruments.VeriStand.SystemStorage
     }
 
     /// <summary>Accepts nodes of one node type.</summary>
-    public class TravNdMatchNodeTypeFilter : ITraverseNodeFilter
+    public partial class TravNdMatchNodeTypeFilter : ITraverseNodeFilter
     {
         public TravNdMatchNodeTypeFilter(NodeType nodeType)
         {
@@ -1210,7 +1210,7 @@ namespace NationalInstruments.VeriStand.SystemStorage
     }
 
     /// <summary>Accepts waveforms of the given data type.</summary>
-    public class TravNdMatchWFMDataType : ITraverseNodeFilter
+    public partial class TravNdMatchWFMDataType : ITraverseNodeFilter
     {
         public TravNdMatchWFMDataType(WaveformTypeDataType dataType)
         {
@@ -1224,13 +1224,13 @@ namespace NationalInstruments.VeriStand.SystemStorage
     }
 
     /// <summary>Accepts nodes that are not hidden (a node is hidden by a true "Hidden" boolean property).</summary>
-    public class TravNdVisibleNodes : ITraverseNodeFilter
+    public partial class TravNdVisibleNodes : ITraverseNodeFilter
     {
         public bool CheckWithFilter(BaseNodeType node) => node != null && !(node.GetBooleanProperty("Hidden", out var hidden) && hidden);
     }
 
     /// <summary>Accepts nodes at or below the given node.</summary>
-    public class TravNdRelativeToFilter : ITraverseNodeFilter
+    public partial class TravNdRelativeToFilter : ITraverseNodeFilter
     {
         private readonly BaseNodeType _relativeTo;
 
@@ -1243,7 +1243,7 @@ namespace NationalInstruments.VeriStand.SystemStorage
     }
 
     /// <summary>Moves an item of a list view onto another (a terminal onto a terminal or a channel).</summary>
-    public class SwapItemsInfo
+    public partial class SwapItemsInfo
     {
         public object From { get; set; }
 
@@ -1251,7 +1251,7 @@ namespace NationalInstruments.VeriStand.SystemStorage
     }
 
     /// <summary>Node path text: names joined by '/', with '/' and '\' inside a name escaped by '\'.</summary>
-    internal static class StringArrayToNodePath
+    internal static partial class StringArrayToNodePath
     {
         internal static string EscapeName(string name) => (name ?? string.Empty).Replace("\\", "\\\\").Replace("/", "\\/");
 
@@ -1290,7 +1290,7 @@ namespace NationalInstruments.VeriStand.SystemStorage
     }
 
     /// <summary>Target lookups shared by SystemStorage.Utilities.NodeLookup and BaseNodeType.</summary>
-    internal static class TargetLookup
+    internal static partial class TargetLookup
     {
         internal const string TargetTypeGuid = "775504BB-1485-13A6-56755DBF2C326980";
 
@@ -1311,7 +1311,7 @@ namespace NationalInstruments.VeriStand.SystemStorage
 
 namespace NationalInstruments.VeriStand.SystemStorage.Utilities
 {
-    public static class NodeLookup
+    public static partial class NodeLookup
     {
         public static BaseNodeType GetOwningTarget(BaseNodeType node) => SystemStorage.TargetLookup.GetOwningTargetNode(node);
 
@@ -1328,35 +1328,35 @@ namespace NationalInstruments.VeriStand.SystemStorage.Utilities
 // The plug-in imports these namespaces; no type of them is used.
 namespace NationalInstruments.VeriStand.SystemStorage.Providers
 {
-    internal static class NamespaceAnchor
+    internal static partial class NamespaceAnchor
     {
     }
 }
 
 namespace NationalInstruments.VeriStand.SystemStorage.Persistence
 {
-    internal static class NamespaceAnchor
+    internal static partial class NamespaceAnchor
     {
     }
 }
 
 namespace NationalInstruments.VeriStand.SystemStorage.Interfaces
 {
-    internal static class NamespaceAnchor
+    internal static partial class NamespaceAnchor
     {
     }
 }
 
 namespace NationalInstruments.VeriStand.SystemStorage.Exceptions
 {
-    internal static class NamespaceAnchor
+    internal static partial class NamespaceAnchor
     {
     }
 }
 
 namespace NationalInstruments.VeriStand.SystemStorage.SystemDefinition
 {
-    internal static class NamespaceAnchor
+    internal static partial class NamespaceAnchor
     {
     }
 }

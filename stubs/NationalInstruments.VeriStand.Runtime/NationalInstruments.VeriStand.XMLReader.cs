@@ -2,7 +2,7 @@
 // The plug-in imports this namespace but uses none of its types; this public marker makes the namespace exist.
 namespace NationalInstruments.VeriStand.XMLReader
 {
-    public static class XMLReaderMarker
+    public static partial class XMLReaderMarker
     {
     }
 }

@@ -23,7 +23,7 @@ namespace NationalInstruments.VeriStand.SystemStorageUI
 
     /// <summary>Browses a system definition from <see cref="StartNode"/>: shows the nodes the display filters accept
     /// (a section is shown when something below it is), reports selections and double clicks.</summary>
-    public class StorageChannelAndAliasBrowser : UserControl
+    public partial class StorageChannelAndAliasBrowser : UserControl
     {
         private readonly TreeView _tree = new TreeView();
         private readonly List<BaseNodeType> _checked = new List<BaseNodeType>();
@@ -247,7 +247,7 @@ namespace NationalInstruments.VeriStand.SystemStorageUI
         }
     }
 
-    internal static class EnumeratorExtensions
+    internal static partial class EnumeratorExtensions
     {
         internal static IEnumerable<T> AsEnumerable<T>(this IEnumerator<T> enumerator)
         {

@@ -179,8 +179,8 @@ namespace NationalInstruments.VeriStand.Application
                 {
                     ProjectCommands.ShowErrorFromAnyThread(
                         host,
-                        errorMessageFormat: LocalizedStrings.LoadWarning_NoLegacyProjectFile_Description,
-                        captionFormat: LocalizedStrings.LoadWarning_NoLegacyProjectFile_Title);
+                        LocalizedStrings.LoadWarning_NoLegacyProjectFile_Description,
+                        LocalizedStrings.LoadWarning_NoLegacyProjectFile_Title);
                 }
             }
             finally

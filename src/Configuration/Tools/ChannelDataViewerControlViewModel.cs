@@ -27,6 +27,7 @@ using NationalInstruments.VeriStand.SourceModel;
 using NationalInstruments.VeriStand.SourceModel.LoggingSpecification;
 using NationalInstruments.VeriStand.SystemDefinitionAPI;
 using NationalInstruments.VeriStand.SystemStorage;
+using VeriStandException = NationalInstruments.VeriStand.DataTypes.VeriStandException;
 
 namespace NationalInstruments.VeriStand.Tools
 {

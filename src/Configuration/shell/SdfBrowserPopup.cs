@@ -157,4 +157,80 @@ namespace NationalInstruments.VeriStand.Shell
             UiSdfBrowser.OnDblClicked -= UiSdfBrowserOnDoubleClicked;
         }
     }
+
+    /// <summary>
+    ///     Helpers shared by the popups and tool windows that show the active System Definition in a browser.
+    /// </summary>
+    public static class PopupHelper
+    {
+        /// <summary>
+        ///     Shows the active System Definition in a browser, or the "no System Definition" content when there is none.
+        /// </summary>
+        /// <param name="browser">The browser to show the active System Definition in.</param>
+        /// <param name="sdfContent">The content shown while a System Definition is active.</param>
+        /// <param name="noSdfContent">The content shown while no System Definition is active.</param>
+        /// <param name="host">The composition host.</param>
+        public static void ShowSdfBrowser(StorageChannelAndAliasBrowser browser, UIElement sdfContent, UIElement noSdfContent, ICompositionHost host)
+        {
+            ShowSdfBrowser(sdfContent, noSdfContent, host, root =>
+            {
+                if (browser != null)
+                {
+                    browser.StartNode = root;
+                }
+            });
+        }
+
+        /// <summary>
+        ///     Shows the content for the active System Definition and hands its root to <paramref name="showRoot" />, or shows the
+        ///     "no System Definition" content when there is none.
+        /// </summary>
+        /// <param name="sdfContent">The content shown while a System Definition is active.</param>
+        /// <param name="noSdfContent">The content shown while no System Definition is active.</param>
+        /// <param name="host">The composition host.</param>
+        /// <param name="showRoot">Shows the root node of the active System Definition.</param>
+        public static void ShowSdfBrowser(UIElement sdfContent, UIElement noSdfContent, ICompositionHost host, Action<BaseNodeType> showRoot)
+        {
+            var root = host?.GetSharedExportedValue<VeriStandHelper>()?.ActiveSystemDefinition?.Root?.BaseNodeType;
+            if (noSdfContent is SystemDefinitionNotFoundControl notFoundControl && notFoundControl.Host == null)
+            {
+                notFoundControl.Host = host;
+            }
+
+            SetVisible(sdfContent, root != null);
+            SetVisible(noSdfContent, root == null);
+            if (root != null)
+            {
+                showRoot?.Invoke(root);
+            }
+        }
+
+        /// <summary>
+        ///     Draws attention to an input the user must fill in before continuing.
+        /// </summary>
+        /// <param name="element">The input to highlight.</param>
+        public static void HighlightCell(FrameworkElement element)
+        {
+            if (element == null)
+            {
+                return;
+            }
+
+            if (element is Control control)
+            {
+                control.BorderBrush = System.Windows.Media.Brushes.Red;
+                control.BorderThickness = new Thickness(Math.Max(1.0, control.BorderThickness.Left));
+            }
+
+            element.Focus();
+        }
+
+        private static void SetVisible(UIElement element, bool visible)
+        {
+            if (element != null)
+            {
+                element.Visibility = visible ? Visibility.Visible : Visibility.Collapsed;
+            }
+        }
+    }
 }

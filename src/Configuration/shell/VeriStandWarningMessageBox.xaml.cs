@@ -19,7 +19,7 @@ namespace NationalInstruments.VeriStand.Shell
             }
             else
             {
-                var activeWindow = Application.Current.Windows.Cast<Window>().FirstOrDefault(x => x.IsActive);
+                var activeWindow = System.Windows.Application.Current.Windows.Cast<Window>().FirstOrDefault(x => x.IsActive);
                 Owner = activeWindow;
             }
             InitializeComponent();

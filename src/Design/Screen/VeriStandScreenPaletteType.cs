@@ -9,7 +9,7 @@ namespace NationalInstruments.VeriStand.Design.Screen
     /// <summary>
     /// Class to handle the exporting of the new widgets VeriStand Screen Pallette
     /// </summary>
-    [NationalInstruments.SourceModel.ExportPaletteType(NationalInstruments.SourceModel.KnownPalettes.NewWidgets, VeriStand.Restricted.KnownPalettes.NewWidgetsPaletteType, typeof(LocalizedStrings), nameof(LocalizedStrings.ScreenPalette_DisplayName))]
+    [NationalInstruments.SourceModel.ExportPaletteType(NationalInstruments.SourceModel.KnownPalettes.NewWidgets, NationalInstruments.SourceModel.KnownPalettes.NewWidgetsPaletteType, typeof(LocalizedStrings), nameof(LocalizedStrings.ScreenPalette_DisplayName))]
     [PartCreationPolicy(CreationPolicy.Shared), PartMetadataExportIdentifier(ExportIdentifier.Elemental)]
     public class VeriStandScreenPaletteType : PaletteType
     {

@@ -139,7 +139,7 @@ namespace NationalInstruments.VeriStand.Design.Mapping
 			{
 				var toolTipBuilder = new StringBuilder();
 
-				if (Terminal.Node is CalculatedChannel)
+				if (Terminal.Node is NationalInstruments.VeriStand.SourceModel.Mapping.CalculatedChannel)
 				{
 					toolTipBuilder.AppendLine(base.ToolTip);
 				}
@@ -171,7 +171,7 @@ namespace NationalInstruments.VeriStand.Design.Mapping
 				VeriStandCommands.AddSeparatorForAddedOrRemovedContent(args);
 			}
 
-			if (!(Node is CalculatedChannel))
+			if (!(Node is NationalInstruments.VeriStand.SourceModel.Mapping.CalculatedChannel))
 			{
 				args.Add(VeriStandCommands
 						.ExpandTerminalCommand

@@ -8,6 +8,7 @@ using NationalInstruments.Controls.Shell;
 using NationalInstruments.CommonModel;
 using NationalInstruments.Core;
 using NationalInstruments.Design;
+using NationalInstruments.Shell;
 using NationalInstruments.PanelCommon;
 using NationalInstruments.SourceModel;
 using NationalInstruments.VeriStand.Resources;
@@ -27,8 +28,6 @@ using NationalInstruments.VeriStand.ClientAPI;
 using Diagram = NationalInstruments.Controls.Shell.Diagram;
 using EditSelectionMode = NationalInstruments.Controls.Shell.EditSelectionMode;
 using DataSocketImplementation = NationalInstruments.VeriStand.Implementation.DataSocketImplementation;
-using TimingSettings = NationalInstruments.VeriStand.SourceModel.TimingSettings;
-using TimedLoop = NationalInstruments.VeriStand.SourceModel.TimedLoop;
 
 namespace NationalInstruments.VeriStand.Design.Mapping
 {
@@ -220,7 +219,7 @@ namespace NationalInstruments.VeriStand.Design.Mapping
 				return _cachedBrokenTerminals.Contains(terminal);
 			}
 
-			if (terminal.Node is CalculatedChannel && terminal.IsInput())
+			if (terminal.Node is NationalInstruments.VeriStand.SourceModel.Mapping.CalculatedChannel && terminal.IsInput())
 			{
 				return WireChecker.IsDisconnectedCalculatedChannelInputTerminal(Wire, terminal);
 			}

@@ -89,7 +89,7 @@ namespace NationalInstruments.VeriStand.SourceModel
         /// <param name="wrapper">Content to associate with the node for the pair to add.</param>
         private void Add(BaseNode baseNode, BaseNodeWrapper wrapper)
         {
-            if (wrapper.Owner is CalculatedChannel)
+            if (wrapper.Owner is NationalInstruments.VeriStand.SourceModel.Mapping.CalculatedChannel)
             {
                 return;
             }

@@ -542,7 +542,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
             AddTerminalToListView(terminal, hotspot);
         }
 
-        protected void AddTerminalToListView(MappingDiagramNodeTerminal terminal, SMPoint? hotspot)
+        protected void AddTerminalToListView(MappingDiagramNodeTerminal terminal, SMPoint? hotspot = null)
         {
             var listViewCollection = ListViewTerminalCollection.Create(this);
             var listViewTerminal = ListViewTerminal.Create(listViewCollection, terminal);
@@ -780,7 +780,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
         /// <param name="markNewContent">Whether to mark resulting wires as new content.</param>
         protected internal virtual IEnumerable<Wire> RefreshConnectionsForInputTerminal(
             MappingDiagramNodeTerminal inputTerminal,
-            bool markNewContent)
+            bool markNewContent = false)
         {
             List<Wire> resultWires = new List<Wire>();
 
@@ -1157,7 +1157,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
         /// should be performed separately.
         /// </summary>
         /// <param name="markChangedChannels">Whether we should mark that channels changed (provide info node saying we added/removed terminals)</param>
-        protected virtual void Reconnect(ModelSnapshot initialState, IEnumerable<string> removedChannels, bool markChangedChannels)
+        protected virtual void Reconnect(ModelSnapshot initialState, IEnumerable<string> removedChannels, bool markChangedChannels = false)
         {
             var reconnectedWrappers = ReconnectBaseNodeWrappers();
 

@@ -1315,7 +1315,7 @@ namespace NationalInstruments.VeriStand.Design.LoggingSpecification
             if (e.PropertyName == "SessionState")
             {
                 NotifyPropertyChanged("SessionState");
-                Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new DispatcherOperationCallback((_) =>
+                System.Windows.Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new DispatcherOperationCallback((_) =>
                 {
                     CommandManager.InvalidateRequerySuggested();
                     return null;

@@ -4,6 +4,7 @@ using System.Windows.Controls.Primitives;
 using NationalInstruments.VeriStand.SystemStorage;
 using NationalInstruments.Composition;
 using NationalInstruments.Controls.Shell;
+using NationalInstruments.Core;
 using NationalInstruments.Hmi.Core.Services;
 using NationalInstruments.VeriStand.ClientAPI;
 using NationalInstruments.VeriStand.ClientAPI.Implementation;

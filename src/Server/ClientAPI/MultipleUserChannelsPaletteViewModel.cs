@@ -182,7 +182,7 @@ namespace NationalInstruments.VeriStand.Design
         /// <returns>A name that includes the index and is unique.</returns>
         private string GetConfiguredUserChannelNameAtIndex(BaseNode parent, int index)
         {
-            string namePattern = !string.IsNullOrEmpty(ConfiguredName) ? ConfiguredName.SanitizeNodeName() : DefaultNewElementName;
+            string namePattern = !string.IsNullOrEmpty(ConfiguredName) ? VeriStandHelper.SanitizeNodeName(ConfiguredName) : DefaultNewElementName;
 
             return GetUniqueNameForDesiredIndex(parent, namePattern, index);
         }

@@ -4,6 +4,7 @@ namespace NationalInstruments.VeriStand.ServiceModel
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
+using NationalInstruments.Core;
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;

@@ -38,26 +38,26 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
         protected DFA5 dfa5;
         protected DFA7 dfa7;
 
-        private const string DFA4_eotS = "";
+        private const string DFA4_eotS = "\u0003\uFFFF\u0001\u0004\u0002\uFFFF";
         private const string DFA4_eofS = "\u0006\uFFFF";
-        private const string DFA4_minS = "";
-        private const string DFA4_maxS = "";
-        private const string DFA4_acceptS = "";
+        private const string DFA4_minS = "\u0001\u002E\u0001\u0000\u0001\u002E\u0001\u0030\u0002\u0000";
+        private const string DFA4_maxS = "\u0001\u0039\u0001\u0000\u0002\u0039\u0002\u0000";
+        private const string DFA4_acceptS = "\u0001\uFFFF\u0001\u0002\u0002\uFFFF\u0001\u0003\u0001\u0001";
         private const string DFA4_specialS = "\u0006\uFFFF}>";
 
-        private const string DFA5_eotS = "";
+        private const string DFA5_eotS = "\u0003\uFFFF\u0001\u0004\u0002\uFFFF";
         private const string DFA5_eofS = "\u0006\uFFFF";
-        private const string DFA5_minS = "";
-        private const string DFA5_maxS = "";
-        private const string DFA5_acceptS = "";
+        private const string DFA5_minS = "\u0001\u002C\u0001\u0000\u0001\u002C\u0001\u0030\u0002\u0000";
+        private const string DFA5_maxS = "\u0001\u0039\u0001\u0000\u0002\u0039\u0002\u0000";
+        private const string DFA5_acceptS = "\u0001\uFFFF\u0001\u0002\u0002\uFFFF\u0001\u0003\u0001\u0001";
         private const string DFA5_specialS = "\u0006\uFFFF}>";
 
-        private const string DFA7_eotS = "";
+        private const string DFA7_eotS = "\u0007\uFFFF\u0001\u000F\u0003\uFFFF\u0001\u0013\u0002\uFFFF\u0001\u0015\u0007\uFFFF";
         private const string DFA7_eofS = "\u0016\uFFFF";
-        private const string DFA7_minS = "";
-        private const string DFA7_maxS = "";
-        private const string DFA7_acceptS = "";
-        private const string DFA7_specialS = "";
+        private const string DFA7_minS = "\u0001\u0009\u0006\u0000\u0001\u0030\u0003\u0000\u0001\u0030\u0002\u0000\u0001\u002C\u0007\u0000";
+        private const string DFA7_maxS = "\u0001\u007A\u0006\u0000\u0001\u0039\u0003\u0000\u0001\u0039\u0002\u0000\u0001\u0039\u0007\u0000";
+        private const string DFA7_acceptS = "\u0001\uFFFF\u0001\u0001\u0001\u0002\u0001\u0003\u0001\u0004\u0001\u0005\u0001\u0006\u0002\uFFFF\u0001\u0009\u0001\u000A\u0001\uFFFF\u0001\u000C\u0001\u000E\u0001\uFFFF\u0001\u0007\u0001\u0010\u0001\u0008\u0001\u000D\u0001\u000B\u0001\u000F\u0001\u0011";
+        private const string DFA7_specialS = "\u0008\uFFFF\u0001\u0000\u000D\uFFFF";
 
         private readonly IList<ISyntaxDiagnosticMessage> _errors;
 
@@ -480,7 +480,6 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
             dfa4 = new DFA4(this);
             dfa5 = new DFA5(this);
             dfa7 = new DFA7(this);
-            dfa7.specialStateTransitionHandler = new DFA.SpecialStateTransitionHandler(DFA7_SpecialStateTransition);
         }
 
         protected internal int DFA7_SpecialStateTransition(DFA dfa, int s, IIntStream _input)
@@ -511,32 +510,32 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
             throw noViableAlternative;
         }
 
-        private static readonly string[] DFA4_transitionS = new string[] { "", "", "", "\n\u0005", "", "" };
+        private static readonly string[] DFA4_transitionS = new string[] { "\u0001\u0001\u0001\uFFFF\u000A\u0002", "", "\u0001\u0003\u0001\uFFFF\u000A\u0002", "\n\u0005", "", "" };
         private static readonly short[] DFA4_eot = DFA.UnpackEncodedString(DFA4_eotS);
         private static readonly short[] DFA4_eof = DFA.UnpackEncodedString(DFA4_eofS);
         private static readonly char[] DFA4_min = DFA.UnpackEncodedStringToUnsignedChars(DFA4_minS);
         private static readonly char[] DFA4_max = DFA.UnpackEncodedStringToUnsignedChars(DFA4_maxS);
         private static readonly short[] DFA4_accept = DFA.UnpackEncodedString(DFA4_acceptS);
         private static readonly short[] DFA4_special = DFA.UnpackEncodedString(DFA4_specialS);
-        private static readonly short[][] DFA4_transition = DFA.UnpackEncodedStringArray(DFA4_transitionS);
+        private static readonly short[][] DFA4_transition = System.Array.ConvertAll(DFA4_transitionS, DFA.UnpackEncodedString);
 
-        private static readonly string[] DFA5_transitionS = new string[] { "", "", "", "\n\u0005", "", "" };
+        private static readonly string[] DFA5_transitionS = new string[] { "\u0001\u0001\u0003\uFFFF\u000A\u0002", "", "\u0001\u0003\u0003\uFFFF\u000A\u0002", "\n\u0005", "", "" };
         private static readonly short[] DFA5_eot = DFA.UnpackEncodedString(DFA5_eotS);
         private static readonly short[] DFA5_eof = DFA.UnpackEncodedString(DFA5_eofS);
         private static readonly char[] DFA5_min = DFA.UnpackEncodedStringToUnsignedChars(DFA5_minS);
         private static readonly char[] DFA5_max = DFA.UnpackEncodedStringToUnsignedChars(DFA5_maxS);
         private static readonly short[] DFA5_accept = DFA.UnpackEncodedString(DFA5_acceptS);
         private static readonly short[] DFA5_special = DFA.UnpackEncodedString(DFA5_specialS);
-        private static readonly short[][] DFA5_transition = DFA.UnpackEncodedStringArray(DFA5_transitionS);
+        private static readonly short[][] DFA5_transition = System.Array.ConvertAll(DFA5_transitionS, DFA.UnpackEncodedString);
 
-        private static readonly string[] DFA7_transitionS = new string[] { "", "", "", "", "", "", "", "\n\u0010", "\0\u0012", "", "", "\n\u0014", "", "", "", "", "", "", "", "", "", "" };
+        private static readonly string[] DFA7_transitionS = new string[] { "\u0002\u000C\u0001\uFFFF\u0002\u000C\u0012\uFFFF\u0001\u000C\u0007\uFFFF\u0001\u0005\u0001\u0006\u0001\u0003\u0001\u0001\u0001\u0007\u0001\u0002\u0001\u000B\u0001\u0004\u000A\u000E\u0007\uFFFF\u001A\u000D\u0001\u0008\u0001\uFFFF\u0001\u0009\u0001\u000A\u0002\uFFFF\u001A\u000D", "", "", "", "", "", "", "\n\u0010", "\0\u0012", "", "", "\n\u0014", "", "", "\u0001\u0010\u0001\uFFFF\u0001\u0014\u0001\uFFFF\u000A\u000E", "", "", "", "", "", "", "" };
         private static readonly short[] DFA7_eot = DFA.UnpackEncodedString(DFA7_eotS);
         private static readonly short[] DFA7_eof = DFA.UnpackEncodedString(DFA7_eofS);
         private static readonly char[] DFA7_min = DFA.UnpackEncodedStringToUnsignedChars(DFA7_minS);
         private static readonly char[] DFA7_max = DFA.UnpackEncodedStringToUnsignedChars(DFA7_maxS);
         private static readonly short[] DFA7_accept = DFA.UnpackEncodedString(DFA7_acceptS);
         private static readonly short[] DFA7_special = DFA.UnpackEncodedString(DFA7_specialS);
-        private static readonly short[][] DFA7_transition = DFA.UnpackEncodedStringArray(DFA7_transitionS);
+        private static readonly short[][] DFA7_transition = System.Array.ConvertAll(DFA7_transitionS, DFA.UnpackEncodedString);
 
         protected class DFA4 : DFA
         {
@@ -583,6 +582,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
         protected class DFA7 : DFA
         {
             public DFA7(BaseRecognizer recognizer)
+                : base(((FormulaLexer)recognizer).DFA7_SpecialStateTransition)
             {
                 this.recognizer = recognizer;
                 decisionNumber = 7;

@@ -1,4 +1,5 @@
 using System.Windows.Controls;
+using NationalInstruments.Design;
 using NationalInstruments.Hmi.Core.Controls.ViewModels;
 
 

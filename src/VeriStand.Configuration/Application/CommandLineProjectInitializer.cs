@@ -216,7 +216,7 @@ namespace NationalInstruments.VeriStand.Application
             public bool IsProjectActive => OpenProject?.IsDefault == false;
 
             public string ActiveProjectPath => OpenProject?.StoragePath;
-            public string ActiveProjectLegacyProjectPath => OpenProject.GetLegacyProjectPath();
+            public string ActiveProjectLegacyProjectPath => VeriStandLegacyProjectService.GetLegacyProjectPath(OpenProject);
 
             public ScreenInteractionChange OperateScreen
             {
@@ -273,7 +273,7 @@ namespace NationalInstruments.VeriStand.Application
 
             public Task DeployAsync()
             {
-                return Host.DeployWithLicenseCheckFromCommandLineAsync();
+                return VeriStandCommands.DeployWithLicenseCheckFromCommandLineAsync(Host);
             }
 
             public Task DisconnectAsync()
@@ -283,7 +283,7 @@ namespace NationalInstruments.VeriStand.Application
 
             public Task UndeployAsync()
             {
-                return Host.UndeployFromCommandLineAsync();
+                return VeriStandCommands.UndeployFromCommandLineAsync(Host);
             }
 
             public bool FileExists(string filePath)

@@ -1,6 +1,7 @@
 using NationalInstruments.Hmi.Core.Services;
 using NationalInstruments.Restricted.DataTypes;
 using System;
+using VeriStandException = NationalInstruments.VeriStand.DataTypes.VeriStandException;
 
 namespace NationalInstruments.VeriStand.Application
 {

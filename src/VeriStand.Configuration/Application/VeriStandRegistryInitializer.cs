@@ -40,7 +40,7 @@ namespace NationalInstruments.VeriStand.Application
                     VeriStandApplicationFeatureSet.ProjectFileIconPath,
                     @"{0} for {1}"))
                 {
-                    NativeMethods.NotifyFileAssociationsChanged();
+                    NationalInstruments.Shell.NativeMethods.NotifyFileAssociationsChanged();
                 }
             }
 

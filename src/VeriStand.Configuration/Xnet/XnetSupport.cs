@@ -33,7 +33,7 @@ namespace NationalInstruments.VeriStand.Xnet
         private static Dictionary<string, string> GetAvailableDatabases()
         {
             uint returnedAliasNamesCharCount, returnedPathsCharCount;
-            var result = NativeMethods.GetDatabaseListSizes(LocalIPAddress, out returnedAliasNamesCharCount, out returnedPathsCharCount);
+            var result = NationalInstruments.Restricted.XnetCSharpDllWrapper.NativeMethods.GetDatabaseListSizes(LocalIPAddress, out returnedAliasNamesCharCount, out returnedPathsCharCount);
 
             if (IsError(result))
             {
@@ -44,7 +44,7 @@ namespace NationalInstruments.VeriStand.Xnet
             var pathsList = new StringBuilder((int)returnedPathsCharCount);
 
             uint returnedDatabaseCount;
-            result = NativeMethods.GetDatabaseList(LocalIPAddress, returnedAliasNamesCharCount, aliasNamesList, returnedPathsCharCount, pathsList, 
+            result = NationalInstruments.Restricted.XnetCSharpDllWrapper.NativeMethods.GetDatabaseList(LocalIPAddress, returnedAliasNamesCharCount, aliasNamesList, returnedPathsCharCount, pathsList, 
                 out returnedDatabaseCount);
 
             if (IsError(result))

@@ -254,7 +254,7 @@ namespace NationalInstruments.VeriStand.Design
         {
             typeof(Root),
             typeof(Target),
-            typeof(Targets),
+            typeof(SystemDefinitionAPI.Targets),
         };
 
         internal static IEnumerable<Type> AllowedNodeTypesForAliasParent { get; } = new[]
@@ -732,7 +732,7 @@ namespace NationalInstruments.VeriStand.Design
                 {
                     var desiredContentToFind = (diagramNode as MappingDiagramNodeTerminal)?.ConnectedWire ?? diagramNode;
                     FindViewModelOptions options = new FindViewModelOptions(true, true, true);
-                    systemDefinitionDocument.FindViewModelForModelElement(desiredContentToFind, options);
+                    systemDefinitionDocument.FindViewModelForModelElement(desiredContentToFind, options, null);
                 }
             }
         }

@@ -4,6 +4,7 @@ using NationalInstruments.Hmi.Core.Controls.Models;
 using NationalInstruments.Hmi.Core.Screen;
 using NationalInstruments.SourceModel;
 using NationalInstruments.VeriStand.ClientAPI;
+using NationalInstruments.VeriStand.DataTypes;
 using NationalInstruments.VeriStand.RealTimeSequenceDefinitionApi;
 using NationalInstruments.VeriStand.Resources;
 using System;
@@ -69,7 +70,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Screen
         }
 
         internal static IList<SequenceParameterModel> GetSequenceParameters<T>(T model)
-            where T : UIModel, ISequenceParameterOwnerModel
+            where T : VisualModel, ISequenceParameterOwnerModel
         {
             IList<SequenceParameterModel> returnList;
 
@@ -90,15 +91,15 @@ namespace NationalInstruments.VeriStand.SourceModel.Screen
             return returnList;
         }
 
-        internal static void ClearParameters<T>(T model)
-            where T : UIModel, ISequenceParameterOwnerModel
+        internal static void ClearParameters<T>(this T model)
+            where T : VisualModel, ISequenceParameterOwnerModel
         {
             model.RemoveComponentsWhere(p => p is SequenceParameterModel);
             ClearParameterExceptions(model);
         }
 
-        internal static void UpdateParametersFromPathChange<T>(T model)
-            where T : UIModel, ISequenceParameterOwnerModel
+        internal static void UpdateParametersFromPathChange<T>(this T model)
+            where T : VisualModel, ISequenceParameterOwnerModel
         {
             ClearParameterExceptions(model);
 
@@ -125,7 +126,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Screen
         /// </summary>
         /// <returns>Returns true if the parameters in their current form do not match what is defined in the sequence file, false otherwise.</returns>
         internal static bool CheckParameters<T>(T model, bool update)
-            where T : UIModel, ISequenceParameterOwnerModel
+            where T : VisualModel, ISequenceParameterOwnerModel
         {
             bool sequenceParametersMismatch = false;
             List<SequenceParameterModel> parametersInUI = model.Components.OfType<SequenceParameterModel>().ToList();
@@ -210,20 +211,20 @@ namespace NationalInstruments.VeriStand.SourceModel.Screen
             return sequenceParametersMismatch;
         }
 
-        internal static void OnChanged<T>(T model, object sender, FileSystemEventArgs e)
-            where T : UIModel, ISequenceParameterOwnerModel
+        internal static void OnChanged<T>(this T model, object sender, FileSystemEventArgs e)
+            where T : VisualModel, ISequenceParameterOwnerModel
         {
             ProcessFileEvent(model, sender);
         }
 
-        internal static void OnRenamed<T>(T model, object sender, RenamedEventArgs e)
-            where T : UIModel, ISequenceParameterOwnerModel
+        internal static void OnRenamed<T>(this T model, object sender, RenamedEventArgs e)
+            where T : VisualModel, ISequenceParameterOwnerModel
         {
             ProcessFileEvent(model, sender);
         }
 
         private static void ProcessFileEvent<T>(T model, object sender)
-            where T : UIModel, ISequenceParameterOwnerModel
+            where T : VisualModel, ISequenceParameterOwnerModel
         {
             FileSystemWatcher watcher = sender as FileSystemWatcher;
 
@@ -239,7 +240,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Screen
             }
         }
 
-        internal static void ClearParameterExceptions(UIModel model)
+        internal static void ClearParameterExceptions(this VisualModel model)
         {
             if (model.Host != null)
             {
@@ -250,8 +251,8 @@ namespace NationalInstruments.VeriStand.SourceModel.Screen
             }
         }
 
-        internal static SequenceParameterAssignmentInfo[] ConstructSequenceParameterInfos<T>(T model)
-            where T : UIModel, ISequenceParameterOwnerModel
+        internal static SequenceParameterAssignmentInfo[] ConstructSequenceParameterInfos<T>(this T model)
+            where T : VisualModel, ISequenceParameterOwnerModel
         {
             var sequenceParameters = GetSequenceParameters(model);
 

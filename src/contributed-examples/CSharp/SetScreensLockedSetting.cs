@@ -41,7 +41,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Screen
             getter: obj => obj.Locked,
             setter: (obj, value) => obj.Locked = (bool) value,
             serializer: PropertySerializers.BooleanSerializer,
-            defaultValue: false);
+            defaultValueOverride: false);
 
         private bool _locked;
 

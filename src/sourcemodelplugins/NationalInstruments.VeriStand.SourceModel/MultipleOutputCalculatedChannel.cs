@@ -176,7 +176,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
             
             foreach (var terminal in channelInputs.Where(t => CalculatedChannel.GetSourceNodeForProperty(t.Node.BaseNode, t.PropertyName) == dataSource.BaseNodeType))
             {
-                this.EnlistSetDependentNodeValue(terminal.Node.BaseNode, terminal.PropertyName, dataSource, permitTypeChange: true);
+                this.EnlistSetDependentNodeValue(terminal.Node.BaseNode, terminal.PropertyName, dataSource, forceEnlist: true);
             }
         }
 

@@ -6,6 +6,7 @@ using System.Windows;
 using NationalInstruments.Composition;
 using NationalInstruments.Core;
 using NationalInstruments.Design;
+using NationalInstruments.Hmi.Core.Controls.Models;
 using NationalInstruments.VeriStand.Design.LoggingSpecification;
 using NationalInstruments.VeriStand.Shell;
 using NationalInstruments.Shell;

@@ -70,7 +70,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
         [XmlParserFactoryMethod(ElementName, VeriStandSchemaDefinitions.XmlNamespace)]
         public static PeakAndValley Create(IElementCreateInfo elementCreateInfo)
         {
-            MappingDiagramNode mappingDiagramNode = new PeakAndValley();
+            PeakAndValley mappingDiagramNode = new PeakAndValley();
             mappingDiagramNode.Initialize(elementCreateInfo);
             return (PeakAndValley)mappingDiagramNode;
         }

@@ -8,6 +8,7 @@ using NationalInstruments.Shell;
 using NationalInstruments.Design;
 using NationalInstruments.Hmi.Core.Controls.ViewModels;
 using NationalInstruments.PanelCommon.Design;
+using NationalInstruments.SourceModel;
 using NationalInstruments.VeriStand.SourceModel.Screen;
 using System.Diagnostics.CodeAnalysis;
 

@@ -84,6 +84,30 @@ namespace NationalInstruments.VeriStand.Design.LoggingSpecification
         }
 
         /// <summary>
+        /// Gets the text of the value text box that the content control's template holds.
+        /// </summary>
+        /// <returns>The value text, or the content of the content control when its template holds no text box.</returns>
+        private string GetValueTextBoxText()
+        {
+            ContentControl.ApplyTemplate();
+            var pending = new System.Collections.Generic.Queue<DependencyObject>();
+            pending.Enqueue(ContentControl);
+            while (pending.Count > 0)
+            {
+                var current = pending.Dequeue();
+                if (current is TextBox textBox)
+                {
+                    return textBox.Text;
+                }
+                for (int i = 0; i < VisualTreeHelper.GetChildrenCount(current); i++)
+                {
+                    pending.Enqueue(VisualTreeHelper.GetChild(current, i));
+                }
+            }
+            return ContentControl.Content as string ?? string.Empty;
+        }
+
+        /// <summary>
         /// Shows the popup.
         /// </summary>
         public void ShowPopup()

@@ -12,6 +12,7 @@ using NationalInstruments.VeriStand.SystemStorage.Utilities;
 using StorageLookup = NationalInstruments.VeriStand.SystemStorage.Utilities.NodeLookup;
 using NationalInstruments.VeriStand.ServiceModel;
 using SystemStorageType = NationalInstruments.VeriStand.SystemStorage.BaseNodeType;
+using PropertyContent = NationalInstruments.VeriStand.SystemStorage.PropertyContent;
 using NationalInstruments.VeriStand.Resources;
 using NationalInstruments.DynamicProperties;
 

@@ -64,7 +64,7 @@ namespace NationalInstruments.VeriStand.ServiceModel
 
         /// <summary> Builds the channel data for the given nodes from the Active SystemDefinition. </summary>
         /// <returns> Returns the channel data of every node that could be resolved. </returns>
-        public static async Task<ChannelData[]> GetChannelDataAsync(NodeInfo[] nodesInfo, IList<string> channels, bool ignoreErrors, ICompositionHost host)
+        public static async Task<ChannelData[]> GetChannelDataAsync(this NodeInfo[] nodesInfo, IList<string> channels, bool ignoreErrors, ICompositionHost host)
         {
             List<ChannelData> channelData = new List<ChannelData>();
             SystemDefinition systemDefinition = host.GetSharedExportedValue<VeriStandHelper>().ActiveSystemDefinition;

@@ -50,7 +50,7 @@ namespace NationalInstruments.VeriStand.Design
         {
             base.CreateApplicationContent(context);
 
-            if (!FeatureToggles.VeriStandFeatureToggles.IsUpdatedSystemDefinitionToolBarEnabled)
+            if (!Restricted.FeatureToggles.VeriStandFeatureToggles.IsUpdatedSystemDefinitionToolBarEnabled)
             {
                 return;
             }

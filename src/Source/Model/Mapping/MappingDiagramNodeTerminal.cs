@@ -615,7 +615,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
             }
             if (HasSingleChannel)
             {
-                return BaseNodes.First().GetDataType();
+                return VeriStandHelper.GetDataType(BaseNodes.First());
             }
 
             var bundle = NITypes.Factory.DefineCluster();
@@ -623,7 +623,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
 
             foreach (var data in BaseNodes)
             {
-                bundle.DefineField(data.GetDataType(), data.Name);
+                bundle.DefineField(VeriStandHelper.GetDataType(data), data.Name);
             }
 
             return bundle.CreateType();

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using NationalInstruments.VeriStand.Internal;
+using DirectoryUtilities = NationalInstruments.VeriStand.Internal.DirectoryUtilities;
 using NationalInstruments.VeriStand.SystemStorage;
 using System.ComponentModel.Composition;
 using System.Reflection;

@@ -106,7 +106,7 @@ namespace NationalInstruments.VeriStand.ServiceModel
 
             var deleteCalibration = action == UnmappedCalibrationHandling.Delete;
 
-            if (action == UnmappedCalibrationHandling.Prompt)
+            if (action == UnmappedCalibrationHandling.Warn)
             {
                 var message = new System.Text.StringBuilder();
                 message.AppendLine(LocalizedStrings.UnmappedCalibrationsMessage);

@@ -373,14 +373,14 @@ namespace NationalInstruments.VeriStand.Design.Mapping
         {
             AddSupportedModel<RootDiagram>(e => new TargetDefinitionRootDiagramViewModel(e));
             AddSupportedModel<SimulationModel>(e => new SimulationViewModel(e));
-            AddSupportedModel<CalculatedChannel>(e => new CalculatedChannelViewModel(e));
-            AddSupportedModel<Average>(e => new AverageViewModel(e));
-            AddSupportedModel<Acceleration>(e => new AccelerationViewModel(e));
+            AddSupportedModel<NationalInstruments.VeriStand.SourceModel.Mapping.CalculatedChannel>(e => new CalculatedChannelViewModel(e));
+            AddSupportedModel<NationalInstruments.VeriStand.SourceModel.Mapping.Average>(e => new AverageViewModel(e));
+            AddSupportedModel<NationalInstruments.VeriStand.SourceModel.Mapping.Acceleration>(e => new AccelerationViewModel(e));
             AddSupportedModel<BoundedNumericCalculatedChannel>(e => new BoundedNumericCalculatedChannelViewModel(e));
-            AddSupportedModel<LowpassFilter>(e => new LowpassFilterViewModel(e));
-            AddSupportedModel<PeakAndValley>(e => new PeakAndValleyViewModel(e));
-            AddSupportedModel<Conditional>(e => new ConditionalViewModel(e));
-            AddSupportedModel<Formula>(e => new FormulaViewModel(e));
+            AddSupportedModel<NationalInstruments.VeriStand.SourceModel.Mapping.LowpassFilter>(e => new LowpassFilterViewModel(e));
+            AddSupportedModel<NationalInstruments.VeriStand.SourceModel.Mapping.PeakAndValley>(e => new PeakAndValleyViewModel(e));
+            AddSupportedModel<NationalInstruments.VeriStand.SourceModel.Mapping.Conditional>(e => new ConditionalViewModel(e));
+            AddSupportedModel<NationalInstruments.VeriStand.SourceModel.Mapping.Formula>(e => new FormulaViewModel(e));
             AddSupportedModel<AliasMappingNode>(e => new AliasMappingNodeViewModel(e));
             AddSupportedModel<UserChannelsMappingNode>(e => new UserChannelsViewModel(e));
             AddSupportedModel<SlscModuleCustomDevice>(e => new SlscModuleCustomDeviceViewModel(e));

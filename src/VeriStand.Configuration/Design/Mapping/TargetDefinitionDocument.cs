@@ -15,7 +15,7 @@ using NationalInstruments.Controls.Shell;
 using NationalInstruments.Core;
 using NationalInstruments.Core.IO;
 using NationalInstruments.Design;
-using NationalInstruments.Design.WiringTool;
+using static NationalInstruments.Design.WiringTool;
 using NationalInstruments.Hmi.Core.Services;
 using NationalInstruments.PlatformFramework;
 using NationalInstruments.ProjectExplorer.Design;
@@ -440,7 +440,7 @@ namespace NationalInstruments.VeriStand.Design.Mapping
         {
             foreach (var wire in Definition.RootDiagram.GetDescendantsBreadthFirst().OfType<Wire>())
             {
-                var nonWritableChannels = wire.GetNonWritableDestinationChannelsWithTerminals().ToList();
+                var nonWritableChannels = WireChecker.GetNonWritableDestinationChannelsWithTerminals(wire).ToList();
                 var nonWritableNodes = nonWritableChannels.Select(r => r.channel).OfType<BaseNode>().ToHashSet();
 
                 // Loop through each terminal because dragging a non-writable onto a writable should still map the writable.

@@ -27,9 +27,9 @@ namespace NationalInstruments.VeriStand.Design.Screen
         {
             base.ModelPropertyChanged(modelElement, propertyName, transactionItem);
 
-            if (propertyName == nameof(VeriStandTrendModel.StreamingRate) ||
-                propertyName == nameof(VeriStandTrendModel.StreamingRate) ||
-                propertyName == nameof(VeriStandTrendModel.StreamDataAtChartRate))
+            if (propertyName == nameof(VeriStandChartPlotModel.StreamingRate) ||
+                propertyName == nameof(VeriStandChartPlotModel.StreamingRate) ||
+                propertyName == nameof(VeriStandChartPlotModel.StreamDataAtChartRate))
             {
                 RestartStreaming();
             }

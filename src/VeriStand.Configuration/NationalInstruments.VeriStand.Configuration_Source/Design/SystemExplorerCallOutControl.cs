@@ -14,6 +14,16 @@ namespace NationalInstruments.VeriStand.Design
         private const string dismissButtonPartName = "PART_DismissButton";
         private const double FooterHeight = 9;
 
+        /// <summary>
+        /// Half the width of the callout's frame line: the frame is drawn this far inside the control's edges.
+        /// </summary>
+        public const double ActualHalfBorderWidth = 0.5;
+
+        /// <summary>
+        /// Gap between the bottom of the anchoring element and the tip of the callout's arrow.
+        /// </summary>
+        public const double VerticalCalloutOffset = 2.0;
+
         private double _arrowOffset = 0;
         /// <summary>
         /// Constructor for SystemExplorerCallOutControl

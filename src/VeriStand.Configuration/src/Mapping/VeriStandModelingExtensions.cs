@@ -5,7 +5,6 @@ using NationalInstruments.CommonModel;
 using NationalInstruments.DataTypes;
 using NationalInstruments.SourceModel;
 using NationalInstruments.VeriStand.SystemDefinitionAPI;
-using NationalInstruments.VeriStand.SystemDefinitionAPI.CalculatedChannels.Serializers;
 using NationalInstruments.VeriStand.SystemStorage;
 using NationalInstruments.VeriStand.SystemStorage.Interfaces;
 using NationalInstruments.VeriStand.SystemStorage.Utilities;
@@ -63,7 +62,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
         /// </summary>
         /// <param name="sourceTerminal">The source terminal.</param>
         /// <param name="destinationTerminal">The destination terminal.</param>
-        public static IEnumerable<KeyValuePair<BaseNode, BaseNode>> MapFromWireCreation(MappingDiagramNodeTerminal sourceTerminal,
+        public static IEnumerable<KeyValuePair<BaseNode, BaseNode>> MapFromWireCreation(this MappingDiagramNodeTerminal sourceTerminal,
             MappingDiagramNodeTerminal destinationTerminal)
         {
             var changes = MapFromWireCreationImplementation(sourceTerminal, destinationTerminal).ToList();
@@ -81,7 +80,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
         /// </summary>
         /// <param name="first">The first set of nodes to use while matching channels together.</param>
         /// <param name="second">The second set of nodes to use while matching channels together.</param>
-        public static IEnumerable<KeyValuePair<BaseNode, BaseNode>> FindAutoMapMatchesWithUnknownDirection(MappingDiagramNode first, MappingDiagramNode second)
+        public static IEnumerable<KeyValuePair<BaseNode, BaseNode>> FindAutoMapMatchesWithUnknownDirection(this MappingDiagramNode first, MappingDiagramNode second)
         {
             var firstDestinations = GetPotentialAutoMapDestinations(first, Utilities.DefaultAutoMapRecursionFilter);
             var secondDestinations = GetPotentialAutoMapDestinations(second, Utilities.DefaultAutoMapRecursionFilter);
@@ -91,7 +90,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
         }
 
         public static IEnumerable<KeyValuePair<BaseNode, BaseNode>> TransactAutoMapNodes(
-            MappingDiagramNode source, MappingDiagramNode destination, bool mapUnknownDirection)
+            this MappingDiagramNode source, MappingDiagramNode destination, bool mapUnknownDirection)
         {
             IEnumerable<KeyValuePair<BaseNode, BaseNode>> changes = null;
             using (var transaction = source.TransactionManager.BeginTransaction("AutoMap"))
@@ -252,7 +251,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
             return changes;
         }
 
-        internal static void ReflectWireToSystemDefinition(Wire wire, MappingDiagramNodeTerminal sourceHint)
+        internal static void ReflectWireToSystemDefinition(this Wire wire, MappingDiagramNodeTerminal sourceHint)
         {
             wire.AddSystemDefinitionModificationTag();
 

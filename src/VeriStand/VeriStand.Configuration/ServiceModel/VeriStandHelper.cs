@@ -21,6 +21,8 @@ using NationalInstruments.SourceModel;
 using NationalInstruments.SourceModel.Envoys;
 using NationalInstruments.VeriStand.ClientAPI;
 using NationalInstruments.VeriStand.Internal;
+using DirectoryUtilities = NationalInstruments.VeriStand.Internal.DirectoryUtilities;
+using SpecialDirectories = NationalInstruments.VeriStand.Internal.SpecialDirectories;
 using NationalInstruments.VeriStand.SourceModel;
 using NationalInstruments.VeriStand.SystemDefinitionAPI;
 using NationalInstruments.VeriStand.SystemStorage;

@@ -144,7 +144,7 @@ namespace NationalInstruments.VeriStand.ServiceModel
                 WorkspaceInterface.OnSystemStateChange -= HandleSystemStateChange;
                 if (!HideDisconnectDialog)
                 {
-                    Host.BeginInvoke(Screen.PriorityGroups.SingleScreenUpdatePriority, (Action)(() => NIMessageBox.Show(
+                    Host.BeginInvoke(Hmi.Core.Screen.PriorityGroups.SingleScreenUpdatePriority, (Action)(() => NIMessageBox.Show(
                         "The deployed system has gone idle. VeriStand is disconnecting from the gateway.",
                         "Disconnecting from gateway")));
                 }

@@ -94,7 +94,7 @@ namespace NationalInstruments.VeriStand.SourceModel
         /// </summary>
         /// <param name="targets1">The targets1.</param>
         /// <param name="targets2">The targets2.</param>
-        private void VisitTargets(Targets targets1, Targets targets2)
+        private void VisitTargets(SystemDefinitionAPI.Targets targets1, SystemDefinitionAPI.Targets targets2)
         {
             foreach (SystemDefinitionAPI.Target target in targets2.GetTargetList())
             {

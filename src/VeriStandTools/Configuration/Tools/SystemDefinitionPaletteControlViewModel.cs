@@ -101,6 +101,23 @@ namespace NationalInstruments.VeriStand.Tools
         #endregion
 
         #region Public Methods
+        /// <summary>
+        /// Gets or sets the palette identifier of the control chosen for the next drop; null or empty for the default control of each channel.
+        /// </summary>
+        public string SelectedControlType { get; set; }
+
+        /// <summary>
+        /// Starts a drop of the nodes selected in the palette, using <see cref="SelectedControlType"/> for each channel.
+        /// </summary>
+        public void StartDropOperationWithCurrentControls()
+        {
+            var selections = PaletteControl?.GetSelectedItems();
+            if (selections != null && selections.Length > 0)
+            {
+                StartDropOperationWithDefaultControls(selections);
+            }
+        }
+
         public void StartDropOperationWithDefaultControls(BaseNodeType[] selections)
         {
             var currentScreenEditControl = DocumentEditControl.GetActiveDocumentEditControl(Host) as ScreenEditControl;
@@ -113,7 +130,7 @@ namespace NationalInstruments.VeriStand.Tools
                     var dummyModel = DummyModel.Create(new ElementCreateInfo(Host));
                     sourceFile.AddDefinition(dummyModel);
                     var waveforms = new List<WaveformType>();
-                    generatedControls = GenerateControlsFromMergeScript(selections, dummyModel.ScreenSurface, waveforms).ToList();
+                    generatedControls = GenerateControlsFromMergeScript(selections, (LayoutControlModel)dummyModel.ScreenSurface, waveforms).ToList();
                 }
 
                 var designerEditControl = currentScreenEditControl?.Designer;
@@ -332,6 +349,7 @@ namespace NationalInstruments.VeriStand.Tools
 
             if (!string.IsNullOrEmpty(retValue))
             {
+                retValue = !string.IsNullOrEmpty(SelectedControlType) ? SelectedControlType : retValue;
                 var palette = DocumentEditControl.GetActiveDocumentEditControl(Host)?.GetPalette();
                 if (palette == null)
                 {

@@ -28,6 +28,9 @@ using NationalInstruments.VeriStand.Shell;
 using NationalInstruments.VeriStand.SourceModel;
 using NationalInstruments.VeriStand.SystemDefinitionAPI;
 using NationalInstruments.VeriStand.SystemStorage;
+using NationalInstruments.CBSCommon.DataFilesPane.Services;
+using DirectoryUtilities = NationalInstruments.VeriStand.Internal.DirectoryUtilities;
+using SpecialDirectories = NationalInstruments.VeriStand.Internal.SpecialDirectories;
 
 namespace NationalInstruments.VeriStand
 {

@@ -27,6 +27,6 @@ namespace NationalInstruments.VeriStand.Design
         }
 
         /// <inheritdoc />
-        protected override BaseNode CreateModel() => new AliasFolder(GetUniqueNameFromConfiguration(), ConfiguredDescription);
+        protected override BaseNode CreateModel() => new AliasFolder(GetUniqueNameFromConfiguration(false), ConfiguredDescription);
     }
 }

@@ -95,13 +95,13 @@ namespace NationalInstruments.VeriStand.Design
         private static bool HandleUpdateNodePath(ICommandParameter parameter, ICompositionHost host, DocumentEditSite site)
         {
             var viewModel = GetViewModel(parameter);
-            return parameter.UpdateChannelSelectionNodePathText(viewModel.ConfiguredLinkedChannel?.NodePath, host: host);
+            return VeriStandCommands.UpdateChannelSelectionNodePathText(parameter, viewModel.ConfiguredLinkedChannel?.NodePath, null, host);
         }
 
         private static void HandleAttachToVisual(PlatformVisual visual, ICommandParameter parameter, ICompositionHost host, DocumentEditSite site)
         {
             var viewModel = GetViewModel(parameter);
-            visual.AttachToMappingButtonVisual(viewModel.ParentBaseNode.GetDocumentRoot(), setAction: node => viewModel.ConfiguredLinkedChannel = node);
+            VeriStandCommands.AttachToMappingButtonVisual(visual, viewModel.ParentBaseNode.GetDocumentRoot(), null, node => viewModel.ConfiguredLinkedChannel = node);
         }
 
         private static AliasPaletteViewModel GetViewModel(ICommandParameter parameter) => (AliasPaletteViewModel)parameter.QueryService<SelectionCommandParameter>().Single().SelectedItems.Single();
@@ -121,14 +121,14 @@ namespace NationalInstruments.VeriStand.Design
         }
 
         /// <inheritdoc />
-        protected override BaseNode CreateModel() => new Alias(GetUniqueNameFromConfiguration(), ConfiguredDescription, ConfiguredLinkedChannel?.NodePath ?? string.Empty);
+        protected override BaseNode CreateModel() => new Alias(GetUniqueNameFromConfiguration(false), ConfiguredDescription, ConfiguredLinkedChannel?.NodePath ?? string.Empty);
 
         /// <inheritdoc />
         protected override ISet<BaseNode> ApplyConfigurationToModel(BaseNode model, bool isNewModel, Element forWho)
         {
             var affectedElements = base.ApplyConfigurationToModel(model, isNewModel, forWho);
 
-            forWho.EnlistSetDependentNodeValue(model, "Referenced Channel", ConfiguredLinkedChannel);
+            forWho.EnlistSetDependentNodeValue(model, "Referenced Channel", ConfiguredLinkedChannel, false);
 
             return affectedElements;
         }

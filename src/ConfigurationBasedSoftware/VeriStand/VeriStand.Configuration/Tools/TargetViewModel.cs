@@ -11,6 +11,7 @@ using NationalInstruments.Hmi.Core.Controls.Models;
 using NationalInstruments.SourceModel.Envoys;
 using NationalInstruments.Shell;
 using NationalInstruments.VeriStand.ClientAPI;
+using NationalInstruments.VeriStand.DataTypes;
 using NationalInstruments.VeriStand.Design;
 using NationalInstruments.VeriStand.ServiceModel;
 using NationalInstruments.VeriStand.Shell;
@@ -341,7 +342,7 @@ namespace NationalInstruments.VeriStand.Tools
             IWorkspace2 workspace = WorkspaceInterface;
             if (!Host.IsGatewayValid() || workspace == null)
             {
-                LogHelper.LogDeployGatewayUnavailable(deploy ? LogHelper.DeployCommand.DeploySystemDefinition : LogHelper.DeployCommand.ConnectToSystemDefinition);
+                LogHelper.LogDeployGatewayUnavailable(deploy ? LogHelper.DeployCommand.Deploy : LogHelper.DeployCommand.Connect);
                 return;
             }
 
@@ -382,13 +383,13 @@ namespace NationalInstruments.VeriStand.Tools
                 // Update UI on result
                 if (error.IsError)
                 {
-                    LogHelper.LogDeployFailedWithGatewayError(error.ResolvedErrorMessage, deploy ? LogHelper.DeployCommand.DeploySystemDefinition : LogHelper.DeployCommand.ConnectToSystemDefinition);
+                    LogHelper.LogDeployFailedWithGatewayError(error.ResolvedErrorMessage, deploy ? LogHelper.DeployCommand.Deploy : LogHelper.DeployCommand.Connect);
                     ProjectCommands.ShowConnectionError(new VeriStandException(error), Host);
                     State = TargetState.Error;
                 }
                 else
                 {
-                    LogHelper.LogDeploySucceeded(deploy ? LogHelper.DeployCommand.DeploySystemDefinition : LogHelper.DeployCommand.ConnectToSystemDefinition);
+                    LogHelper.LogDeploySucceeded(deploy ? LogHelper.DeployCommand.Deploy : LogHelper.DeployCommand.Connect);
                     State = TargetState.NotExecuting;
                 }
             }
@@ -398,13 +399,13 @@ namespace NationalInstruments.VeriStand.Tools
                 // Update UI on result
                 if (error.IsError)
                 {
-                    LogHelper.LogDeployFailedWithGatewayError(error.ResolvedErrorMessage, deploy ? LogHelper.DeployCommand.DeploySystemDefinition : LogHelper.DeployCommand.ConnectToSystemDefinition);
+                    LogHelper.LogDeployFailedWithGatewayError(error.ResolvedErrorMessage, deploy ? LogHelper.DeployCommand.Deploy : LogHelper.DeployCommand.Connect);
                     ProjectCommands.ShowConnectionError(new VeriStandException(error), Host);
                     State = TargetState.Error;
                 }
                 else
                 {
-                    LogHelper.LogDeploySucceeded(deploy ? LogHelper.DeployCommand.DeploySystemDefinition : LogHelper.DeployCommand.ConnectToSystemDefinition);
+                    LogHelper.LogDeploySucceeded(deploy ? LogHelper.DeployCommand.Deploy : LogHelper.DeployCommand.Connect);
                     State = TargetState.NotExecuting;
                 }
             }
@@ -419,7 +420,7 @@ namespace NationalInstruments.VeriStand.Tools
             IWorkspace2 workspace = WorkspaceInterface;
             if (!Host.IsGatewayValid() || workspace == null)
             {
-                LogHelper.LogDeployGatewayUnavailable(undeploy ? LogHelper.DeployCommand.UndeploySystemDefinition : LogHelper.DeployCommand.DisconnectFromSystemDefinition);
+                LogHelper.LogDeployGatewayUnavailable(undeploy ? LogHelper.DeployCommand.Undeploy : LogHelper.DeployCommand.Disconnect);
                 return;
             }
 
@@ -427,11 +428,11 @@ namespace NationalInstruments.VeriStand.Tools
             Error error = workspace.DisconnectTarget(Name, undeploy);
             if (error.IsError)
             {
-                LogHelper.LogDeployFailedWithGatewayError(error.ResolvedErrorMessage, undeploy ? LogHelper.DeployCommand.UndeploySystemDefinition : LogHelper.DeployCommand.DisconnectFromSystemDefinition);
+                LogHelper.LogDeployFailedWithGatewayError(error.ResolvedErrorMessage, undeploy ? LogHelper.DeployCommand.Undeploy : LogHelper.DeployCommand.Disconnect);
             }
             else
             {
-                LogHelper.LogDeploySucceeded(undeploy ? LogHelper.DeployCommand.UndeploySystemDefinition : LogHelper.DeployCommand.DisconnectFromSystemDefinition);
+                LogHelper.LogDeploySucceeded(undeploy ? LogHelper.DeployCommand.Undeploy : LogHelper.DeployCommand.Disconnect);
             }
         }
 

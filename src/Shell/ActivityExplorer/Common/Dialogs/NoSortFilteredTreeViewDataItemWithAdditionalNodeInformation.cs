@@ -6,7 +6,7 @@ namespace NationalInstruments.VeriStand.Shell
     public class NoSortFilteredTreeViewDataItemWithAdditionalNodeInformation : NoSortFilteredTreeViewDataItem
     {
         /// <summary>NoSortFilteredTreeViewDataItemWithAdditionalNodeInformation</summary>
-        public NoSortFilteredTreeViewDataItemWithAdditionalNodeInformation(string displayName, string additionalNodeInformation, string groupNameForSearch, BaseNode content, bool isLeafDataItem)
+        public NoSortFilteredTreeViewDataItemWithAdditionalNodeInformation(string displayName, string additionalNodeInformation, string groupNameForSearch, BaseNode content, bool isLeafDataItem = false)
             : base(displayName, groupNameForSearch, content, isLeafDataItem)
         {
             AdditionalNodeInformation = string.IsNullOrEmpty(additionalNodeInformation) ? string.Empty : $"({additionalNodeInformation})";

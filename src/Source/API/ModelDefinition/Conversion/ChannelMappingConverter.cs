@@ -46,7 +46,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
 
         private IEnumerable<object> ReuseChecks()
         {
-            if (ConversionStrategy == WireConversionStrategy.None)
+            if (ConversionStrategy == WireConversionStrategy.NoBundles)
             {
                 yield return new object();
                 yield break;

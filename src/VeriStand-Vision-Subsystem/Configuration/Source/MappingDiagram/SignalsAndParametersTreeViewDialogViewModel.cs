@@ -26,7 +26,7 @@ namespace NationalInstruments.VeriStand.Design.Mapping
             {
                 switch (_type)
                 {
-                    case ModelItemHierarchy.Parameter:
+                    case ModelItemHierarchy.Parameters:
                         return LocalizedStrings.ImportParametersTitle;
                 }
 
@@ -78,7 +78,7 @@ namespace NationalInstruments.VeriStand.Design.Mapping
             {
                 switch (_type)
                 {
-                    case ModelItemHierarchy.Parameter:
+                    case ModelItemHierarchy.Parameters:
                         _model.Model.GetSectionWithAllParameters();
                         break;
                     default:
@@ -88,7 +88,7 @@ namespace NationalInstruments.VeriStand.Design.Mapping
                 
                 return true;
             }
-            catch (VeriStandException ex)
+            catch (NationalInstruments.VeriStand.DataTypes.VeriStandException ex)
             {
                 using (var transaction = _model.TransactionManager.BeginTransaction("Set load error"))
                 {

@@ -1,5 +1,6 @@
 using NationalInstruments.Core;
 using NationalInstruments.Design;
+using NationalInstruments.Shell;
 using NationalInstruments.SourceModel;
 
 namespace NationalInstruments.VeriStand.Design.Mapping

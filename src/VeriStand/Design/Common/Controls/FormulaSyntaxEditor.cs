@@ -32,7 +32,7 @@ namespace NationalInstruments.VeriStand.Design.Mapping
             // By default the binding of commands are one way binding to save on performance.
             // Yet to fire command parameter change event to update Undo and Redo context menu item, the command binding has to be two way for the 
             // Content editor for Formula. That is why updatesource trigger is set to "PropertyChanged" 
-            this.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
+            this.UpdateSourceTrigger = System.Windows.Data.UpdateSourceTrigger.PropertyChanged;
 
             // set a slightly taller default height so formulas with a large font
             // display more fully
@@ -50,7 +50,7 @@ namespace NationalInstruments.VeriStand.Design.Mapping
             var editor = new FormulaSyntaxEditor();
 
             var updateSourceTrigger = this.UpdateSourceTrigger;
-            editor.InitializeCommandParameter(updateSourceTrigger.HasValue ? updateSourceTrigger.Value : UpdateSourceTrigger.LostFocus);
+            editor.InitializeCommandParameter(updateSourceTrigger.HasValue ? updateSourceTrigger.Value : System.Windows.Data.UpdateSourceTrigger.LostFocus);
 
             editor.Document.Language = this.Language;
             editor.IsSelectionMarginVisible = false;

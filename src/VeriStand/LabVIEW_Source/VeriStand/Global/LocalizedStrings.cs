@@ -2556,6 +2556,12 @@ namespace NationalInstruments.VeriStand.Resources {
             }
         }
         
+        internal static string TransactionHistory_ResetParameters {
+            get {
+                return ResourceManager.GetString("TransactionHistory_ResetParameters", resourceCulture);
+            }
+        }
+        
         internal static string UDPStreamingTimeout {
             get {
                 return ResourceManager.GetString("UDPStreamingTimeout", resourceCulture);

@@ -11,6 +11,8 @@ using NationalInstruments.SourceModel;
 using NationalInstruments.Shell;
 using UIMessage = NationalInstruments.Controls.Tables.Model.Message<NationalInstruments.Controls.Tables.Model.IRowContent>;
 using NationalInstruments.VeriStand.SystemDefinitionAPI;
+using MessageSeverity = NationalInstruments.CommonModel.MessageSeverity;
+using VeriStandException = NationalInstruments.VeriStand.DataTypes.VeriStandException;
 
 namespace NationalInstruments.VeriStand.Shell
 {
@@ -178,7 +180,7 @@ namespace NationalInstruments.VeriStand.Shell
         /// <param name="error">The error message.</param>
         /// <param name="column">The column of the row to highlight; if null, the entire row is highlighted.</param>
         /// <param name="isWarning">Indicates whether the message should be displayed as a Warning. If false, the message will be shown as an Error.</param>
-        protected void ReportErrorOnRow(int row, string error, IDataColumn column, bool isWarning)
+        protected void ReportErrorOnRow(int row, string error, IDataColumn column, bool isWarning = false)
         {
             ReportErrorOnRow(row, error, column, isWarning, this.TableViewModel);
         }

@@ -16,6 +16,7 @@ using NationalInstruments.VeriStand.XMLReader;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using SortDescription = NationalInstruments.Controls.Tables.Model.SortDescription;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;

@@ -1,4 +1,5 @@
 using NationalInstruments.SourceModel;
+using NationalInstruments.VeriStand.SourceModel.Mapping;
 
 namespace NationalInstruments.VeriStand.SourceModel
 {

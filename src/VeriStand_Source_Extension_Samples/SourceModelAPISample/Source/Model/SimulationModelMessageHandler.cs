@@ -1,4 +1,5 @@
 using NationalInstruments.VeriStand.Resources;
+using NationalInstruments.VeriStand.SourceModel.Mapping;
 
 namespace NationalInstruments.VeriStand.SourceModel
 {

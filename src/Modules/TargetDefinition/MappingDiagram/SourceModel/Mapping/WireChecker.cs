@@ -308,7 +308,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
         /// </summary>
         /// <param name="wire">The wire to get non-writable destination channels from.</param>
         /// <returns>The list of tuples of non-writable destination channels and its corresponding terminal</returns>
-        internal static IEnumerable<(IChannel, MappingDiagramNodeTerminal)> GetNonWritableDestinationChannelsWithTerminals(Wire wire)
+        internal static IEnumerable<(IChannel channel, MappingDiagramNodeTerminal term)> GetNonWritableDestinationChannelsWithTerminals(Wire wire)
         {
             return from destination in GetDestinationChannelsWithTerminals(wire)
                    where destination.Item1.DataSource != null && !destination.Item1.IsWritable

@@ -358,4 +358,81 @@ namespace NationalInstruments.VeriStand.Design
         }
         private IDisposable _busyLock;
     }
+
+    /// <summary>
+    /// Editor info of the system definition document: one editor that shows the mapping editors of the selected target.
+    /// </summary>
+    internal class SystemDefinitionDocumentEditorInfo : DocumentEditControlInfo<SystemDefinitionDocumentEditControl>
+    {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="SystemDefinitionDocumentEditorInfo"/> class.
+        /// </summary>
+        /// <param name="document">The system definition document.</param>
+        public SystemDefinitionDocumentEditorInfo(SystemDefinitionDocument document)
+            : base("NI.VeriStand:SystemDefinitionDocumentEditor", document, document.Definition, "System Definition", "System Definition")
+        {
+            ShowInSelector = false;
+        }
+    }
+
+    /// <summary>
+    /// Edit control of the system definition document. It shows the editors (diagram and channel table) of one target
+    /// document at a time; <see cref="SwitchToTarget"/> selects the target.
+    /// </summary>
+    internal class SystemDefinitionDocumentEditControl : DocumentEditControl
+    {
+        private readonly List<DocumentEditControl> _targetEditControls = new List<DocumentEditControl>();
+
+        /// <summary>
+        /// The target document whose editors are shown, if any.
+        /// </summary>
+        public TargetDefinitionDocument ActiveTargetDocument { get; private set; }
+
+        /// <summary>
+        /// The diagram edit control of the shown target document, if any.
+        /// </summary>
+        public TargetDefinitionDocumentEditControl ActiveTargetDocumentEditControl =>
+            ActiveTargetDocument?.Editors.OfType<TargetDefinitionDocumentEditControl>().FirstOrDefault()
+            ?? _targetEditControls.SelectMany(ControlAndChildren).OfType<TargetDefinitionDocumentEditControl>().FirstOrDefault();
+
+        /// <summary>
+        /// Shows the editors of the given target document instead of the current ones.
+        /// </summary>
+        /// <param name="document">The target document to show; null shows nothing.</param>
+        public void SwitchToTarget(TargetDefinitionDocument document)
+        {
+            if (ReferenceEquals(document, ActiveTargetDocument))
+            {
+                return;
+            }
+
+            _targetEditControls.Clear();
+            ActiveTargetDocument = document;
+            if (document == null)
+            {
+                return;
+            }
+
+            foreach (var editorInfo in document.EditorInfos.OfType<DocumentEditControlInfo>())
+            {
+                var control = editorInfo.CreateEditControl(EditSite);
+                if (control != null)
+                {
+                    _targetEditControls.Add(control);
+                }
+            }
+        }
+
+        private static IEnumerable<DocumentEditControl> ControlAndChildren(DocumentEditControl control)
+        {
+            yield return control;
+            if (control is SplitEditControl split && split.Content is System.Windows.Controls.Grid grid)
+            {
+                foreach (var child in grid.Children.OfType<DocumentEditControl>())
+                {
+                    yield return child;
+                }
+            }
+        }
+    }
 }

@@ -33,6 +33,7 @@ using NationalInstruments.VeriStand.Resources;
 using NationalInstruments.VeriStand.ServiceModel;
 using NationalInstruments.VeriStand.SourceModel;
 using NationalInstruments.VeriStand.SourceModel.Mapping;
+using NationalInstruments.VeriStand.StimulusProfileDefinitionApi;
 using NationalInstruments.VeriStand.SystemDefinitionAPI;
 using NationalInstruments.VeriStand.SystemStorageUI;
 using NationalInstruments.VeriStand.Tools;
@@ -330,7 +331,7 @@ namespace NationalInstruments.VeriStand.Design
 
             if (!string.IsNullOrEmpty(nodePath))
             {
-                SystemDefinitionPaletteControl.Activate(site).SelectNodes(nodePath);
+                SystemDefinitionPaletteControl.Activate(site).SelectNodes(new[] { nodePath });
             }
         }
 

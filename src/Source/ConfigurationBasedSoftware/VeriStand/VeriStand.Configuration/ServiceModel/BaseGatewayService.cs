@@ -6,6 +6,7 @@ using Composition = System.ComponentModel.Composition;
 using NationalInstruments.Composition;
 using NationalInstruments.Core;
 using NationalInstruments.Hmi.Core.Services;
+using NationalInstruments.VeriStand.DataTypes;
 
 namespace NationalInstruments.VeriStand.ServiceModel
 {
@@ -145,6 +146,16 @@ namespace NationalInstruments.VeriStand.ServiceModel
             return parameter.ResultParameter;
         }
 
+        // The overloads below name the argument class, so that callers passing a method group get TResult inferred.
+        internal Task<T1> RunGatewayActionAsync<T1>(SingleParameterGatewayActionArgs<T1> parameter, GatewayAsyncAction<SingleParameterGatewayActionArgs<T1>, T1> action) => RunGatewayActionAsync<SingleParameterGatewayActionArgs<T1>, T1>(parameter, action);
+        internal Task<T1> RunGatewayActionAsync<T1, T2>(DoubleParameterGatewayActionArgs<T1, T2> parameter, GatewayAsyncAction<DoubleParameterGatewayActionArgs<T1, T2>, T1> action) => RunGatewayActionAsync<DoubleParameterGatewayActionArgs<T1, T2>, T1>(parameter, action);
+        internal Task<T1> RunGatewayActionAsync<T1, T2, T3>(TripleParameterGatewayActionArgs<T1, T2, T3> parameter, GatewayAsyncAction<TripleParameterGatewayActionArgs<T1, T2, T3>, T1> action) => RunGatewayActionAsync<TripleParameterGatewayActionArgs<T1, T2, T3>, T1>(parameter, action);
+        internal Task<T1> RunGatewayActionAsync<T1, T2, T3, T4>(FourParameterGatewayActionArgs<T1, T2, T3, T4> parameter, GatewayAsyncAction<FourParameterGatewayActionArgs<T1, T2, T3, T4>, T1> action) => RunGatewayActionAsync<FourParameterGatewayActionArgs<T1, T2, T3, T4>, T1>(parameter, action);
+        internal Task<T1> RunGatewayActionAsync<T1, T2, T3, T4, T5>(FiveParameterGatewayActionArgs<T1, T2, T3, T4, T5> parameter, GatewayAsyncAction<FiveParameterGatewayActionArgs<T1, T2, T3, T4, T5>, T1> action) => RunGatewayActionAsync<FiveParameterGatewayActionArgs<T1, T2, T3, T4, T5>, T1>(parameter, action);
+        internal Task<T1> RunGatewayActionAsync<T1, T2, T3, T4, T5, T6>(SixParameterGatewayActionArgs<T1, T2, T3, T4, T5, T6> parameter, GatewayAsyncAction<SixParameterGatewayActionArgs<T1, T2, T3, T4, T5, T6>, T1> action) => RunGatewayActionAsync<SixParameterGatewayActionArgs<T1, T2, T3, T4, T5, T6>, T1>(parameter, action);
+        internal Task<T1> RunGatewayActionAsync<T1, T2>(SingleParameterCallbackGatewayActionArgs<T1, T2> parameter, GatewayAsyncAction<SingleParameterCallbackGatewayActionArgs<T1, T2>, T1> action) => RunGatewayActionAsync<SingleParameterCallbackGatewayActionArgs<T1, T2>, T1>(parameter, action);
+        internal Task<T1> RunGatewayActionAsync<T1, T2, T3>(DoubleParameterCallbackGatewayActionArgs<T1, T2, T3> parameter, GatewayAsyncAction<DoubleParameterCallbackGatewayActionArgs<T1, T2, T3>, T1> action) => RunGatewayActionAsync<DoubleParameterCallbackGatewayActionArgs<T1, T2, T3>, T1>(parameter, action);
+
         private async Task RunGatewayActivityAsync(ScheduledActivity activity)
         {
             bool shouldDisconnect = false;
@@ -183,7 +194,7 @@ namespace NationalInstruments.VeriStand.ServiceModel
             if (null != veristandException)
             {
                 int errorCode = (int)veristandException.Code;
-                if (Enum.IsDefined(typeof(ErrorCode), errorCode) && errorCode == ServerDoesNotExistErrorCode)
+                if (Enum.IsDefined(typeof(ErrorCode), veristandException.Code) && errorCode == ServerDoesNotExistErrorCode)
                 {
                     return true;
                 }
@@ -270,7 +281,7 @@ namespace NationalInstruments.VeriStand.ServiceModel
         /// </summary>
         internal class SingleParameterGatewayActionArgs<T1> : GatewayActionArgs<T1>
         {
-            public SingleParameterGatewayActionArgs(T1 parameter)
+            public SingleParameterGatewayActionArgs(T1 parameter = default)
             {
                 FirstParameter = parameter;
             }
@@ -292,7 +303,7 @@ namespace NationalInstruments.VeriStand.ServiceModel
         /// </summary>
         internal class DoubleParameterGatewayActionArgs<T1, T2> : SingleParameterGatewayActionArgs<T1>
         {
-            public DoubleParameterGatewayActionArgs(T1 parameter, T2 secondParameter) : base(parameter)
+            public DoubleParameterGatewayActionArgs(T1 parameter = default, T2 secondParameter = default) : base(parameter)
             {
                 SecondParameter = secondParameter;
             }

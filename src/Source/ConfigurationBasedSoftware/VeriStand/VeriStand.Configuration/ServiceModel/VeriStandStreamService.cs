@@ -10,6 +10,8 @@ using NationalInstruments.Hmi.Core;
 using NationalInstruments.Hmi.Core.Services;
 using NationalInstruments.Restricted;
 using NationalInstruments.VeriStand.ClientAPI.WaveformStreaming;
+using NationalInstruments.VeriStand.DataTypes;
+using NationalInstruments.VeriStand.SystemStorage;
 using NationalInstruments.VeriStand.SystemDefinitionAPI;
 
 namespace NationalInstruments.VeriStand.ServiceModel

@@ -40,7 +40,7 @@ namespace NationalInstruments.VeriStand.Shell
         }
 
         public static IList<IFilteredTreeViewDataItem<BaseNode>> RecurseSectionNode(FilteredTreeViewDataItem<BaseNode> parent, 
-            BaseNode baseNode, HashSet<string> alreadyAdded, List<IFilteredTreeViewDataItem<BaseNode>> selectedItems, string group, bool showScalarOnly = false)
+            BaseNode baseNode, HashSet<string> alreadyAdded, List<IFilteredTreeViewDataItem<BaseNode>> selectedItems, string group = "", bool showScalarOnly = false)
         {
             var validBaseNodes = new List<IFilteredTreeViewDataItem<BaseNode>>();
             foreach (var child in baseNode.GetChildren())

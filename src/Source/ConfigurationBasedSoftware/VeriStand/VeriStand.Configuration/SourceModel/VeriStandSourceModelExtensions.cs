@@ -369,7 +369,7 @@ namespace NationalInstruments.VeriStand.SourceModel
             return CreateNamespacedName(channel?.NodePath, owner?.NodePath);
         }
         
-        public static string CreateNamespacedName(string childNodePath, string ownerNodePath)
+        public static string CreateNamespacedName(this string childNodePath, string ownerNodePath)
         {
             if (string.IsNullOrEmpty(childNodePath) || string.IsNullOrEmpty(ownerNodePath)) { return childNodePath ?? string.Empty; }
             var children = StringArrayToNodePathUtils.NodePathToStringArray(childNodePath.Replace(ownerNodePath, string.Empty));
@@ -382,7 +382,7 @@ namespace NationalInstruments.VeriStand.SourceModel
         /// <param name="nodePaths">List of full node paths, for example "\\Targets\\Cool Target\\Channels"</param>
         /// <param name="owner">The owner node, which is used to "trim" the full path to a user-friendly summary</param>
         /// <returns>A string like "SomeChannel\nAnotherChannel\n..."</returns>
-        public static string FormatNamespacedChannelNames(IEnumerable<string> nodePaths, BaseNode owner)
+        public static string FormatNamespacedChannelNames(this IEnumerable<string> nodePaths, BaseNode owner)
         {
             var namespaceStringBuilder = new StringBuilder();
             foreach (var nodePath in nodePaths.Take(2))
@@ -468,7 +468,7 @@ namespace NationalInstruments.VeriStand.SourceModel
                         return true;
                 }
             }
-            catch (VeriStandException vsException)
+            catch (NationalInstruments.VeriStand.DataTypes.VeriStandException vsException)
             {
                 Log.ReportErrorInternal(786511709, vsException);
             }
@@ -646,7 +646,7 @@ namespace NationalInstruments.VeriStand.SourceModel
         /// <param name="propertyName">The property's name key.</param>
         /// <param name="dependentNode">The new referenced node value.</param>
         /// <param name="forceEnlist">If true, will always enlist an item, even if the value is unchanged.</param>
-        public static void EnlistSetDependentNodeValue(this Element element, BaseNode baseNode, string propertyName, BaseNode dependentNode, bool forceEnlist)
+        public static void EnlistSetDependentNodeValue(this Element element, BaseNode baseNode, string propertyName, BaseNode dependentNode, bool forceEnlist = false)
         {
             BaseNodeType currentValue = null;
             var setValue = dependentNode?.BaseNodeType;
@@ -1536,7 +1536,7 @@ namespace NationalInstruments.VeriStand.SourceModel
                         TransactionHints.Semantic);
                 }
             }
-            catch (VeriStandException)
+            catch (NationalInstruments.VeriStand.DataTypes.VeriStandException)
             {
                 return false;
             }
@@ -1577,7 +1577,7 @@ namespace NationalInstruments.VeriStand.SourceModel
 
                 channel.DataSource = dataSource.Item1;
             }
-            catch (VeriStandException)
+            catch (NationalInstruments.VeriStand.DataTypes.VeriStandException)
             {
             }
         }
@@ -1661,13 +1661,13 @@ namespace NationalInstruments.VeriStand.SourceModel
 
             switch(portBaseNode)
             {
-                case CANPort port:
+                case NationalInstruments.VeriStand.SystemDefinitionAPI.CANPort port:
                     linkedDatabase = port.LinkedDatabase;
                     break;
-                case LINPort port:
+                case NationalInstruments.VeriStand.SystemDefinitionAPI.LINPort port:
                     linkedDatabase = port.LinkedDatabase;
                     break;
-                case FlexRayPort port:
+                case NationalInstruments.VeriStand.SystemDefinitionAPI.FlexRayPort port:
                     linkedDatabase = port.LinkedDatabase;
                     break;
                 default:

@@ -21,6 +21,7 @@ using NationalInstruments.VeriStand.SourceModel;
 using NationalInstruments.VeriStand.SystemDefinitionAPI;
 using NationalInstruments.VeriStand.SystemStorageUI;
 using NationalInstruments.VeriStand.Resources;
+using LocalizedStrings = NationalInstruments.VeriStand.Resources.LocalizedStrings;
 
 namespace NationalInstruments.VeriStand.Tools
 {

@@ -45,7 +45,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
         /// <summary>
         /// Allowed range for the filter order
         /// </summary>
-        public static readonly IRange FilterOrderRange = Range.Create(1, 8);
+        public static readonly IRange FilterOrderRange = NationalInstruments.Controls.Range.Create(1, 8);
 
         private const string LowCutoffFrequencyBaseNodePropertyName = "CC:Lowpass:CutFrequency";
         private const string FilterOrderBaseNodePropertyName = "CC:Lowpass:AnalysisOrder";

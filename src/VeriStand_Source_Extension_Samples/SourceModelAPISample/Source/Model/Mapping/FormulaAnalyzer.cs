@@ -68,8 +68,8 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
         /// <returns>CommonTree</returns>
         private static CommonTree Parse(string formulaString, FormulaAnalysisResult result)
         {
-            var tokens = new CommonTokenStream(new FormulaLexer(new ANTLRStringStream(formulaString), null, result.Errors));
-            tokens.DiscardOffChannelTokens(true);
+            var tokens = new LegacyCommonTokenStream(new FormulaLexer(new ANTLRStringStream(formulaString), null, result.Errors));
+            tokens.SetDiscardOffChannelTokens(true);
 
             // Save all the tokens of interest (white space is hidden) in the result
             var tokenArray = new List<string>();

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using NationalInstruments.Core;
+using NationalInstruments.ConfigurationUI.FormulaAnalyzer;
 
 using Antlr.Runtime.Tree;
 

@@ -296,7 +296,7 @@ namespace NationalInstruments.VeriStand.Design.Mapping
         private static bool HandleCanExecuteRunningStateCommand(ICommandParameter parameter, IEnumerable<IViewModel> selection, ICompositionHost host, DocumentEditSite site)
         {
             var models = selection.Select(v => v.Model).OfType<SimulationModel>();
-            var initialState = models.GetCommonValue(node => node.InitialState);
+            var initialState = models.GetCommonValue(node => (ModelCommandState?)node.InitialState);
             CheckableCommandParameter.SetChecked(parameter, initialState.HasValue ? initialState.Value == ModelCommandState.Running : (bool?)null);
             return true;
         }
@@ -304,7 +304,7 @@ namespace NationalInstruments.VeriStand.Design.Mapping
         private static bool HandleCanExecutePausedStateCommand(ICommandParameter parameter, IEnumerable<IViewModel> selection, ICompositionHost host, DocumentEditSite site)
         {
             var models = selection.Select(v => v.Model).OfType<SimulationModel>();
-            var initialState = models.GetCommonValue(node => node.InitialState);
+            var initialState = models.GetCommonValue(node => (ModelCommandState?)node.InitialState);
             CheckableCommandParameter.SetChecked(parameter, initialState.HasValue ? initialState.Value == ModelCommandState.Paused : (bool?)null);
             return true;
         }
@@ -346,7 +346,7 @@ namespace NationalInstruments.VeriStand.Design.Mapping
         private static bool HandleCanExecuteRateCommand(ICommandParameter parameter, IEnumerable<IViewModel> selection, ICompositionHost host, DocumentEditSite site)
         {
             var models = selection.Select(v => v.Model).OfType<SimulationModel>();
-            var rate = models.GetCommonValue(node => node.Rate);
+            var rate = models.GetCommonValue(node => (double?)node.Rate);
             TextCommandParameter.SetText(parameter, rate == null ? string.Empty : rate.Value.ToString("N4", CultureInfo.InvariantCulture));
             return CanEditSimulationModels(models);
         }

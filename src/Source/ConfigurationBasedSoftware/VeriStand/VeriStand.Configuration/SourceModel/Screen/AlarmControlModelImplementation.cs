@@ -6,6 +6,7 @@ using System.Windows;
 using NationalInstruments.CommonModel;
 using NationalInstruments.Core;
 using NationalInstruments.VeriStand.ClientAPI;
+using NationalInstruments.VeriStand.DataTypes;
 using NationalInstruments.Controls.Booleans.SourceModel;
 using NationalInstruments.Controls.SourceModel;
 using NationalInstruments.DataInfrastructure.Descriptors;

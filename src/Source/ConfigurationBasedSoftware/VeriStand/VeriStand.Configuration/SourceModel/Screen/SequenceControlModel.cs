@@ -455,7 +455,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Screen
             {
                 Host.BeginInvoke(PriorityGroups.ErrorReportingPriority, () =>
                 {
-                    ReportError(MessageType.SequenceParameterException, null, MessageDescriptor.Empty, new[] { LocalizedStrings.SequenceParametersMismatch });
+                    this.ReportError(MessageType.SequenceParameterException, null, MessageDescriptor.Empty, new[] { LocalizedStrings.SequenceParametersMismatch });
                 }, nameof(StartSequence));
                 return;
             }

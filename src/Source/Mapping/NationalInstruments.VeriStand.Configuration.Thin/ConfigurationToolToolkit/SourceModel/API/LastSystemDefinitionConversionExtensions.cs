@@ -1,6 +1,7 @@
 using System.IO;
 using System.Text;
 using System.Xml.Linq;
+using NationalInstruments.DynamicProperties;
 using NationalInstruments.SourceModel;
 using NationalInstruments.SourceModel.Envoys;
 using NationalInstruments.SourceModel.Persistence;
@@ -9,7 +10,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
 {
    public static class LastSystemDefinitionConversionExtensions
    {
-      public static void SaveSystemDefinitionConversion(Envoy systemDefinitionEnvoy)
+      public static void SaveSystemDefinitionConversion(this Envoy systemDefinitionEnvoy)
       {
          var lastSystemDefinitionConversion = LastSystemDefinitionConversion.GetOrCreate(systemDefinitionEnvoy);
          var fileService = (ReferencedFileService)SystemDefinitionReferencedFileService.FromEnvoy(systemDefinitionEnvoy);
@@ -21,7 +22,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
          }
       }
 
-      public static bool RetrieveLastConversion(Envoy systemDefinitionEnvoy, out byte[] data)
+      public static bool RetrieveLastConversion(this Envoy systemDefinitionEnvoy, out byte[] data)
       {
          data = null;
          var lastSystemDefinitionConversion = LastSystemDefinitionConversion.GetFrom(systemDefinitionEnvoy);
@@ -77,7 +78,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
             return userSetting;
          }
          public static readonly PropertySymbol SerializedLastConversionPropertySymbol =
-            ExposeStaticProperty(nameof(SerializedLastConversion), manager => manager.SerializedLastConversion,
+            ExposeStaticProperty<LastSystemDefinitionConversion>(nameof(SerializedLastConversion), manager => manager.SerializedLastConversion,
                                  (manager, value) => manager.SerializedLastConversion = (string) value,
                                  PropertySerializers.StringSerializer, string.Empty);
       }

@@ -49,7 +49,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
 
       public static readonly PropertySymbol ChassisNamePropertySymbol =
          ExposeStaticProperty(nameof(ChassisName),
-                              obj => obj.ChassisName,
+                              (SlscModuleCustomDevice obj) => obj.ChassisName,
                               (obj, value) => obj.ChassisName = (string)value,
                               PropertySerializers.StringSerializer,
                               String.Empty);
