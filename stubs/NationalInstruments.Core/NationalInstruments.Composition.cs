@@ -219,7 +219,12 @@ namespace NationalInstruments.Composition
                 type.GetCustomAttributes(true);
                 foreach (var member in type.GetMembers(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static))
                 {
-                    member.GetCustomAttributes(true);
+                    // Only the members that MEF reads (imports and exports) must be inspectable.
+                    if (!member.GetCustomAttributes(true).Any(a => a is ImportAttribute || a is ImportManyAttribute || a is ExportAttribute || a is ImportingConstructorAttribute))
+                    {
+                        continue;
+                    }
+
                     switch (member)
                     {
                         case PropertyInfo property:

@@ -611,7 +611,7 @@ namespace NationalInstruments.Controls.Shell
         public IEnumerable<IListViewTerminalViewModel> Terminals { get; set; } = Enumerable.Empty<IListViewTerminalViewModel>();
 
         public ImageSource ImageSource { get; set; }
-        public double BorderSize { get; set; } = 1;
+        public float BorderSize { get; set; } = 1;
         public PlatformBrush DividerBrush { get; set; }
         public new PlatformBrush BorderBrush { get; set; }
         public Brush BackgroundBrush { get; set; } = Brushes.White;

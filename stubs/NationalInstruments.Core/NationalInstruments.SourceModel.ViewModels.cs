@@ -229,13 +229,13 @@ namespace NationalInstruments.SourceModel
             : base(ToUIElement(adornedElement))
         {
             AdornedView = adornedElement;
-            Child = child;
+            Child = PlatformVisual.CastToVisual(child);
         }
 
         /// <summary>The element (or platform visual) given as adorned.</summary>
         public object AdornedView { get; }
 
-        public object Child { get; }
+        public PlatformVisual Child { get; }
 
         public SMPoint Position { get; set; }
 

@@ -181,13 +181,13 @@ namespace NationalInstruments.SourceModel
         }
 
         /// <summary>The file (definition boundary) the element is in.</summary>
-        public DefinitionBoundary File
+        public SourceFileBase File
         {
             get
             {
                 for (var e = this; e != null; e = e._owner)
                 {
-                    if (e is DefinitionBoundary f) return f;
+                    if (e is SourceFileBase f) return f;
                 }
                 return null;
             }

@@ -64,6 +64,15 @@ namespace NationalInstruments
 
     public static partial class ResourceHelpers
     {
+        static ResourceHelpers()
+        {
+            // WPF registers the pack scheme when it loads; where WPF does not run, register it here.
+            if (!UriParser.IsKnownScheme("pack"))
+            {
+                UriParser.Register(new GenericUriParser(GenericUriParserOptions.GenericAuthority), "pack", -1);
+            }
+        }
+
         /// The pack URI of a resource file compiled into the assembly of the given type.
         public static Uri MakeResourceUri(Type type, string relativePath) =>
             new Uri("pack://application:,,,/" + type.Assembly.GetName().Name + ";component/" + relativePath.TrimStart('/'), UriKind.Absolute);

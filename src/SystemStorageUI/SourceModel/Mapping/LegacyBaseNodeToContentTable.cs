@@ -174,7 +174,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
         /// The property symbol for the table.
         /// </summary>
         public static readonly PropertySymbol TablePropertySymbol = Element.ExposeStaticProperty<LegacyBaseNodeToContentTable>(
-            nameof(Table),
+            "Table",
             (obj) => obj._dictionary.Any(),
             (obj, value) => { },
             _serializer,
