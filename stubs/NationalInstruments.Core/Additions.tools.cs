@@ -44,15 +44,6 @@ namespace NationalInstruments
         public static IEnumerable<T> FindVisualChildren<T>(this PlatformVisual parent) where T : DependencyObject =>
             parent?.Visual is DependencyObject visual ? visual.FindVisualChildren<T>() : Enumerable.Empty<T>();
 
-        /// Runs the action on every item.
-        public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
-        {
-            foreach (var item in items.ToList())
-            {
-                action(item);
-            }
-        }
-
         /// The nearest ancestor of type T, or null.
         public static T FindAncestorOfType<T>(this DependencyObject element) where T : DependencyObject
         {
@@ -97,6 +88,19 @@ namespace NationalInstruments
                 {
                     yield return child;
                 }
+            }
+        }
+    }
+
+    /// Enumerable helpers, apart from the WPF helpers above so that callers without WPF can load them.
+    public static class ToolsAreaEnumerableExtensions
+    {
+        /// Runs the action on every item.
+        public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
+        {
+            foreach (var item in items.ToList())
+            {
+                action(item);
             }
         }
     }

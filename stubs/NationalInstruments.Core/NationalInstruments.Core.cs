@@ -189,13 +189,13 @@ namespace NationalInstruments.Core
             for (int i = 0; i < args.Count; i++)
             {
                 var a = args[i];
-                if (a.Length > 1 && (a[0] == '-' || a[0] == '/'))
+                if (IsOption(a))
                 {
                     var name = a.TrimStart('-', '/');
                     var colon = name.IndexOfAny(new[] { ':', '=' });
                     if (colon > 0)
                         _named[name.Substring(0, colon)] = name.Substring(colon + 1);
-                    else if (i + 1 < args.Count && !(args[i + 1].StartsWith("-", StringComparison.Ordinal) || args[i + 1].StartsWith("/", StringComparison.Ordinal)))
+                    else if (i + 1 < args.Count && !IsOption(args[i + 1]))
                         _named[name] = args[++i];
                     else
                         _named[name] = string.Empty;
@@ -206,6 +206,10 @@ namespace NationalInstruments.Core
                 }
             }
         }
+
+        // "-name" or "/name"; an absolute path such as "/tmp/a.nivsprj" is a value, not an option.
+        private static bool IsOption(string argument) =>
+            argument.Length > 1 && (argument[0] == '-' || (argument[0] == '/' && argument.IndexOf('/', 1) < 0));
 
         public IEnumerable<string> LooseArguments => _loose;
         public bool ContainsArgument(string name) => _named.ContainsKey(name);

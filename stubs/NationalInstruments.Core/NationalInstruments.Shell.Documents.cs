@@ -519,7 +519,7 @@ namespace NationalInstruments.Shell
     }
 
     /// The document manager of a host: keeps the active project and the documents bound to envoys.
-    /// Projects are opened by whoever owns the project (ProjectOpener); without one, opening reports failure.
+    /// Projects are opened by whoever owns the project (ProjectOpener); without one, the project file is read.
     [Export(typeof(IDocumentManager))]
     [PartCreationPolicy(CreationPolicy.Shared)]
     public partial class DocumentManager : IDocumentManager
@@ -538,9 +538,10 @@ namespace NationalInstruments.Shell
         /// Makes the document of an envoy; a plain source file document unless the application gives another factory.
         public Func<Envoy, Document> DocumentFactory { get; set; }
 
+        /// The open project; with none open, the host's default (unsaved) project, as in the editor.
         public Project ActiveProject
         {
-            get => _activeProject;
+            get => _activeProject ?? (Host == null ? null : (_activeProject = Project.Create(Host, null)));
             set
             {
                 if (!ReferenceEquals(_activeProject, value))
@@ -645,7 +646,9 @@ namespace NationalInstruments.Shell
 
         public async Task<Project> OpenProjectAsync(bool openInNewHost, ICompositionHost targetHost, string projectPath)
         {
-            var project = ProjectOpener == null ? null : await ProjectOpener(projectPath);
+            var project = ProjectOpener != null
+                ? await ProjectOpener(projectPath)
+                : (System.IO.File.Exists(projectPath) ? Project.Load(Host, projectPath) : null);
             if (project != null)
             {
                 ActiveProject = project;

@@ -289,6 +289,11 @@ namespace NationalInstruments.SourceModel
         /// <summary>Sets the chunk count and makes the node as tall as needed.</summary>
         public void SetVerticalChunkCount(int count)
         {
+            // The chunks added get their terminals (a node that adds its own terminal grows the count itself).
+            for (int i = VerticalChunkCount; i < Math.Max(MinimumVerticalChunkCount, Math.Min(count, MaximumVerticalChunkCount)); i++)
+            {
+                foreach (var terminal in CreateTerminalsForVerticalChunk(i).Where(t => t.Owner == null)) AddComponent(terminal);
+            }
             VerticalChunkCount = count;
             RecalculateNodeHeight();
         }

@@ -275,6 +275,7 @@ namespace NationalInstruments.SourceModel.Persistence
         public static readonly PropertySerializer IntegerSerializer = new PropertySerializer("int", v => Convert.ToInt32(v, Inv).ToString(Inv), t => int.Parse(t, Inv));
         public static readonly PropertySerializer UnsignedIntegerSerializer = new PropertySerializer("uint", v => Convert.ToUInt32(v, Inv).ToString(Inv), t => uint.Parse(t, Inv));
         public static readonly PropertySerializer UnsignedShortSerializer = new PropertySerializer("ushort", v => Convert.ToUInt16(v, Inv).ToString(Inv), t => ushort.Parse(t, Inv));
+        public static readonly PropertySerializer UnsignedLongSerializer = new PropertySerializer("ulong", v => Convert.ToUInt64(v, Inv).ToString(Inv), t => ulong.Parse(t, Inv));
         public static readonly PropertySerializer DoubleSerializer = new PropertySerializer("double", v => Convert.ToDouble(v, Inv).ToString("R", Inv), t => double.Parse(t, Inv));
         public static readonly PropertySerializer SingleSerializer = new PropertySerializer("float", v => Convert.ToSingle(v, Inv).ToString("R", Inv), t => float.Parse(t, Inv));
         public static readonly PropertySerializer GuidSerializer = new PropertySerializer("Guid", v => ((Guid)v).ToString("D"), t => Guid.Parse(t));
@@ -306,6 +307,7 @@ namespace NationalInstruments.SourceModel.Persistence
             if (type == typeof(int)) return IntegerSerializer;
             if (type == typeof(uint)) return UnsignedIntegerSerializer;
             if (type == typeof(ushort)) return UnsignedShortSerializer;
+            if (type == typeof(ulong)) return UnsignedLongSerializer;
             if (type == typeof(double)) return DoubleSerializer;
             if (type == typeof(float)) return SingleSerializer;
             if (type == typeof(Guid)) return GuidSerializer;

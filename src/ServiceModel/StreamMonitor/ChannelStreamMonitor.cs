@@ -302,7 +302,14 @@ public class ChannelStreamMonitor : IChannelStreamMonitor, IDisposable
                 uniquekey.Listener.Stop();
 
                 // shut the server down, attempting to gracefully shut down the server and avoid windows aborting the comms attempts
-                uniquekey.Client.Client.Shutdown(SocketShutdown.Both);
+                try
+                {
+                    uniquekey.Client.Client.Shutdown(SocketShutdown.Both);
+                }
+                catch (SocketException)
+                {
+                    // Where a UDP socket without a peer counts as not connected (Linux), there is nothing to shut down.
+                }
                 uniquekey.Client.Close();
 
                 // Call undeploy on the client session.
@@ -420,7 +427,14 @@ public class ChannelStreamMonitor : IChannelStreamMonitor, IDisposable
             foreach (var session in _callbackToSessionData)
             {
                 session.Value.Listener.Stop();
-                session.Value.Client.Client.Shutdown(SocketShutdown.Both);
+                try
+                {
+                    session.Value.Client.Client.Shutdown(SocketShutdown.Both);
+                }
+                catch (SocketException)
+                {
+                    // Where a UDP socket without a peer counts as not connected (Linux), there is nothing to shut down.
+                }
                 session.Value.Client.Close();
             }
             _callbackToSessionData.Clear();

@@ -44,7 +44,7 @@ namespace NationalInstruments.VeriStand.SourceModel
         public const string ElementName = "MD5CacheSetting";
 
         private string _md5;
-        private RevisionToken _revision;
+        private RevisionToken _revision = RevisionToken.Invalid;
         private string _path = (string)PathPropertySymbol.DefaultMetadata.DefaultValue;
 
         public override XName XmlElementName => XName.Get(ElementName, VeriStandSourceModelConstants.ConfigurationNamespace);

@@ -14,3 +14,56 @@ namespace System.Windows
     {
     }
 }
+
+namespace System.Windows
+{
+    /// <summary>Named by NIMessageBox.Show; the values are compiled into the callers.</summary>
+    public enum MessageBoxResult
+    {
+        None = 0,
+        OK = 1,
+        Cancel = 2,
+        Yes = 6,
+        No = 7
+    }
+
+    /// <summary>Named by NIMessageBox.Show; the values are compiled into the callers.</summary>
+    public enum MessageBoxImage
+    {
+        None = 0
+    }
+
+    /// <summary>Named by NIMessageBox.Show; the values are compiled into the callers.</summary>
+    public enum MessageBoxButton
+    {
+        OK = 0
+    }
+}
+
+namespace Microsoft.Win32
+{
+    /// <summary>The base of the file dialogs.</summary>
+    public abstract class CommonDialog
+    {
+    }
+
+    /// <summary>The base of the file dialogs.</summary>
+    public abstract class CommonItemDialog : CommonDialog
+    {
+    }
+
+    /// <summary>Named by the host's file dialogs; no dialog is shown here.</summary>
+    public abstract class FileDialog : CommonItemDialog
+    {
+    }
+
+    /// <summary>Named by the host's open-file dialog.</summary>
+    public class OpenFileDialog : FileDialog
+    {
+    }
+
+    /// <summary>Named by the host's save-file dialog.</summary>
+    public class SaveFileDialog : FileDialog
+    {
+    }
+}

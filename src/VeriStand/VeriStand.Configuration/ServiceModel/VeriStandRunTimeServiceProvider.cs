@@ -120,6 +120,7 @@ namespace NationalInstruments.VeriStand.ServiceModel
             catch (Exception ex) when (ExceptionHelper.ShouldExceptionBeCaught(ex))
             {
                 Status = RunTimeProviderStatus.Disconnected;
+                _runTimeServices.ForEach(s => ServicesToModify.Remove(s));
                 HideDisconnectDialog = false;
                 connectionTaskSource.SetException(ex);
                 throw;

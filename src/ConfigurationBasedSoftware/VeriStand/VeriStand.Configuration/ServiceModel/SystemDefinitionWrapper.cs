@@ -89,7 +89,7 @@ namespace NationalInstruments.VeriStand.ServiceModel
             return new DisposeAction(EnableRefresh);
         }
 
-        internal RevisionToken CurrentRevision { get; private set; }
+        internal RevisionToken CurrentRevision { get; private set; } = RevisionToken.Invalid;
 
         internal bool IsFileWatcherPaused => Interlocked.Read(ref _disableCount) != 0;
 

@@ -60,7 +60,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
         /// <param name="wire">The wire to report on.</param>
         private void ReportLooseEndsMessage(Wire wire)
         {
-            if (wire.Connectivity != WireConnectivity.None)
+            if (wire.Connectivity == WireConnectivity.None)
             {
                 wire.ReportError(MappingDiagramMessageService.MappingDiagramMessageCategory, null, WireLooseEnds, LocalizedStrings.MappingDiagram_LooseEnds);
             }

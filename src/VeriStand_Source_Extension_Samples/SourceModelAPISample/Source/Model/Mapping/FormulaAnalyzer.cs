@@ -160,8 +160,8 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
         /// <returns>true if the float is within the supported range; otherwise, false </returns>
         static bool VisitFloat(IToken token, FormulaAnalysisResult result)
         {
-            // out of range If TryParse fails
-            return double.TryParse(token.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out double _);
+            // out of range If TryParse fails (or, on .NET Core, overflows to infinity)
+            return double.TryParse(token.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out double value) && !double.IsInfinity(value);
         }
 
         /// <summary>

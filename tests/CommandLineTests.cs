@@ -1,0 +1,77 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using NationalInstruments.Composition;
+using NationalInstruments.Core;
+using NationalInstruments.Core.IO;
+using NationalInstruments.Licensing;
+using NationalInstruments.Shell;
+using NationalInstruments.VeriStand.Application;
+using NationalInstruments.VeriStand.ServiceModel;
+using NationalInstruments.VeriStand.SourceModel;
+using VeriStandEditorHost;
+using Xunit;
+
+namespace NationalInstruments.VeriStand.Tests
+{
+    /// <summary>
+    /// Behind the licence check: the command line (J3) reaching CommandLineProjectInitializer through the feature set and the composed host.
+    /// </summary>
+    public sealed class CommandLineTests : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "vs-start-" + Guid.NewGuid().ToString("N"));
+
+        public CommandLineTests()
+        {
+            Directory.CreateDirectory(_folder);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_folder, true);
+        }
+
+        [Fact]
+        public async Task RefusedLicencePutsTheEditorInOperatorMode()
+        {
+            var host = await StartAsync();
+
+            Assert.False(host.LicensedToEditSystemDefinition());
+            Assert.False(host.LicensedToDeployToRealTimeTarget());
+            Assert.True(host.IsProductInOperatorMode());
+        }
+
+        [Fact]
+        public async Task CommandLineCreatesMissingProjectWithItsSystemDefinition()
+        {
+            var projectPath = Path.Combine(_folder, "New Project", "New Project.nivsprj");
+            var systemDefinitionPath = Path.Combine(_folder, "Engine.nivssdf");
+            new SystemDefinitionAPI.SystemDefinition("Engine", "", "", "", "Controller", "Windows", systemDefinitionPath).SaveSystemDefinitionFile(out _);
+
+            var host = await StartAsync("-nivsprj", projectPath, "-sysDef", systemDefinitionPath);
+
+            Assert.True(File.Exists(projectPath));
+            Assert.True(LongPath.PathNameEquals(projectPath, host.GetActiveProject().StoragePath));
+        }
+
+        [Fact]
+        public async Task CommandLineOpensExistingProjectAndSetsItsGateway()
+        {
+            var projectPath = Path.Combine(_folder, "Existing", "Existing.nivsprj");
+            var first = await StartAsync("-nivsprj", projectPath);
+            await first.GetActiveProject().SaveAsync();
+
+            var host = await StartAsync("-nivsprj", projectPath, "-gateway", "localhost");
+
+            Assert.True(LongPath.PathNameEquals(projectPath, host.GetActiveProject().StoragePath));
+            Assert.Equal("localhost", host.GetSharedExportedValue<VeriStandHelper>().Gateway);
+        }
+
+        private static async Task<ICompositionHost> StartAsync(params string[] args)
+        {
+            var startupInfo = new VeriStandStartupInfo(CodeReadiness.Release, null);
+            var featureSet = await EditorHost.StartLicensedAsync(startupInfo, startupInfo.CreateLicensingProvider(), args);
+            return ((ApplicationFeatureSet)featureSet).Host;
+        }
+    }
+}

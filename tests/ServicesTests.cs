@@ -1,0 +1,136 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using NationalInstruments.Composition;
+using NationalInstruments.Core;
+using NationalInstruments.VeriStand.Application;
+using NationalInstruments.VeriStand.ClientAPI;
+using NationalInstruments.VeriStand.ServiceModel;
+using NationalInstruments.VeriStand.Shell;
+using NationalInstruments.Hmi.Core.Services;
+using NationalInstruments.Shell;
+using VeriStandEditorHost;
+using Xunit;
+using SysDef = NationalInstruments.VeriStand.SystemDefinitionAPI;
+
+namespace NationalInstruments.VeriStand.Tests
+{
+    /// <summary>
+    /// Gateway and run-time services (J27 connect, J29 streaming, J32 calibration, J34 gateway errors) against the gateway
+    /// stand-in at localhost / 127.0.0.1.
+    /// </summary>
+    public sealed class ServicesTests : IDisposable
+    {
+        private const string Gateway = "127.0.0.1";
+        private const string Channel = "Targets/Controller/User Channels/Speed";
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "vs-services-" + Guid.NewGuid().ToString("N"));
+
+        public ServicesTests()
+        {
+            Directory.CreateDirectory(_folder);
+        }
+
+        public void Dispose()
+        {
+            new Factory().GetIWorkspace2(Gateway).DisconnectFromSystem(string.Empty, true);
+            Directory.Delete(_folder, true);
+        }
+
+        [Fact]
+        public async Task ChannelStreamDeliversTheGatewayValuesSentOverUdp()
+        {
+            var workspace = new Factory().GetIWorkspace2(Gateway);
+            workspace.ConnectToSystem(SaveSystemDefinition().Root.GetDocumentPath(), new DeployOptions { DeploySystemDefinition = true }).ThrowIfError();
+            workspace.SetChannelValues(new[] { Channel }, new[] { 42d.ConvertToDataArray() }).ThrowIfError();
+            var received = new TaskCompletionSource<ChannelStreamEventArgs>(TaskCreationOptions.RunContinuationsAsynchronously);
+            EventHandler<ChannelStreamEventArgs> callback = (sender, e) => received.TrySetResult(e);
+            using var host = new CompositionHost();
+            using var monitor = (ChannelStreamMonitor)InterfaceUtilities.TheInstance.GetIChannelStreamMonitor(Gateway, host);
+
+            monitor.StartStreamSession(new[] { new ChannelStreamSpecification { Channel = Channel, MaxRate = 100 } }, callback);
+            var packet = await received.Task.WaitAsync(TimeSpan.FromSeconds(10));
+            monitor.StopStreamSession(callback);
+
+            Assert.Equal(Channel, packet.ChannelNames.Last());
+            Assert.Equal(42d, packet.NewValues[packet.NewValues.GetLength(0) - 1, 0]);
+            Assert.Equal(0.01, packet.DT, 6);
+            Assert.Empty(monitor.ActiveSessions);
+        }
+
+        [Fact]
+        public void UnmappedCalibrationsAreWarnedAboutDeletedOrIgnoredAsSet()
+        {
+            var systemDefinition = SaveSystemDefinition();
+            var unmapped = "Targets/Controller/User Channels/Gone " + Guid.NewGuid().ToString("N");
+            var calibrationFile = Path.Combine(_folder, "Engine.nivscf");
+            var lines = new[] { Channel + ",0,2", unmapped + ",1,1" };
+            File.WriteAllLines(calibrationFile, lines);
+
+            VeriStandCalibrationService.CheckCalibrations(calibrationFile, UnmappedCalibrationHandling.Ignore, systemDefinition);
+            Assert.Equal(lines, File.ReadAllLines(calibrationFile));
+            Assert.DoesNotContain(NIMessageBox.Messages, m => m.Contains(unmapped));
+
+            // Warn asks first; the stand-in message box answers No, so the calibration stays.
+            VeriStandCalibrationService.CheckCalibrations(calibrationFile, UnmappedCalibrationHandling.Warn, systemDefinition);
+            Assert.Contains(NIMessageBox.Messages, m => m.Contains(unmapped));
+            Assert.Equal(lines, File.ReadAllLines(calibrationFile));
+
+            VeriStandCalibrationService.CheckCalibrations(calibrationFile, UnmappedCalibrationHandling.Delete, systemDefinition);
+            Assert.Equal(new[] { lines[0] }, File.ReadAllLines(calibrationFile));
+        }
+
+        [Fact]
+        public void GatewayErrorTextGivesEachPossibleReasonOnceWithoutTheFormatting()
+        {
+            var nl = Environment.NewLine;
+            var error = "Description: Failed to initialize NI VeriStand" + nl + GatewayErrorTextParser.ErrorSeparator + nl +
+                        "Possible reason(s): Port conflict.\n" + GatewayErrorTextParser.AppendTag + GatewayErrorTextParser.ErrorSeparator + nl +
+                        "Port conflict." + nl + GatewayErrorTextParser.ErrorSeparator + "\r\nWeb Server\ris running.";
+
+            Assert.Equal(new[] { "Port conflict.", "Web Server" + nl + "is running." }, GatewayErrorTextParser.GetPossibleReasonsTextFromFullError(error));
+            Assert.Empty(GatewayErrorTextParser.GetPossibleReasonsTextFromFullError("Description: no reasons given"));
+        }
+
+        [Fact]
+        public void GatewayErrorTextGivesEachVeriStandDetailAndTellsCallChainsApart()
+        {
+            var details = string.Concat(
+                GatewayErrorTextParser.GatewayCallChainStartText, " Launch Gateway.vi", Environment.NewLine,
+                GatewayErrorTextParser.VeriStandDetails, " Error 1937: There is a port conflict.", Environment.NewLine,
+                GatewayErrorTextParser.VeriStandDetails, " ", GatewayErrorTextParser.EngineCallChainStartText, " Engine.vi", Environment.NewLine,
+                GatewayErrorTextParser.VeriStandDetails, " Error 1937: There is a port conflict.");
+
+            var found = GatewayErrorTextParser.GetVeriStandErrorDetailsFromFullError(details).ToArray();
+
+            Assert.Equal(new[] { "Error 1937: There is a port conflict.", GatewayErrorTextParser.EngineCallChainStartText + " Engine.vi" }, found);
+            Assert.Equal(new[] { false, true }, found.Select(GatewayErrorTextParser.IsEngineOrGatewayCallChainError));
+            Assert.True(GatewayErrorTextParser.IsEngineOrGatewayCallChainError(details));
+            Assert.Empty(GatewayErrorTextParser.GetVeriStandErrorDetailsFromFullError("Error 1937 without details"));
+        }
+
+        [Fact]
+        public async Task ConnectingWithoutAnActiveSystemDefinitionFailsAndLeavesNoServices()
+        {
+            var startupInfo = new VeriStandStartupInfo(CodeReadiness.Release, null);
+            var featureSet = await EditorHost.StartLicensedAsync(startupInfo, startupInfo.CreateLicensingProvider(), new[] { "-gateway", "localhost" });
+            var host = ((ApplicationFeatureSet)featureSet).Host;
+            var provider = host.ActiveRunTimeServiceProvider();
+
+            // The gateway at the project's address answers, but no system definition is active: the connect fails.
+            await Assert.ThrowsAsync<DataTypes.VeriStandException>(provider.ConnectAsync);
+
+            Assert.Equal(RunTimeProviderStatus.Disconnected, provider.Status);
+            Assert.Null(host.GetRunTimeService<ITagService>());
+        }
+
+        private SysDef.SystemDefinition SaveSystemDefinition()
+        {
+            var path = Path.Combine(_folder, "Engine.nivssdf");
+            var definition = new SysDef.SystemDefinition("Engine", "", "", "", "Controller", "Windows", path);
+            definition.Root.GetTargets().GetTargetList()[0].GetUserChannels().AddUserChannel(new SysDef.UserChannel("Speed", "", "rpm", 0d), out _);
+            definition.SaveSystemDefinitionFile(out _);
+            return definition;
+        }
+    }
+}
