@@ -52,6 +52,7 @@ namespace NationalInstruments.VeriStand.Tests
 
             Assert.True(File.Exists(projectPath));
             Assert.True(LongPath.PathNameEquals(projectPath, host.GetActiveProject().StoragePath));
+            Assert.Equal("Engine.nivssdf", Path.GetFileName(host.GetSharedExportedValue<VeriStandHelper>().SystemDefinitionPath));
         }
 
         [Fact]

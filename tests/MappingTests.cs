@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using NationalInstruments.CommonModel;
 using NationalInstruments.ConfigurationUI.FormulaAnalyzer;
 using NationalInstruments.SourceModel;
 using NationalInstruments.SourceModel.Persistence;
@@ -12,7 +13,8 @@ using SysDef = NationalInstruments.VeriStand.SystemDefinitionAPI;
 namespace NationalInstruments.VeriStand.Tests
 {
     /// <summary>
-    /// The mapping diagram: formula analysis (J43), calculated channels (J39-J42) and mapping import/export (J47).
+    /// The mapping diagram: wiring and auto-map (J36), bundles (J37), calculated channels (J39-J42), formula analysis
+    /// (J43), XNET (J46), mapping import/export (J47) and validation (J49).
     /// </summary>
     public sealed class MappingTests : IDisposable
     {
@@ -84,11 +86,11 @@ namespace NationalInstruments.VeriStand.Tests
             return (definition, definition.Target);
         }
 
-        private static T Place<T>(TargetDefinition definition, T node) where T : Element
+        private static T Place<T>(TargetDefinition definition, T node) where T : Content
         {
             using (var transaction = definition.TransactionManager.BeginTransaction("place", TransactionPurpose.User))
             {
-                definition.RootDiagram.AddContent((Content)(object)node);
+                definition.RootDiagram.AddContent(node);
                 transaction.Commit();
             }
             return node;
@@ -248,6 +250,43 @@ namespace NationalInstruments.VeriStand.Tests
             }
             Assert.Equal(2, definition.RootDiagram.Wires.Count(w => !w.IsCable()));
             Assert.All(folders[1].GetChildren(), c => Assert.Equal(folders[0].NodePath + "/" + c.Name, ((SysDef.IChannel)c).DataSource?.NodePath));
+        }
+
+        // J49: a mapping removed from the system definition behind the diagram's back is reported on its wire:
+        // errors while the cable still carries other mappings, a warning once all are gone.
+        [Fact]
+        public void WireCheckerReportsMappingsRemovedFromTheSystemDefinition()
+        {
+            var (definition, folders, nodes) = NewUserChannelNodes(new[] { "X", "Y", "Z" }, new[] { "X", "Y" });
+            nodes[0].TransactAutoMapNodes(nodes[1], true);
+            var cable = definition.RootDiagram.Wires.ToList().Bundle().Single();
+            var destinations = folders[1].GetChildren().Cast<SysDef.IChannel>().ToList();
+
+            new WireChecker(definition).ReportMessages();
+            Assert.Empty(cable.GetMessages());
+
+            destinations[1].DataSource = null;
+            new WireChecker(definition).ReportMessages();
+            // The removed mapping, and the bundle now partly unmapped.
+            Assert.Equal(2, cable.GetMessages().Count(m => m.Severity == MessageSeverity.Error));
+            Assert.Equal(new[] { destinations[1] }, WireChecker.GetDisconnectedDestinationChannels(cable));
+
+            destinations[0].DataSource = null;
+            new WireChecker(definition).ReportMessages();
+            Assert.Single(cable.GetMessages(), m => m.Severity == MessageSeverity.Warning);
+        }
+
+        // J46: the XNET support the host composes looks a database alias up through the native XNET DLL; without
+        // that DLL (not installed here) the look-up answers "no file" instead of failing.
+        [Fact]
+        public void XnetDatabaseLookupWithoutTheNativeDllFindsNoFile()
+        {
+            var host = NationalInstruments.Composition.CompositionHost.InitializeNew(new[] { typeof(TargetDefinition).Assembly });
+
+            var xnet = host.GetSharedExportedValue<NationalInstruments.VeriStand.Xnet.IXnetSupport>();
+
+            Assert.IsType<NationalInstruments.VeriStand.Xnet.XnetSupport>(xnet);
+            Assert.Null(xnet.GetDatabaseFilePathForAlias("Powertrain"));
         }
 
         // J47: export writes each mapping of the system definition as a tab-separated line; import reads it back

@@ -17,7 +17,7 @@ using SysDef = NationalInstruments.VeriStand.SystemDefinitionAPI;
 namespace NationalInstruments.VeriStand.Tests
 {
     /// <summary>
-    /// Gateway and run-time services (J27 connect, J29 streaming, J32 calibration, J34 gateway errors) against the gateway
+    /// Gateway and run-time services (J27 connect, J28 channel values, J30 faults, J29 streaming, J32 calibration, J34 gateway errors) against the gateway
     /// stand-in at localhost / 127.0.0.1.
     /// </summary>
     public sealed class ServicesTests : IDisposable
@@ -34,6 +34,7 @@ namespace NationalInstruments.VeriStand.Tests
         public void Dispose()
         {
             new Factory().GetIWorkspace2(Gateway).DisconnectFromSystem(string.Empty, true);
+            new Factory().GetIWorkspace2("localhost").DisconnectFromSystem(string.Empty, true);
             Directory.Delete(_folder, true);
         }
 
@@ -110,11 +111,29 @@ namespace NationalInstruments.VeriStand.Tests
         }
 
         [Fact]
+        public async Task ConnectingCreatesTheServicesThatWriteReadAndFaultChannels()
+        {
+            var sdf = SaveSystemDefinition().Root.GetDocumentPath();
+            var host = await StartAsync("-nivsprj", Path.Combine(_folder, "P", "P.nivsprj"), "-sysDef", sdf, "-gateway", "localhost");
+            await host.GetSharedExportedValue<VeriStandHelper>().UpdatingSystemDefinitionTask;
+            new Factory().GetIWorkspace2("localhost").ConnectToSystem(sdf, new DeployOptions { DeploySystemDefinition = true }).ThrowIfError();
+
+            await host.ActiveRunTimeServiceProvider().ConnectAsync();
+            var tags = host.GetRunTimeService<ITagService>();
+            await tags.SetTagValueAsync(Channel, TagFactory.CreateTag(42d));
+            var written = (await tags.GetTagValueAsync(Channel)).TagToDouble();
+            await host.GetRunTimeService<IFaultService>().SetFaultValueAsync(Channel, 7d);
+
+            Assert.Equal(RunTimeProviderStatus.Connected, host.ActiveRunTimeServiceProvider().Status);
+            Assert.Equal(42d, written);
+            Assert.Equal(7d, (await tags.GetTagValueAsync(Channel)).TagToDouble());
+            Assert.Equal(Tuple.Create(true, 7d), await host.GetRunTimeService<IFaultService>().GetFaultValueAsync(Channel));
+        }
+
+        [Fact]
         public async Task ConnectingWithoutAnActiveSystemDefinitionFailsAndLeavesNoServices()
         {
-            var startupInfo = new VeriStandStartupInfo(CodeReadiness.Release, null);
-            var featureSet = await EditorHost.StartLicensedAsync(startupInfo, startupInfo.CreateLicensingProvider(), new[] { "-gateway", "localhost" });
-            var host = ((ApplicationFeatureSet)featureSet).Host;
+            var host = await StartAsync("-gateway", "localhost");
             var provider = host.ActiveRunTimeServiceProvider();
 
             // The gateway at the project's address answers, but no system definition is active: the connect fails.
@@ -122,6 +141,13 @@ namespace NationalInstruments.VeriStand.Tests
 
             Assert.Equal(RunTimeProviderStatus.Disconnected, provider.Status);
             Assert.Null(host.GetRunTimeService<ITagService>());
+        }
+
+        private static async Task<ICompositionHost> StartAsync(params string[] args)
+        {
+            var startupInfo = new VeriStandStartupInfo(CodeReadiness.Release, null);
+            var featureSet = await EditorHost.StartLicensedAsync(startupInfo, startupInfo.CreateLicensingProvider(), args);
+            return ((ApplicationFeatureSet)featureSet).Host;
         }
 
         private SysDef.SystemDefinition SaveSystemDefinition()

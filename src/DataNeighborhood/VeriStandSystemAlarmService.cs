@@ -11,7 +11,7 @@ namespace NationalInstruments.VeriStand.ServiceModel
     /// <summary>
     /// Provides communication between HMI and the VeriStand alarm API
     /// </summary>
-    public class VeriStandAlarmService : BaseGatewayService, IAlarmService
+    public class VeriStandAlarmService : BaseGatewayService, IAlarmService, IGatewayService
     {
         private IWorkspace2 _workspace;
         internal IAlarmManager2 AlarmManager2 { get; set; }

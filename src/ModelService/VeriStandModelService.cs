@@ -12,7 +12,7 @@ namespace NationalInstruments.VeriStand.ServiceModel
     /// <summary>
     /// Exposes VeriStand Gateway modelling methods to other FOS components.
     /// </summary>
-    public class VeriStandModelService : BaseGatewayService, IModelService
+    public class VeriStandModelService : BaseGatewayService, IModelService, IGatewayService
     {
         /// <summary>
         /// The model manager of the Gateway connection, used to access model parameters.

@@ -428,6 +428,8 @@ namespace NationalInstruments.SourceModel
         protected virtual void OnReadFromStreamComplete(SourceFile result)
         {
             _loaded = result;
+            // The envoy refers to what was read as soon as it is read (derived helpers use it when their load goes on).
+            Envoy?.SetReferenceDefinition((Element)result?.MainDefinition ?? result);
         }
 
         /// <summary>Opens the storage path and reads it.</summary>

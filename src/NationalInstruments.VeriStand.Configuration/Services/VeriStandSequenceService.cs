@@ -23,7 +23,7 @@ namespace NationalInstruments.VeriStand.ServiceModel
     /// <summary>
     /// Service that wraps connection, start, stop, pause, and run functionality and supports sequence management.
     /// </summary>
-    public class VeriStandSequenceService : BaseGatewayService, ISequenceService
+    public class VeriStandSequenceService : BaseGatewayService, ISequenceService, IGatewayService
     {
         /// <summary>
         /// The current workspace connected

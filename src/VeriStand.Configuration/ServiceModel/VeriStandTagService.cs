@@ -21,7 +21,7 @@ namespace NationalInstruments.VeriStand.ServiceModel
     /// The <see cref="VeriStandTagService"/> subscribes to and unsubscribes from channel value tags and reads and writes values to the system.
     /// </summary>
     [DataModelType("e9c8608f-3134-4b9b-9c91-611be239ff1c")]
-    public class VeriStandTagService : BaseGatewayService, ITagService
+    public class VeriStandTagService : BaseGatewayService, ITagService, IGatewayService
     {
         private const int ChannelNotDeployedErrorCode = -307654;
 

@@ -20,7 +20,7 @@ namespace NationalInstruments.VeriStand.ServiceModel
     /// <summary>
     /// Represents a runtime service responsible for all interaction with the data model through the VeriStand Gateway.
     /// </summary>
-    public class VeriStandCalibrationService : BaseGatewayService, ICalibrationService
+    public class VeriStandCalibrationService : BaseGatewayService, ICalibrationService, IGatewayService
     {
         private ICalibration2 _calibrationInterface;
         private bool _usingLegacyCalibration;

@@ -8,7 +8,7 @@ using NationalInstruments.VeriStand.ClientAPI;
 
 namespace NationalInstruments.VeriStand.ServiceModel
 {
-    public class VeriStandFaultService : BaseGatewayService, IFaultService
+    public class VeriStandFaultService : BaseGatewayService, IFaultService, IGatewayService
     {
         private IChannelFault _faultManager;
 

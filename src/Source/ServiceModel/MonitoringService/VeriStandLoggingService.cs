@@ -9,7 +9,7 @@ using NationalInstruments.VeriStand.Resources;
 
 namespace NationalInstruments.VeriStand.ServiceModel
 {
-    public class VeriStandLoggingService : BaseGatewayService, IVeriStandLoggingService
+    public class VeriStandLoggingService : BaseGatewayService, IVeriStandLoggingService, IGatewayService
     {
         private IDataLogging _loggingManager;
         private EventHandler<DataLoggingSessionStateChangeEventArgs> _sessionStateChangedEventHandler;

@@ -18,7 +18,7 @@ namespace NationalInstruments.VeriStand.ServiceModel
     /// The <see cref="VeriStandWorkspaceService"/> is the VeriStand implementation for the workspace model.
     /// </summary>
     [DataModelType("2fbfc27e-7d9c-4921-a2f0-4a68949591be")]
-    public class VeriStandWorkspaceService : BaseGatewayService, IWorkspaceService
+    public class VeriStandWorkspaceService : BaseGatewayService, IWorkspaceService, IGatewayService
     {
         private IWorkspace2 _workspace;
         private readonly Dictionary<string, string> _aliasToChannelDictionary = new Dictionary<string, string>();

@@ -17,7 +17,7 @@ using NationalInstruments.VeriStand.SystemDefinitionAPI;
 namespace NationalInstruments.VeriStand.ServiceModel
 {
     /// <inheritdoc />
-    public class VeriStandStreamService : BaseGatewayService, IStreamService
+    public class VeriStandStreamService : BaseGatewayService, IStreamService, IGatewayService
     {
         private IChannelStreamMonitor _channelStreamMonitor;
         private readonly Dictionary<Action<IStreamPacket>, EventHandler<ChannelStreamEventArgs>> _channelActionToEventMappings = new Dictionary<Action<IStreamPacket>, EventHandler<ChannelStreamEventArgs>>();
