@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -6,8 +7,10 @@ using NationalInstruments.Composition;
 using NationalInstruments.Core;
 using NationalInstruments.VeriStand.Application;
 using NationalInstruments.VeriStand.ClientAPI;
+using NationalInstruments.VeriStand.ClientAPI.Logging;
 using NationalInstruments.VeriStand.ServiceModel;
 using NationalInstruments.VeriStand.Shell;
+using NationalInstruments.VeriStand.SourceModel;
 using NationalInstruments.Hmi.Core.Services;
 using NationalInstruments.Shell;
 using VeriStandEditorHost;
@@ -17,8 +20,9 @@ using SysDef = NationalInstruments.VeriStand.SystemDefinitionAPI;
 namespace NationalInstruments.VeriStand.Tests
 {
     /// <summary>
-    /// Gateway and run-time services (J27 connect, J28 channel values, J30 faults, J29 streaming, J32 calibration, J34 gateway errors) against the gateway
-    /// stand-in at localhost / 127.0.0.1.
+    /// Gateway and run-time services against the gateway stand-in at localhost / 127.0.0.1: J23 legacy project,
+    /// J27 connect, J28 channel values, J29 streaming, J30 faults, alarms and logging, J31 sequences, J32 calibration,
+    /// J34 gateway errors.
     /// </summary>
     public sealed class ServicesTests : IDisposable
     {
@@ -113,12 +117,7 @@ namespace NationalInstruments.VeriStand.Tests
         [Fact]
         public async Task ConnectingCreatesTheServicesThatWriteReadAndFaultChannels()
         {
-            var sdf = SaveSystemDefinition().Root.GetDocumentPath();
-            var host = await StartAsync("-nivsprj", Path.Combine(_folder, "P", "P.nivsprj"), "-sysDef", sdf, "-gateway", "localhost");
-            await host.GetSharedExportedValue<VeriStandHelper>().UpdatingSystemDefinitionTask;
-            new Factory().GetIWorkspace2("localhost").ConnectToSystem(sdf, new DeployOptions { DeploySystemDefinition = true }).ThrowIfError();
-
-            await host.ActiveRunTimeServiceProvider().ConnectAsync();
+            var host = await ConnectAsync();
             var tags = host.GetRunTimeService<ITagService>();
             await tags.SetTagValueAsync(Channel, TagFactory.CreateTag(42d));
             var written = (await tags.GetTagValueAsync(Channel)).TagToDouble();
@@ -143,6 +142,82 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.Null(host.GetRunTimeService<ITagService>());
         }
 
+        [Fact]
+        public async Task SequenceRunsPausesAndStopsThroughTheSequenceService()
+        {
+            var host = await ConnectAsync();
+            var sequences = host.GetRunTimeService<ISequenceService>();
+            var states = new List<SequenceState>();
+            var completions = 0;
+            DOnSequenceStateChange onState = (sender, e) => states.Add(e.state);
+            DOnSequenceComplete onComplete = (sender, e) => completions++;
+
+            await sequences.RunSequenceAsync(Path.Combine(_folder, "Ramp.nivsseq"), "Controller", "Control 1", new SequenceParameterAssignmentInfo[0], onComplete, onState);
+            await sequences.PauseSequenceAsync("Control 1");
+            await sequences.StopSequenceAsync("Control 1");
+
+            Assert.Equal(new[] { SequenceState.Waiting, SequenceState.Running, SequenceState.Paused, SequenceState.Stopped }, states);
+            Assert.Equal(1, completions);
+            await Assert.ThrowsAsync<InvalidOperationException>(() => sequences.PauseSequenceAsync("Control 2"));
+        }
+
+        [Fact]
+        public async Task AlarmLimitsAndEnabledStateGoThroughTheAlarmService()
+        {
+            var host = await ConnectAsync();
+            var alarms = host.GetRunTimeService<IAlarmService>();
+
+            await alarms.SetAlarmLimitsAsync("Controller", "Overspeed", new AlarmInfo { HighLimit = 50d, LowLimit = -5d, DelayDuration = 1d }, null, null);
+            await alarms.SetAlarmEnabledStateAsync("Controller", "Overspeed", false);
+            var alarm = (await alarms.GetAlarmDataForAllTargetsAsync())["Controller"].Single();
+
+            Assert.Equal(("Overspeed", 50d, -5d, 1d, AlarmState.Disabled), (alarm.Name, alarm.HighLimit, alarm.LowLimit, alarm.DelayDuration, alarm.State));
+        }
+
+        [Fact]
+        public async Task LoggingServiceLogsChannelValuesUntilStopped()
+        {
+            var host = await ConnectAsync();
+            var logFile = new TextLogFile(Path.Combine(_folder, "Log.txt"), FileConflictOperation.OverwriteExisting, Delimiter.Comma, 3);
+            logFile.AddChannel("Speed", Channel, false);
+            var states = new List<DataLoggingSessionState>();
+            await host.GetRunTimeService<ITagService>().SetTagValueAsync(Channel, TagFactory.CreateTag(42d));
+
+            var logging = host.GetRunTimeService<IVeriStandLoggingService>();
+            await logging.StartDataLoggingSessionAsync("Log", new DataLoggingSpecification(logFile), e => states.Add(e.Item2));
+            await Task.Delay(300);
+            var files = await logging.StopDataLoggingSessionAsync("Log");
+
+            Assert.Contains("42", File.ReadAllText(files.Single()));
+            Assert.Equal(DataLoggingSessionState.Stopped, states.Last());
+        }
+
+        [Fact]
+        public async Task LegacyProjectServiceServesOnlyProjectsWithALegacyProjectFile()
+        {
+            var without = await StartAsync("-nivsprj", Path.Combine(_folder, "A", "A.nivsprj"), "-gateway", "localhost");
+            Directory.CreateDirectory(Path.Combine(_folder, "P"));
+            File.WriteAllText(Path.Combine(_folder, "P", "P.nivsproj"), "<Project/>");
+            var host = await StartAsync("-nivsprj", Path.Combine(_folder, "P", "P.nivsprj"), "-gateway", "localhost");
+            var legacy = host.GetLegacyProjectService();
+
+            Assert.False(await without.GetLegacyProjectService().InitializeProjectAsync(without.GetActiveProject()));
+            Assert.True(await legacy.InitializeProjectAsync(host.GetActiveProject()));
+            await legacy.DeployAsync();
+            Assert.True(legacy.IsActiveProject());
+        }
+
+        /// Starts the editor on a new project whose active system definition is deployed at localhost, and connects.
+        private async Task<ICompositionHost> ConnectAsync()
+        {
+            var sdf = SaveSystemDefinition().Root.GetDocumentPath();
+            var host = await StartAsync("-nivsprj", Path.Combine(_folder, "P", "P.nivsprj"), "-sysDef", sdf, "-gateway", "localhost");
+            await host.GetSharedExportedValue<VeriStandHelper>().UpdatingSystemDefinitionTask;
+            new Factory().GetIWorkspace2("localhost").ConnectToSystem(sdf, new DeployOptions { DeploySystemDefinition = true }).ThrowIfError();
+            await host.ActiveRunTimeServiceProvider().ConnectAsync();
+            return host;
+        }
+
         private static async Task<ICompositionHost> StartAsync(params string[] args)
         {
             var startupInfo = new VeriStandStartupInfo(CodeReadiness.Release, null);
@@ -155,6 +230,7 @@ namespace NationalInstruments.VeriStand.Tests
             var path = Path.Combine(_folder, "Engine.nivssdf");
             var definition = new SysDef.SystemDefinition("Engine", "", "", "", "Controller", "Windows", path);
             definition.Root.GetTargets().GetTargetList()[0].GetUserChannels().AddUserChannel(new SysDef.UserChannel("Speed", "", "rpm", 0d), out _);
+            definition.Root.GetTargets().GetTargetList()[0].GetAlarms().AddAlarm(new SysDef.Alarm("Overspeed", ""), out _);
             definition.SaveSystemDefinitionFile(out _);
             return definition;
         }

@@ -908,7 +908,7 @@ namespace NationalInstruments.SourceModel
             bool had = _values.TryGetValue(symbol, out var old);
             if (had && Equals(old, value)) return;
             var name = PropertyRegistry.Find(symbol)?.Name ?? symbol.Name;
-            TransactionRecruiter.RecordTransaction(new PropertyExpressionTransactionItem(this, symbol, name, had ? old : DefaultValue(symbol), value, v => _values[symbol] = v) { Hints = TransactionHints.Semantic });
+            TransactionRecruiter.RecordTransaction(new PropertyExpressionTransactionItem(this, symbol, name, had ? old : symbol.DefaultMetadata.DefaultValue, value, v => _values[symbol] = v) { Hints = TransactionHints.Semantic });
             _values[symbol] = value;
             NotifyPropertyChanged(name);
         }

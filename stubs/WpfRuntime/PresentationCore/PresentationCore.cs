@@ -2,6 +2,17 @@
 // start path needs to load (see stubs/WpfRuntime/PresentationFramework). Nothing is rendered.
 
 
+namespace System.Windows
+{
+    /// <summary>WPF's visibility values (only the values are kept: nothing is shown).</summary>
+    public enum Visibility
+    {
+        Visible = 0,
+        Hidden = 1,
+        Collapsed = 2,
+    }
+}
+
 namespace System.Windows.Media
 {
     /// <summary>Only its name is needed here.</summary>
