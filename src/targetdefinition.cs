@@ -31,7 +31,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
         /// </summary>
         public const string ElementName = "TargetDefinition";
 
-        private const string VeriStandNamespace = "http://www.vendor.example/VeriStand";
+        private const string VeriStandNamespace = "http://www.ni.com/VeriStand";
 
         private Target _target;
 

@@ -128,7 +128,7 @@ namespace NationalInstruments.VeriStand.Tests
         {
             var provider = _host.GetExports<FeatureTogglesProvider>().Select(e => e.Value).OfType<VeriStandFeatureToggles>().Single();
 
-            Assert.Equal(15, provider.FeatureToggles.Count());
+            Assert.Equal(16, provider.FeatureToggles.Count());
             Assert.True(VeriStandFeatureToggles.IsNextGenSystemDefinitionEnabled);
             Assert.False(VeriStandFeatureToggles.IsSimulationModelUndoEnabled);
         }

@@ -23,6 +23,7 @@ namespace NationalInstruments.Restricted.FeatureToggles
     [ExposeFeatureToggle("VeriStand", "PEF-based data engine support", VeriStandFeatureToggles.PefDataEngineSupport, CodeReadiness.AlphaFunctioning)]
     [ExposeFeatureToggle("VeriStand", "Enable Array control on screens", VeriStandFeatureToggles.ArraysOnScreens, CodeReadiness.Production)]
     [ExposeFeatureToggle("VeriStand", "Show error icon in screen document toolbar", VeriStandFeatureToggles.ShowErrorIconInScreenToolBar, CodeReadiness.Production)]
+    [ExposeFeatureToggle("VeriStand", "Edit user channels in the System Definition palette", VeriStandFeatureToggles.EditUserChannels, CodeReadiness.Production)]
     public sealed class VeriStandFeatureToggles : FeatureTogglesProvider<VeriStandFeatureToggles>
     {
         /// <summary>
@@ -207,5 +208,10 @@ namespace NationalInstruments.Restricted.FeatureToggles
         public static bool IsShowErrorIconInScreenToolBarEnabled { get { return _showErrorIconInScreenToolBar.IsEnabled; } }
 
         private static readonly FeatureToggleValueCache _showErrorIconInScreenToolBar = CreateFeatureToggleValueCache(ShowErrorIconInScreenToolBar);
+
+        /// <summary>
+        /// Edit user channels in the System Definition palette (read by UserChannelCommandContentProvider's RequiredFeatureToggle)
+        /// </summary>
+        public const string EditUserChannels = FeaturePrefix + "EditUserChannels";
     }
 }

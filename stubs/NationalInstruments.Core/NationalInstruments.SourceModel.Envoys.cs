@@ -363,7 +363,7 @@ namespace NationalInstruments.SourceModel.Envoys
         /// Whether the envoy may be moved to another owner.
         public bool Reparentable { get; set; } = true;
 
-        public Project Project => GetFirstSelfAndAncestorOfType<Project>();
+        public Project Project => GetFirstSelfAndAncestorOfType<Project>() ?? GetEnvoyManager()?.File?.ReferencingEnvoy?.Project;
 
         /// The definition the envoy stands for (null while its file is not loaded).
         public Definition ReferenceDefinition => _referenceDefinition as Definition;
@@ -1137,6 +1137,9 @@ namespace NationalInstruments.SourceModel.Envoys
                     new XAttribute("ModelDefinitionNamespace", e.ModelDefinitionType?.Namespace ?? string.Empty),
                     e.IsFileEnvoy ? new XAttribute("StoragePath", StorageManager.MakeRelativeStoragePath(e.GetFilePath())) : null,
                     !e.IsFileEnvoy && e.ReferenceDefinition != null ? ElementSerializer.Generate(e.ReferenceDefinition) : null)));
+            // The project's own attached properties (e.g. VeriStand's operation mode and version) are kept as attributes.
+            xml.Add(AttachedPropertiesSet.Where(i => i.Serializer is Persistence.PropertySerializer)
+                .Select(i => new XAttribute(i.AttachedName, ((Persistence.PropertySerializer)i.Serializer).Serialize(i.Getter(this)))));
             var directory = Path.GetDirectoryName(Path.GetFullPath(StoragePath));
             if (!string.IsNullOrEmpty(directory))
             {
@@ -1159,6 +1162,11 @@ namespace NationalInstruments.SourceModel.Envoys
             var xml = XElement.Load(storagePath);
             using (project.TransactionRecruiter.DisableTransactionRecording())
             {
+                foreach (var info in PropertyRegistry.Attached().Where(i => i.Serializer is Persistence.PropertySerializer && xml.Attribute(i.AttachedName) != null))
+                {
+                    info.Setter(project, ((Persistence.PropertySerializer)info.Serializer).Deserialize((string)xml.Attribute(info.AttachedName)));
+                }
+
                 foreach (var item in xml.Elements(XName.Get(EnvoyElementName, XmlNamespace)))
                 {
                     var type = new BindingKeyword((string)item.Attribute("ModelDefinitionType"), (string)item.Attribute("ModelDefinitionNamespace"));

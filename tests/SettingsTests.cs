@@ -1,0 +1,170 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using NationalInstruments.Composition;
+using NationalInstruments.Core;
+using NationalInstruments.Core.IO;
+using NationalInstruments.SourceModel.Envoys;
+using NationalInstruments.VeriStand.Application;
+using NationalInstruments.VeriStand.ClientAPI;
+using NationalInstruments.VeriStand.ClientAPI.Logging;
+using NationalInstruments.VeriStand.ServiceModel;
+using NationalInstruments.SourceModel;
+using NationalInstruments.Hmi.Core.Services;
+using NationalInstruments.VeriStand.SourceModel;
+using NationalInstruments.VeriStand.SourceModel.Mapping;
+using NationalInstruments.VeriStand.SourceModel.LoggingSpecification;
+using NationalInstruments.Shell;
+using VeriStandEditorHost;
+using Xunit;
+using SysDef = NationalInstruments.VeriStand.SystemDefinitionAPI;
+
+namespace NationalInstruments.VeriStand.Tests
+{
+    /// <summary>
+    /// J17 project settings, J20 edit locks.
+    /// </summary>
+    public sealed class SettingsTests : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "vs-settings-" + Guid.NewGuid().ToString("N"));
+
+        public SettingsTests()
+        {
+            Directory.CreateDirectory(_folder);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_folder, true);
+        }
+
+        [Fact]
+        public async Task ProjectSettingsAreKeptInTheProjectFileAndTheActiveSystemDefinitionCanBeSwitched()
+        {
+            var projectPath = Path.Combine(_folder, "P", "P.nivsprj");
+            var host = await StartAsync("-nivsprj", projectPath, "-sysDef", SaveSystemDefinition("Engine"));
+            var helper = host.GetSharedExportedValue<VeriStandHelper>();
+            await helper.UpdatingSystemDefinitionTask;
+            var project = host.GetActiveProject();
+            project.SetGatewayAddress("127.0.0.1");
+            project.SetDeploymentTimeout(5000);
+            project.SetIndefiniteDeploymentTimeout();
+            project.TransactSetOperationMode(ProjectOperationMode.Operator);
+            project.TransactSetVersion(new Version(3, 1));
+            var brake = SaveSystemDefinition("Brake");
+            await helper.SetAndLoadActiveSystemDefinitionAsync(brake, project);
+            await project.SaveAsync();
+
+            var reopened = (await StartAsync("-nivsprj", projectPath)).GetActiveProject();
+
+            Assert.Equal("127.0.0.1", helper.Gateway);
+            Assert.True(LongPath.PathNameEquals(brake, helper.SystemDefinitionPath));
+            Assert.NotNull(project.GetSystemDefinitionEnvoy(brake));
+            Assert.Equal("127.0.0.1", reopened.GetGatewayAddress());
+            Assert.True(reopened.IsIndefiniteDeploymentTimeout());
+            Assert.Equal(ProjectOperationMode.Operator, reopened.GetOperationMode());
+            Assert.Equal(new Version(3, 1), reopened.GetVersion());
+            reopened.ClearIndefiniteDeploymentTimeout();
+            Assert.False(reopened.IsIndefiniteDeploymentTimeout());
+            Assert.Equal(5000, reopened.GetDeploymentTimeout());
+        }
+
+        [Fact]
+        public async Task SystemDefinitionIsLockedForEditingInOperatorModeAndSaysSoWhenTheModeChanges()
+        {
+            var host = await StartAsync("-nivsprj", Path.Combine(_folder, "P", "P.nivsprj"), "-sysDef", SaveSystemDefinition("Engine"));
+            await host.GetSharedExportedValue<VeriStandHelper>().UpdatingSystemDefinitionTask;
+            var project = host.GetActiveProject();
+            var envoyManager = project.GetActiveSystemDefinitionEnvoyManager();
+            await SystemDefinitionConverter.ConvertAsync(host.GetActiveSystemDefinition(), envoyManager);
+            var target = envoyManager.FindTargetDefinitionEnvoys().Single();
+            var locks = Assert.Single(target.EnvoyServices.OfType<SystemDefinitionEditingDocumentLockService>());
+            var changed = new List<string>();
+            locks.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+
+            project.TransactSetOperationMode(ProjectOperationMode.Operator);
+
+            // The licence stand-in refuses, so the editor is in operator mode whatever the project says.
+            Assert.Equal(EnvoyPermissions.None, locks.Permissions);
+            Assert.Equal(EnvoyPermissions.Standard, locks.SupportedPermissions);
+            Assert.Contains(nameof(locks.Permissions), changed);
+        }
+
+        private static async Task<ICompositionHost> StartAsync(params string[] args)
+        {
+            var startupInfo = new VeriStandStartupInfo(CodeReadiness.Release, null);
+            return ((ApplicationFeatureSet)await EditorHost.StartLicensedAsync(startupInfo, startupInfo.CreateLicensingProvider(), args)).Host;
+        }
+
+        private string SaveSystemDefinition(string name)
+        {
+            var path = Path.Combine(_folder, name + ".nivssdf");
+            new SysDef.SystemDefinition(name, "", "", "", "Controller", "Windows", path).SaveSystemDefinitionFile(out _);
+            return path;
+        }
+    }
+
+    /// <summary>
+    /// J64 logging run: a logging configuration starts and stops its logging session on the gateway stand-in at localhost.
+    /// </summary>
+    // The gateway stand-in at localhost is one per process: run in ServicesTests' collection (see AlarmLedTests).
+    [Collection("Test collection for NationalInstruments.VeriStand.Tests.ServicesTests")]
+    public sealed class LoggingRunTests : IDisposable
+    {
+        private const string Channel = "Targets/Controller/User Channels/Speed";
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "vs-logrun-" + Guid.NewGuid().ToString("N"));
+
+        public LoggingRunTests()
+        {
+            Directory.CreateDirectory(_folder);
+        }
+
+        public void Dispose()
+        {
+            new Factory().GetIWorkspace2("localhost").DisconnectFromSystem(string.Empty, true);
+            Directory.Delete(_folder, true);
+        }
+
+        [Fact]
+        public async Task LoggingConfigurationStartsAndStopsItsSessionOnTheGateway()
+        {
+            var path = Path.Combine(_folder, "Engine.nivssdf");
+            var definition = new SysDef.SystemDefinition("Engine", "", "", "", "Controller", "Windows", path);
+            definition.Root.GetTargets().GetTargetList()[0].GetUserChannels().AddUserChannel(new SysDef.UserChannel("Speed", "", "rpm", 0d), out _);
+            definition.SaveSystemDefinitionFile(out _);
+            var startupInfo = new VeriStandStartupInfo(CodeReadiness.Release, null);
+            var host = ((ApplicationFeatureSet)await EditorHost.StartLicensedAsync(startupInfo, startupInfo.CreateLicensingProvider(),
+                new[] { "-nivsprj", Path.Combine(_folder, "P", "P.nivsprj"), "-sysDef", path, "-gateway", "localhost" })).Host;
+            await host.GetSharedExportedValue<VeriStandHelper>().UpdatingSystemDefinitionTask;
+            new Factory().GetIWorkspace2("localhost").ConnectToSystem(path, new DeployOptions { DeploySystemDefinition = true }).ThrowIfError();
+            await host.ActiveRunTimeServiceProvider().ConnectAsync();
+            var spec = LoggingSpecificationModel.Create(new ElementCreateInfo(host));
+            SourceFile.CreateScratchSourceFile(host).AddDefinition(spec);
+            var config = spec.LoggingConfigurationModel;
+            var channel = (SerializableChannelModel)SerializableChannelModel.CreateSerializableChannelModel(new ElementCreateInfo(host));
+            channel.ChannelPath = Channel;
+            config.Channels.Add(channel);
+            config.BaseLogFilePath = _folder + Path.DirectorySeparatorChar;
+            config.LogFileName = "Run.tdms";
+
+            config.LogState = LoggingConfigurationState.Started;
+            Assert.True(await WaitAsync(() => config.SessionState == DataLoggingSessionState.Running));
+            config.LogState = LoggingConfigurationState.Stopped;
+
+            Assert.True(await WaitAsync(() => config.SessionState == DataLoggingSessionState.Stopped));
+            Assert.True(File.Exists(Path.Combine(_folder, "Run.tdms")));
+        }
+
+        // The model talks to the gateway without waiting: poll until the condition holds (or 5 s pass).
+        private static async Task<bool> WaitAsync(Func<bool> condition)
+        {
+            for (var i = 0; i < 100 && !condition(); i++)
+            {
+                await Task.Delay(50);
+            }
+            return condition();
+        }
+    }
+}
