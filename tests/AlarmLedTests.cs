@@ -49,9 +49,7 @@ namespace NationalInstruments.VeriStand.Tests
             target.GetUserChannels().AddUserChannel(new SysDef.UserChannel("Speed", "", "rpm", 0d), out _);
             target.GetAlarms().AddAlarm(new SysDef.Alarm("Overspeed", ""), out _);
             definition.SaveSystemDefinitionFile(out _);
-            var startupInfo = new VeriStandStartupInfo(CodeReadiness.Release, null);
-            var host = ((ApplicationFeatureSet)await EditorHost.StartLicensedAsync(startupInfo, startupInfo.CreateLicensingProvider(),
-                new[] { "-nivsprj", Path.Combine(_folder, "P", "P.nivsprj"), "-sysDef", path, "-gateway", "localhost" })).Host;
+            var host = await Editor.StartAsync(new[] { "-nivsprj", Path.Combine(_folder, "P", "P.nivsprj"), "-sysDef", path, "-gateway", "localhost" });
             await host.GetSharedExportedValue<VeriStandHelper>().UpdatingSystemDefinitionTask;
             var workspace = new Factory().GetIWorkspace2("localhost");
             workspace.ConnectToSystem(path, new DeployOptions { DeploySystemDefinition = true }).ThrowIfError();

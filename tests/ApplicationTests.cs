@@ -72,8 +72,7 @@ namespace NationalInstruments.VeriStand.Tests
         [Fact]
         public async Task TemplateLeafCreatesTheProjectWithTheChosenSystemDefinitionAndMovesToTheNextName()
         {
-            var startupInfo = new VeriStandStartupInfo(CodeReadiness.Release, null);
-            var host = ((ApplicationFeatureSet)await EditorHost.StartLicensedAsync(startupInfo, startupInfo.CreateLicensingProvider(), new string[0])).Host;
+            var host = await Editor.StartAsync(new string[0]);
             var template = Directory.GetFiles(Path.GetDirectoryName(typeof(VeriStandTemplateLeafFactory).Assembly.Location), "*.nivsprj", SearchOption.AllDirectories).First();
             var systemDefinitionPath = Path.Combine(_folder, "Engine.nivssdf");
             new SystemDefinitionAPI.SystemDefinition("Engine", "", "", "", "Controller", "Windows", systemDefinitionPath).SaveSystemDefinitionFile(out _);

@@ -12,6 +12,8 @@ using NationalInstruments.VeriStand.SourceModel;
 using VeriStandEditorHost;
 using Xunit;
 
+using static NationalInstruments.VeriStand.Tests.Editor;
+
 namespace NationalInstruments.VeriStand.Tests
 {
     /// <summary>
@@ -66,13 +68,6 @@ namespace NationalInstruments.VeriStand.Tests
 
             Assert.True(LongPath.PathNameEquals(projectPath, host.GetActiveProject().StoragePath));
             Assert.Equal("localhost", host.GetSharedExportedValue<VeriStandHelper>().Gateway);
-        }
-
-        private static async Task<ICompositionHost> StartAsync(params string[] args)
-        {
-            var startupInfo = new VeriStandStartupInfo(CodeReadiness.Release, null);
-            var featureSet = await EditorHost.StartLicensedAsync(startupInfo, startupInfo.CreateLicensingProvider(), args);
-            return ((ApplicationFeatureSet)featureSet).Host;
         }
     }
 }

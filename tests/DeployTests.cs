@@ -96,9 +96,7 @@ namespace NationalInstruments.VeriStand.Tests
         {
             var sdf = Path.Combine(_folder, "Engine.nivssdf");
             new SysDef.SystemDefinition("Engine", "", "", "", "Controller", operatingSystem, sdf).SaveSystemDefinitionFile(out _);
-            var startupInfo = new VeriStandStartupInfo(CodeReadiness.Release, null);
-            var host = ((ApplicationFeatureSet)await EditorHost.StartLicensedAsync(startupInfo, startupInfo.CreateLicensingProvider(),
-                new[] { "-nivsprj", Path.Combine(_folder, "P", "P.nivsprj"), "-sysDef", sdf, "-gateway", "localhost" })).Host;
+            var host = await Editor.StartAsync(new[] { "-nivsprj", Path.Combine(_folder, "P", "P.nivsprj"), "-sysDef", sdf, "-gateway", "localhost" });
             await host.GetSharedExportedValue<VeriStandHelper>().UpdatingSystemDefinitionTask;
             return host;
         }

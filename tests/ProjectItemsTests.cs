@@ -14,6 +14,8 @@ using VeriStandEditorHost;
 using Xunit;
 using SysDef = NationalInstruments.VeriStand.SystemDefinitionAPI;
 
+using static NationalInstruments.VeriStand.Tests.Editor;
+
 namespace NationalInstruments.VeriStand.Tests
 {
     /// <summary>
@@ -65,12 +67,6 @@ namespace NationalInstruments.VeriStand.Tests
             var item = Assert.IsType<VeriStandRootProjectItemInfoService>(root.QueryService<IProjectItemInfo>().Single());
 
             Assert.False(item.CanRename);
-        }
-
-        private static async Task<ICompositionHost> StartAsync(params string[] args)
-        {
-            var startupInfo = new VeriStandStartupInfo(CodeReadiness.Release, null);
-            return ((ApplicationFeatureSet)await EditorHost.StartLicensedAsync(startupInfo, startupInfo.CreateLicensingProvider(), args)).Host;
         }
 
         private string SaveSystemDefinition(string name)

@@ -17,6 +17,8 @@ using VeriStandEditorHost;
 using Xunit;
 using SysDef = NationalInstruments.VeriStand.SystemDefinitionAPI;
 
+using static NationalInstruments.VeriStand.Tests.Editor;
+
 namespace NationalInstruments.VeriStand.Tests
 {
     /// <summary>
@@ -216,13 +218,6 @@ namespace NationalInstruments.VeriStand.Tests
             new Factory().GetIWorkspace2("localhost").ConnectToSystem(sdf, new DeployOptions { DeploySystemDefinition = true }).ThrowIfError();
             await host.ActiveRunTimeServiceProvider().ConnectAsync();
             return host;
-        }
-
-        private static async Task<ICompositionHost> StartAsync(params string[] args)
-        {
-            var startupInfo = new VeriStandStartupInfo(CodeReadiness.Release, null);
-            var featureSet = await EditorHost.StartLicensedAsync(startupInfo, startupInfo.CreateLicensingProvider(), args);
-            return ((ApplicationFeatureSet)featureSet).Host;
         }
 
         private SysDef.SystemDefinition SaveSystemDefinition()

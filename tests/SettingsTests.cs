@@ -21,6 +21,8 @@ using VeriStandEditorHost;
 using Xunit;
 using SysDef = NationalInstruments.VeriStand.SystemDefinitionAPI;
 
+using static NationalInstruments.VeriStand.Tests.Editor;
+
 namespace NationalInstruments.VeriStand.Tests
 {
     /// <summary>
@@ -92,12 +94,6 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.Contains(nameof(locks.Permissions), changed);
         }
 
-        private static async Task<ICompositionHost> StartAsync(params string[] args)
-        {
-            var startupInfo = new VeriStandStartupInfo(CodeReadiness.Release, null);
-            return ((ApplicationFeatureSet)await EditorHost.StartLicensedAsync(startupInfo, startupInfo.CreateLicensingProvider(), args)).Host;
-        }
-
         private string SaveSystemDefinition(string name)
         {
             var path = Path.Combine(_folder, name + ".nivssdf");
@@ -134,9 +130,7 @@ namespace NationalInstruments.VeriStand.Tests
             var definition = new SysDef.SystemDefinition("Engine", "", "", "", "Controller", "Windows", path);
             definition.Root.GetTargets().GetTargetList()[0].GetUserChannels().AddUserChannel(new SysDef.UserChannel("Speed", "", "rpm", 0d), out _);
             definition.SaveSystemDefinitionFile(out _);
-            var startupInfo = new VeriStandStartupInfo(CodeReadiness.Release, null);
-            var host = ((ApplicationFeatureSet)await EditorHost.StartLicensedAsync(startupInfo, startupInfo.CreateLicensingProvider(),
-                new[] { "-nivsprj", Path.Combine(_folder, "P", "P.nivsprj"), "-sysDef", path, "-gateway", "localhost" })).Host;
+            var host = await Editor.StartAsync(new[] { "-nivsprj", Path.Combine(_folder, "P", "P.nivsprj"), "-sysDef", path, "-gateway", "localhost" });
             await host.GetSharedExportedValue<VeriStandHelper>().UpdatingSystemDefinitionTask;
             new Factory().GetIWorkspace2("localhost").ConnectToSystem(path, new DeployOptions { DeploySystemDefinition = true }).ThrowIfError();
             await host.ActiveRunTimeServiceProvider().ConnectAsync();
