@@ -282,7 +282,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
 
         protected internal override TerminalSide GetPreferredTerminalSide(MappingDiagramNodeTerminal terminal)
         {
-            return TerminalSide.Top;
+            return terminal.Direction == Direction.Input ? TerminalSide.Left : TerminalSide.Right;
         }
 
         /// <summary>

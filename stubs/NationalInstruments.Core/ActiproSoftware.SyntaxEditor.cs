@@ -69,10 +69,7 @@ namespace ActiproSoftware.Text.Tagging.Implementation
     {
         public CodeDocumentTaggerProvider(Type taggerType)
         {
-            TaggerType = taggerType;
         }
-
-        public Type TaggerType { get; }
     }
 }
 
@@ -131,10 +128,7 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor
     {
         public AdornmentManagerProvider(Type managerType)
         {
-            ManagerType = managerType;
         }
-
-        public Type ManagerType { get; }
     }
 
     /// <summary>The code editor: a text box that edits its <see cref="Document"/>.</summary>
@@ -237,9 +231,6 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor.Adornments.Implementatio
         public IEditorView View { get; }
 
         protected abstract string HintText { get; }
-
-        /// <summary>The hint shown now: the hint text while the document is empty.</summary>
-        public string CurrentHint => string.IsNullOrEmpty(View?.SyntaxEditor?.Document.Text) ? HintText : null;
     }
 }
 
@@ -288,23 +279,9 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt.Implementa
             string autoCompletePreText, string autoCompletePostText)
         {
             Text = text;
-            ImageSourceProvider = imageSourceProvider;
-            DescriptionProvider = descriptionProvider;
-            AutoCompletePreText = autoCompletePreText;
-            AutoCompletePostText = autoCompletePostText;
         }
 
         public string Text { get; }
-
-        public IImageSourceProvider ImageSourceProvider { get; }
-
-        public IContentProvider DescriptionProvider { get; }
-
-        /// <summary>Text inserted before the caret when the item is chosen.</summary>
-        public string AutoCompletePreText { get; }
-
-        /// <summary>Text inserted after the caret when the item is chosen.</summary>
-        public string AutoCompletePostText { get; }
 
         public override string ToString() => Text;
     }

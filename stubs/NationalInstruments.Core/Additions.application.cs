@@ -76,8 +76,6 @@ namespace NationalInstruments.Core
             Message = message;
             Caption = caption;
             Button = button;
-            CloseButtonText = closeButtonText;
-            OkCustomButtonText = okCustomButtonText;
             Image = image;
         }
 
@@ -85,8 +83,6 @@ namespace NationalInstruments.Core
         public string Message { get; }
         public string Caption { get; }
         public NIMessageBoxButton Button { get; }
-        public string CloseButtonText { get; }
-        public string OkCustomButtonText { get; }
         public NIMessageBoxImage Image { get; }
         public NIMessageBoxResult Result { get; private set; } = NIMessageBoxResult.None;
 
@@ -100,20 +96,11 @@ namespace NationalInstruments.Core
 
 namespace NationalInstruments.Shell
 {
-    /// Usage data (customer experience) about projects: kept in memory, nothing is sent anywhere.
+    /// Usage data (customer experience) about projects: not collected here.
     public static partial class ProjectUsageDataLoggingHelper
     {
-        private static readonly List<string> _events = new List<string>();
-
-        /// The events logged so far.
-        public static IReadOnlyList<string> LoggedEvents
-        {
-            get { lock (_events) return _events.ToArray(); }
-        }
-
         public static void LogCreateProject()
         {
-            lock (_events) _events.Add("CreateProject");
         }
     }
 }

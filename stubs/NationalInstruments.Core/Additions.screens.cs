@@ -277,8 +277,6 @@ namespace NationalInstruments.Core
     {
         private static readonly Dictionary<string, string> _formats = new Dictionary<string, string>();
 
-        public static IReadOnlyDictionary<string, string> RegisteredFormats => _formats;
-
         /// Registers the format and returns its name.
         public static string RegisterClipboardFormat(string format, string description)
         {
@@ -472,9 +470,6 @@ namespace NationalInstruments.Controls
             _changePlotsHandlers.Remove(legend);
             if (handler != null) _changePlotsHandlers.Add(legend, handler);
         }
-
-        public static object GetChangePlotsHandler(object legend) =>
-            legend != null && _changePlotsHandlers.TryGetValue(legend, out var handler) ? handler : null;
     }
 }
 
@@ -617,23 +612,12 @@ namespace NationalInstruments.Hmi.Core.Controls.ViewModels
 
 namespace NationalInstruments.Hmi.Core.Controls
 {
-    /// Customer experience (usage) logging of the graph features; keeps the events it logs.
+    /// Customer experience (usage) logging of the graph features: not collected here.
     public static partial class CeipHelper
     {
-        private static readonly List<string> _loggedEvents = new List<string>();
-
-        public static IReadOnlyList<string> LoggedEvents
-        {
-            get { lock (_loggedEvents) return _loggedEvents.ToList(); }
-        }
-
         /// Logs that the visible (time axis) range of a graph was changed.
         public static void CeipLogVisibleRangeChanged(NationalInstruments.Hmi.Core.Controls.ViewModels.HmiGraphViewModel graph)
         {
-            lock (_loggedEvents)
-            {
-                _loggedEvents.Add("VisibleRangeChanged:" + (graph?.Model?.GetType().Name ?? string.Empty));
-            }
         }
     }
 }
@@ -801,12 +785,6 @@ namespace NationalInstruments.Controls
                 if (theme != null) _themes.Add(key, theme);
             }
             return System.Threading.Tasks.Task.CompletedTask;
-        }
-
-        public static ControlDesignPair GetThemeColorPalette(PlatformVisual visual)
-        {
-            var key = (object)visual?.Visual ?? visual;
-            return key != null && _themes.TryGetValue(key, out var theme) ? theme : null;
         }
     }
 }

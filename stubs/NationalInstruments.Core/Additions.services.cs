@@ -389,9 +389,6 @@ namespace NationalInstruments.CBSCommon.DataFilesPane.Services
         /// Extra command-line parameter passed to the viewer before the files.
         public static string TdmsViewerCommandLineParameter { get; set; }
 
-        /// The command line of the last launch.
-        public static string LastCommandLine { get; private set; }
-
         public static void OpenTdmsFilesInFileViewer(string programDataDirectory, string applicationName, IEnumerable<string> files)
         {
             var candidates = new[]
@@ -406,7 +403,6 @@ namespace NationalInstruments.CBSCommon.DataFilesPane.Services
             }
             var arguments = string.Join(" ", new[] { TdmsViewerCommandLineParameter }.Concat((files ?? Enumerable.Empty<string>()).Select(f => "\"" + f + "\""))
                 .Where(a => !string.IsNullOrEmpty(a)));
-            LastCommandLine = viewer + " " + arguments;
             System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(viewer, arguments));
         }
     }
@@ -549,9 +545,9 @@ namespace NationalInstruments.Restricted.Shell
     /// The message list tool window of source files: it can point out one message.
     public partial class SourceFileMessageControl : System.Windows.Controls.ContentControl
     {
-        public NationalInstruments.SourceModel.IMessage HighlightedMessage { get; private set; }
-
-        public void HighlightMessage(NationalInstruments.SourceModel.IMessage message) => HighlightedMessage = message;
+        public void HighlightMessage(NationalInstruments.SourceModel.IMessage message)
+        {
+        }
     }
 }
 

@@ -19,12 +19,8 @@ namespace NationalInstruments.CBSCommon.Controls.WrappedSyntaxEditorControl
     /// A syntax editor used as the visual of a command: its text is the command parameter's value.
     public partial class WrappedSyntaxEditor : ActiproSoftware.Windows.Controls.SyntaxEditor.SyntaxEditor
     {
-        /// When the text is written back to the command parameter.
-        public UpdateSourceTrigger CommandParameterUpdateSourceTrigger { get; private set; } = UpdateSourceTrigger.LostFocus;
-
         public void InitializeCommandParameter(UpdateSourceTrigger updateSourceTrigger)
         {
-            CommandParameterUpdateSourceTrigger = updateSourceTrigger;
             ResetCommandBindings();
         }
 

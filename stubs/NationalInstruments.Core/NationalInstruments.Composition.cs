@@ -289,14 +289,8 @@ namespace NationalInstruments.Composition
             }
         }
 
-        public bool LeftRailVisible { get; private set; } = true;
-
-        public bool RightRailVisible { get; private set; } = true;
-
         public void SetSideRailVisibility(bool leftRailVisible, bool rightRailVisible)
         {
-            LeftRailVisible = leftRailVisible;
-            RightRailVisible = rightRailVisible;
         }
 
         public ConfigurationDialogManager ConfigurationDialogManager() => _configurationDialogManager;
@@ -400,20 +394,10 @@ namespace NationalInstruments.Composition
         OkayCancel
     }
 
-    /// Shows configuration content in a dialog. Without a UI here, the dialog shown is kept as the open dialog until it is
-    /// accepted (when the OK check allows it) or cancelled.
+    /// Shows configuration content in a dialog. Without a UI here, the dialog shown stays open until it is cancelled.
     public sealed partial class ConfigurationDialogManager
     {
-        private Action _onOk;
         private Action _onCancel;
-        private Func<ICommandParameter, ICompositionHost, NationalInstruments.Shell.DocumentEditSite, bool> _canOk;
-
-        /// The content of the open dialog (null when none is open).
-        public object OpenContent { get; private set; }
-
-        public string OpenTitle { get; private set; }
-
-        public ConfigurationDialogMode OpenMode { get; private set; }
 
         public void ShowConfigurationWindow(
             ConfigurationDialogMode mode,
@@ -424,26 +408,7 @@ namespace NationalInstruments.Composition
             Action onCancel,
             Func<ICommandParameter, ICompositionHost, NationalInstruments.Shell.DocumentEditSite, bool> canOk)
         {
-            OpenMode = mode;
-            OpenContent = content;
-            OpenTitle = title;
-            _onOk = onOk;
             _onCancel = onCancel;
-            _canOk = canOk;
-        }
-
-        /// Presses OK: when allowed, the dialog closes and its OK action runs.
-        public bool Accept(ICompositionHost host = null)
-        {
-            if (OpenContent == null || (_canOk != null && !_canOk(null, host, null)))
-            {
-                return false;
-            }
-
-            var onOk = _onOk;
-            Close();
-            onOk?.Invoke();
-            return true;
         }
 
         /// Presses Cancel: the dialog closes and its cancel action runs.
@@ -456,11 +421,7 @@ namespace NationalInstruments.Composition
 
         private void Close()
         {
-            OpenContent = null;
-            OpenTitle = null;
-            _onOk = null;
             _onCancel = null;
-            _canOk = null;
         }
     }
 

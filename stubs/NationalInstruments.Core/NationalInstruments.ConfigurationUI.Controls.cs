@@ -13,10 +13,7 @@ namespace NationalInstruments.ConfigurationUI.Controls
     {
         protected FormulaCompletionProviderBase(IFormulaDataService dataService)
         {
-            DataService = dataService;
         }
-
-        public IFormulaDataService DataService { get; }
 
         protected abstract string CharactersToOpenOn { get; }
 

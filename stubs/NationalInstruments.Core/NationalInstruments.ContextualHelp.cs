@@ -66,12 +66,6 @@ namespace NationalInstruments.ContextualHelp
         public static readonly ICommandEx ReferenceHelpMenuCommand =
             new RelayCommandEx(RelayCommandEx.HandleNoOp) { UniqueId = "NI.HelpCommands:ReferenceHelpMenu", LabelTitle = "_Reference help", MenuParent = MenuPathCommands.HelpMenu };
 
-        /// The help links invoked so far (help is not shown here).
-        public static IReadOnlyList<string> InvokedHelpLinks
-        {
-            get { lock (_invokedLinks) return _invokedLinks.ToArray(); }
-        }
-
         /// "Domain:Kind" (with an optional suffix) as help ids are written.
         public static string CreateFullHelpId(string domainName, string kind, string suffix)
         {
@@ -112,14 +106,6 @@ namespace NationalInstruments.ContextualHelp
             lock (_overlayHelpDisabledTypes)
             {
                 _overlayHelpDisabledTypes.Add(documentType);
-            }
-        }
-
-        public static bool IsOverlayHelpAutoDisplayDisabled(Type documentType)
-        {
-            lock (_overlayHelpDisabledTypes)
-            {
-                return documentType != null && _overlayHelpDisabledTypes.Contains(documentType);
             }
         }
     }
@@ -187,12 +173,9 @@ namespace NationalInstruments.ContextualHelp.View
     {
         public DocumentOverlayHelpContent(OverlayHelpProviderVisualId visualId, string helpId, string title)
         {
-            VisualId = visualId;
             HelpId = helpId;
             Title = title;
         }
-
-        public OverlayHelpProviderVisualId VisualId { get; }
         public string HelpId { get; }
         public string Title { get; }
     }

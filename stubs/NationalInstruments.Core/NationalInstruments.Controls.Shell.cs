@@ -32,7 +32,6 @@ namespace NationalInstruments.Controls.Shell
 
         private readonly ExecuteHandler _execute;
         private readonly CanExecuteHandler _canExecute;
-        private readonly AttachToVisualHandler _attachToVisual;
 
         public ShellRelayCommand()
         {
@@ -41,7 +40,6 @@ namespace NationalInstruments.Controls.Shell
         public ShellRelayCommand(ExecuteHandler execute, CanExecuteHandler canExecute, AttachToVisualHandler attachToVisual)
             : this(execute, canExecute)
         {
-            _attachToVisual = attachToVisual;
         }
 
         public ShellRelayCommand(ExecuteHandler execute)
@@ -66,10 +64,6 @@ namespace NationalInstruments.Controls.Shell
             var site = SiteOf(parameter);
             _execute?.Invoke(parameter, HostOf(parameter, site), site);
         }
-
-        /// Called when a visual that shows the command is made.
-        public void AttachToVisual(PlatformVisual visual, ICommandParameter parameter, NationalInstruments.Composition.ICompositionHost host, DocumentEditSite site) =>
-            _attachToVisual?.Invoke(visual, parameter, host, site);
 
         /// The edit site the command runs in: given with the parameter, else the site of its visual.
         protected static DocumentEditSite SiteOf(ICommandParameter parameter) =>
@@ -354,9 +348,6 @@ namespace NationalInstruments.Controls.Shell
         public List<FilteredTreeViewDataItem<T>> ChildItems => _childItems;
 
         IEnumerable<IFilteredTreeViewDataItem<T>> IFilteredTreeViewDataItem<T>.ChildItems => _childItems;
-
-        /// The text the search matches against.
-        public IEnumerable<string> SearchContent => _searchContent;
 
         /// Orders the children; by display name unless a derived item says otherwise.
         protected virtual IComparer<FilteredTreeViewDataItem<T>> Comparer =>

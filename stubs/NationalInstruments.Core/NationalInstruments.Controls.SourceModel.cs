@@ -81,9 +81,6 @@ namespace NationalInstruments.Controls.SourceModel
         /// The plots of the chart.
         public IEnumerable<HmiGraphPlotModel> Plots => Components.OfType<HmiGraphPlotModel>();
 
-        /// The axes of the chart.
-        public IEnumerable<CartesianAxisModel> Axes => Components.OfType<CartesianAxisModel>();
-
         /// Creates an axis of this chart's kind.
         public abstract CartesianAxisModel CreateAxis(IElementCreateInfo info);
 

@@ -68,11 +68,6 @@ namespace NationalInstruments.Controls
         }
 
         public string Format { get; }
-
-        public string FormatValue(object value)
-        {
-            return value is IFormattable formattable ? formattable.ToString(Format, CultureInfo.CurrentCulture) : value?.ToString() ?? string.Empty;
-        }
     }
 
     /// A text box that edits a double.

@@ -463,14 +463,12 @@ namespace NationalInstruments.Core
             Host = host;
             Site = site;
             CommandContents = commandContents as IEnumerable<object> ?? (commandContents == null ? new object[0] : new[] { commandContents });
-            IsContextMenu = isContextMenu;
         }
 
         public object Document { get; }
         public ICompositionHost Host { get; }
         public DocumentEditSite Site { get; }
         public IEnumerable<object> CommandContents { get; }
-        public bool IsContextMenu { get; }
     }
 
     /// Creates the visual that shows a command (implemented by the visual factories).

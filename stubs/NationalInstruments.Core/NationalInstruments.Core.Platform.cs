@@ -21,8 +21,6 @@ namespace NationalInstruments.Core
 
         /// The wrapped toolkit object (null for NullVisual).
         public object Visual { get; }
-
-        public bool IsNull => Visual == null;
         public bool IsEmpty => Visual == null;
 
         public UIElement AsUIElement => Visual as UIElement;
@@ -137,8 +135,6 @@ namespace NationalInstruments.Core
 
         /// The toolkit image given at construction, if any.
         public object Image { get; }
-
-        public bool IsNull => Uri == null && Image == null;
 
         public static PlatformImage FromUri(Uri uri) => new PlatformImage(uri);
 
@@ -473,6 +469,7 @@ namespace NationalInstruments.Core
             LastMessage = message;
             lock (_messages) _messages.Add(message);
             if (Mode == NIMessageBoxModes.SupressMessageBox) TestNoOpHitCount++;
+            if (UserAnswer.Value is NIMessageBoxResult given) return given;
             switch (button)
             {
                 case NIMessageBoxButton.OK:

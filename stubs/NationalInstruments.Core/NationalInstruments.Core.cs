@@ -148,7 +148,7 @@ namespace NationalInstruments.Core
     }
 
     /// A content identifier (a GUID, possibly with a suffix path).
-    public readonly struct ContentId : IEquatable<ContentId>
+    public readonly partial struct ContentId : IEquatable<ContentId>
     {
         private readonly string _value;
 
@@ -210,8 +210,6 @@ namespace NationalInstruments.Core
         // "-name" or "/name"; an absolute path such as "/tmp/a.nivsprj" is a value, not an option.
         private static bool IsOption(string argument) =>
             argument.Length > 1 && (argument[0] == '-' || (argument[0] == '/' && argument.IndexOf('/', 1) < 0));
-
-        public IEnumerable<string> LooseArguments => _loose;
         public bool ContainsArgument(string name) => _named.ContainsKey(name);
         public bool TryGetArgument(string name, out string value) => _named.TryGetValue(name, out value);
         public string GetArgument(string name) => _named.TryGetValue(name, out var v) ? v : null;
@@ -298,13 +296,10 @@ namespace NationalInstruments.Core
 
         protected ScheduledActivity(ActivityResourceAffinities affinities, AsyncTaskPriorityToken priority, string description, Func<bool> isValid)
         {
-            Affinities = affinities;
             Priority = priority;
             Description = description;
             _isValid = isValid ?? (() => true);
         }
-
-        public ActivityResourceAffinities Affinities { get; }
         public AsyncTaskPriorityToken Priority { get; }
         public string Description { get; }
 
@@ -484,12 +479,6 @@ namespace NationalInstruments.Core
         }
 
         public async Task<IDisposable> EnterAsync(AsyncTaskPriorityToken priority) => await EnterAsync().ConfigureAwait(false);
-
-        public IDisposable Enter()
-        {
-            _semaphore.Wait();
-            return new DisposeAction(() => _semaphore.Release());
-        }
     }
 
     /// Runs an action when disposed (once).

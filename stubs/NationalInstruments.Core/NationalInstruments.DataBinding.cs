@@ -29,12 +29,10 @@ namespace NationalInstruments.DataBinding
     {
         public WiringResult(bool succeeded, Wire wire)
         {
-            Succeeded = succeeded;
             Wire = wire;
         }
 
         public static WiringResult Failed { get; } = new WiringResult(false, null);
-        public bool Succeeded { get; }
         public Wire Wire { get; }
     }
 }

@@ -18,9 +18,6 @@ namespace NationalInstruments.DataInfrastructure.Descriptors.Numeric
     public partial interface IOpNumeric<T>
     {
         T Add(T left, T right);
-        T Subtract(T left, T right);
-        T Multiply(T left, T right);
-        T Divide(T left, T right);
     }
 
     public partial interface IOpBounded<T>

@@ -54,7 +54,6 @@ namespace NationalInstruments.DataTypes
         public IEnumerable<KeyValuePair<string, NIType>> Fields => _fields;
 
         public bool IsVoid() => Kind == NITypeKind.Void;
-        public bool IsUnknown() => Kind == NITypeKind.Unknown;
         public bool IsBoolean() => Kind == NITypeKind.Boolean;
         public bool IsInt8() => Kind == NITypeKind.Int8;
         public bool IsInt16() => Kind == NITypeKind.Int16;
@@ -202,10 +201,7 @@ namespace NationalInstruments.DataTypes
     {
         public ExportElementTypeServiceProviderAttribute(Type serviceType) : base(typeof(IElementTypeServiceProvider))
         {
-            ServiceType = serviceType;
         }
-
-        public Type ServiceType { get; }
     }
 
     /// The nodes selected in a mapping control (their paths).

@@ -56,19 +56,6 @@ namespace NationalInstruments.Design
     {
         private static readonly Dictionary<string, List<IPaletteItemViewModel>> _items = new Dictionary<string, List<IPaletteItemViewModel>>(StringComparer.Ordinal);
 
-        public static void RegisterPaletteItem(string categoryId, IPaletteItemViewModel item)
-        {
-            lock (_items)
-            {
-                if (!_items.TryGetValue(categoryId, out var list))
-                {
-                    _items[categoryId] = list = new List<IPaletteItemViewModel>();
-                }
-
-                list.Add(item);
-            }
-        }
-
         /// The items of the categories (in order), for the view model whose control would be replaced.
         public static IEnumerable<IPaletteItemViewModel> GetReplacementPaletteItemViewModelsByIds(IEnumerable<string> categoryIds, object viewModel)
         {
@@ -350,12 +337,6 @@ namespace NationalInstruments.Design
 
         public IEnumerable<WireSegment> SelectedSegments => _selectedSegments.ToList();
 
-        public void SelectSegment(WireSegment segment)
-        {
-            _selectedSegments.Add(segment);
-            SelectionMode = WireSelectionMode.Segment;
-        }
-
         /// Forgets the selected segments (and the wire selection unless it is kept).
         public void ClearSelection(bool keepWireSelected)
         {
@@ -481,16 +462,6 @@ namespace NationalInstruments.Design
         }
 
         public ElementViewModel ViewModel { get; }
-
-        /// Loads the image (once).
-        public void EnsureLoaded()
-        {
-            if (!_loaded)
-            {
-                _loaded = true;
-                LoadData();
-            }
-        }
 
         protected abstract void LoadData();
     }

@@ -75,28 +75,6 @@ namespace NationalInstruments.FeatureToggles
         /// Raised when a toggle's value may have changed.
         public static event EventHandler Changed;
 
-        /// The readiness level of the running application.
-        public static CodeReadiness ApplicationReadiness
-        {
-            get { lock (_lock) return _applicationReadiness; }
-            set { lock (_lock) _applicationReadiness = value; OnChanged(); }
-        }
-
-        /// Sets the application's filter of toggle metadata and applies it to the toggles known so far.
-        public static void SetMetadataFilter(Action<FilterableFeatureToggleMetadata> filter)
-        {
-            lock (_lock)
-            {
-                _filter = filter;
-                foreach (var metadata in _metadata.Values)
-                {
-                    filter?.Invoke(metadata);
-                }
-            }
-
-            OnChanged();
-        }
-
         /// Reads the toggles exposed by a provider type.
         public static void RegisterProvider(Type providerType)
         {
@@ -151,20 +129,6 @@ namespace NationalInstruments.FeatureToggles
 
                 return _metadata.TryGetValue(featureName, out var metadata) && _applicationReadiness <= metadata.EnabledAtReadiness;
             }
-        }
-
-        /// Turns a feature on or off explicitly.
-        public static void SetFeatureEnabled(string featureName, bool enabled)
-        {
-            lock (_lock) _overrides[featureName] = enabled;
-            OnChanged();
-        }
-
-        /// Forgets the explicit setting of a feature.
-        public static void ClearFeatureEnabled(string featureName)
-        {
-            lock (_lock) _overrides.Remove(featureName);
-            OnChanged();
         }
 
         private static void OnChanged() => Changed?.Invoke(null, EventArgs.Empty);

@@ -34,13 +34,10 @@ namespace NationalInstruments.Hmi.Core.Commands
             : base(null, null)
         {
             PropertySymbol = propertySymbol;
-            DataModelCreator = dataModelCreator;
             AdditionalCanExecute = canExecute;
         }
 
         public PropertySymbol PropertySymbol { get; }
-
-        public Func<Element, PropertySymbol, UIModelPropertySymbolDataModel> DataModelCreator { get; }
 
         protected ShellSelectionRelayCommand.CanExecuteHandler AdditionalCanExecute { get; }
 

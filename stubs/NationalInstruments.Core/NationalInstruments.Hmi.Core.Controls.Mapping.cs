@@ -184,8 +184,6 @@ namespace NationalInstruments.Hmi.Core.Controls.Mapping
 
         public bool HardSelected { get; set; }
 
-        public bool IsMappingControlOpen => _popup.IsOpen;
-
         public void OpenMappingControl()
         {
             if (MappingControl?.Visual == null)
@@ -195,11 +193,6 @@ namespace NationalInstruments.Hmi.Core.Controls.Mapping
 
             _popup.Child = MappingControl.Visual;
             _popup.IsOpen = true;
-        }
-
-        public void CloseMappingControl()
-        {
-            _popup.IsOpen = false;
         }
     }
 

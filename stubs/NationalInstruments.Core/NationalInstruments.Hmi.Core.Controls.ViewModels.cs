@@ -73,8 +73,6 @@ namespace NationalInstruments.Hmi.Core.Controls.ViewModels
         {
         }
 
-        public ActionBooleanBaseButtonModel ActionModel => Model as ActionBooleanBaseButtonModel;
-
         public abstract IBooleanActionControlViewModelImplementation<ActionBooleanBaseButtonViewModel> ActionControlViewModelImplementation { get; }
 
         /// <summary>Called when the control was placed on a screen (UI hook).</summary>
@@ -248,16 +246,6 @@ namespace NationalInstruments.Hmi.Core.Controls.ViewModels
         {
             _factories.RemoveAll(pair => pair.Key == typeof(TModel));
             _factories.Add(new KeyValuePair<Type, Func<Element, IElementViewModel>>(typeof(TModel), element => factory((TModel)element)));
-        }
-
-        /// <summary>The model types this provider creates view models for.</summary>
-        public IEnumerable<Type> SupportedModelTypes
-        {
-            get
-            {
-                EnsureInitialized();
-                return _factories.Select(pair => pair.Key).ToList();
-            }
         }
 
         /// <summary>Creates the view model of a model with the factory of its most derived supported type; null if none.</summary>

@@ -198,7 +198,6 @@ namespace NationalInstruments.Hmi.Core.Screen
     /// <summary>Creates batch rules of type <typeparamref name="TRule"/>.</summary>
     public abstract partial class BatchRuleFactory<TRule> where TRule : new()
     {
-        public virtual TRule CreateRule() => new TRule();
     }
 
     /// <summary>Exports a batch rule factory for the models of the given type.</summary>
@@ -211,9 +210,6 @@ namespace NationalInstruments.Hmi.Core.Screen
         public ExportBatchRuleFactoryAttribute(Type modelType)
             : base(ContractName)
         {
-            ModelType = modelType;
         }
-
-        public Type ModelType { get; }
     }
 }

@@ -300,14 +300,11 @@ namespace NationalInstruments.Hmi.Core.Services
         {
             Host = host;
             _throttleFirst = throttleFirst;
-            ThrottleLast = throttleLast;
             _throttleTime = throttleTime;
             Priority = priority;
         }
 
         public ICompositionHost Host { get; }
-
-        public bool ThrottleLast { get; }
 
         public AsyncTaskPriority Priority { get; }
 

@@ -51,11 +51,8 @@ namespace NationalInstruments.Hmi.Core.SystemReflection
     {
         public NodesChangedBatchedEventArgs(IList<string> nodeNames, NodeChangedAction action)
         {
-            NodeNames = nodeNames ?? new List<string>();
             Action = action;
         }
-
-        public IList<string> NodeNames { get; }
 
         public NodeChangedAction Action { get; }
     }

@@ -50,12 +50,10 @@ namespace NationalInstruments.Licensing
         {
             FamilyId = familyId;
             Version = version;
-            RequestType = requestType;
         }
 
         public string FamilyId { get; }
         public string Version { get; }
-        public LicenseRequestType RequestType { get; }
     }
 
     /// What an application tells the licence manager about its licences.
@@ -157,7 +155,5 @@ namespace NationalInstruments.Licensing
         }
 
         public NILicenseManagerLicensingProvider LicensingProvider { get; }
-
-        public string RefusedFeature => LicensingProvider.LastRefusedFeature;
     }
 }

@@ -1,22 +1,6 @@
 // Stand-in for NI's editor framework (namespaces NationalInstruments.MocCommon.*): written from the plug-in's callers; not NI code.
 using NationalInstruments.SourceModel;
 
-namespace NationalInstruments.MocCommon
-{
-    // The plug-in imports this namespace; nothing of it is used by name.
-    internal static partial class MocCommonNamespace
-    {
-    }
-}
-
-namespace NationalInstruments.MocCommon.Design
-{
-    // The plug-in imports this namespace; nothing of it is used by name.
-    internal static partial class MocCommonDesignNamespace
-    {
-    }
-}
-
 namespace NationalInstruments.MocCommon.Generics
 {
     // The plug-in imports this namespace; nothing of it is used by name.

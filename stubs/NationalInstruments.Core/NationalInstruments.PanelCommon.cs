@@ -109,8 +109,6 @@ namespace NationalInstruments.PanelCommon.SourceModel
             else _expressions[symbol] = expression;
             NotifyPropertyChanged(PropertyRegistry.Find(symbol)?.Name ?? symbol.Name);
         }
-
-        public ModelExpression GetPropertyExpression(PropertySymbol symbol) => symbol != null && _expressions.TryGetValue(symbol, out var e) ? e : null;
     }
 
     /// <summary>A boolean button made of parts (used as start/pause/stop buttons).</summary>

@@ -61,12 +61,10 @@ namespace NationalInstruments.Shell
         {
             Readiness = readiness;
             ApplicationInfo = applicationInfo;
-            SplashScreen = splashScreen;
         }
 
         public CodeReadiness Readiness { get; }
         public ApplicationInfo ApplicationInfo { get; }
-        public ISplashScreen SplashScreen { get; }
 
         public virtual IApplicationFeatureSet CreateFeatureSet() => new ApplicationFeatureSet(this);
 
@@ -138,8 +136,6 @@ namespace NationalInstruments.Shell
 
         /// Where new projects are saved unless the user chose another folder.
         protected virtual string InitialDefaultProjectSaveDirectory => Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-
-        public string DefaultProjectSaveDirectory => InitialDefaultProjectSaveDirectory;
 
         #region Services
 

@@ -374,8 +374,6 @@ namespace NationalInstruments.Shell
             Command = ToolBarContentCommand;
         }
 
-        public ShellToolBarContent ToolBarContent => Content as ShellToolBarContent;
-
         protected override void OnContentComplete(CommandPresentationContext.Entry group)
         {
             var groups = (group?.Children ?? new List<CommandPresentationContext.Entry>())

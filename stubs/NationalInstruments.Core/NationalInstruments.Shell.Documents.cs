@@ -63,9 +63,6 @@ namespace NationalInstruments.Shell
             _modelElementProvider = controlCreator;
             DisplayName = displayName;
             DisplayCaption = displayCaption;
-            LargeImageUri = largeImageUri;
-            MediumImageUri = mediumImageUri;
-            SmallImageUri = smallImageUri;
             ShowInSelector = true;
         }
 
@@ -77,9 +74,6 @@ namespace NationalInstruments.Shell
 
         public string DisplayName { get; }
         public string DisplayCaption { get; }
-        public string LargeImageUri { get; }
-        public string MediumImageUri { get; }
-        public string SmallImageUri { get; }
         public string ClipboardDataFormat { get; set; }
         public bool CanMaximizeAndRestore { get; set; }
         public bool ShowInSelector { get; set; }
@@ -391,8 +385,6 @@ namespace NationalInstruments.Shell
             _factories[typeof(TModel)] = element => createViewModel((TModel)(object)element);
         }
 
-        public bool SupportsModel(Element model) => FindFactory(model?.GetType()) != null;
-
         /// Makes the view model of an element (null when no factory fits).
         public object CreateViewModel(Element model)
         {
@@ -478,11 +470,9 @@ namespace NationalInstruments.Shell
     {
         public SelectedChangedEventArgs(IEnumerable<IViewModel> oldSelection, IEnumerable<IViewModel> selectedItems)
         {
-            OldSelection = oldSelection?.ToList() ?? new List<IViewModel>();
             SelectedItems = selectedItems?.ToList() ?? new List<IViewModel>();
         }
 
-        public IEnumerable<IViewModel> OldSelection { get; }
         public IEnumerable<IViewModel> SelectedItems { get; }
     }
 
@@ -535,7 +525,7 @@ namespace NationalInstruments.Shell
         /// Opens a project file (given by the application); returns null when it cannot.
         public Func<string, Task<Project>> ProjectOpener { get; set; }
 
-        /// Makes the document of an envoy; a plain source file document unless the application gives another factory.
+        /// Makes the document of an envoy (unless the application gives a factory: the one of its exported document type, else a plain source file document).
         public Func<Envoy, Document> DocumentFactory { get; set; }
 
         /// The open project; with none open, the host's default (unsaved) project, as in the editor.
@@ -568,7 +558,7 @@ namespace NationalInstruments.Shell
             var document = GetAlreadyBoundDocument(envoy);
             if (document == null)
             {
-                document = DocumentFactory?.Invoke(envoy) ?? new SourceFileDocument();
+                document = DocumentFactory?.Invoke(envoy) ?? (Host?.GetSharedExportedValue<IFileTypeManager>() as FileTypeManager)?.CreateDocument(envoy) ?? new SourceFileDocument();
                 if (document.Host == null)
                 {
                     document.Host = envoy.Host ?? Host;
@@ -615,7 +605,7 @@ namespace NationalInstruments.Shell
 
         public Envoy AddDocument(string filePath)
         {
-            var envoy = _documents.FirstOrDefault(d => string.Equals(d.StoragePath, filePath, StringComparison.OrdinalIgnoreCase))?.Envoy;
+            var envoy = _documents.FirstOrDefault(d => string.Equals(d.StoragePath, filePath, StringComparison.OrdinalIgnoreCase))?.Envoy ?? AddToActiveProject(filePath);
             Raise(new PropertyChangedEventArgs("DocumentAdded"));
             return envoy;
         }
@@ -657,15 +647,20 @@ namespace NationalInstruments.Shell
             return project;
         }
 
-        public Task<bool> CloseProjectAsync(bool promptToSave)
+        public async Task<bool> CloseProjectAsync(bool promptToSave)
         {
+            if (_activeProject != null)
+            {
+                await _activeProject.CloseAsync();
+            }
+
             foreach (var document in _documents.ToList())
             {
                 Close(document);
             }
 
             ActiveProject = null;
-            return Task.FromResult(true);
+            return true;
         }
 
         /// Closes one document and tells the listeners.
@@ -698,8 +693,6 @@ namespace NationalInstruments.Shell
         }
 
         public DocumentEditSite Site { get; }
-
-        public IEnumerable<ICommandSourceLocator> CommandSourceLocators => _locators.ToList();
 
         /// The command content for a selection: the active document adds its commands; the contents collected by root
         /// content builders are the context's command contents.
@@ -823,8 +816,6 @@ namespace NationalInstruments.Shell
             SelectedChanged?.Invoke(this, new SelectedChangedEventArgs(old, _selection));
         }
 
-        public bool IsBusy => _busyCount > 0;
-
         /// Marks the site busy until the returned object is disposed.
         public IDisposable SetBusy()
         {
@@ -847,10 +838,9 @@ namespace NationalInstruments.Shell
             ActiveDocument?.FindViewModelForModelElement(modelElement, options, null);
         }
 
-        /// The container the find/replace control is put in.
-        public object FindReplaceControlContainer { get; private set; }
-
-        public void AddFindReplaceControlToContainer(object container) => FindReplaceControlContainer = container;
+        public void AddFindReplaceControlToContainer(object container)
+        {
+        }
 
         #region Tool windows
 

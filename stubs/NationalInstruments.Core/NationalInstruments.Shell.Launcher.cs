@@ -303,7 +303,6 @@ namespace NationalInstruments.Shell.Launcher.Model
     /// Makes a learning sub page.
     public abstract partial class LearningSubpageFactory
     {
-        private ILauncherComponentizedPageViewModel _subpage;
 
         [Import(AllowDefault = true)]
         public ICompositionHost Host { get; set; }
@@ -313,9 +312,6 @@ namespace NationalInstruments.Shell.Launcher.Model
         public virtual string NavigationText { get; } = string.Empty;
 
         public virtual Guid Identifier { get; } = Guid.Empty;
-
-        /// The sub page (made once).
-        public ILauncherComponentizedPageViewModel Subpage => _subpage ?? (_subpage = CreateSubpage());
 
         protected abstract ILauncherComponentizedPageViewModel CreateSubpage();
     }
@@ -434,9 +430,6 @@ namespace NationalInstruments.Shell.Launcher.Model
             return name;
         }
 
-        /// Opens the leaf: creates the project.
-        public void OpenLeaf(object parameter) => OnOpenLeaf(parameter);
-
         protected virtual void OnOpenLeaf(object parameter)
         {
             CreateProjectAsync().IgnoreAwait();
@@ -465,14 +458,6 @@ namespace NationalInstruments.Shell.Launcher.View
         public string Description => Content?.Description;
 
         public virtual string OpenFeaturedContentButtonText => "Open";
-
-        /// Content opened so far (no browser here: web links are recorded and logged).
-        public static IReadOnlyList<string> OpenedContent
-        {
-            get { lock (_opened) return _opened.ToArray(); }
-        }
-
-        public void OpenFeaturedContent(ICompositionHost host, DocumentEditSite site) => DoOpenFeaturedContent(null, host, site);
 
         protected virtual void DoOpenFeaturedContent(ICommandParameter parameter, ICompositionHost host, DocumentEditSite site)
         {
@@ -520,11 +505,8 @@ namespace NationalInstruments.Shell.Launcher.ViewModel
         public EvaluationBannerContentProvider(ICompositionHost host, Uri compareEditionsUri)
         {
             Host = host;
-            CompareEditionsUri = compareEditionsUri;
         }
 
         public ICompositionHost Host { get; }
-
-        public Uri CompareEditionsUri { get; }
     }
 }

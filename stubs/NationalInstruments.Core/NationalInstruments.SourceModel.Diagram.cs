@@ -114,8 +114,6 @@ namespace NationalInstruments.SourceModel
 
         public virtual SMSize MaximumSize => new SMSize(float.MaxValue, float.MaxValue);
 
-        public virtual SMSize MinimumSize => new SMSize(0, 0);
-
         /// <summary>The diagram that directly or indirectly owns this content.</summary>
         public Diagram OwningDiagram
         {
@@ -441,7 +439,6 @@ namespace NationalInstruments.SourceModel
     /// <summary>Standard terminal hotspot offsets.</summary>
     public static partial class TerminalHotspots
     {
-        public const float SmallTerminalHotspotOffset = 4f;
         public const float LargeTerminalHotspotOffset = 7f;
     }
 
@@ -453,8 +450,6 @@ namespace NationalInstruments.SourceModel
         public IEnumerable<Wire> Wires => ComponentStore.OfType<Wire>().ToList();
 
         public void AddContent(Content content) => AddComponent(content);
-
-        public void RemoveContent(Content content) => RemoveComponent(content);
 
         public RootDiagram FindRootDiagram()
         {
@@ -871,12 +866,6 @@ namespace NationalInstruments.SourceModel
         {
             if (!_adjacent.Contains(other)) _adjacent.Add(other);
             if (!other._adjacent.Contains(this)) other._adjacent.Add(this);
-        }
-
-        internal void Unlink(WireJoint other)
-        {
-            _adjacent.Remove(other);
-            other._adjacent.Remove(this);
         }
     }
 

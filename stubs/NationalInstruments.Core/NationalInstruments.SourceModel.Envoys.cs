@@ -431,6 +431,7 @@ namespace NationalInstruments.SourceModel.Envoys
             if (definition is Definition d)
             {
                 d.ReferencingEnvoy = this;
+                ((ElementServices)d.ElementServices).ReferencingEnvoy = this;
             }
 
             if (definition?.File != null)
@@ -659,8 +660,6 @@ namespace NationalInstruments.SourceModel.Envoys
             return copy;
         }
 
-        public IEnumerable<Envoy> ChildEnvoys => Components.OfType<Envoy>();
-
         #endregion
 
         #region Services
@@ -676,7 +675,7 @@ namespace NationalInstruments.SourceModel.Envoys
                 return own;
             }
 
-            var service = _envoyServices.OfType<T>().FirstOrDefault() ?? BindPendingServices<T>();
+            var service = _envoyServices.OfType<T>().FirstOrDefault() ?? BindPendingServices<T>() ?? _envoyServices.OfType<T>().FirstOrDefault();
             if (service != null)
             {
                 return new QueryResult<T>(service);
@@ -1039,9 +1038,6 @@ namespace NationalInstruments.SourceModel.Envoys
         }
 
         public string StoragePath { get; }
-
-        /// The template the project is made from (null: an empty project).
-        public string TemplatePath { get; set; }
     }
 
     /// A project: the envoys of its files and embedded definitions, saved as XML at its storage path.
@@ -1642,35 +1638,17 @@ namespace NationalInstruments.SourceModel.Envoys
         {
             FileTypeKey = fileTypeKey;
             FriendlyPrefix = friendlyPrefix;
-            NewFileNameSpec = newFileNameSpec;
             XmlNamespaceUri = xmlNamespaceUri;
-            NewFileContent = newFileContent;
-            IsBinary = isBinary;
             FileExtension = fileExtension;
             IntentString = mimeTypeSpec;
             Weight = modelPriority;
-            IsSwappable = isSwappable;
-            ViewReceivingCommand = viewReceivingCommand;
-            ReplaceExistingFileWhenSaving = replaceExistingFileWhenSaving;
-            CreateSidecarFiles = createSidecarFiles;
             ReopenCommand = openFileCommand;
-            IsFindable = isFindable;
-            FileTypeSupportsNestedDocuments = fileTypeSupportsNestedDocuments;
             UserAddableState = userAddableState;
         }
 
         public string FileTypeKey { get; }
         public string FriendlyPrefix { get; }
-        public string NewFileNameSpec { get; }
         public string XmlNamespaceUri { get; }
-        public string NewFileContent { get; }
-        public bool IsBinary { get; }
-        public bool IsSwappable { get; }
-        public string ViewReceivingCommand { get; }
-        public bool ReplaceExistingFileWhenSaving { get; }
-        public bool CreateSidecarFiles { get; }
-        public bool IsFindable { get; }
-        public bool FileTypeSupportsNestedDocuments { get; }
         public UserAddableState UserAddableState { get; }
 
         /// The file extension (also settable by name).
@@ -1732,37 +1710,18 @@ namespace NationalInstruments.SourceModel.Envoys
             : base(fileTypeKey, friendlyPrefix, newFileNameSpec, xmlNamespaceUri, null, false, extensionFormatSpecifiers, tabbedDocumentDisplayNameFormat,
                 newFilePriority, false, null, false, false, nodeCreateCommand, isVisible, false, userAddableState)
         {
-            IsExecutable = isExecutable;
-            WindowMenuIcon = windowMenuIcon;
-            CanFileTypeBeUsedToQualifyElement = canFileTypeBeUsedToQualifyElement;
             IsInstantiable = isVisible;
             TabSmallImageUri = tabSmallImageUri;
             TabLargeImageUri = tabLargeImageUri;
-            GetStartedPageInfo = getStartedPageInfo;
-            CanShareEnvoys = canShareEnvoys;
-            ShouldMakeChildDocumentsReadOnly = shouldMakeChildDocumentsReadOnly;
-            CanCreateDocumentInTask = canCreateDocumentInTask;
             SmallImageSource = smallImageSource;
             LargeImageSource = largeImageSource;
-            CreateNewDocumentInstanceAfterOpening = createNewDocumentInstanceAfterOpening;
-            IncludeForAddNewFileCommand = includeForAddNewFileCommand;
         }
-
-        public bool IsExecutable { get; set; }
-        public string WindowMenuIcon { get; set; }
-        public bool CanFileTypeBeUsedToQualifyElement { get; set; }
         public bool IsInstantiable { get; set; }
         public string TabSmallImageUri { get; set; }
         public string TabLargeImageUri { get; set; }
-        public string GetStartedPageInfo { get; set; }
-        public bool CanShareEnvoys { get; set; }
-        public bool ShouldMakeChildDocumentsReadOnly { get; set; }
-        public bool CanCreateDocumentInTask { get; set; }
         public bool ShouldPrefilterCommands { get; set; }
         public string SmallImageSource { get; set; }
         public string LargeImageSource { get; set; }
-        public bool CreateNewDocumentInstanceAfterOpening { get; set; }
-        public bool IncludeForAddNewFileCommand { get; set; }
 
         public string ExtensionFormatSpecifiers { get => FileExtension; set => FileExtension = value; }
 
@@ -1813,14 +1772,9 @@ namespace NationalInstruments.SourceModel.Envoys
     {
         public FindViewModelOptions(bool bringIntoView, bool select, bool activateDocument)
         {
-            BringIntoView = bringIntoView;
             Select = select;
-            ActivateDocument = activateDocument;
         }
-
-        public bool BringIntoView { get; }
         public bool Select { get; }
-        public bool ActivateDocument { get; }
     }
 
     #endregion

@@ -46,7 +46,6 @@ namespace NationalInstruments.SourceModel
     /// <summary>A message whose payload has a type.</summary>
     public partial interface IMessage<out T> : IMessage
     {
-        T Payload { get; }
     }
 
     public partial class Message : IMessage
@@ -240,11 +239,6 @@ namespace NationalInstruments.SourceModel
         {
             return new Documentation { Name = string.Empty, InstanceName = string.Empty, Description = string.Empty };
         }
-
-        public static IDocumentation Retrieve(ICompositionHost host, Element element)
-        {
-            return new Documentation { Name = element?.XmlElementName.LocalName, InstanceName = element?.XmlElementName.LocalName, Description = string.Empty };
-        }
     }
 
     #endregion
@@ -414,8 +408,6 @@ namespace NationalInstruments.SourceModel
 
         /// <summary>The file path of the storage.</summary>
         public string StoragePath { get; set; }
-
-        public SourceFile LoadedSourceFile => _loaded;
 
         protected void OnPropertyChanged(string name) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
 
@@ -624,14 +616,11 @@ namespace NationalInstruments.SourceModel
             : base(typeof(IPaletteType))
         {
             PaletteType = paletteType;
-            PaletteTypeName = paletteTypeName;
             ResourceType = resourceType;
             DisplayNameResourceKey = displayNameResourceKey;
         }
 
         public string PaletteType { get; }
-
-        public string PaletteTypeName { get; }
 
         public Type ResourceType { get; }
 
@@ -671,14 +660,8 @@ namespace NationalInstruments.SourceModel
     {
         public TypeAssetProvider(object smallImage, object largeImage, object wireColor)
         {
-            SmallImage = smallImage;
-            LargeImage = largeImage;
             WireColor = wireColor;
         }
-
-        public object SmallImage { get; }
-
-        public object LargeImage { get; }
 
         public object WireColor { get; }
     }
@@ -912,8 +895,6 @@ namespace NationalInstruments.SourceModel
             _values[symbol] = value;
             NotifyPropertyChanged(name);
         }
-
-        public bool HasImmediateValue(PropertySymbol symbol) => symbol != null && _values.ContainsKey(symbol);
 
         public override IEnumerable<KeyValuePair<PropertySymbol, object>> PropertiesForGenerate(ElementGenerationOptions options)
         {

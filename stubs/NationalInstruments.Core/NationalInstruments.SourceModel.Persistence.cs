@@ -68,8 +68,6 @@ namespace NationalInstruments.SourceModel.Persistence
     public partial class ElementGenerationOptions
     {
         public static readonly ElementGenerationOptions Default = new ElementGenerationOptions();
-
-        public bool ForClipboard { get; set; }
     }
 
     [Flags]
@@ -91,7 +89,6 @@ namespace NationalInstruments.SourceModel.Persistence
     public static partial class XmlNamespaces
     {
         public const string VeriStandNamespace = "http://www.ni.com/VeriStand";
-        public const string SourceModelNamespace = "http://www.ni.com/PlatformFramework";
     }
 
     /// <summary>Marks the static factory method that creates an element when its XML element is read.</summary>
@@ -244,16 +241,6 @@ namespace NationalInstruments.SourceModel.Persistence
             }
             return text;
         }
-
-        public static string TagOf(string text)
-        {
-            if (text != null && text.StartsWith("[", StringComparison.Ordinal))
-            {
-                int end = text.IndexOf(']');
-                if (end > 0) return text.Substring(1, end - 1);
-            }
-            return null;
-        }
     }
 
     /// <summary>Writes a reference to another content as its identifier.</summary>
@@ -339,9 +326,6 @@ namespace NationalInstruments.SourceModel.Persistence
         private static readonly object _scanLock = new object();
         private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Element, List<XAttribute>> _unparsedAttributes =
             new System.Runtime.CompilerServices.ConditionalWeakTable<Element, List<XAttribute>>();
-
-        /// <summary>Registers a factory (useful for types of assemblies not loaded yet).</summary>
-        public static void RegisterFactory(XName name, MethodInfo factory) => _factories[name] = factory;
 
         public static XElement Generate(Element element) => Generate(element, ElementGenerationOptions.Default);
 

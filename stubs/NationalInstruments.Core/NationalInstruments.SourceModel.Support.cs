@@ -19,7 +19,6 @@ namespace NationalInstruments.SourceModel
     /// <summary>What a delete operation works in (the elements being deleted together).</summary>
     public partial interface IDeleteContext
     {
-        IEnumerable<Element> ElementsToDelete { get; }
     }
 
     /// <summary>Something with a user-visible name.</summary>

@@ -18,7 +18,8 @@ namespace NationalInstruments.SourceModel
         None,
         Normal,
         User,
-        UserChange,
+        // The plug-in names user transactions both ways (IsUserTransaction checks UserChange, its commands use User).
+        UserChange = User,
         UserAction,
         UserInitiated,
         UserInitiatedModelChange,
@@ -446,8 +447,6 @@ namespace NationalInstruments.SourceModel
 
         public Transaction Parent { get; }
 
-        public bool IsDone => _done;
-
         public ITransactionManager TransactionManager => _manager;
 
         public IEnumerable<ITag> Tags => Composite._tags.ToList();
@@ -532,8 +531,6 @@ namespace NationalInstruments.SourceModel
         public bool CanUndo => _undo.Count > 0;
 
         public bool CanRedo => _redo.Count > 0;
-
-        public IEnumerable<string> UndoNames => _undo.Select(t => t.Name).Reverse().ToList();
 
         internal bool RecordingDisabled => _disableRecording > 0 || _applyingUndoRedo;
 
@@ -666,6 +663,7 @@ namespace NationalInstruments.SourceModel
                     t.ItemList[i].Undo();
                     t.ItemList[i].State = TransactionState.Undo;
                 }
+                t.ItemList.AsEnumerable().Reverse().ToList().ForEach(i => i.CommitUndoRedo(TransactionItemCallbackReason.UndoCommit));
             }
             finally
             {
@@ -691,6 +689,7 @@ namespace NationalInstruments.SourceModel
                     item.Redo();
                     item.State = TransactionState.Redo;
                 }
+                t.ItemList.ForEach(i => i.CommitUndoRedo(TransactionItemCallbackReason.RedoCommit));
             }
             finally
             {
@@ -942,8 +941,6 @@ namespace NationalInstruments.SourceModel
         public SMRect NewBounds => TargetElement.Bounds;
 
         public bool IsResize => OldBounds.Width != NewBounds.Width || OldBounds.Height != NewBounds.Height;
-
-        public bool IsMove => OldBounds.Left != NewBounds.Left || OldBounds.Top != NewBounds.Top;
     }
 
     /// <summary>Merges the Left/Top/Width/Height items of one element into one bounds change.</summary>

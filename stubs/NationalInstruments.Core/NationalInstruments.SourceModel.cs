@@ -266,10 +266,6 @@ namespace NationalInstruments.SourceModel
             }
         }
 
-        internal void InitializeForParse(IElementCreateInfo info) => Initialize(info);
-
-        internal bool IsInitialized => _initialized;
-
         /// <summary>Whether the element gets a unique content identifier.</summary>
         protected virtual bool UsesUniqueIdentifier => this is Content;
 

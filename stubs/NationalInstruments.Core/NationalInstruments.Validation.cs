@@ -22,8 +22,6 @@ namespace NationalInstruments.Validation
         {
         }
 
-        public void AddCommandSource(ICommandSourceEx source) => _sources.Add(source);
-
         public ICommandSourceEx FindCommandSource(ICommandEx command, bool show) =>
             _sources.FirstOrDefault(s => s is ICommandEx c && c.UniqueId == command?.UniqueId);
 

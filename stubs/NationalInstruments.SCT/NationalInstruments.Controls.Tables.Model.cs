@@ -46,7 +46,6 @@ namespace NationalInstruments.Controls.Tables.Model
             DisplayName = displayName;
             Type = type ?? typeof(object);
             IsReadOnly = isReadOnly;
-            IsSerializable = isSerializable;
         }
 
         /// A read-only column without content, added last so that the last real column does not stretch.
@@ -56,7 +55,6 @@ namespace NationalInstruments.Controls.Tables.Model
         public string DisplayName { get; }
         public Type Type { get; }
         public bool IsReadOnly { get; }
-        public bool IsSerializable { get; }
         public bool LiveDataColumn { get; set; }
         public virtual object DefaultValue => Type.IsValueType && Type != typeof(void) ? Activator.CreateInstance(Type) : null;
 
@@ -234,7 +232,6 @@ namespace NationalInstruments.Controls.Tables.Model
 
         public int StartIndex { get; }
         public int Length { get; }
-        public int EndIndex => StartIndex + Length - 1;
         public IEnumerable<int> Indices => Enumerable.Range(StartIndex, Length);
         public bool Contains(int index) => index >= StartIndex && index < StartIndex + Length;
 

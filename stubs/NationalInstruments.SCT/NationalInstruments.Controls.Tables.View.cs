@@ -42,28 +42,6 @@ namespace NationalInstruments.Controls.Tables.View
     {
     }
 
-    /// A cell of a row view model.
-    public partial class TableCell : ICell
-    {
-        public TableCell(SctRowViewModel row, IDataColumn column, Rect bounds = default(Rect))
-        {
-            Row = row;
-            Column = column;
-            Bounds = bounds;
-        }
-
-        public IDataColumn Column { get; }
-        public SctRowViewModel Row { get; }
-        public Rect Bounds { get; }
-        public bool IsEditable => Row != null && Column != null && Row.IsCellEditable(Column);
-
-        public object Value
-        {
-            get => Row?.GetCellValueCore(Column);
-            set => Row?.SetCellValueCore(Column, value);
-        }
-    }
-
     /// A cell popup that shows an editor with OK and Cancel buttons; OK writes the edited value into the cell.
     public abstract partial class DialogPopup : CellPopup
     {
@@ -130,8 +108,6 @@ namespace NationalInstruments.Controls.Tables.View
         public virtual ICellPopup CreateCellPopup(IScalableConfigurationTable table, ICell cell) => null;
 
         public virtual bool CellHasPopup(ICell cell) => false;
-
-        internal bool StretchLastColumn => ExtendLastColumnToEdge;
     }
 
     /// Plain templates: the column name as header, the cell value as text.

@@ -78,11 +78,9 @@ namespace NationalInstruments.Controls
         public SelectedCellsChangedEventArgs(IList<object> addedRows, IList<object> removedRows)
         {
             AddedRows = addedRows ?? new List<object>();
-            RemovedRows = removedRows ?? new List<object>();
         }
 
         public IList<object> AddedRows { get; }
-        public IList<object> RemovedRows { get; }
     }
 
     /// The control that shows a table view model (its DataContext): rows, selection and cell popups.
@@ -146,24 +144,6 @@ namespace NationalInstruments.Controls
                 }
             }
             SelectedCellsChanged?.Invoke(this, new SelectedCellsChangedEventArgs(added, removed));
-        }
-
-        /// Starts editing a cell: opens the behavior's popup for it, if it has one.
-        public ICellPopup EditCell(int rowIndex, IDataColumn column)
-        {
-            var row = ViewModel?.GetRowViewModel(rowIndex);
-            if (row == null || Behavior == null)
-            {
-                return null;
-            }
-            var cell = new TableCell(row, column);
-            if (!Behavior.CellHasPopup(cell))
-            {
-                return null;
-            }
-            var popup = Behavior.CreateCellPopup(this as IScalableConfigurationTable, cell);
-            popup?.Edit();
-            return popup;
         }
 
         internal void Refresh()

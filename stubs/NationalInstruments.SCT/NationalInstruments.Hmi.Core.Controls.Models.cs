@@ -13,11 +13,7 @@ namespace NationalInstruments.Hmi.Core.Controls.Models
         public ChannelDataColumn(XName name, string displayName, Type type, bool isReadOnly, bool forceUpdate)
             : base(name, displayName, type, isReadOnly)
         {
-            ForceUpdate = forceUpdate;
         }
-
-        /// <summary>Whether a cell of this column is refreshed even when its value did not change.</summary>
-        public bool ForceUpdate { get; }
 
         /// <summary>Whether several rows of this column can be edited at once.</summary>
         public bool IsBatchEditable { get; set; } = true;

@@ -48,10 +48,7 @@ namespace NationalInstruments.Restricted.VeriStand.ClientAPI
     {
         private DataEngineTargets(IReadOnlyList<string> targetNames)
         {
-            TargetNames = targetNames;
         }
-
-        public IReadOnlyList<string> TargetNames { get; }
 
         /// <summary>
         /// Data-engine targets are those whose operating system is the data engine ("DataEngine" or "PEF").

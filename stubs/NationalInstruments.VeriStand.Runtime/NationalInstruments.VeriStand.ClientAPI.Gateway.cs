@@ -170,6 +170,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
         private void DeployTargetCore(string targetName, List<Action> events)
         {
             _deployedTargets.Add(targetName);
+            _parameters[targetName] = Definition?.ModelParametersOf(targetName) ?? new Dictionary<string, DataArray>(StringComparer.OrdinalIgnoreCase);
             var target = Definition?.Targets.FirstOrDefault(t => string.Equals(t.Name, targetName, StringComparison.OrdinalIgnoreCase));
             foreach (var alarm in target?.Alarms ?? Enumerable.Empty<DeployedSystemDefinition.AlarmNode>())
             {
@@ -1639,8 +1640,6 @@ namespace NationalInstruments.VeriStand.ClientAPI
 
         public bool IsDeployed { get; private set; }
 
-        public bool IsWorkspaceOpen { get; private set; }
-
         public bool IsConnected { get; private set; } = true;
 
         public List<Tuple<string, string, string>> ToolMessages { get; } = new List<Tuple<string, string, string>>();
@@ -1686,9 +1685,13 @@ namespace NationalInstruments.VeriStand.ClientAPI
             return new Error();
         }
 
-        public void OpenWorkspace() => IsWorkspaceOpen = true;
+        public void OpenWorkspace()
+        {
+        }
 
-        public void CloseWorkspace() => IsWorkspaceOpen = false;
+        public void CloseWorkspace()
+        {
+        }
 
         public void Disconnect() => IsConnected = false;
 

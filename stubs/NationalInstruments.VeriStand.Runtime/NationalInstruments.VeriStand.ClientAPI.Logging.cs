@@ -223,10 +223,7 @@ namespace NationalInstruments.VeriStand.ClientAPI.Logging
     {
         public SegmentingSpecification(int maximumNumberOfFiles)
         {
-            MaximumNumberOfFiles = maximumNumberOfFiles;
         }
-
-        public int MaximumNumberOfFiles { get; }
     }
 
     /// <summary>Segments log files by size.</summary>
@@ -235,13 +232,7 @@ namespace NationalInstruments.VeriStand.ClientAPI.Logging
         public FootprintSegmentingSpecification(int maximumNumberOfFiles, ulong fileSizeInBytes, int checkIntervalInMilliseconds)
             : base(maximumNumberOfFiles)
         {
-            FileSizeInBytes = fileSizeInBytes;
-            CheckIntervalInMilliseconds = checkIntervalInMilliseconds;
         }
-
-        public ulong FileSizeInBytes { get; }
-
-        public int CheckIntervalInMilliseconds { get; }
     }
 
     /// <summary>Start or stop condition of a logging session.</summary>
@@ -270,8 +261,6 @@ namespace NationalInstruments.VeriStand.ClientAPI.Logging
         public void AddVariableMapping(string variableName, string channelPath) => _mappings[variableName] = channelPath;
 
         public string[] GetMappedVariableNames() => _mappings.Keys.ToArray();
-
-        public string GetMappedChannel(string variableName) => _mappings.TryGetValue(variableName, out var channel) ? channel : null;
     }
 
     public partial class DataLoggingSpecification

@@ -396,10 +396,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
         public RemoteSequenceCallInfo(string sequencePath, string target, SequenceParameterAssignmentInfo[] parameters, bool autoStart, double timeout, string distributionPath)
             : base(sequencePath, target, parameters, autoStart, timeout)
         {
-            DistributionPath = distributionPath;
         }
-
-        public string DistributionPath { get; }
     }
 
     public partial class SequenceStateChangeEventArgs : EventArgs
@@ -420,12 +417,9 @@ namespace NationalInstruments.VeriStand.ClientAPI
         public SequenceCompleteEventArgs(object returnValue, bool aborted)
         {
             ReturnValue = returnValue;
-            Aborted = aborted;
         }
 
         public object ReturnValue { get; }
-
-        public bool Aborted { get; }
     }
 
     /// <summary>Workspace calls shared by all gateway versions.</summary>

@@ -90,8 +90,8 @@ namespace NationalInstruments.VeriStand
 
         public ErrorCode ErrorCode => (ErrorCode)Code;
 
-        /// <summary>True for error codes (negative when read as signed); positive codes are warnings.</summary>
-        public bool IsError => unchecked((int)Code) < 0;
+        /// <summary>True for any code but 0: the gateway's negative codes and the plug-in's own (DiademHelper's 8808).</summary>
+        public bool IsError => Code != 0;
 
         public string Message { get; }
 

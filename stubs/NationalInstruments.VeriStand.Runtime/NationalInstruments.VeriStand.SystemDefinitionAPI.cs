@@ -702,8 +702,6 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         public SystemChannels() : base(NewNode<SectionType>(TypeGuids.SystemChannels, "System Channels", string.Empty))
         {
         }
-
-        public SystemChannel[] GetSystemChannelList() => ChildrenOf<SystemChannel>();
     }
 
     public partial class UserChannels : Section

@@ -237,7 +237,7 @@ namespace NationalInstruments.VeriStand.SystemStorage
                     nodes = nodes.Where(n => !(n is SectionType));
                     break;
                 case TraversalMode.Channel:
-                    nodes = nodes.Where(n => n is ChannelType);
+                    nodes = nodes.Where(n => n.IsChannelLike);
                     break;
             }
 

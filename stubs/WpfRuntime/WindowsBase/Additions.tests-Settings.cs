@@ -3,7 +3,7 @@
 namespace System.ComponentModel
 {
     /// <summary>Adds and removes a handler of the source's PropertyChanged event for one property (empty: all).</summary>
-    public class PropertyChangedEventManager
+    public partial class PropertyChangedEventManager
     {
         public static void AddHandler(INotifyPropertyChanged source, EventHandler<PropertyChangedEventArgs> handler, string propertyName)
         {

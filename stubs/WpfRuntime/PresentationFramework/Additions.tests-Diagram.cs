@@ -1,0 +1,10 @@
+// Stand-in for WPF's PresentationFramework at run time (see PresentationFramework.cs): the name of the base of the edit
+// controls, so that code naming DocumentEditControl (the system definition document opening its target, editor infos
+// of the mapping table) can load. Nothing is rendered, and no control is made.
+namespace System.Windows.Controls
+{
+    /// <summary>Named as the base of DocumentEditControl.</summary>
+    public class Control
+    {
+    }
+}
