@@ -58,15 +58,20 @@ namespace NationalInstruments.VeriStand.Tests
         }
 
         [Fact]
-        public async Task CommandLineOpensExistingProjectAndSetsItsGateway()
+        public async Task CommandLineOpensExistingProjectLoadsItsSystemDefinitionAndSetsItsGateway()
         {
             var projectPath = Path.Combine(_folder, "Existing", "Existing.nivsprj");
-            var first = await StartAsync("-nivsprj", projectPath);
+            var systemDefinitionPath = Path.Combine(_folder, "Engine.nivssdf");
+            new SystemDefinitionAPI.SystemDefinition("Engine", "", "", "", "Controller", "Windows", systemDefinitionPath).SaveSystemDefinitionFile(out _);
+            var first = await StartAsync("-nivsprj", projectPath, "-sysDef", systemDefinitionPath);
             await first.GetActiveProject().SaveAsync();
 
+            // Opening the project runs VeriStandProjectInitialization (J4): it loads the active system definition.
             var host = await StartAsync("-nivsprj", projectPath, "-gateway", "localhost");
 
             Assert.True(LongPath.PathNameEquals(projectPath, host.GetActiveProject().StoragePath));
+            Assert.Equal("Engine.nivssdf", Path.GetFileName(host.GetSharedExportedValue<VeriStandHelper>().SystemDefinitionPath));
+            Assert.NotNull(host.GetActiveProject().GetActiveSystemDefinitionEnvoy().ReferenceDefinition);
             Assert.Equal("localhost", host.GetSharedExportedValue<VeriStandHelper>().Gateway);
         }
     }

@@ -509,7 +509,7 @@ namespace NationalInstruments.Shell
     }
 
     /// The document manager of a host: keeps the active project and the documents bound to envoys.
-    /// Projects are opened by whoever owns the project (ProjectOpener); without one, the project file is read.
+    /// Opening a project reads its file and runs the application's project initializations (parsed, then loaded).
     [Export(typeof(IDocumentManager))]
     [PartCreationPolicy(CreationPolicy.Shared)]
     public partial class DocumentManager : IDocumentManager
@@ -522,11 +522,9 @@ namespace NationalInstruments.Shell
         [Import(AllowDefault = true)]
         public ICompositionHost Host { get; set; }
 
-        /// Opens a project file (given by the application); returns null when it cannot.
-        public Func<string, Task<Project>> ProjectOpener { get; set; }
-
-        /// Makes the document of an envoy (unless the application gives a factory: the one of its exported document type, else a plain source file document).
-        public Func<Envoy, Document> DocumentFactory { get; set; }
+        /// The application's steps of parsing and loading a project ([ExportProjectInitialization]).
+        [ImportMany]
+        public IEnumerable<Lazy<IProjectInitialization, IProjectInitializationMetadata>> ProjectInitializations { get; set; } = Enumerable.Empty<Lazy<IProjectInitialization, IProjectInitializationMetadata>>();
 
         /// The open project; with none open, the host's default (unsaved) project, as in the editor.
         public Project ActiveProject
@@ -558,7 +556,7 @@ namespace NationalInstruments.Shell
             var document = GetAlreadyBoundDocument(envoy);
             if (document == null)
             {
-                document = DocumentFactory?.Invoke(envoy) ?? (Host?.GetSharedExportedValue<IFileTypeManager>() as FileTypeManager)?.CreateDocument(envoy) ?? new SourceFileDocument();
+                document = (Host?.GetSharedExportedValue<IFileTypeManager>() as FileTypeManager)?.CreateDocument(envoy) ?? new SourceFileDocument();
                 if (document.Host == null)
                 {
                     document.Host = envoy.Host ?? Host;
@@ -636,12 +634,16 @@ namespace NationalInstruments.Shell
 
         public async Task<Project> OpenProjectAsync(bool openInNewHost, ICompositionHost targetHost, string projectPath)
         {
-            var project = ProjectOpener != null
-                ? await ProjectOpener(projectPath)
-                : (System.IO.File.Exists(projectPath) ? Project.Load(Host, projectPath) : null);
+            var project = System.IO.File.Exists(projectPath) ? Project.Load(Host, projectPath) : null;
             if (project != null)
             {
+                var initializations = ProjectInitializations.OrderBy(i => i.Metadata.Order).Select(i => i.Value).ToList();
+                initializations.ForEach(i => i.OnProjectParsed(project, null));
                 ActiveProject = project;
+                foreach (var initialization in initializations)
+                {
+                    await initialization.OnSourceFileBackgroundLoadCompleteAsync(project);
+                }
             }
 
             return project;
