@@ -66,12 +66,14 @@ namespace NationalInstruments.VeriStand.Tests
             var first = await StartAsync("-nivsprj", projectPath, "-sysDef", systemDefinitionPath);
             await first.GetActiveProject().SaveAsync();
 
-            // Opening the project runs VeriStandProjectInitialization (J4): it loads the active system definition.
+            // Opening the project runs VeriStandProjectInitialization (J4): it loads the active system definition and opens its
+            // mapping diagram document (J35).
             var host = await StartAsync("-nivsprj", projectPath, "-gateway", "localhost");
 
             Assert.True(LongPath.PathNameEquals(projectPath, host.GetActiveProject().StoragePath));
             Assert.Equal("Engine.nivssdf", Path.GetFileName(host.GetSharedExportedValue<VeriStandHelper>().SystemDefinitionPath));
             Assert.NotNull(host.GetActiveProject().GetActiveSystemDefinitionEnvoy().ReferenceDefinition);
+            Assert.Contains(host.GetSharedExportedValue<IDocumentManager>().OpenDocuments, d => d is Design.SystemDefinitionDocument);
             Assert.Equal("localhost", host.GetSharedExportedValue<VeriStandHelper>().Gateway);
         }
     }

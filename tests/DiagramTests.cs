@@ -277,5 +277,29 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.Equal(new[] { "Controller", "Rig" }, envoy.GetReferencedEnvoyManager().FindTargetDefinitionEnvoys().Select(e => ((TargetDefinition)e.ReferenceDefinition).TargetName));
             Assert.Equal((selected, selectedIndex), (document.SelectedTargetName, document.SelectedTargetIndex));
         }
+
+        // J48: the target document's mapping table lists the mappings of its target and the channels left unmapped,
+        // and lists them again when a user transaction changes the mappings (here: deleting a wire of the diagram).
+        [Fact]
+        public async Task MappingTableOfTheTargetDocumentListsItsMappingsAndFollowsChanges()
+        {
+            var (site, node) = await OpenTargetDocumentAsync();
+            var table = site.ActiveDocument.EditorInfos.OfType<ChannelMappingTableEditorInfo>().Single().CreateViewModel();
+            var (a, b) = ("Targets/Controller/User Channels/A/", "Targets/Controller/User Channels/B/");
+
+            Assert.Equal(new[] { a + "Speed>" + b + "Speed", a + "Torque>" + b + "Torque" }, table.Mappings.Select(m => m.Source + ">" + m.Destination));
+            Assert.Equal("2 mappings", table.MappingSummary);
+            Assert.Contains(a + "AOnly", table.UnmappedChannels);
+            Assert.DoesNotContain(a + "Speed", table.UnmappedChannels);
+
+            using (var transaction = node.TransactionManager.BeginTransaction("unmap", TransactionPurpose.User))
+            {
+                node.OwningDiagram.Wires.First().Delete();
+                transaction.Commit();
+            }
+
+            Assert.Equal("1 mapping", table.MappingSummary);
+            Assert.Contains(a + "Speed", table.UnmappedChannels);
+        }
     }
 }

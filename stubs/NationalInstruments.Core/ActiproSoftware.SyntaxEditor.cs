@@ -240,8 +240,6 @@ namespace ActiproSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt
     public partial interface IIntelliPromptSession
     {
         bool IsOpen { get; }
-
-        void Close(bool cancelled);
     }
 
     /// <summary>The IntelliPrompt sessions of an editor.</summary>

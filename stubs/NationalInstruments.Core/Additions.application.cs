@@ -218,24 +218,13 @@ namespace NationalInstruments
         void LogMessage(NationalInstruments.Core.IDebugMessage message);
     }
 
-    /// The debug host of the application: keeps the messages logged, in order.
+    /// The debug host of the application: its messages go to the editor's debug window, which is not here.
     [System.ComponentModel.Composition.Export(typeof(IDebugHost))]
     [System.ComponentModel.Composition.PartCreationPolicy(System.ComponentModel.Composition.CreationPolicy.Shared)]
     public partial class DebugHost : IDebugHost
     {
-        private readonly List<NationalInstruments.Core.IDebugMessage> _messages = new List<NationalInstruments.Core.IDebugMessage>();
-
-        public IReadOnlyList<NationalInstruments.Core.IDebugMessage> Messages
-        {
-            get { lock (_messages) return _messages.ToArray(); }
-        }
-
         public void LogMessage(NationalInstruments.Core.IDebugMessage message)
         {
-            if (message != null)
-            {
-                lock (_messages) _messages.Add(message);
-            }
         }
     }
 }

@@ -140,8 +140,6 @@ namespace NationalInstruments.Design
             DependencyProperty.RegisterAttached("ModelElement", typeof(Element), typeof(DesignerNodeProperties), new PropertyMetadata(null));
 
         public static void SetModelElement(DependencyObject visual, Element model) => visual?.SetValue(ModelElementProperty, model);
-
-        public static Element GetModelElement(DependencyObject visual) => visual?.GetValue(ModelElementProperty) as Element;
     }
 
     public partial class DesignerEditControl

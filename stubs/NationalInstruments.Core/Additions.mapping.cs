@@ -270,8 +270,6 @@ namespace NationalInstruments.Shell
     /// <summary>Lays out a group of commands as a collapsible category.</summary>
     public partial class CategoryLayoutFactory : NationalInstruments.Controls.Shell.VisualFactory
     {
-        public static CategoryLayoutFactory ForConfigurationPane => new CategoryLayoutFactory();
-
         public static CategoryLayoutFactory ForConfigurationPaneCollapsed => new CategoryLayoutFactory { IsCollapsed = true };
 
         /// <summary>Whether the category starts collapsed.</summary>
@@ -573,19 +571,11 @@ namespace NationalInstruments.Design
 
         public static void SetCanSnapToGrid(System.Windows.DependencyObject element, bool value) => element.SetValue(CanSnapToGridProperty, value);
 
-        public static bool GetCanSnapToGrid(System.Windows.DependencyObject element) => (bool)element.GetValue(CanSnapToGridProperty);
-
         public static void SetSnapToGrid(System.Windows.DependencyObject element, bool value) => element.SetValue(SnapToGridProperty, value);
-
-        public static bool GetSnapToGrid(System.Windows.DependencyObject element) => (bool)element.GetValue(SnapToGridProperty);
 
         public static void SetShowGridlines(System.Windows.DependencyObject element, bool value) => element.SetValue(ShowGridlinesProperty, value);
 
-        public static bool GetShowGridlines(System.Windows.DependencyObject element) => (bool)element.GetValue(ShowGridlinesProperty);
-
         public static void SetSnapToGridSize(System.Windows.DependencyObject element, System.Windows.Size value) => element.SetValue(SnapToGridSizeProperty, value);
-
-        public static System.Windows.Size GetSnapToGridSize(System.Windows.DependencyObject element) => (System.Windows.Size)element.GetValue(SnapToGridSizeProperty);
     }
 }
 

@@ -47,11 +47,6 @@ namespace NationalInstruments.Core
             : base(message)
         {
         }
-
-        public UserVisibleException(string message, Exception innerException)
-            : base(message, innerException)
-        {
-        }
     }
 
     /// Helpers on sequences (area project-files).
@@ -122,11 +117,6 @@ namespace NationalInstruments.Core
     {
         public ShutdownException()
             : base("The application is shutting down.")
-        {
-        }
-
-        public ShutdownException(string message)
-            : base(message)
         {
         }
     }

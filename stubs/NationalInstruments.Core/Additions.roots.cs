@@ -122,13 +122,6 @@ namespace NationalInstruments.ContextualHelp
             return model == null ? string.Empty : HelpCommonHelpers.CreateFullHelpId("NI", model.GetType().Name, string.Empty);
         }
 
-        /// <summary>The help id at a mouse position (the list view decides when the node is shown as one).</summary>
-        public virtual string GetHelpId(UIPosition mousePosition)
-        {
-            var view = ViewModel?.View;
-            return view?.Visual is NodeListViewControl listView ? GetHelpIdFromListView(view, listView, mousePosition) : GetHelpId();
-        }
-
         protected virtual string GetHelpIdFromListView(PlatformVisual view, NodeListViewControl listView, UIPosition mousePosition)
         {
             var terminal = listView?.HitTestTerminal(mousePosition) as IViewModel;
@@ -224,21 +217,9 @@ namespace NationalInstruments.MocCommon.LegacyTypeSerialization
 
 namespace NationalInstruments.MocCommon.SourceModel
 {
-    /// <summary>A free comment on a diagram: a content that keeps its text.</summary>
+    /// <summary>A free comment on a diagram.</summary>
     public partial class Comment : Content
     {
-        private string _text = string.Empty;
-
-        public string Text
-        {
-            get => _text;
-            set
-            {
-                if (_text == value) return;
-                _text = value ?? string.Empty;
-                NotifyPropertyChanged(nameof(Text));
-            }
-        }
     }
 }
 
@@ -251,8 +232,6 @@ namespace NationalInstruments.MocCommon.Design
             : base(comment)
         {
         }
-
-        public NationalInstruments.MocCommon.SourceModel.Comment Comment => (NationalInstruments.MocCommon.SourceModel.Comment)Element;
     }
 
     /// <summary>The tool of a running diagram: it lets the user interact with the controls of the designer.</summary>

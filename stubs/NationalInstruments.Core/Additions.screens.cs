@@ -751,10 +751,6 @@ namespace NationalInstruments.Core.IO
         public string Label { get; set; }
 
         public IEnumerable<string> Extensions { get; set; } = new string[0];
-
-        /// Whether the path has one of the filter's extensions.
-        public bool Matches(string path) =>
-            !string.IsNullOrEmpty(path) && Extensions.Any(e => path.EndsWith("." + e.TrimStart('.'), StringComparison.OrdinalIgnoreCase));
     }
 }
 

@@ -70,8 +70,6 @@ namespace NationalInstruments.Core
             Trimming = trimming;
         }
 
-        public static SMTextTrimming None { get; } = new SMTextTrimming(System.Windows.TextTrimming.None);
-
         public static SMTextTrimming CharacterEllipsis { get; } = new SMTextTrimming(System.Windows.TextTrimming.CharacterEllipsis);
 
         public static SMTextTrimming WordEllipsis { get; } = new SMTextTrimming(System.Windows.TextTrimming.WordEllipsis);
@@ -113,8 +111,6 @@ namespace NationalInstruments.Core
     public static partial class AsyncHelpers
     {
         public static void IgnoreAwait(Task task) => NationalInstruments.AsyncHelpers.IgnoreAwait(task);
-
-        public static void IgnoreAwait(Task task, string description) => NationalInstruments.AsyncHelpers.IgnoreAwait(task, description);
     }
 
     /// Facts about the running application's assemblies.

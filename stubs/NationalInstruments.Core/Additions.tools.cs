@@ -115,8 +115,6 @@ namespace NationalInstruments.Design
         public static readonly DependencyProperty HostProperty = DependencyProperty.RegisterAttached(
             "Host", typeof(ICompositionHost), typeof(ToolsAreaHostExtensions), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.Inherits));
 
-        public static void SetHost(DependencyObject element, ICompositionHost host) => element.SetValue(HostProperty, host);
-
         public static ICompositionHost GetHost(this DependencyObject element)
         {
             for (var current = element; current != null; current = ToolsAreaStubExtensions.Parent(current))
@@ -278,11 +276,6 @@ namespace NationalInstruments.Restricted.DataTypes
     {
         public ConvertDataException(string message)
             : base(message)
-        {
-        }
-
-        public ConvertDataException(string message, Exception innerException)
-            : base(message, innerException)
         {
         }
     }

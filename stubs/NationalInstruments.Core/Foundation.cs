@@ -10,7 +10,5 @@ namespace Foundation
     public sealed partial class PreserveAttribute : Attribute
     {
         public bool AllMembers { get; set; }
-
-        public bool Conditional { get; set; }
     }
 }

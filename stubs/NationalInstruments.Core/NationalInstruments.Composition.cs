@@ -119,11 +119,6 @@ namespace NationalInstruments.Composition
         {
         }
 
-        public CompositionHost(params ComposablePartCatalog[] catalogs)
-            : this((IEnumerable<ComposablePartCatalog>)catalogs)
-        {
-        }
-
         public CompositionHost(IEnumerable<ComposablePartCatalog> catalogs)
         {
             foreach (var catalog in catalogs ?? Enumerable.Empty<ComposablePartCatalog>())
@@ -394,11 +389,9 @@ namespace NationalInstruments.Composition
         OkayCancel
     }
 
-    /// Shows configuration content in a dialog. Without a UI here, the dialog shown stays open until it is cancelled.
+    /// Shows configuration content in a dialog. Without a UI here, showing one does nothing.
     public sealed partial class ConfigurationDialogManager
     {
-        private Action _onCancel;
-
         public void ShowConfigurationWindow(
             ConfigurationDialogMode mode,
             object content,
@@ -408,20 +401,6 @@ namespace NationalInstruments.Composition
             Action onCancel,
             Func<ICommandParameter, ICompositionHost, NationalInstruments.Shell.DocumentEditSite, bool> canOk)
         {
-            _onCancel = onCancel;
-        }
-
-        /// Presses Cancel: the dialog closes and its cancel action runs.
-        public void Cancel()
-        {
-            var onCancel = _onCancel;
-            Close();
-            onCancel?.Invoke();
-        }
-
-        private void Close()
-        {
-            _onCancel = null;
         }
     }
 

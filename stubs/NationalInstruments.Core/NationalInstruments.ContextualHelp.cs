@@ -116,8 +116,6 @@ namespace NationalInstruments.ContextualHelp
         public static readonly DependencyProperty HelpIdProperty =
             DependencyProperty.RegisterAttached("HelpId", typeof(string), typeof(InfoTipProvider), new PropertyMetadata(null));
 
-        public static string GetHelpId(DependencyObject element) => (string)element.GetValue(HelpIdProperty);
-
         public static void SetupInfoTipForDialogElement(FrameworkElement element, string title, string helpId)
         {
             if (element == null)

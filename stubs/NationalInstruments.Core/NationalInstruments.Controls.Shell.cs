@@ -289,8 +289,6 @@ namespace NationalInstruments.Controls.Shell
         public static readonly DependencyProperty SelectedItemsProperty =
             DependencyProperty.RegisterAttached("SelectedItems", typeof(IList), typeof(ShellTreeViewMultiSelectionBehavior), new PropertyMetadata(null));
 
-        public static bool GetIsMultiSelectionEnabled(DependencyObject treeView) => (bool)treeView.GetValue(IsMultiSelectionEnabledProperty);
-
         public static void SetIsMultiSelectionEnabled(DependencyObject treeView, bool value) => treeView.SetValue(IsMultiSelectionEnabledProperty, value);
 
         public static IList GetSelectedItems(DependencyObject treeView) => (IList)treeView.GetValue(SelectedItemsProperty);
@@ -519,14 +517,6 @@ namespace NationalInstruments.Controls.Shell
         public bool CreateLabel { get; set; } = true;
 
         protected virtual PlatformVisual CreateVisual() => PlatformVisual.NullVisual;
-
-        /// Makes the visual for a command and attaches it.
-        public PlatformVisual CreateVisual(ICommandEx command, ICommandAttachContext context)
-        {
-            var visual = CreateVisual();
-            Attach(command, visual, context);
-            return visual;
-        }
 
         public virtual bool CanReuse(ICommandVisualFactory other) => other != null && other.GetType() == GetType();
 
@@ -815,19 +805,6 @@ namespace NationalInstruments.Controls.Shell.Layout
     public partial class NColumnLayoutFactory : ICommandVisualFactory
     {
         public IEnumerable<ColumnDefinition> ColumnDefinitions { get; set; } = Enumerable.Empty<ColumnDefinition>();
-
-        public bool CanReuse(ICommandVisualFactory other) => other is NColumnLayoutFactory;
-
-        public void Attach(ICommandEx command, PlatformVisual visual, ICommandAttachContext context)
-        {
-            if (visual?.Visual is Grid grid && grid.ColumnDefinitions.Count == 0)
-            {
-                foreach (var column in ColumnDefinitions)
-                {
-                    grid.ColumnDefinitions.Add(new ColumnDefinition { Width = column.Width, MinWidth = column.MinWidth, MaxWidth = column.MaxWidth });
-                }
-            }
-        }
     }
 }
 

@@ -91,8 +91,6 @@ namespace NationalInstruments.Controls
         object Primitives.IRange.Minimum => Minimum;
         object Primitives.IRange.Maximum => Maximum;
 
-        public bool Contains(T value) => value.CompareTo(Minimum) >= 0 && value.CompareTo(Maximum) <= 0;
-
         public override string ToString() => "[" + Minimum + ", " + Maximum + "]";
     }
 

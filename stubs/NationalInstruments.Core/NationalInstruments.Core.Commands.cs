@@ -116,7 +116,6 @@ namespace NationalInstruments.Core
     public partial class ValueCommandParameter : CommandParameter, IValueCommandParameter
     {
         public ValueCommandParameter() { }
-        public ValueCommandParameter(object value) { Value = value; }
         public object Value { get; set; }
         public object PendingValue { get; set; }
     }
@@ -130,7 +129,6 @@ namespace NationalInstruments.Core
     public partial class TextCommandParameter : CommandParameter, ITextCommandParameter
     {
         public TextCommandParameter() { }
-        public TextCommandParameter(string text) { Text = text; }
         public string Text { get; set; }
         public PlatformBrush Brush { get; set; }
     }
@@ -498,6 +496,5 @@ namespace NationalInstruments.Core
         /// The view model the menu was asked for.
         public object ViewModelSource { get; set; }
         public bool AllowMultipleSelectionContextMenu { get; set; }
-        public bool Handled { get; set; }
     }
 }

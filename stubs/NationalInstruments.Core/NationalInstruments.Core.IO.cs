@@ -51,7 +51,6 @@ namespace NationalInstruments.Core.IO
         public static bool Exists(string path) => File.Exists(path);
         public static void Move(string source, string destination) => File.Move(source, destination);
         public static void Delete(string path) => File.Delete(path);
-        public static FileStream Open(string path, FileMode mode) => File.Open(path, mode);
         public static FileStream Open(string path, FileMode mode, FileAccess access) => File.Open(path, mode, access);
         public static FileStream Open(string path, FileMode mode, FileAccess access, FileShare share) => File.Open(path, mode, access, share);
         public static FileStream OpenRead(string path) => File.OpenRead(path);
@@ -69,74 +68,9 @@ namespace NationalInstruments.Core.IO
     {
         public static bool Exists(string path) => Directory.Exists(path);
         public static DirectoryInfo CreateDirectory(string path) => Directory.CreateDirectory(path);
-        public static string[] GetFiles(string path) => Directory.GetFiles(path);
-        public static string[] GetFiles(string path, string searchPattern) => Directory.GetFiles(path, searchPattern);
         public static string[] GetFiles(string path, string searchPattern, SearchOption option) => Directory.GetFiles(path, searchPattern, option);
         public static IEnumerable<string> EnumerateFiles(string path) => Directory.EnumerateFiles(path);
-        public static IEnumerable<string> EnumerateFiles(string path, string searchPattern) => Directory.EnumerateFiles(path, searchPattern);
-        public static IEnumerable<string> EnumerateFiles(string path, string searchPattern, SearchOption option) => Directory.EnumerateFiles(path, searchPattern, option);
-        public static void Delete(string path) => Directory.Delete(path);
         public static void Delete(string path, bool recursive) => Directory.Delete(path, recursive);
-    }
-
-    /// Symbolic folders that paths can be written relative to.
-    public enum SpecialDirectories
-    {
-        Project,
-        DevTools,
-        CommonDocuments,
-        CommonApplicationData
-    }
-
-    public static partial class DirectoryUtilities
-    {
-        public static string CommmonDocuments { get; } =
-            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) is { Length: > 0 } d ? d : Path.GetTempPath(), "National Instruments", "VeriStand");
-
-        public static string CommonApplicationData { get; } =
-            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) is { Length: > 0 } d ? d : Path.GetTempPath(), "National Instruments", "VeriStand");
-
-        /// Where each symbolic folder is (DevTools: the folder of the running application).
-        public static IDictionary<SpecialDirectories, string> SpecialPathMappings { get; } = new Dictionary<SpecialDirectories, string>
-        {
-            [SpecialDirectories.DevTools] = AppContext.BaseDirectory,
-            [SpecialDirectories.CommonDocuments] = CommmonDocuments,
-            [SpecialDirectories.CommonApplicationData] = CommonApplicationData
-        };
-
-        /// A path relative to a folder that stands for a symbolic folder, e.g. "&lt;Project&gt;/sub/file.nivssdf"; unchanged if outside it.
-        public static string GetSymbolicPath(string path, string folder, SpecialDirectories symbol)
-        {
-            if (string.IsNullOrEmpty(path) || string.IsNullOrEmpty(folder)) return path;
-            var relative = Path.GetRelativePath(folder, path);
-            if (relative.StartsWith("..", StringComparison.Ordinal) || Path.IsPathRooted(relative)) return path;
-            return "<" + symbol + ">" + Path.DirectorySeparatorChar + relative;
-        }
-
-        /// Resolves a path that may be relative (to the base folder) or symbolic into a full path.
-        public static bool TryGetFullPath(string path, string baseDirectory, out string fullPath)
-        {
-            fullPath = path;
-            if (string.IsNullOrEmpty(path)) return false;
-            try
-            {
-                foreach (var mapping in SpecialPathMappings.Concat(new[] { new KeyValuePair<SpecialDirectories, string>(SpecialDirectories.Project, baseDirectory) }))
-                {
-                    var token = "<" + mapping.Key + ">";
-                    if (mapping.Value != null && path.StartsWith(token, StringComparison.OrdinalIgnoreCase))
-                    {
-                        fullPath = Path.GetFullPath(Path.Combine(mapping.Value, path.Substring(token.Length).TrimStart('\\', '/')));
-                        return true;
-                    }
-                }
-                fullPath = Path.IsPathRooted(path) || baseDirectory == null ? Path.GetFullPath(path) : Path.GetFullPath(Path.Combine(baseDirectory, path));
-                return true;
-            }
-            catch (Exception e) when (e is ArgumentException || e is NotSupportedException || e is PathTooLongException)
-            {
-                return false;
-            }
-        }
     }
 
     /// A folder that components (add-ons) are loaded from.

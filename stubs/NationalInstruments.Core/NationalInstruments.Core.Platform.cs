@@ -31,13 +31,10 @@ namespace NationalInstruments.Core
 
         public static PlatformVisual CastToVisual(object visual) => visual == null ? NullVisual : visual as PlatformVisual ?? new PlatformVisual(visual);
 
-        public T As<T>() where T : class => Visual as T;
-
         public static implicit operator PlatformVisual(DependencyObject visual) => visual == null ? NullVisual : new PlatformVisual(visual);
         public static implicit operator DependencyObject(PlatformVisual visual) => visual?.Visual as DependencyObject;
         public static implicit operator UIElement(PlatformVisual visual) => visual?.Visual as UIElement;
         public static implicit operator FrameworkElement(PlatformVisual visual) => visual?.Visual as FrameworkElement;
-        public static explicit operator Window(PlatformVisual visual) => visual?.Visual as Window;
 
         public bool Equals(PlatformVisual other) => other is not null && ReferenceEquals(Visual, other.Visual);
         public override bool Equals(object obj) => Equals(obj as PlatformVisual);
@@ -102,7 +99,6 @@ namespace NationalInstruments.Core
         public byte G { get; }
         public byte B { get; }
         public static PlatformColor FromArgb(byte a, byte r, byte g, byte b) => new PlatformColor(a, r, g, b);
-        public static implicit operator Color(PlatformColor c) => Color.FromArgb(c.A, c.R, c.G, c.B);
         public bool Equals(PlatformColor o) => A == o.A && R == o.R && G == o.G && B == o.B;
         public override bool Equals(object obj) => obj is PlatformColor c && Equals(c);
         public override int GetHashCode() => HashCode.Combine(A, R, G, B);
@@ -169,13 +165,10 @@ namespace NationalInstruments.Core
 
         public string ToXmlString() => ToString();
         public static implicit operator SMPoint(Point p) => new SMPoint(p.X, p.Y);
-        public static implicit operator Point(SMPoint p) => new Point(p.X, p.Y);
 
         public bool Equals(SMPoint other) => X.Equals(other.X) && Y.Equals(other.Y);
         public override bool Equals(object obj) => obj is SMPoint p && Equals(p);
         public override int GetHashCode() => HashCode.Combine(X, Y);
-        public static bool operator ==(SMPoint a, SMPoint b) => a.Equals(b);
-        public static bool operator !=(SMPoint a, SMPoint b) => !a.Equals(b);
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0},{1}", X, Y);
     }
 
@@ -188,8 +181,6 @@ namespace NationalInstruments.Core
         public bool Equals(SMSize other) => Width.Equals(other.Width) && Height.Equals(other.Height);
         public override bool Equals(object obj) => obj is SMSize s && Equals(s);
         public override int GetHashCode() => HashCode.Combine(Width, Height);
-        public static bool operator ==(SMSize a, SMSize b) => a.Equals(b);
-        public static bool operator !=(SMSize a, SMSize b) => !a.Equals(b);
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0},{1}", Width, Height);
     }
 
@@ -224,13 +215,10 @@ namespace NationalInstruments.Core
             TryParse(text, out var t) ? t : throw new FormatException("Invalid thickness: " + text);
 
         public static explicit operator SMThickness(Thickness t) => new SMThickness(t.Left, t.Top, t.Right, t.Bottom);
-        public static explicit operator Thickness(SMThickness t) => new Thickness(t.Left, t.Top, t.Right, t.Bottom);
 
         public bool Equals(SMThickness o) => Left.Equals(o.Left) && Top.Equals(o.Top) && Right.Equals(o.Right) && Bottom.Equals(o.Bottom);
         public override bool Equals(object obj) => obj is SMThickness t && Equals(t);
         public override int GetHashCode() => HashCode.Combine(Left, Top, Right, Bottom);
-        public static bool operator ==(SMThickness a, SMThickness b) => a.Equals(b);
-        public static bool operator !=(SMThickness a, SMThickness b) => !a.Equals(b);
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", Left, Top, Right, Bottom);
     }
 
@@ -257,9 +245,6 @@ namespace NationalInstruments.Core
         public float Top => Y;
         public float Right => X + Width;
         public float Bottom => Y + Height;
-        public SMPoint Location => new SMPoint(X, Y);
-        public SMSize Size => new SMSize(Width, Height);
-        public bool IsEmpty => Width <= 0 || Height <= 0;
 
         public bool Contains(SMPoint p) => p.X >= Left && p.X <= Right && p.Y >= Top && p.Y <= Bottom;
 
@@ -362,13 +347,6 @@ namespace NationalInstruments.Core
 
         public void BeginInvoke(Func<bool> isValid, Action action, string description) => InvokeIfNecessary(isValid, action);
 
-        public void BeginInvoke(Func<bool> isValid, Delegate action)
-        {
-            if (isValid == null || isValid()) action?.DynamicInvoke();
-        }
-
-        public void BeginInvoke(PlatformDispatcherPriority priority, Action action) => action?.Invoke();
-
         public void BeginInvokeIfNecessary(Func<bool> isValid, Action action) => InvokeIfNecessary(isValid, action);
     }
 
@@ -389,7 +367,6 @@ namespace NationalInstruments.Core
         public TimeSpan Interval { get; set; }
         public PlatformDispatcher Dispatcher { get; }
         public PlatformDispatcherPriority Priority { get; }
-        public bool IsEnabled => _timer != null;
 
         public void Start()
         {
@@ -490,10 +467,6 @@ namespace NationalInstruments.Core
             (MessageBoxResult)Answer(text, caption, button);
 
         public static NIMessageBoxResult Show(string text, string caption, NIMessageBoxButton button, NIMessageBoxImage image) =>
-            Answer(text, caption, button);
-
-        public static NIMessageBoxResult Show(string text, string caption, NIMessageBoxButton button, string doNotShowKey,
-            string closeButtonText = null, string okCustomButtonText = null, NIMessageBoxImage image = NIMessageBoxImage.None) =>
             Answer(text, caption, button);
 
         public static NIMessageBoxResult Show(object owner, string text, string caption, NIMessageBoxButton button,

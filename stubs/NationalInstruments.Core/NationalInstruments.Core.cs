@@ -31,11 +31,9 @@ namespace NationalInstruments.Core
         object Model { get; }
     }
 
-    /// Base for simple view models: the model shown, property change notification and attached services.
+    /// Base for simple view models: the model shown and property change notification.
     public partial class ViewModelBase : IViewModel
     {
-        private Dictionary<Type, object> _services;
-
         public object Model { get; set; }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -43,15 +41,10 @@ namespace NationalInstruments.Core
         protected virtual void NotifyPropertyChanged([CallerMemberName] string propertyName = null) =>
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
 
-        protected void OnPropertyChanged([CallerMemberName] string propertyName = null) => NotifyPropertyChanged(propertyName);
-
+        // The services serve the WPF views (context help, adorners), which do not run here.
         public void SetService<T>(T service) where T : class
         {
-            (_services ??= new Dictionary<Type, object>())[typeof(T)] = service;
         }
-
-        public T GetService<T>() where T : class =>
-            _services != null && _services.TryGetValue(typeof(T), out var s) ? (T)s : null;
     }
 
     /// An identifier of a keyword (e.g. a model definition type: element name plus namespace).
@@ -126,9 +119,6 @@ namespace NationalInstruments.Core
 
         public QueryResult(T value) { _value = value; }
 
-        public bool HasValue => _value != null;
-        public T Value => _value;
-
         public IEnumerator<T> GetEnumerator()
         {
             if (_value != null) yield return _value;
@@ -155,8 +145,6 @@ namespace NationalInstruments.Core
         public ContentId(string value) { _value = value ?? string.Empty; }
 
         public static ContentId EmptyId => new ContentId(string.Empty);
-        public static ContentId NewId() => new ContentId(Guid.NewGuid().ToString("D"));
-        public bool IsEmpty => string.IsNullOrEmpty(_value);
 
         public static bool TryParse(string text, out ContentId id)
         {
@@ -165,9 +153,6 @@ namespace NationalInstruments.Core
             id = new ContentId(text.Trim());
             return true;
         }
-
-        public static ContentId Parse(string text) =>
-            TryParse(text, out var id) ? id : throw new FormatException("Invalid content identifier: " + text);
 
         public bool Equals(ContentId other) => string.Equals(_value ?? string.Empty, other._value ?? string.Empty, StringComparison.OrdinalIgnoreCase);
         public override bool Equals(object obj) => obj is ContentId c && Equals(c);
@@ -212,8 +197,6 @@ namespace NationalInstruments.Core
             argument.Length > 1 && (argument[0] == '-' || (argument[0] == '/' && argument.IndexOf('/', 1) < 0));
         public bool ContainsArgument(string name) => _named.ContainsKey(name);
         public bool TryGetArgument(string name, out string value) => _named.TryGetValue(name, out value);
-        public string GetArgument(string name) => _named.TryGetValue(name, out var v) ? v : null;
-        public string this[string name] => GetArgument(name);
     }
 
     /// A point in time with sub-tick precision: whole seconds since 1904-01-01 UTC plus a fraction.
@@ -233,8 +216,6 @@ namespace NationalInstruments.Core
 
         /// The same instant (times here are kept in UTC).
         public PrecisionDateTime ToUniversalTime() => this;
-        public static PrecisionDateTime MinValue => new PrecisionDateTime(0d);
-        public double TotalSeconds => _seconds;
         public DateTime ToDateTime() => _seconds >= (DateTime.MaxValue - Epoch).TotalSeconds ? DateTime.MaxValue : Epoch.AddSeconds(_seconds);
 
         public int CompareTo(PrecisionDateTime other) => _seconds.CompareTo(other._seconds);
@@ -243,8 +224,6 @@ namespace NationalInstruments.Core
         public override int GetHashCode() => _seconds.GetHashCode();
         public static bool operator ==(PrecisionDateTime a, PrecisionDateTime b) => a.Equals(b);
         public static bool operator !=(PrecisionDateTime a, PrecisionDateTime b) => !a.Equals(b);
-        public static bool operator <(PrecisionDateTime a, PrecisionDateTime b) => a._seconds < b._seconds;
-        public static bool operator >(PrecisionDateTime a, PrecisionDateTime b) => a._seconds > b._seconds;
         public override string ToString() => ToDateTime().ToLocalTime().ToString(CultureInfo.CurrentCulture);
     }
 
@@ -279,9 +258,7 @@ namespace NationalInstruments.Core
         public AsyncTaskPriorityToken(AsyncTaskPriority priority) { Priority = priority; }
         public AsyncTaskPriority Priority { get; }
         public static AsyncTaskPriorityToken WorkerNormal => new AsyncTaskPriorityToken(AsyncTaskPriority.WorkerNormal);
-        public static AsyncTaskPriorityToken Normal => new AsyncTaskPriorityToken(AsyncTaskPriority.Normal);
         public static implicit operator AsyncTaskPriorityToken(AsyncTaskPriority priority) => new AsyncTaskPriorityToken(priority);
-        public static implicit operator AsyncTaskPriority(AsyncTaskPriorityToken token) => token.Priority;
     }
 
     public static partial class AsyncTaskPriorityHelpers
@@ -370,21 +347,10 @@ namespace NationalInstruments.Core
     {
         public bool IsShuttingDown { get; private set; }
 
-        public void Shutdown() => IsShuttingDown = true;
-
         /// Starts an activity without waiting for it; a failure is logged.
         public void Enqueue(ScheduledActivity activity) => RunActivityAsync(activity).IgnoreAwait(activity?.Description);
 
         public Task RunActivityAsync(ScheduledActivity activity) => activity == null ? Task.CompletedTask : activity.RunAsync();
-
-        public async Task<T> RunActivityAsync<T>(BasicAsyncActivity<T> activity)
-        {
-            await activity.RunAsync().ConfigureAwait(false);
-            return activity.Result;
-        }
-
-        public Task RunActivityAsync(ActivityResourceAffinities affinities, AsyncTaskPriorityToken priority, string description, Func<bool> isValid, Action action) =>
-            RunActivityAsync(new BasicActivity(affinities, priority, description, isValid, action));
 
         public Task RunUIActivityAsync(AsyncTaskPriorityToken priority, string description, Func<bool> isValid, Action action) =>
             RunActivityAsync(new BasicActivity(ActivityResourceAffinities.Ui, priority, description, isValid, action));
@@ -477,8 +443,6 @@ namespace NationalInstruments.Core
             await _semaphore.WaitAsync().ConfigureAwait(false);
             return new DisposeAction(() => _semaphore.Release());
         }
-
-        public async Task<IDisposable> EnterAsync(AsyncTaskPriorityToken priority) => await EnterAsync().ConfigureAwait(false);
     }
 
     /// Runs an action when disposed (once).
@@ -503,28 +467,19 @@ namespace NationalInstruments.Core
 
     // ---- Logging and events ------------------------------------------------------------------------------
 
-    /// The framework's diagnostic log: errors, assertions and usage data, written to the trace listeners and kept in memory.
+    /// The framework's diagnostic log: errors, assertions and usage data, written to the trace listeners.
     public static partial class Log
     {
-        private static readonly List<string> _entries = new List<string>();
-
         /// The framework-wide verbose event log.
         public static CoreEventLog Global { get; } = new CoreEventLog("Global");
-
-        public static IReadOnlyList<string> Entries
-        {
-            get { lock (_entries) return _entries.ToList(); }
-        }
 
         private static void Write(string kind, uint code, string message, Exception ex = null)
         {
             var text = string.Format(CultureInfo.InvariantCulture, "{0} 0x{1:X8}: {2}{3}", kind, code, message, ex == null ? string.Empty : " (" + ex.GetType().Name + ": " + ex.Message + ")");
-            lock (_entries) _entries.Add(text);
             Trace.WriteLine(text);
         }
 
         public static void LogError(uint code, Exception exception, string message) => Write("Error", code, message, exception);
-        public static void LogError(uint code, string message) => Write("Error", code, message);
         public static void ReportError(Exception exception) => Write("Error", 0, exception?.Message, exception);
         public static void ReportError(string message) => Write("Error", 0, message);
         public static void ReportErrorInternal(uint code, string message) => Write("Internal error", code, message);
@@ -561,11 +516,6 @@ namespace NationalInstruments.Core
     {
         public CoreEventLog(string name) { Name = name; }
         public string Name { get; }
-        public bool IsEnabled { get; set; }
-        public void WriteLine(string message)
-        {
-            if (IsEnabled) Trace.WriteLine(Name + ": " + message);
-        }
     }
 
     /// Names an event source of a component.
@@ -578,7 +528,6 @@ namespace NationalInstruments.Core
     public abstract partial class EventSourceBase : EventSource
     {
         protected EventSourceBase() { }
-        protected EventSourceBase(string eventSourceName) : base(eventSourceName) { }
     }
 
     // ---- Errors ------------------------------------------------------------------------------------------
@@ -588,9 +537,7 @@ namespace NationalInstruments.Core
     {
         public CodedException() { }
         public CodedException(string message) : base(message) { }
-        public CodedException(string message, Exception inner) : base(message, inner) { }
         public CodedException(int code, string message) : base(message) { Code = code; }
-        public CodedException(int code, string message, Exception inner) : base(message, inner) { Code = code; }
         public int Code { get; }
 
         /// The message with the code resolved into text (here: the message, with the code when there is one).

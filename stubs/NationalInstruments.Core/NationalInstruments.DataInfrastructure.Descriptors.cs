@@ -17,7 +17,6 @@ namespace NationalInstruments.DataInfrastructure.Descriptors.Numeric
 
     public partial interface IOpNumeric<T>
     {
-        T Add(T left, T right);
     }
 
     public partial interface IOpBounded<T>

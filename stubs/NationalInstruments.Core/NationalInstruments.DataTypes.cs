@@ -51,7 +51,6 @@ namespace NationalInstruments.DataTypes
         public string Name { get; }
         public NIType ElementType { get; }
         public int Rank { get; }
-        public IEnumerable<KeyValuePair<string, NIType>> Fields => _fields;
 
         public bool IsVoid() => Kind == NITypeKind.Void;
         public bool IsBoolean() => Kind == NITypeKind.Boolean;
@@ -70,7 +69,6 @@ namespace NationalInstruments.DataTypes
         public bool IsCluster() => Kind == NITypeKind.Cluster;
         public bool IsFixedSizeArray() => IsArray() && _sizes != null;
         public int GetRank() => Rank;
-        public NIType GetElementType() => ElementType;
         public IEnumerable<int> GetRankSizes() => _sizes ?? Enumerable.Repeat(-1, Rank);
 
         public bool IsNumeric() => Kind >= NITypeKind.Int8 && Kind <= NITypeKind.Double;

@@ -99,10 +99,9 @@ namespace NationalInstruments.Design
         ICommandSourceEx FindCommandSource(ICommandEx command, DocumentEditSite editSite, bool show);
     }
 
-    /// Base of the view models of model elements: the element, its view and its services.
+    /// Base of the view models of model elements: the element and its view.
     public partial class ElementViewModel : IElementViewModel
     {
-        private readonly Dictionary<Type, object> _services = new Dictionary<Type, object>();
         private PlatformVisual _view;
         private double _opacity = 1.0;
 
@@ -204,21 +203,14 @@ namespace NationalInstruments.Design
         {
         }
 
-        /// Points the view model at another element.
-        protected void SetElement(Element element) => Element = element;
-
-        public void SetService<T>(T service) where T : class => _services[typeof(T)] = service;
+        // The services serve the WPF views (context help, adorners), which do not run here.
+        public void SetService<T>(T service) where T : class
+        {
+        }
 
         public void AttachService(object service)
         {
-            if (service != null)
-            {
-                _services[service.GetType()] = service;
-            }
         }
-
-        public T GetService<T>() where T : class =>
-            _services.TryGetValue(typeof(T), out var s) ? (T)s : _services.Values.OfType<T>().FirstOrDefault();
     }
 
     /// A view model of an element that is drawn (a control on a panel, a node on a diagram).
@@ -241,9 +233,6 @@ namespace NationalInstruments.Design
             }
         }
 
-        /// The rectangle highlighted while the view model is hovered.
-        public virtual SMRect SoftSelectionRectangle => Bounds;
-
         public virtual bool CanDelete => Element?.CanDelete ?? false;
 
         public virtual bool CanCopy => true;
@@ -256,8 +245,6 @@ namespace NationalInstruments.Design
         protected virtual void OnInitialized()
         {
         }
-
-        public void Initialize() => OnInitialized();
 
         protected virtual PlatformVisual CreateVisualControl(PlatformVisual parent) => null;
 
@@ -399,8 +386,6 @@ namespace NationalInstruments.Design
             : base(label)
         {
         }
-
-        public DiagramLabel Label => (DiagramLabel)Element;
     }
 
     /// A view model of the root diagram of a definition.
@@ -454,8 +439,6 @@ namespace NationalInstruments.Design
     /// Glyph data of a view model's icon, loaded on demand.
     public abstract partial class ViewModelIconData : NineGridData
     {
-        private bool _loaded;
-
         protected ViewModelIconData(ElementViewModel viewModel)
         {
             ViewModel = viewModel;
@@ -625,15 +608,6 @@ namespace NationalInstruments.Design
         /// Scrolls the content to the middle of the view (the host's scroll viewer does it; nothing to do here).
         public void CenterContent()
         {
-        }
-
-        /// Marks this designer as the active one of the host.
-        public void Activate(ICompositionHost host)
-        {
-            if (host != null)
-            {
-                _active[host] = this;
-            }
         }
 
         public static DesignerEditControl GetActiveDesignerControl(ICompositionHost host) =>

@@ -12,11 +12,6 @@ namespace NationalInstruments.DynamicProperties
     /// Symbols are compared by reference; each exposed property has exactly one.
     public partial class PropertySymbol
     {
-        public PropertySymbol(string name, Type ownerType, Type propertyType, object defaultValue)
-            : this(name, ownerType, propertyType, defaultValue, PropertySymbolAttributes.None)
-        {
-        }
-
         public PropertySymbol(string name, Type ownerType, Type propertyType, object defaultValue, PropertySymbolAttributes attributes)
         {
             Name = name ?? throw new ArgumentNullException(nameof(name));

@@ -72,9 +72,6 @@ namespace NationalInstruments.FeatureToggles
         private static Action<FilterableFeatureToggleMetadata> _filter;
         private static CodeReadiness _applicationReadiness = CodeReadiness.Production;
 
-        /// Raised when a toggle's value may have changed.
-        public static event EventHandler Changed;
-
         /// Reads the toggles exposed by a provider type.
         public static void RegisterProvider(Type providerType)
         {
@@ -102,11 +99,6 @@ namespace NationalInstruments.FeatureToggles
             }
         }
 
-        public static IEnumerable<FilterableFeatureToggleMetadata> GetMetadata()
-        {
-            lock (_lock) return _metadata.Values.ToList();
-        }
-
         public static FilterableFeatureToggleMetadata GetMetadata(string featureName)
         {
             lock (_lock) return featureName != null && _metadata.TryGetValue(featureName, out var m) ? m : null;
@@ -130,8 +122,6 @@ namespace NationalInstruments.FeatureToggles
                 return _metadata.TryGetValue(featureName, out var metadata) && _applicationReadiness <= metadata.EnabledAtReadiness;
             }
         }
-
-        private static void OnChanged() => Changed?.Invoke(null, EventArgs.Empty);
     }
 
     /// The current value of one toggle.

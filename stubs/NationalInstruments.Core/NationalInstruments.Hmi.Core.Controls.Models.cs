@@ -44,9 +44,6 @@ namespace NationalInstruments.Hmi.Core.Controls.Models
     {
         public abstract IActionControlModelImplementation<ActionBooleanBaseButtonModel> ActionControlModelImplementation { get; }
 
-        private ActionControlModelImplementation<ActionBooleanBaseButtonModel> Implementation =>
-            ActionControlModelImplementation as ActionControlModelImplementation<ActionBooleanBaseButtonModel>;
-
         public string FilePath
         {
             get => ActionControlModelImplementation?.FilePath ?? string.Empty;
@@ -175,17 +172,15 @@ namespace NationalInstruments.Hmi.Core.Controls.Models
     /// <summary>View model of a cluster (a container of controls).</summary>
     public partial class ClusterViewModel : ViewElementViewModel
     {
-        private readonly Dictionary<Type, object> _services = new Dictionary<Type, object>();
-
         public ClusterViewModel(Element model)
             : base(model)
         {
         }
 
-        /// <summary>Attaches a service (e.g. context help) to this view model.</summary>
-        public void SetService<T>(T service) where T : class => _services[typeof(T)] = service;
-
-        public T GetService<T>() where T : class => _services.TryGetValue(typeof(T), out var service) ? (T)service : null;
+        /// <summary>Attaches a service (e.g. context help) to this view model; it serves the WPF views, which do not run here.</summary>
+        public void SetService<T>(T service) where T : class
+        {
+        }
 
         /// <summary>Attaches the context help services (UI hook).</summary>
         public virtual void CreateContextHelpServices()

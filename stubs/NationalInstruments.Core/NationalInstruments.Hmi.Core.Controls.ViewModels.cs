@@ -97,13 +97,6 @@ namespace NationalInstruments.Hmi.Core.Controls.ViewModels
         /// <summary>The model of the owning view model as an action control.</summary>
         protected IActionControlModel ActionControlModel => (OwningViewModel as ViewElementViewModel)?.Model as IActionControlModel;
 
-        /// <summary>Adds the commands of the configuration pane.</summary>
-        public virtual void CreateCommandContent(ICommandPresentationContext context)
-        {
-            AddActionTypeCommands(context);
-            AddTextInputCommands(context, new PathSelectorFactory());
-        }
-
         protected virtual void AddTextInputCommands(ICommandPresentationContext context, PathSelectorFactory pathSelector)
         {
         }
@@ -231,7 +224,6 @@ namespace NationalInstruments.Hmi.Core.Controls.ViewModels
     public abstract partial class BaseViewModelProvider
     {
         private readonly List<KeyValuePair<Type, Func<Element, IElementViewModel>>> _factories = new List<KeyValuePair<Type, Func<Element, IElementViewModel>>>();
-        private bool _initialized;
 
         public virtual void OnAnyViewModelCreated(Element model, IElementViewModel viewModel)
         {
@@ -246,38 +238,6 @@ namespace NationalInstruments.Hmi.Core.Controls.ViewModels
         {
             _factories.RemoveAll(pair => pair.Key == typeof(TModel));
             _factories.Add(new KeyValuePair<Type, Func<Element, IElementViewModel>>(typeof(TModel), element => factory((TModel)element)));
-        }
-
-        /// <summary>Creates the view model of a model with the factory of its most derived supported type; null if none.</summary>
-        public IElementViewModel CreateViewModel(Element model)
-        {
-            EnsureInitialized();
-            if (model == null)
-            {
-                return null;
-            }
-
-            for (var type = model.GetType(); type != null; type = type.BaseType)
-            {
-                var match = _factories.FirstOrDefault(pair => pair.Key == type);
-                if (match.Value != null)
-                {
-                    var viewModel = match.Value(model);
-                    OnAnyViewModelCreated(model, viewModel);
-                    return viewModel;
-                }
-            }
-
-            return null;
-        }
-
-        private void EnsureInitialized()
-        {
-            if (!_initialized)
-            {
-                _initialized = true;
-                AddSupportedModels();
-            }
         }
     }
 }

@@ -67,12 +67,6 @@ namespace NationalInstruments.Hmi.Core.Controls
             set => OwningModel.SetOrReplaceImmediateValue(ArgumentsSymbol, value);
         }
 
-        public string Description
-        {
-            get => OwningModel.ImmediateValueOrDefault<string>(DescriptionSymbol) ?? string.Empty;
-            set => OwningModel.SetOrReplaceImmediateValue(DescriptionSymbol, value);
-        }
-
         public bool IsLabelBoundToAction
         {
             get => OwningModel.ImmediateValueOrDefault<bool>(IsLabelBoundToActionSymbol);

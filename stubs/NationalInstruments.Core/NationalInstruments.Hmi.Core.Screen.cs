@@ -158,8 +158,6 @@ namespace NationalInstruments.Hmi.Core.Screen
     /// <summary>Edit control of a screen document.</summary>
     public abstract partial class BaseScreenEditControl : DocumentEditControl
     {
-        public const string UniqueId = "NI.Hmi.ScreenEditControl";
-
         protected virtual string PaletteBaseName => string.Empty;
 
         /// <summary>Adds the context menu commands of the screen surface (UI hook).</summary>

@@ -19,12 +19,6 @@ namespace NationalInstruments.Hmi.Core.Serialization
 
         public string FormatString { get; }
 
-        /// <summary>Formats a value with the format string (numbers in the invariant culture).</summary>
-        public string Format(object value)
-        {
-            return value is IFormattable formattable ? formattable.ToString(FormatString, CultureInfo.InvariantCulture) : value?.ToString() ?? string.Empty;
-        }
-
         public bool Equals(SMValueFormatter other) => other != null && FormatType == other.FormatType && FormatString == other.FormatString;
 
         public override bool Equals(object obj) => Equals(obj as SMValueFormatter);

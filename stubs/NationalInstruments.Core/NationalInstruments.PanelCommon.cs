@@ -115,20 +115,11 @@ namespace NationalInstruments.PanelCommon.SourceModel
     public partial class ComposableBooleanButtonModel : UIModel
     {
         public static readonly PropertySymbol ValueSymbol = ExposePropertySymbol<ComposableBooleanButtonModel>("Value", false);
-
-        public bool Value
-        {
-            get => ImmediateValueOrDefault<bool>(ValueSymbol);
-            set => SetOrReplaceImmediateValue(ValueSymbol, value);
-        }
     }
 
     /// <summary>View model of a screen surface canvas: child view models, placement and context help hooks.</summary>
     public partial class ScreenSurfaceCanvasViewModel : ViewElementViewModel
     {
-        private readonly Dictionary<Type, object> _services = new Dictionary<Type, object>();
-        private readonly List<IUIViewModel> _components = new List<IUIViewModel>();
-
         public ScreenSurfaceCanvasViewModel(Element model) : base(model)
         {
         }
@@ -138,8 +129,6 @@ namespace NationalInstruments.PanelCommon.SourceModel
 
         // ProxiedElement (the view element that stands for this view model on screen) is inherited from VisualViewModel.
 
-        public IEnumerable<IUIViewModel> ComponentViewModels => _components;
-
         public virtual PlacementPosition PlacementPosition { get; }
 
         public virtual bool CanAddChildren(IEnumerable<ReparentingInformation> infos) => true;
@@ -148,7 +137,6 @@ namespace NationalInstruments.PanelCommon.SourceModel
 
         public virtual void AddComponent(IUIViewModel componentViewModel)
         {
-            if (componentViewModel != null && !_components.Contains(componentViewModel)) _components.Add(componentViewModel);
         }
 
         protected virtual void SetProperty(PropertySymbol identifier, object value)
@@ -164,9 +152,9 @@ namespace NationalInstruments.PanelCommon.SourceModel
         {
         }
 
-        public void SetService<T>(T service) => _services[typeof(T)] = service;
-
-        public T GetService<T>() where T : class => _services.TryGetValue(typeof(T), out var s) ? s as T : null;
+        public void SetService<T>(T service)
+        {
+        }
 
         public NationalInstruments.Design.IElementViewModel FindOrCreateChildViewModel(Element modelElement) => FindOrCreateChildViewModelForElement(modelElement);
     }

@@ -187,8 +187,6 @@ namespace NationalInstruments.ProjectExplorer.Design
         /// The item information service of the envoy.
         public IProjectItemInfo ItemInfo => Envoy?.QueryService<IProjectItemInfo>().FirstOrDefault();
 
-        public string DisplayName => ItemInfo?.DisplayName ?? Envoy?.Name?.Last;
-
         /// The full path of the item's file (null for an item without a file).
         public string FullPath => Envoy?.GetFilePath();
 
@@ -217,7 +215,6 @@ namespace NationalInstruments.ProjectExplorer.Design
     /// The document of a project (the project file opened in the editor).
     public partial class ProjectDocument : Document
     {
-        public Project Project => Envoy?.Project;
     }
 
     /// The project explorer of an edit site: the items of the project and the selected ones.
@@ -237,12 +234,6 @@ namespace NationalInstruments.ProjectExplorer.Design
         public ProjectItemViewModel GetItem(Envoy envoy) => envoy == null ? null : _items.GetValue(envoy, e => new ProjectItemViewModel(e, this));
 
         public IEnumerable<ProjectItemViewModel> SelectedProjectItems => _selected.ToList();
-
-        public void Select(IEnumerable<Envoy> envoys)
-        {
-            _selected.Clear();
-            _selected.AddRange((envoys ?? Enumerable.Empty<Envoy>()).Select(GetItem).Where(i => i != null));
-        }
     }
 
     /// Finds the project explorer of an edit site.

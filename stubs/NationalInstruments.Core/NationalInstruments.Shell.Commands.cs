@@ -195,22 +195,6 @@ namespace NationalInstruments.Shell
         public bool RenderImageAsMask { get; set; } = true;
         public object ColorTable { get; set; }
         public object ControlDesign { get; set; }
-
-        public bool CanReuse(ICommandVisualFactory other) =>
-            other is ShellToolBarButtonVisualFactory f && f.RenderImageAsMask == RenderImageAsMask && f.ShowContentLabel == ShowContentLabel;
-
-        /// Attaches the command to the button that shows it.
-        public void Attach(ICommandEx command, PlatformVisual visual, ICommandAttachContext context)
-        {
-            if (visual?.Visual is System.Windows.Controls.Primitives.ButtonBase button)
-            {
-                button.Command = command;
-                if (ShowToolTip)
-                {
-                    button.ToolTip = command?.LabelTitle;
-                }
-            }
-        }
     }
 
     /// The tool launcher's content: the factory of its command visuals.
@@ -245,10 +229,6 @@ namespace NationalInstruments.Shell
         }
 
         public virtual bool CanExecuteCommand(ICommandEx command, object sender, object commandParameter, DocumentEditSite editSite, ref bool handled) => true;
-
-        public virtual void ExecuteCommand(ICommandEx command, object sender, object commandParameter, DocumentEditSite editSite, ref bool handled)
-        {
-        }
     }
 
     /// Exports a PushCommandContent.

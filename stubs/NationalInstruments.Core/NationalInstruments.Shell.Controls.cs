@@ -17,7 +17,6 @@ namespace NationalInstruments.Shell
     public partial class DocumentEditControl : Control, IWeakEventListener
     {
         private bool _isReadOnly;
-        private bool _isActive;
         private bool _cleanedUp;
 
         /// The editor info this control was made from.
@@ -35,8 +34,6 @@ namespace NationalInstruments.Shell
         public string Status { get; set; }
 
         public bool ZoomEnabled { get; set; } = true;
-
-        public bool IsActive => _isActive;
 
         public bool IsReadOnly
         {
@@ -76,7 +73,6 @@ namespace NationalInstruments.Shell
 
         public void Activate()
         {
-            _isActive = true;
             OnActivate();
         }
 
@@ -86,7 +82,6 @@ namespace NationalInstruments.Shell
 
         public virtual void Deactivate()
         {
-            _isActive = false;
         }
 
         public void Cleanup()
@@ -162,8 +157,6 @@ namespace NationalInstruments.Shell
         public ShellToolBar ToolBar { get; private set; }
 
         public object Owner { get; private set; }
-
-        public IEnumerable<ICommandEx> Commands => _commands;
 
         /// Binds the view model to its tool bar.
         public void Initialize(object owner, ShellToolBar toolBar)

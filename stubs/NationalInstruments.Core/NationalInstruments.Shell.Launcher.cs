@@ -351,8 +351,6 @@ namespace NationalInstruments.Shell.Launcher.Model
             : base(model, host)
         {
         }
-
-        public string FilePath => Model?.FilePath;
     }
 
     /// A leaf that creates a project from a template: project name, save location, template file.
@@ -452,10 +450,6 @@ namespace NationalInstruments.Shell.Launcher.View
         }
 
         public FeaturedContentEntry Content { get; }
-
-        public string Title => Content?.Title;
-
-        public string Description => Content?.Description;
 
         public virtual string OpenFeaturedContentButtonText => "Open";
 

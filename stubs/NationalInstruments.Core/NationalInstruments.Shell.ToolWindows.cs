@@ -85,8 +85,6 @@ namespace NationalInstruments.Shell
         public DocumentEditSite RootEditSite { get; }
 
         public Guid ToolWindowId { get; }
-
-        public ICompositionHost Host => RootEditSite?.Host;
     }
 
     /// The view model of a tool window.

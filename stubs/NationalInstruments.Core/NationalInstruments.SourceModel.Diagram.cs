@@ -368,8 +368,6 @@ namespace NationalInstruments.SourceModel
 
         public static ListViewTerminalCollection Create(VerticalGrowNode node) => new ListViewTerminalCollection(node);
 
-        public VerticalGrowNode Node => _node;
-
         public IEnumerable<ListViewTerminalSlot> Slots => _node.Terminals.OfType<NodeTerminal>().OrderBy(t => t.Hotspot.Y).Select(t => new ListViewTerminalSlot(ListViewTerminal.Create(this, t))).ToList();
 
         public float MinListViewHeight => _node.TopMargin + _node.BottomMargin + _node.TerminalHeight * _node.Terminals.OfType<NodeTerminal>().Count();
@@ -516,8 +514,6 @@ namespace NationalInstruments.SourceModel
         public virtual BindingKeyword ModelDefinitionType => default(BindingKeyword);
 
         public virtual bool CreateDefaultParentNamespace => false;
-
-        public RootDiagram RootDiagram => ComponentStore.OfType<RootDiagram>().FirstOrDefault();
 
         /// <summary>The rules run when a transaction on this definition commits.</summary>
         protected virtual void CreateBatchRules(ICollection<ModelBatchRule> rules)
@@ -771,7 +767,6 @@ namespace NationalInstruments.SourceModel
     /// <summary>A hint on how to route a wire.</summary>
     public partial class WireRouteHint
     {
-        public static readonly WireRouteHint None = new WireRouteHint();
     }
 
     /// <summary>How wires are created and cleaned up.</summary>

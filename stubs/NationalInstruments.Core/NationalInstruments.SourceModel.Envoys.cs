@@ -436,7 +436,8 @@ namespace NationalInstruments.SourceModel.Envoys
 
             if (definition?.File != null)
             {
-                definition.File.ReferencingEnvoy = this;
+                // An embedded definition belongs to the file its envoy is in (a target definition to its system definition).
+                definition.File.ReferencingEnvoy = IsFileEnvoy ? this : GetEnvoyManager()?.File?.ReferencingEnvoy ?? this;
             }
 
             if (definition != null)

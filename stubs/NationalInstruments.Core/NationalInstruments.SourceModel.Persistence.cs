@@ -584,10 +584,4 @@ namespace NationalInstruments.SourceModel.Persistence
             }
         }
     }
-
-    /// <summary>Extensions to write and read elements as XML.</summary>
-    public static partial class ElementPersistenceExtensions
-    {
-        public static XElement ToXml(this Element element) => ElementSerializer.Generate(element);
-    }
 }

@@ -62,8 +62,6 @@ namespace NationalInstruments.SourceModel
 
         public PropertySymbol Symbol { get; }
 
-        public Element TargetModel => TargetElement;
-
         public override object OldValue => _oldValue;
 
         public override object NewValue => _newValue;

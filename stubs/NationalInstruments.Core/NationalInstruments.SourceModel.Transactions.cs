@@ -417,10 +417,6 @@ namespace NationalInstruments.SourceModel
             _items = items.ToList();
         }
 
-        public int Count => _items.Count;
-
-        public TransactionItem this[int index] => _items[index];
-
         public IEnumerator<TransactionItem> GetEnumerator() => _items.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -809,11 +805,6 @@ namespace NationalInstruments.SourceModel
         public static void EnlistPropertyItem<T>(this Element element, string propertyName, T oldValue, T newValue, Action<T, TransactionItemCallbackReason> setter, TransactionHints hints = TransactionHints.Semantic)
         {
             element.TransactionRecruiter.EnlistPropertyItem(element, propertyName, oldValue, newValue, setter, hints);
-        }
-
-        public static void EnlistPropertyChanged(this Element element, string propertyName)
-        {
-            element.TransactionRecruiter.EnlistPropertyChanged(element, propertyName);
         }
     }
 

@@ -32,12 +32,6 @@ namespace NationalInstruments.SourceModel
 
         public Element Element => Model;
 
-        public virtual ICompositionHost Host => Model?.Host;
-
-        public ITransactionManager TransactionManager => Model?.TransactionManager;
-
-        public object View { get; set; }
-
         public object ParentViewModel { get; set; }
 
         public DocumentEditSite EditSite { get; set; }
@@ -59,19 +53,9 @@ namespace NationalInstruments.SourceModel
 
         public virtual bool ModelDetached(Element modelElement) => true;
 
-        /// <summary>Points the view model at another model element.</summary>
-        protected virtual void Rebind(Element oldElement, Element newElement)
-        {
-            oldElement?.RemoveObserver(this);
-            Model = newElement;
-            newElement?.AddObserver(this);
-        }
-
         public virtual void CreateCommandContent(ICommandPresentationContext context)
         {
         }
-
-        public virtual object CreateView() => null;
     }
 
     /// <summary>View model of a node terminal.</summary>
@@ -190,8 +174,6 @@ namespace NationalInstruments.SourceModel
         public NodeViewModel(Element model) : base(model)
         {
         }
-
-        public Node Node => Model as Node;
 
         public new Node Element => Model as Node;
     }

@@ -611,8 +611,6 @@ namespace NationalInstruments.SourceModel
 
         public UserSetting GetUserSetting(string name) => _userSettings.FirstOrDefault(s => s.XmlElementName.LocalName == name);
 
-        public T GetUserSetting<T>() where T : UserSetting => _userSettings.OfType<T>().FirstOrDefault();
-
         public IEnumerable<UserSetting> GetUserSettings() => _userSettings.ToList();
 
         /// <summary>Stores a setting on this element; it replaces a setting of the same name unless several are allowed.</summary>
@@ -654,8 +652,6 @@ namespace NationalInstruments.SourceModel
         public Envoy ReferencingEnvoy { get; set; }
 
         public IServiceScope ServiceScope { get; set; }
-
-        public Element RootElement => _root;
     }
 
     /// <summary>A live view of the components of an owner; adding and removing goes through the owner.</summary>
@@ -713,11 +709,6 @@ namespace NationalInstruments.SourceModel
         public bool IsReadOnly => false;
 
         public void Add(T item) => _owner.AddComponent(item);
-
-        public void AddRange(IEnumerable<T> items)
-        {
-            foreach (var i in items.ToList()) Add(i);
-        }
 
         public bool Remove(T item) => _owner.RemoveComponent(item);
 

@@ -95,8 +95,6 @@ namespace NationalInstruments
 
     public static partial class EnumerableHelper
     {
-        public static IEnumerable<T> ToEnumerable<T>(params T[] items) => items ?? Enumerable.Empty<T>();
-
         public static IEnumerable<T> ToSafeEnumerable<T>(this IEnumerable<T> items) => items ?? Enumerable.Empty<T>();
 
         public static IEnumerable<T> ToEnumerable<T>(this T item)
@@ -125,9 +123,6 @@ namespace NationalInstruments
         {
             foreach (var item in items) collection.Add(item);
         }
-
-        public static IEnumerable<TResult> Zip<T1, T2, TResult>(IEnumerable<T1> first, IEnumerable<T2> second, Func<T1, T2, TResult> selector) =>
-            first.Zip(second, selector);
     }
 
     public static partial class HashCodeHelper
@@ -149,9 +144,6 @@ namespace NationalInstruments
         private readonly Action<object> _execute;
         private readonly Func<object, bool> _canExecute;
 
-        public RelayCommand(Action execute) : this(execute == null ? null : new Action<object>(_ => execute())) { }
-        public RelayCommand(Action execute, Func<bool> canExecute)
-            : this(execute == null ? null : new Action<object>(_ => execute()), canExecute == null ? null : new Func<object, bool>(_ => canExecute())) { }
         public RelayCommand(Action<object> execute) : this(execute, null) { }
         public RelayCommand(Action<object> execute, Func<object, bool> canExecute)
         {

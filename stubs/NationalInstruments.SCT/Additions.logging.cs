@@ -9,7 +9,6 @@ namespace NationalInstruments.Controls.Tables.View
 {
     public partial class LayoutControlViewModel : IUIViewModel, IProxiedEntryOwner
     {
-        private readonly List<IUIViewModel> _componentViewModels = new List<IUIViewModel>();
         private object _proxiedElement;
 
         /// The view that stands for this view model: made by CreateView the first time it is asked for.
@@ -26,15 +25,9 @@ namespace NationalInstruments.Controls.Tables.View
         /// Drops the view; the next request makes a new one.
         public void RemoveProxiedEntry() => _proxiedElement = null;
 
-        /// The view models of the controls this layout control contains.
-        public IEnumerable<IUIViewModel> ComponentViewModels => _componentViewModels;
-
+        // The components are drawn by the WPF table, which does not run here.
         public virtual void AddComponent(IUIViewModel componentViewModel)
         {
-            if (componentViewModel != null && !_componentViewModels.Contains(componentViewModel))
-            {
-                _componentViewModels.Add(componentViewModel);
-            }
         }
 
         /// The child view model of a child element, made on demand.

@@ -143,8 +143,6 @@ namespace NationalInstruments.Controls.Tables.Model
                 Add(column);
             }
         }
-
-        public IEnumerable<IDataColumn> Columns => this.OfType<ColumnDescriptor>().Select(d => d.Column);
     }
 
     /// A row of a table that holds its values in a dictionary keyed by column.
@@ -233,7 +231,6 @@ namespace NationalInstruments.Controls.Tables.Model
         public int StartIndex { get; }
         public int Length { get; }
         public IEnumerable<int> Indices => Enumerable.Range(StartIndex, Length);
-        public bool Contains(int index) => index >= StartIndex && index < StartIndex + Length;
 
         public override string ToString() => $"[{StartIndex}..{StartIndex + Length})";
     }

@@ -12,7 +12,6 @@ namespace NationalInstruments.Controls.Tables.View
     public partial interface ICell
     {
         IDataColumn Column { get; }
-        SctRowViewModel Row { get; }
         bool IsEditable { get; }
         object Value { get; set; }
         Rect Bounds { get; }

@@ -86,8 +86,6 @@ namespace NationalInstruments.Controls.Tables.ViewModel
             }
         }
 
-        public bool Remove(T row) => RemoveWhere(r => ReferenceEquals(r, row)) > 0;
-
         public void Remove(IEnumerable<T> rows)
         {
             var toRemove = new HashSet<T>(rows.Where(r => r != null));
@@ -150,8 +148,6 @@ namespace NationalInstruments.Controls.Tables.ViewModel
         #endregion
 
         #region Sorting and grouping
-        public IList<SortDescription> SortDescriptions => _sortDescriptions;
-
         /// The sort description the rows are grouped by (sorted first), or null.
         public SortDescription GroupSortDescription { get; set; }
 
@@ -232,8 +228,6 @@ namespace NationalInstruments.Controls.Tables.ViewModel
                 _observers.Add(observer);
             }
         }
-
-        public void RemoveObserver(SctViewModel<T> observer) => _observers.Remove(observer);
 
         public void NotifyRowColumnValueChanged(T row, int index, IDataColumn column, object oldValue, object newValue)
         {

@@ -86,8 +86,6 @@ namespace NationalInstruments.Controls
     /// The control that shows a table view model (its DataContext): rows, selection and cell popups.
     public partial class DataViewer : Control
     {
-        private SctDataViewerBehavior _behavior;
-
         public DataViewer()
         {
             SelectedItems = new ObservableCollection<object>();
@@ -102,49 +100,6 @@ namespace NationalInstruments.Controls
 
         /// The row view models currently realized.
         public IEnumerable<object> RowsInViewport => ViewModel?.ActiveRows ?? Enumerable.Empty<object>();
-
-        public SctDataViewerBehavior Behavior
-        {
-            get => _behavior;
-            set
-            {
-                if (_behavior != null)
-                {
-                    _behavior.DataViewer = null;
-                }
-                _behavior = value;
-                if (_behavior != null)
-                {
-                    _behavior.DataViewer = this;
-                }
-            }
-        }
-
-        /// Selects the given rows (view models) and reports the change.
-        public void Select(IEnumerable<object> rows)
-        {
-            var newRows = rows?.ToList() ?? new List<object>();
-            var removed = SelectedItems.Except(newRows).ToList();
-            var added = newRows.Except(SelectedItems).ToList();
-            SelectedItems.Clear();
-            foreach (var row in newRows)
-            {
-                SelectedItems.Add(row);
-            }
-            var viewModel = ViewModel;
-            if (viewModel != null)
-            {
-                viewModel.SelectedRowRanges.Clear();
-                for (int i = 0; i < viewModel.TotalRowCount; i++)
-                {
-                    if (newRows.Contains(viewModel.GetRowViewModel(i)))
-                    {
-                        viewModel.SelectedRowRanges.Add(DataRowRange.CreateWithLength(i, 1));
-                    }
-                }
-            }
-            SelectedCellsChanged?.Invoke(this, new SelectedCellsChangedEventArgs(added, removed));
-        }
 
         internal void Refresh()
         {

@@ -6,6 +6,5 @@ namespace NationalInstruments.VeriStand
     /// Constants of VeriStand.Common; its assembly carries the product's file version.
     public static partial class Constants
     {
-        public const string ProductName = "VeriStand";
     }
 }

@@ -20,14 +20,6 @@ namespace NationalInstruments.VeriStand.ClientAPI
         {
         }
 
-        public Error(uint code) : base(code)
-        {
-        }
-
-        public Error(VeriStand.ErrorCode code) : base(code)
-        {
-        }
-
         public Error(VeriStand.ErrorCode code, string message) : base(code, message)
         {
         }
@@ -338,8 +330,6 @@ namespace NationalInstruments.VeriStand.ClientAPI
         public string Path => AlarmInfo?.FullName;
 
         public AlarmFlagData SetFlag => AlarmInfo?.SetFlag;
-
-        public AlarmFlagData ClearedFlag => AlarmInfo?.ClearedFlag;
 
         public AlarmFlagData AcknowledgeFlag => AlarmInfo?.AcknowledgeFlag;
     }

@@ -114,8 +114,6 @@ namespace NationalInstruments.VeriStand.SystemStorage
 
         internal BaseNodeType Parent { get; private set; }
 
-        internal IReadOnlyList<BaseNodeType> Children => _children;
-
         internal static BaseNodeType FromId(ulong id) =>
             s_nodesById.TryGetValue(id, out var reference) && reference.TryGetTarget(out var node) ? node : null;
 

@@ -24,6 +24,7 @@ using static NationalInstruments.VeriStand.Design.VeriStandCommands;
 
 namespace NationalInstruments.VeriStand.Design
 {
+    [ExportDocumentAndFileType(SystemDefinitionDefinition.ElementName, "System Definition", "System Definition", "http://www.ni.com/VeriStand")]
     public sealed class SystemDefinitionDocumentType : EnvoyManagerDocumentType
     {
         protected override EnvoyAndLoadResult AddEnvoyForStreamCore(Element parent, EnvoyCreateInfo createInfo)
