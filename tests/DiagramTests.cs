@@ -266,8 +266,8 @@ namespace NationalInstruments.VeriStand.Tests
             using (await envoy.LoadAsync())
             {
             }
-            var document = (SystemDefinitionDocument)new SystemDefinitionDocumentType().CreateDocument(envoy);
-            document.InitializeToEnvoy(envoy);
+            var documentManager = _host.GetSharedExportedValue<IDocumentManager>();
+            var document = (SystemDefinitionDocument)documentManager.BindDocument(envoy);
             document.Definition.GetSystemDefinition().Root.GetTargets().AddTarget(new SysDef.Target("Rig", "", "Windows"), out _);
             document.SelectedTargetName = chosen;
             document.SelectedTargetIndex = chosenIndex;
@@ -276,6 +276,9 @@ namespace NationalInstruments.VeriStand.Tests
 
             Assert.Equal(new[] { "Controller", "Rig" }, envoy.GetReferencedEnvoyManager().FindTargetDefinitionEnvoys().Select(e => ((TargetDefinition)e.ReferenceDefinition).TargetName));
             Assert.Equal((selected, selectedIndex), (document.SelectedTargetName, document.SelectedTargetIndex));
+            var targetDocument = documentManager.OpenDocuments.OfType<TargetDefinitionDocument>().Single();
+            Assert.Same(document, targetDocument.SystemDefinitionDocument);
+            Assert.Equal(selected, ((TargetDefinition)targetDocument.Envoy.ReferenceDefinition).TargetName);
         }
 
         // J48: the target document's mapping table lists the mappings of its target and the channels left unmapped,

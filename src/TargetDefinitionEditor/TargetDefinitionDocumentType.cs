@@ -6,6 +6,8 @@ using System.ComponentModel.Composition;
 
 namespace NationalInstruments.VeriStand.Design.Mapping
 {
+    [Export(typeof(IDocumentType))]
+    [BindsToModelDefinitionType(SourceModel.Mapping.TargetDefinition.ElementName, "http://www.ni.com/VeriStand")]
     public class TargetDefinitionDocumentType : IDocumentType, IPartImportsSatisfiedNotification
     {
         #region MEF Import

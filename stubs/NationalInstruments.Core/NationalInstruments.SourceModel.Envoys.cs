@@ -1544,7 +1544,9 @@ namespace NationalInstruments.SourceModel.Envoys
 
             var keys = envoy.ModelDefinitionType == null ? Enumerable.Empty<string>() : new[] { envoy.ModelDefinitionType.Name, envoy.ModelDefinitionType.ToString() };
             var extension = Path.GetExtension(envoy.GetFilePath() ?? string.Empty);
-            return FindExport(keys, extension, requireDocumentType: true) as NationalInstruments.ContextualHelp.IDocumentType;
+            return FindExport(keys, extension, requireDocumentType: true) as NationalInstruments.ContextualHelp.IDocumentType
+                ?? _host?.NotPreferredGetCompositionContainer()?.GetExports<NationalInstruments.ContextualHelp.IDocumentType, IDictionary<string, object>>()
+                    .FirstOrDefault(e => e.Metadata.TryGetValue(BindsToModelDefinitionTypeAttribute.MetadataKey, out var type) && Equals(type, envoy.ModelDefinitionType?.ToString()))?.Value;
         }
 
         /// Makes the document of an envoy with its document type (null when there is none).
