@@ -1642,8 +1642,6 @@ namespace NationalInstruments.VeriStand.ClientAPI
 
         public bool IsConnected { get; private set; } = true;
 
-        public List<Tuple<string, string, string>> ToolMessages { get; } = new List<Tuple<string, string, string>>();
-
         public Error Deploy(bool deploySystemDefinition)
         {
             IsDeployed = true;
@@ -1670,7 +1668,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
             return new Error();
         }
 
-        /// <summary>Hands a message to an open tool; the stand-in's tools answer with an empty reply.</summary>
+        /// <summary>Hands a message to an open tool; the tools are LabVIEW programs that are not here, so the reply is empty.</summary>
         public Error SendToolMessage(string toolPath, string command, string data, uint timeout, out string output)
         {
             output = string.Empty;
@@ -1680,7 +1678,6 @@ namespace NationalInstruments.VeriStand.ClientAPI
                 {
                     return GatewayServer.Fail(Code.ToolNotRunning, "Tool is not running: " + toolPath);
                 }
-                ToolMessages.Add(Tuple.Create(toolPath, command, data));
             }
             return new Error();
         }
