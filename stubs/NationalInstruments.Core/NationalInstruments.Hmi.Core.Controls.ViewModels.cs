@@ -220,24 +220,13 @@ namespace NationalInstruments.Hmi.Core.Controls.ViewModels
         }
     }
 
-    /// <summary>Creates the view models of the models of an editor: a factory per model type.</summary>
-    public abstract partial class BaseViewModelProvider
+    /// <summary>Creates the view models of the models of an editor (HMI panels): a factory per model type.</summary>
+    public abstract partial class BaseViewModelProvider : NationalInstruments.Shell.ViewModelProvider
     {
-        private readonly List<KeyValuePair<Type, Func<Element, IElementViewModel>>> _factories = new List<KeyValuePair<Type, Func<Element, IElementViewModel>>>();
-
-        public virtual void OnAnyViewModelCreated(Element model, IElementViewModel viewModel)
-        {
-        }
-
-        protected virtual void AddSupportedModels()
-        {
-        }
-
         protected void AddSupportedModel<TModel>(Func<TModel, IElementViewModel> factory)
             where TModel : Element
         {
-            _factories.RemoveAll(pair => pair.Key == typeof(TModel));
-            _factories.Add(new KeyValuePair<Type, Func<Element, IElementViewModel>>(typeof(TModel), element => factory((TModel)element)));
+            AddSupportedModel<TModel>(model => (object)factory(model));
         }
     }
 }
