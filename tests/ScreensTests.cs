@@ -238,13 +238,14 @@ namespace NationalInstruments.VeriStand.Tests
         }
 
         [Fact]
-        public async Task ScreenReportsArraysWhoseSizeDiffersFromTheirChannelWhenTheSystemDefinitionIsLoaded()
+        public async Task ScreenReportsArraysWhoseSizeDiffersFromTheirChannelAndIsSavedWithItsBoundAlarm()
         {
             var path = Path.Combine(_folder, "Engine.nivssdf");
             var definition = new SysDef.SystemDefinition("Engine", "", "", "", "Controller", "Windows", path);
             var vector = new SysDef.UserChannel("Vector", "", "", 0d);
             definition.Root.GetTargets().GetTargetList()[0].GetUserChannels().AddUserChannel(vector, out _);
             ((ChannelType)vector.BaseNodeType).RowDim = 4;
+            definition.Root.GetTargets().GetTargetList()[0].GetAlarms().AddAlarm(new SysDef.Alarm("Overspeed", ""), out _);
             definition.SaveSystemDefinitionFile(out _);
             var host = await Editor.StartAsync("-nivsprj", Path.Combine(_folder, "P", "P.nivsprj"));
             var project = host.GetActiveProject();
@@ -253,13 +254,24 @@ namespace NationalInstruments.VeriStand.Tests
             var surface = (UIModel)((ScreenModel)project.Components.OfType<Envoy>().Single(e => e.GetFilePath() == screenPath).ReferenceDefinition).ScreenSurface;
             var wrongSize = new ChannelArrayViewerModel { Channel = "Targets/Controller/User Channels/Vector" };
             var rightSize = new ChannelArrayViewerModel { Channel = wrongSize.Channel, ArrayType = NITypes.Double.MakeFixedSizeArray(new[] { 4 }) };
+            var led = AlarmBooleanLedModel.CreateAlarmBooleanLedModel(new ElementCreateInfo(host));
             surface.AddComponent(wrongSize);
             surface.AddComponent(rightSize);
+            surface.AddComponent(led);
+            led.Alarm = "Targets/Controller/Alarms/Overspeed";
 
             await host.GetSharedExportedValue<VeriStandHelper>().SetAndLoadActiveSystemDefinitionAsync(path, project);
 
             Assert.Equal(LocalizedStrings.Screen_ArrayControl_DimensionalityOrSizeMismatch, Assert.Single(wrongSize.GetMessages()).Text);
             Assert.Empty(rightSize.GetMessages());
+
+            // The screen is saved and read back with its control bound to the system definition's alarm.
+            var envoy = project.Components.OfType<Envoy>().Single(e => e.GetFilePath() == screenPath);
+            await envoy.SaveAsync();
+            var reopened = new Envoy(EnvoyCreateInfo.CreateForFile(null, screenPath)) { Host = host };
+            _parent.AddComponent(reopened);
+            await reopened.LoadAsync();
+            Assert.Equal(led.Alarm, ((ScreenModel)reopened.ReferenceDefinition).ScreenSurface.Components.OfType<AlarmBooleanLedModel>().Single().Alarm);
         }
 
         [Fact]
