@@ -189,6 +189,7 @@ namespace NationalInstruments.VeriStand.Tests
             channel.ParameterName = "Speed";
             channel.ParameterMode = SequenceParameterMode.Channel;
             channel.ChannelValue = "Targets/Controller/User Channels/Speed";
+            channel.ParameterType = NITypes.Int32.MakeArray(1);
             button.ComponentsAddRange(new UIModel[] { parameter, channel });
 
             var reopened = (VeriStandActionBooleanButtonModel)ElementSerializer.Parse(ElementSerializer.Generate(button), host);
@@ -198,6 +199,7 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.Equal(new[] { "Gain", "Speed" }, parameters.Select(p => p.ParameterName));
             Assert.Equal((SequenceParameterMode.Constant, (object)2.5), (parameters[0].ParameterMode, parameters[0].ConstantValue));
             Assert.Equal((SequenceParameterMode.Channel, "Targets/Controller/User Channels/Speed"), (parameters[1].ParameterMode, parameters[1].ChannelValue));
+            Assert.Equal((NITypes.Double, NITypes.Int32.MakeArray(1)), (parameters[0].ParameterType, parameters[1].ParameterType));
         }
 
         [Fact]

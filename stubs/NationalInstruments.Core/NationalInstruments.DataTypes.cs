@@ -93,6 +93,22 @@ namespace NationalInstruments.DataTypes
         public static bool operator ==(NIType a, NIType b) => a is null ? b is null : a.Equals(b);
         public static bool operator !=(NIType a, NIType b) => !(a == b);
 
+        /// Reads a type back from its text (ToString): scalars by kind and arrays of them; other types are Unknown.
+        internal static NIType Parse(string text)
+        {
+            text = text?.Trim() ?? string.Empty;
+            if (text.EndsWith("]", StringComparison.Ordinal))
+            {
+                var open = text.LastIndexOf('[');
+                var element = Parse(text.Substring(0, open));
+                var sizes = text.Substring(open + 1, text.Length - open - 2).Split(',');
+                return sizes.All(s => s.Length == 0)
+                    ? element.MakeArray(sizes.Length)
+                    : element.MakeFixedSizeArray(sizes.Select(s => int.Parse(s, System.Globalization.CultureInfo.InvariantCulture)).ToArray());
+            }
+            return Enum.TryParse(text, out NITypeKind kind) && kind.ToString() == text ? new NIType(kind) : NITypes.Unknown;
+        }
+
         public override string ToString() =>
             IsArray() ? ElementType + "[" + string.Join(",", GetRankSizes().Select(s => s < 0 ? "" : s.ToString(System.Globalization.CultureInfo.InvariantCulture))) + "]"
             : IsCluster() ? Name + "{" + string.Join(",", _fields.Select(f => f.Value + " " + f.Key)) + "}"

@@ -300,6 +300,7 @@ namespace NationalInstruments.SourceModel.Persistence
             if (type == typeof(Guid)) return GuidSerializer;
             if (type == typeof(Version)) return VersionSerializer;
             if (type.IsEnum) return new PropertySerializer(type.Name, v => v.ToString(), t => Enum.Parse(type, t));
+            if (type == typeof(NationalInstruments.DataTypes.NIType)) return new PropertySerializer("NIType", v => v.ToString(), NationalInstruments.DataTypes.NIType.Parse);
             return null;
         }
     }
