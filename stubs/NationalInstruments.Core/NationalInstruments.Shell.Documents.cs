@@ -651,16 +651,13 @@ namespace NationalInstruments.Shell
 
         public async Task<bool> CloseProjectAsync(bool promptToSave)
         {
+            void CloseDocuments() => _documents.ToList().ForEach(Close);
             if (_activeProject != null)
             {
-                await _activeProject.CloseAsync();
+                await _activeProject.CloseAsync(CloseDocuments);
             }
 
-            foreach (var document in _documents.ToList())
-            {
-                Close(document);
-            }
-
+            CloseDocuments();
             ActiveProject = null;
             return true;
         }

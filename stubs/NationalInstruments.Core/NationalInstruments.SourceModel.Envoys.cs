@@ -1196,8 +1196,8 @@ namespace NationalInstruments.SourceModel.Envoys
             return project;
         }
 
-        /// Tells the project's services that it closes, then closes it.
-        public async Task CloseAsync()
+        /// Tells the project's services that it closes, runs what closes with it (its documents), then closes it.
+        public async Task CloseAsync(Action closeContent = null)
         {
             if (IsClosing || IsClosed)
             {
@@ -1211,6 +1211,8 @@ namespace NationalInstruments.SourceModel.Envoys
                 {
                     await envoy.ProjectClosingAsync();
                 }
+
+                closeContent?.Invoke();
             }
             finally
             {
