@@ -272,6 +272,9 @@ namespace NationalInstruments.VeriStand.Tests
             _parent.AddComponent(reopened);
             await reopened.LoadAsync();
             Assert.Equal(led.Alarm, ((ScreenModel)reopened.ReferenceDefinition).ScreenSurface.Components.OfType<AlarmBooleanLedModel>().Single().Alarm);
+            var arrays = ((ScreenModel)reopened.ReferenceDefinition).ScreenSurface.Components.OfType<ChannelArrayViewerModel>().ToList();
+            Assert.Equal(new[] { wrongSize.Channel, wrongSize.Channel }, arrays.Select(a => a.Channel));
+            Assert.Equal(rightSize.ArrayType, arrays[1].ArrayType);
         }
 
         [Fact]
