@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using NationalInstruments.Composition;
@@ -47,6 +48,15 @@ namespace NationalInstruments.VeriStand.Tests
             var chart = (VeriStandChartModel)created[1];
             Assert.NotNull(chart.HorizontalAxis);
             Assert.IsType<VeriStandChartPlotModel>(chart.Plots.Single());
+
+            // The sequence control finds its parts (J58); its view model follows the status text (start/stop enabling).
+            var sequence = (SequenceControlModel)created[2];
+            Assert.All(new object[] { sequence.StatusControlModel, sequence.TimeControlModel, sequence.ResultControlModel,
+                sequence.StartButtonModel, sequence.PauseButtonModel, sequence.StopButtonModel }, Assert.NotNull);
+            var notified = new List<string>();
+            new SequenceControlViewModel(sequence).PropertyChanged += (sender, e) => notified.Add(e.PropertyName);
+            sequence.StatusControlModel.TextValue = SequenceControlState.Running.ToString();
+            Assert.Contains(nameof(SequenceControlViewModel.CanStart), notified);
         }
 
         [Fact]
