@@ -24,20 +24,13 @@ namespace NationalInstruments.VeriStand.Tests
     // The gateway stand-in at localhost is one per process: run in ServicesTests' collection (xunit's default name for
     // that class), so that the two never deploy different system definitions to it at once.
     [Collection("Test collection for NationalInstruments.VeriStand.Tests.ServicesTests")]
-    public sealed class AlarmLedTests : IDisposable
+    public sealed class AlarmLedTests : TempFolderTests
     {
         private const string Alarm = "Targets/Controller/Alarms/Overspeed";
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "vs-alarmled-" + Guid.NewGuid().ToString("N"));
-
-        public AlarmLedTests()
-        {
-            Directory.CreateDirectory(_folder);
-        }
-
-        public void Dispose()
+        public override void Dispose()
         {
             new Factory().GetIWorkspace2("localhost").DisconnectFromSystem(string.Empty, true);
-            Directory.Delete(_folder, true);
+            base.Dispose();
         }
 
         [Fact]

@@ -18,20 +18,8 @@ namespace NationalInstruments.VeriStand.Tests
     /// <summary>
     /// Application jobs: J5 new project from the lobby template, J7 launcher RSS content, J8 environment settings behind the preference pages.
     /// </summary>
-    public sealed class ApplicationTests : IDisposable
+    public sealed class ApplicationTests : TempFolderTests
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "vs-application-" + Guid.NewGuid().ToString("N"));
-
-        public ApplicationTests()
-        {
-            Directory.CreateDirectory(_folder);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(_folder, true);
-        }
-
         [Fact]
         public void RssFeedItemsBecomeFeaturedContentAndAnUnreadableFeedGivesNone()
         {

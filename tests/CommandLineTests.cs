@@ -19,20 +19,8 @@ namespace NationalInstruments.VeriStand.Tests
     /// <summary>
     /// Behind the licence check: the command line (J3) reaching CommandLineProjectInitializer through the feature set and the composed host.
     /// </summary>
-    public sealed class CommandLineTests : IDisposable
+    public sealed class CommandLineTests : TempFolderTests
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "vs-start-" + Guid.NewGuid().ToString("N"));
-
-        public CommandLineTests()
-        {
-            Directory.CreateDirectory(_folder);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(_folder, true);
-        }
-
         [Fact]
         public async Task RefusedLicencePutsTheEditorInOperatorMode()
         {

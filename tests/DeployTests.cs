@@ -25,19 +25,12 @@ namespace NationalInstruments.VeriStand.Tests
     /// stand-in at localhost.
     /// </summary>
     [Collection("Test collection for NationalInstruments.VeriStand.Tests.ServicesTests")]
-    public sealed class DeployTests : IDisposable
+    public sealed class DeployTests : TempFolderTests
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "vs-deploy-" + Guid.NewGuid().ToString("N"));
-
-        public DeployTests()
-        {
-            Directory.CreateDirectory(_folder);
-        }
-
-        public void Dispose()
+        public override void Dispose()
         {
             new Factory().GetIWorkspace2("localhost").DisconnectFromSystem(string.Empty, true);
-            Directory.Delete(_folder, true);
+            base.Dispose();
         }
 
         [Fact]

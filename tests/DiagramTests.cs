@@ -24,20 +24,14 @@ namespace NationalInstruments.VeriStand.Tests
     /// The mapping diagram document of a system definition (J35), the terminals of its nodes (J38), the channel mappings
     /// the mapping table lists (J48) and the focus selection a diagram keeps (J50).
     /// </summary>
-    public sealed class DiagramTests : IDisposable
+    public sealed class DiagramTests : TempFolderTests
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "vs-diagram-" + Guid.NewGuid().ToString("N"));
         private readonly CompositionHost _host = CompositionHost.InitializeNew(new[] { typeof(VeriStandNamespaceSchema).Assembly, typeof(FileTypeManager).Assembly });
 
-        public DiagramTests()
-        {
-            Directory.CreateDirectory(_folder);
-        }
-
-        public void Dispose()
+        public override void Dispose()
         {
             _host.Dispose();
-            Directory.Delete(_folder, true);
+            base.Dispose();
         }
 
         // A system definition with user channel folders A and B (Speed, Torque and AOnly / BOnly), A's Speed and Torque

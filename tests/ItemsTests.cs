@@ -26,20 +26,8 @@ namespace NationalInstruments.VeriStand.Tests
     /// J12 system definition item (rename, drag/drop, menu), J13 other project items (calibration, classic VI, legacy
     /// project, TDMS, screen, logging specification, project rename), J25 new sequence/profile files join the project.
     /// </summary>
-    public sealed class ItemsTests : IDisposable
+    public sealed class ItemsTests : TempFolderTests
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "vs-itemsinfo-" + Guid.NewGuid().ToString("N"));
-
-        public ItemsTests()
-        {
-            Directory.CreateDirectory(_folder);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(_folder, true);
-        }
-
         private const string ProjectSectionGuid = "53735ba2-ebbf-4751-b2f2-531478d45887";
 
         private string ProjectPath => Path.Combine(_folder, "P", "P.nivsprj");

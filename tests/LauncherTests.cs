@@ -24,22 +24,20 @@ namespace NationalInstruments.VeriStand.Tests
     /// the TDMS viewer and the LabVIEW tools are not installed here, and the tests check what the commands ask for.
     /// </summary>
     [Collection("Test collection for NationalInstruments.VeriStand.Tests.ServicesTests")]
-    public sealed class LauncherTests : IDisposable
+    public sealed class LauncherTests : TempFolderTests
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "vs-launcher-" + Guid.NewGuid().ToString("N"));
         private readonly int _messagesBefore = NIMessageBox.Messages.Count;
 
         public LauncherTests()
         {
-            Directory.CreateDirectory(_folder);
             CloseLegacyProjectsOfTheGateway();
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             new Factory().GetIWorkspace2("localhost").DisconnectFromSystem(string.Empty, true);
             CloseLegacyProjectsOfTheGateway();
-            Directory.Delete(_folder, true);
+            base.Dispose();
         }
 
         [Fact]

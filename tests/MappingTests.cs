@@ -16,20 +16,8 @@ namespace NationalInstruments.VeriStand.Tests
     /// The mapping diagram: wiring and auto-map (J36), bundles (J37), calculated channels (J39-J42), formula analysis
     /// (J43), XNET (J46), mapping import/export (J47) and validation (J49).
     /// </summary>
-    public sealed class MappingTests : IDisposable
+    public sealed class MappingTests : TempFolderTests
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "vs-mapping-" + Guid.NewGuid().ToString("N"));
-
-        public MappingTests()
-        {
-            Directory.CreateDirectory(_folder);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(_folder, true);
-        }
-
         // J43: a valid formula reports its variables with their positions and no error.
         [Fact]
         public void FormulaAnalyzerReportsUsedVariablesAndTokens()

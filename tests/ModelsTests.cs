@@ -29,20 +29,8 @@ namespace NationalInstruments.VeriStand.Tests
     /// <summary>
     /// Models, services and converters of the plug-in's jobs whose run-time path needs no WPF.
     /// </summary>
-    public sealed class ModelsTests : IDisposable
+    public sealed class ModelsTests : TempFolderTests
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "vs-models-" + Guid.NewGuid().ToString("N"));
-
-        public ModelsTests()
-        {
-            Directory.CreateDirectory(_folder);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(_folder, true);
-        }
-
         private static CompositionHost NewHost() => CompositionHost.InitializeNew(VeriStandStartupInfo.DefaultComponentPaths);
 
         [Fact]

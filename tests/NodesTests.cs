@@ -20,24 +20,22 @@ namespace NationalInstruments.VeriStand.Tests
     /// The nodes of the mapping diagram: the simulation-model node (J44) and the device nodes built from a system
     /// definition (J45).
     /// </summary>
-    public sealed class NodesTests : IDisposable
+    public sealed class NodesTests : TempFolderTests
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "vs-nodes-" + Guid.NewGuid().ToString("N"));
         private readonly CompositionHost _host = CompositionHost.InitializeNew(new[] { typeof(VeriStandNamespaceSchema).Assembly, typeof(FileTypeManager).Assembly });
         private readonly SysDef.SystemDefinition _systemDefinition;
         private readonly SysDef.Target _target;
 
         public NodesTests()
         {
-            Directory.CreateDirectory(_folder);
             _systemDefinition = new SysDef.SystemDefinition("Sd", "", "", "2020.0.0", "Controller", "Linux_x64", Path.Combine(_folder, "Sd.nivssdf"));
             _target = _systemDefinition.Root.GetTargets().GetTargetList().Single();
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             _host.Dispose();
-            Directory.Delete(_folder, true);
+            base.Dispose();
         }
 
         private string ModelFile(string name)

@@ -29,20 +29,14 @@ namespace NationalInstruments.VeriStand.Tests
     /// Project files (J6, J9-J11, J14, J16, J18, J19, J21, J22): file types, upgrades, content converters, merging, file watching,
     /// toggles, association, exception texts, legacy paths.
     /// </summary>
-    public sealed class ProjectFilesTests : IDisposable
+    public sealed class ProjectFilesTests : TempFolderTests
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "vs-pfiles-" + Guid.NewGuid().ToString("N"));
         private readonly CompositionHost _host = CompositionHost.InitializeNew(new[] { typeof(VeriStandNamespaceSchema).Assembly, typeof(FileTypeManager).Assembly });
 
-        public ProjectFilesTests()
-        {
-            Directory.CreateDirectory(_folder);
-        }
-
-        public void Dispose()
+        public override void Dispose()
         {
             _host.Dispose();
-            Directory.Delete(_folder, true);
+            base.Dispose();
         }
 
         private NamespaceSchema Schema(string namespaceName) =>

@@ -21,20 +21,8 @@ namespace NationalInstruments.VeriStand.Tests
     /// <summary>
     /// J12 system definition project item, J13 project root item.
     /// </summary>
-    public sealed class ProjectItemsTests : IDisposable
+    public sealed class ProjectItemsTests : TempFolderTests
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "vs-items-" + Guid.NewGuid().ToString("N"));
-
-        public ProjectItemsTests()
-        {
-            Directory.CreateDirectory(_folder);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(_folder, true);
-        }
-
         [Fact]
         public async Task OnlyTheInactiveSystemDefinitionItemCanBeDeletedAndMakeActiveMovesThat()
         {

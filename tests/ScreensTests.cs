@@ -29,22 +29,20 @@ namespace NationalInstruments.VeriStand.Tests
     /// Screens (J56): the .nivsscr file type, the screen document's lock and the screen palette; the VeriStand chart and its
     /// commands (J60); the screen's message service and batch rule (J61).
     /// </summary>
-    public sealed class ScreensTests : IDisposable
+    public sealed class ScreensTests : TempFolderTests
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "vs-screens-" + Guid.NewGuid().ToString("N"));
         private readonly CompositionHost _host = CompositionHost.InitializeNew(VeriStandStartupInfo.DefaultComponentPaths);
         private readonly Content _parent;
 
         public ScreensTests()
         {
-            Directory.CreateDirectory(_folder);
             _parent = new Content { Host = _host };
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             _host.Dispose();
-            Directory.Delete(_folder, true);
+            base.Dispose();
         }
 
         private FileTypeManager FileTypes => (FileTypeManager)_host.GetSharedExportedValue<IFileTypeManager>();

@@ -15,20 +15,14 @@ namespace NationalInstruments.VeriStand.Tests
     /// <summary>
     /// Opening a system definition (J15): the project's system definition envoy converts it to one target definition per target.
     /// </summary>
-    public sealed class SdfTests : IDisposable
+    public sealed class SdfTests : TempFolderTests
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "vs-sdf-" + Guid.NewGuid().ToString("N"));
         private readonly CompositionHost _host = CompositionHost.InitializeNew(new[] { typeof(VeriStandNamespaceSchema).Assembly, typeof(FileTypeManager).Assembly });
 
-        public SdfTests()
-        {
-            Directory.CreateDirectory(_folder);
-        }
-
-        public void Dispose()
+        public override void Dispose()
         {
             _host.Dispose();
-            Directory.Delete(_folder, true);
+            base.Dispose();
         }
 
         [Fact]

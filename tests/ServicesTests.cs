@@ -26,22 +26,16 @@ namespace NationalInstruments.VeriStand.Tests
     /// J27 connect, J28 channel values, J29 streaming, J30 faults, alarms and logging, J31 sequences, J32 calibration,
     /// J34 gateway errors.
     /// </summary>
-    public sealed class ServicesTests : IDisposable
+    public sealed class ServicesTests : TempFolderTests
     {
         private const string Gateway = "127.0.0.1";
         private const string Channel = "Targets/Controller/User Channels/Speed";
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "vs-services-" + Guid.NewGuid().ToString("N"));
 
-        public ServicesTests()
-        {
-            Directory.CreateDirectory(_folder);
-        }
-
-        public void Dispose()
+        public override void Dispose()
         {
             new Factory().GetIWorkspace2(Gateway).DisconnectFromSystem(string.Empty, true);
             new Factory().GetIWorkspace2("localhost").DisconnectFromSystem(string.Empty, true);
-            Directory.Delete(_folder, true);
+            base.Dispose();
         }
 
         [Fact]

@@ -28,20 +28,8 @@ namespace NationalInstruments.VeriStand.Tests
     /// <summary>
     /// J17 project settings, J20 edit locks.
     /// </summary>
-    public sealed class SettingsTests : IDisposable
+    public sealed class SettingsTests : TempFolderTests
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "vs-settings-" + Guid.NewGuid().ToString("N"));
-
-        public SettingsTests()
-        {
-            Directory.CreateDirectory(_folder);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(_folder, true);
-        }
-
         [Fact]
         public async Task ProjectSettingsAreKeptInTheProjectFileAndTheActiveSystemDefinitionCanBeSwitched()
         {
@@ -107,20 +95,14 @@ namespace NationalInstruments.VeriStand.Tests
     /// </summary>
     // The gateway stand-in at localhost is one per process: run in ServicesTests' collection (see AlarmLedTests).
     [Collection("Test collection for NationalInstruments.VeriStand.Tests.ServicesTests")]
-    public sealed class LoggingRunTests : IDisposable
+    public sealed class LoggingRunTests : TempFolderTests
     {
         private const string Channel = "Targets/Controller/User Channels/Speed";
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "vs-logrun-" + Guid.NewGuid().ToString("N"));
 
-        public LoggingRunTests()
-        {
-            Directory.CreateDirectory(_folder);
-        }
-
-        public void Dispose()
+        public override void Dispose()
         {
             new Factory().GetIWorkspace2("localhost").DisconnectFromSystem(string.Empty, true);
-            Directory.Delete(_folder, true);
+            base.Dispose();
         }
 
         [Fact]

@@ -17,20 +17,8 @@ namespace NationalInstruments.VeriStand.Tests
     /// <summary>
     /// The start (J1-J3) as the host example joins it: the licence check first, then the command line.
     /// </summary>
-    public sealed class StartTests : IDisposable
+    public sealed class StartTests : TempFolderTests
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "vs-start-" + Guid.NewGuid().ToString("N"));
-
-        public StartTests()
-        {
-            Directory.CreateDirectory(_folder);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(_folder, true);
-        }
-
         [Fact]
         public async Task StartRefusesWithoutTheApplicationLicence()
         {

@@ -33,21 +33,14 @@ namespace NationalInstruments.VeriStand.Tests
     /// </summary>
     // The gateway stand-in at localhost is one per process: run in ServicesTests' collection (see AlarmLedTests).
     [Collection("Test collection for NationalInstruments.VeriStand.Tests.ServicesTests")]
-    public sealed class ToolsTests : IDisposable
+    public sealed class ToolsTests : TempFolderTests
     {
         private const string Speed = "Targets/Controller/User Channels/Speed";
         private const string Gain = "Targets/Controller/Simulation Models/Models/Engine/Parameters/Gain";
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "vs-tools-" + Guid.NewGuid().ToString("N"));
-
-        public ToolsTests()
-        {
-            Directory.CreateDirectory(_folder);
-        }
-
-        public void Dispose()
+        public override void Dispose()
         {
             new Factory().GetIWorkspace2("localhost").DisconnectFromSystem(string.Empty, true);
-            Directory.Delete(_folder, true);
+            base.Dispose();
         }
 
         [Fact]
