@@ -1,0 +1,49 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Resources;
+using System.Text.RegularExpressions;
+using NationalInstruments.VeriStand.Application;
+using Xunit;
+
+namespace NationalInstruments.VeriStand.Tests
+{
+    /// <summary>
+    /// The XAML, icons and images the plug-in loads from its own assembly by pack URI ship in that assembly.
+    /// </summary>
+    public sealed class ResourcesTests
+    {
+        private const string OwnComponent = "/NationalInstruments.VeriStand.Configuration;component/";
+
+        // The upgrade mutation of VeriStandNamespaceSchema replaces this image because it does not exist.
+        private const string NonexistentImage = "Resources/ScreenSurface/nivs.png";
+
+        [Fact]
+        public void EveryPackUriOfTheOwnAssemblyNamesAResourceOfTheBuiltAssembly()
+        {
+            var root = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!root.GetFiles("*.sln").Any())
+            {
+                root = root.Parent;
+            }
+
+            var paths = Directory.EnumerateFiles(Path.Combine(root.FullName, "src"), "*.*", SearchOption.AllDirectories)
+                .Where(f => (f.EndsWith(".cs") || f.EndsWith(".xaml")) && !Regex.IsMatch(f, @"[\\/](bin|obj)[\\/]"))
+                .SelectMany(f => Regex.Matches(File.ReadAllText(f), Regex.Escape(OwnComponent) + "([^\"\\s]+)").Select(m => m.Groups[1].Value))
+                .Where(p => p != NonexistentImage)
+                .Distinct()
+                .ToList();
+
+            // WPF keeps an assembly's resources in "<assembly name>.g.resources", keyed by lowercased path, XAML compiled to BAML.
+            var assemblyName = OwnComponent.Substring(1, OwnComponent.IndexOf(';') - 1);
+            using var stream = typeof(VeriStandStartupInfo).Assembly.GetManifestResourceStream(assemblyName + ".g.resources");
+            Assert.NotNull(stream);
+            using var reader = new ResourceReader(stream);
+            var keys = reader.Cast<System.Collections.DictionaryEntry>().Select(e => (string)e.Key).ToHashSet();
+
+            var missing = paths.Where(p => !keys.Contains(Regex.Replace(p.ToLowerInvariant(), @"\.xaml$", ".baml"))).ToList();
+            Assert.NotEmpty(paths);
+            Assert.Empty(missing);
+        }
+    }
+}
