@@ -13,6 +13,23 @@ namespace System.Windows
     public class ResourceDictionary
     {
     }
+
+    /// <summary>The plug-in assembly's attribute; read when its attributes are (as by its ResourceManager).</summary>
+    [AttributeUsage(AttributeTargets.Assembly)]
+    public sealed class ThemeInfoAttribute : Attribute
+    {
+        public ThemeInfoAttribute(ResourceDictionaryLocation themeDictionaryLocation, ResourceDictionaryLocation genericDictionaryLocation)
+        {
+        }
+    }
+
+    /// <summary>Named by ThemeInfoAttribute.</summary>
+    public enum ResourceDictionaryLocation
+    {
+        None = 0,
+        SourceAssembly = 1,
+        ExternalAssembly = 2
+    }
 }
 
 namespace System.Windows
