@@ -3,7 +3,10 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using NationalInstruments.Composition;
+using NationalInstruments.Core;
 using NationalInstruments.Shell;
+using NationalInstruments.VeriStand.Design;
+using NationalInstruments.VeriStand.ServiceModel;
 using NationalInstruments.SourceModel.Envoys;
 using NationalInstruments.VeriStand.SourceModel;
 using NationalInstruments.VeriStand.SourceModel.Mapping;
@@ -14,6 +17,7 @@ namespace NationalInstruments.VeriStand.Tests
 {
     /// <summary>
     /// Opening a system definition (J15): the project's system definition envoy converts it to one target definition per target.
+    /// Editing its user channels (J53).
     /// </summary>
     public sealed class SdfTests : TempFolderTests
     {
@@ -39,6 +43,31 @@ namespace NationalInstruments.VeriStand.Tests
 
             var target = (TargetDefinition)envoy.GetReferencedEnvoyManager().FindTargetDefinitionEnvoys().Single().ReferenceDefinition;
             Assert.Equal("Controller", target.TargetName);
+        }
+
+        [Fact]
+        public async Task RenamingAUserChannelToTheNameOfAnotherGivesItAUniqueName()
+        {
+            var path = Path.Combine(_folder, "Engine.nivssdf");
+            var definition = new SysDef.SystemDefinition("Engine", "", "", "", "Controller", "Windows", path);
+            var channels = definition.Root.GetTargets().GetTargetList()[0].GetUserChannels();
+            channels.AddUserChannel(new SysDef.UserChannel("Speed", "", "rpm", 0d), out _);
+            channels.AddUserChannel(new SysDef.UserChannel("Torque", "", "Nm", 0d), out _);
+            definition.SaveSystemDefinitionFile(out _);
+            var host = await Editor.StartAsync("-nivsprj", Path.Combine(_folder, "P", "P.nivsprj"), "-sysDef", path);
+            await host.GetSharedExportedValue<VeriStandHelper>().UpdatingSystemDefinitionTask;
+            channels = host.GetActiveSystemDefinition().Root.GetTargets().GetTargetList()[0].GetUserChannels();
+            var site = new DocumentEditSite(host);
+            site.SetSelection(new IViewModel[] { channels.GetUserChannelList()[1].BaseNodeType.CreatePaletteConfigurationViewModel(host) });
+            var name = new TextCommandParameter();
+            name.SetService(site);
+
+            Assert.True(UserChannelCommands.Name.CanExecute(name));
+            Assert.Equal("Torque", name.Text);
+            name.Text = "Speed";
+            UserChannelCommands.Name.Execute(name);
+
+            Assert.Equal(new[] { "Speed", "Speed 1" }, channels.GetUserChannelList().Select(c => c.Name));
         }
     }
 }

@@ -17,6 +17,9 @@ using NationalInstruments.VeriStand.SourceModel;
 using NationalInstruments.VeriStand.SourceModel.Mapping;
 using NationalInstruments.VeriStand.SourceModel.LoggingSpecification;
 using NationalInstruments.Shell;
+using NationalInstruments.ProjectExplorer.Design;
+using NationalInstruments.VeriStand.ProjectExplorer;
+using NationalInstruments.VeriStand.Shell;
 using VeriStandEditorHost;
 using Xunit;
 using SysDef = NationalInstruments.VeriStand.SystemDefinitionAPI;
@@ -59,6 +62,43 @@ namespace NationalInstruments.VeriStand.Tests
             reopened.ClearIndefiniteDeploymentTimeout();
             Assert.False(reopened.IsIndefiniteDeploymentTimeout());
             Assert.Equal(5000, reopened.GetDeploymentTimeout());
+        }
+
+        [Fact]
+        public async Task ProjectDocumentOffersTheVersionAndDeploymentSettingsWhoseCommandsAreKeptInTheProject()
+        {
+            var projectPath = Path.Combine(_folder, "P", "P.nivsprj");
+            var host = await StartAsync("-nivsprj", projectPath, "-sysDef", SaveSystemDefinition("Engine"));
+            await host.GetSharedExportedValue<VeriStandHelper>().UpdatingSystemDefinitionTask;
+            var context = new CommandPresentationContext();
+
+            VeriStandProjectDocumentEditingSupport.CreateCommandContentForDocument(context, new ProjectDocument());
+
+            var groups = Assert.Single(context.Entries).Children;
+            Assert.Equal(new[] { ProjectCommands.VersionGroupCommand, DeploymentCommands.Group }, groups.Select(g => g.Command));
+            Assert.Equal(2 * ProjectCommands.CountOfVersionCommands + 1, groups[0].Children.Count);
+            Assert.Equal("NI.ProjectCommands:Version", groups[0].Children[1].Command.UniqueId);
+            Assert.Same(ProjectCommands.OperationModeCommand, groups[0].Children.Last().Command);
+            var (address, timeouts) = (groups[1].Children[0], groups[1].Children[1]);
+            Assert.Equal((DeploymentCommands.GatewayAddress, DeploymentCommands.TimeoutSubgroup), (address.Command, timeouts.Command));
+            Assert.Equal(new[] { DeploymentCommands.IndefiniteDeploymentTimeout, DeploymentCommands.DeploymentTimeout }, timeouts.Children.Select(c => c.Command));
+            var site = new DocumentEditSite(host);
+            var text = new TextCommandParameter();
+            text.SetService(site);
+            var value = new ValueCommandParameter();
+            value.SetService(site);
+            Assert.True(address.Command.CanExecute(text));
+            text.Text = "127.0.0.1";
+            address.Command.Execute(text);
+            value.Value = 8000;
+            timeouts.Children[1].Command.Execute(value);
+            await host.GetActiveProject().SaveAsync();
+
+            var reopened = (await StartAsync("-nivsprj", projectPath)).GetActiveProject();
+
+            Assert.Equal("127.0.0.1", reopened.GetGatewayAddress());
+            Assert.Equal(8000, reopened.GetDeploymentTimeout());
+            Assert.False(reopened.IsIndefiniteDeploymentTimeout());
         }
 
         [Fact]

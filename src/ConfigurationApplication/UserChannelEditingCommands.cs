@@ -109,7 +109,8 @@ namespace NationalInstruments.VeriStand.Design
             var newName = parameter.GetText();
             if (node.Name != newName)
             {
-                node.Name = VeriStandHelper.FindUniqueNameForChild(node, newName);
+                node.GetParent(out var parent);
+                node.Name = VeriStandHelper.FindUniqueNameForChild(parent, newName, true);
             }
         }
 
