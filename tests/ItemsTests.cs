@@ -165,7 +165,7 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.False(dragDrop.CanDrag());
             Assert.Throws<NotSupportedException>(() => dragDrop.CanBeDropped(null, null, false));
             var menu = ((IProjectItemProvideContextMenuItems)item).GetContextMenuItems(null).ToList();
-            Assert.Equal(new[] { "Configure in system explorer", "Make Active" }, menu.Select(c => c.LabelTitle));
+            Assert.Equal(new[] { "Configure in System Explorer", "Make Active" }, menu.Select(c => c.LabelTitle));
 
             menu[1].Execute(null);
             await helper.UpdatingSystemDefinitionTask;

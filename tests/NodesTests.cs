@@ -214,7 +214,7 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.False(node.SegmentVectors);
             Assert.False(node.Model.SegmentVectors);
             new WireChecker(definition).ReportMessages();
-            Assert.Contains(definition.RootDiagram.Wires.Single().GetMessages(), m => m.Text == "Mapping dimension mismatch");
+            Assert.Contains(definition.RootDiagram.Wires.Single().GetMessages(), m => m.Text == "The source and destination channels have different dimensions.");
         }
 
         // J45: each device section of the system definition becomes its kind of node on the diagram.
@@ -275,7 +275,7 @@ namespace NationalInstruments.VeriStand.Tests
 
             definition.Target.GetUserChannels().GetUserChannelList().Single().BaseNodeType.RemoveNode();
             aliases.ReportMessages();
-            Assert.Equal("Invalid linked channel", Assert.Single(aliases.GetMessages(), m => m.Severity == MessageSeverity.Error).Text);
+            Assert.Equal("The channel linked to the alias Fast does not exist.", Assert.Single(aliases.GetMessages(), m => m.Severity == MessageSeverity.Error).Text);
         }
 
         // J44, J45: every device node, the orphaned terminal node and the simulation-model node included, reopens from the diagram file as its own kind.
