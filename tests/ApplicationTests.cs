@@ -71,7 +71,7 @@ namespace NationalInstruments.VeriStand.Tests
 
             await leaf.CreateNewProjectAsync();
 
-            Assert.True(File.Exists(Path.Combine(_folder, "Default Project", "Default Project.nivsprj")));
+            Assert.Contains("Engine.nivssdf", File.ReadAllText(Path.Combine(_folder, "Default Project", "Default Project.nivsprj")));
             Assert.Equal("Engine.nivssdf", Path.GetFileName(host.GetSharedExportedValue<VeriStandHelper>().SystemDefinitionPath));
             Assert.Equal("Default Project 2", leaf.ProjectName);
             Assert.Empty(leaf.SystemDefinitionPath);

@@ -17,7 +17,8 @@ using static NationalInstruments.VeriStand.Tests.Editor;
 namespace NationalInstruments.VeriStand.Tests
 {
     /// <summary>
-    /// Behind the licence check: the command line (J3) reaching CommandLineProjectInitializer through the feature set and the composed host.
+    /// Behind the licence check: the command line (J3) reaching CommandLineProjectInitializer through the feature set and the
+    /// composed host; the project it creates is saved and reopens (J4).
     /// </summary>
     public sealed class CommandLineTests : TempFolderTests
     {
@@ -34,11 +35,7 @@ namespace NationalInstruments.VeriStand.Tests
         [Fact]
         public async Task CommandLineCreatesMissingProjectWithItsSystemDefinition()
         {
-            var projectPath = Path.Combine(_folder, "New Project", "New Project.nivsprj");
-            var systemDefinitionPath = Path.Combine(_folder, "Engine.nivssdf");
-            new SystemDefinitionAPI.SystemDefinition("Engine", "", "", "", "Controller", "Windows", systemDefinitionPath).SaveSystemDefinitionFile(out _);
-
-            var host = await StartAsync("-nivsprj", projectPath, "-sysDef", systemDefinitionPath);
+            var (projectPath, host) = await CreateProjectAsync("New Project");
 
             Assert.True(File.Exists(projectPath));
             Assert.True(LongPath.PathNameEquals(projectPath, host.GetActiveProject().StoragePath));
@@ -48,11 +45,7 @@ namespace NationalInstruments.VeriStand.Tests
         [Fact]
         public async Task CommandLineOpensExistingProjectLoadsItsSystemDefinitionAndSetsItsGateway()
         {
-            var projectPath = Path.Combine(_folder, "Existing", "Existing.nivsprj");
-            var systemDefinitionPath = Path.Combine(_folder, "Engine.nivssdf");
-            new SystemDefinitionAPI.SystemDefinition("Engine", "", "", "", "Controller", "Windows", systemDefinitionPath).SaveSystemDefinitionFile(out _);
-            var first = await StartAsync("-nivsprj", projectPath, "-sysDef", systemDefinitionPath);
-            await first.GetActiveProject().SaveAsync();
+            var (projectPath, _) = await CreateProjectAsync("Existing");
 
             // Opening the project runs VeriStandProjectInitialization (J4): it loads the active system definition and opens its
             // mapping diagram document (J35).
@@ -63,6 +56,28 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.NotNull(host.GetActiveProject().GetActiveSystemDefinitionEnvoy().ReferenceDefinition);
             Assert.Contains(host.GetSharedExportedValue<IDocumentManager>().OpenDocuments, d => d is Design.SystemDefinitionDocument);
             Assert.Equal("localhost", host.GetSharedExportedValue<VeriStandHelper>().Gateway);
+        }
+
+        [Fact]
+        public async Task ReadOnlyProjectOpensInOperateMode()
+        {
+            var (projectPath, first) = await CreateProjectAsync("Locked");
+            File.SetAttributes(projectPath, FileAttributes.ReadOnly);
+
+            var host = await StartAsync("-nivsprj", projectPath);
+
+            Assert.True(first.GetSharedExportedValue<EditOperateHelper>().EditMode);
+            Assert.False(host.GetSharedExportedValue<EditOperateHelper>().EditMode);
+            File.SetAttributes(projectPath, FileAttributes.Normal);
+        }
+
+        /// Starts the editor with a new project of the name (not on disk yet) and a system definition, from the command line.
+        private async Task<(string ProjectPath, ICompositionHost Host)> CreateProjectAsync(string name)
+        {
+            var projectPath = Path.Combine(_folder, name, name + ".nivsprj");
+            var systemDefinitionPath = Path.Combine(_folder, "Engine.nivssdf");
+            new SystemDefinitionAPI.SystemDefinition("Engine", "", "", "", "Controller", "Windows", systemDefinitionPath).SaveSystemDefinitionFile(out _);
+            return (projectPath, await StartAsync("-nivsprj", projectPath, "-sysDef", systemDefinitionPath));
         }
     }
 }

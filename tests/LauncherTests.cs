@@ -116,6 +116,18 @@ namespace NationalInstruments.VeriStand.Tests
         }
 
         [Fact]
+        public async Task CommandLineDeploysTheSystemOfALocalTarget()
+        {
+            var host = await StartAsync("Windows", "-deploy");
+
+            for (int i = 0; i < 100 && !host.IsConnectedToRunningGateway(); i++)
+            {
+                await Task.Delay(100);
+            }
+            Assert.True(host.IsConnectedToRunningGateway());
+        }
+
+        [Fact]
         public async Task DeployIsOfferedWhileTheGatewayIsIdleUndeployOnceItRunsAndNeitherToLockedKeys()
         {
             var host = await StartAsync("Windows", "-nodeploykeys");

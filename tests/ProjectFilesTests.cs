@@ -128,19 +128,9 @@ namespace NationalInstruments.VeriStand.Tests
         }
 
         [Fact]
-        public async Task ApplicationInitializerRegistersTheProjectFileAssociation()
+        public async Task ApplicationInitializerRegistersTheProjectFileAssociationAtStart()
         {
-            var initializer = _host.GetExports<IApplicationInitializer>().Select(e => e.Value).OfType<VeriStandRegistryInitializer>().Single();
-            var wasInTestCode = GlobalTestingState.IsInTestCode;
-            GlobalTestingState.IsInTestCode = false;
-            try
-            {
-                await initializer.InitializeAsync();
-            }
-            finally
-            {
-                GlobalTestingState.IsInTestCode = wasInTestCode;
-            }
+            await Editor.StartAsync();
 
             Assert.Contains("-openProject \"%1\"", FileAssociationRegister.Associations["VeriStand.Project"]);
         }

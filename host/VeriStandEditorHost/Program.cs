@@ -1,6 +1,7 @@
 // Host example: the part of VeriStand's editor (an NI program that is not here) that starts this plug-in, written
 // against the host stand-ins in stubs/: check the application licence, create the feature set, compose the MEF parts
-// found in the component paths, and hand the command line to the feature set.
+// found in the component paths that the feature set keeps, run the application initializers, and hand the command line
+// to the feature set.
 using System;
 using System.IO;
 using System.Threading.Tasks;
@@ -43,16 +44,22 @@ namespace VeriStandEditorHost
 
         /// <summary>
         /// What the editor does once the application licence is granted: creates the feature set, composes the parts
-        /// of the component paths around it and hands it the command line.
+        /// of the component paths that it does not filter out, runs the application initializers and hands the feature
+        /// set the command line.
         /// </summary>
         internal static async Task<IApplicationFeatureSet> StartLicensedAsync(VeriStandStartupInfo startupInfo, ILicensingProvider licensingProvider, string[] args)
         {
             var featureSet = (ApplicationFeatureSet)startupInfo.CreateFeatureSet();
-            var host = CompositionHost.InitializeNew(startupInfo.ComponentPaths);
+            var host = CompositionHost.InitializeNew(startupInfo.ComponentPaths, featureSet);
             host.AddExportedValue<ILicensingProvider>(licensingProvider);
             host.AddExportedValue<IApplicationFeatureSet>(featureSet);
             featureSet.Host = host;
             host.SatisfyImports(featureSet);
+            foreach (var initializer in host.GetExportedValues<IApplicationInitializer>())
+            {
+                await initializer.InitializeAsync();
+            }
+
             await featureSet.PreProcessCommandLineAsync(new CommandLineArguments(args));
             return featureSet;
         }

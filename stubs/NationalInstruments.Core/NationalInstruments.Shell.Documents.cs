@@ -630,6 +630,11 @@ namespace NationalInstruments.Shell
                     await SaveDocumentAsync(document);
                 }
             }
+
+            if (includeProject && _activeProject?.IsDefault == false)
+            {
+                await _activeProject.SaveAsync();
+            }
         }
 
         public async Task<Project> OpenProjectAsync(bool openInNewHost, ICompositionHost targetHost, string projectPath)
@@ -644,6 +649,8 @@ namespace NationalInstruments.Shell
                 {
                     await initialization.OnSourceFileBackgroundLoadCompleteAsync(project);
                 }
+
+                (Host.GetSharedExportedValueOrDefault<IApplicationFeatureSet>() as ApplicationFeatureSet)?.ProjectLoadComplete(project);
             }
 
             return project;
@@ -736,6 +743,7 @@ namespace NationalInstruments.Shell
     {
         private static readonly List<WeakReference<DocumentEditSite>> _sites = new List<WeakReference<DocumentEditSite>>();
         private static readonly ConditionalWeakTable<object, DocumentEditSite> _visualSites = new ConditionalWeakTable<object, DocumentEditSite>();
+        private static readonly ConditionalWeakTable<ICompositionHost, DocumentEditSite> _mainSites = new ConditionalWeakTable<ICompositionHost, DocumentEditSite>();
 
         private readonly Dictionary<Guid, IToolWindowViewModel> _toolWindows = new Dictionary<Guid, IToolWindowViewModel>();
         private IEnumerable<IViewModel> _selection = new List<IViewModel>();
@@ -881,11 +889,13 @@ namespace NationalInstruments.Shell
                 return null;
             }
 
-            foreach (var export in container.GetExports<IToolWindowType, IDictionary<string, object>>())
+            // A tool window that the application's feature set does not allow is not made.
+            var featureSet = Host.GetSharedExportedValueOrDefault<IApplicationFeatureSet>() as ApplicationFeatureSet;
+            foreach (var export in container.GetExports<IToolWindowType, IToolWindowTypeInfo>())
             {
-                if (export.Metadata.TryGetValue("UniqueID", out var id) && Guid.TryParse(id as string, out var guid) && guid == toolWindowId)
+                if (Guid.TryParse(export.Metadata.UniqueID, out var guid) && guid == toolWindowId)
                 {
-                    return export.Value.CreateToolWindow(new ToolWindowEditSite(this, toolWindowId));
+                    return featureSet?.AllowToolWindow(export.Metadata) == false ? null : export.Value.CreateToolWindow(new ToolWindowEditSite(this, toolWindowId));
                 }
             }
 
@@ -924,7 +934,8 @@ namespace NationalInstruments.Shell
             return GuessEditSite(null);
         }
 
-        /// The most recent site of the host (of any host when none is given).
+        /// The most recent site of the host (of any host when none is given); without one, the host's main edit site (the
+        /// site of the editor's main window, one per host, made when first asked for).
         public static DocumentEditSite GuessEditSite(ICompositionHost host)
         {
             lock (_sites)
@@ -938,7 +949,7 @@ namespace NationalInstruments.Shell
                 }
             }
 
-            return null;
+            return host == null ? null : _mainSites.GetValue(host, h => new DocumentEditSite(h));
         }
 
         #endregion

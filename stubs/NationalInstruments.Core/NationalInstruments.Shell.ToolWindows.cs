@@ -17,10 +17,23 @@ namespace NationalInstruments.Shell
         public static readonly Guid MessageWindowID = new Guid("{8E7D6C5B-4A39-4281-9F0E-1D2C3B4A5968}");
     }
 
-    /// The output window tool window.
-    public static partial class OutputWindowControlType
+    /// The output window tool window: its view shows an OutputWindowViewModel.
+    [Export(typeof(IToolWindowType))]
+    [ExportMetadata("UniqueID", "{810F9A4D-A873-4297-8506-0909C9D4C255}")]
+    public partial class OutputWindowControlType : ToolWindowType
     {
         public static readonly Guid WindowId = new Guid("{810F9A4D-A873-4297-8506-0909C9D4C255}");
+
+        public override IToolWindowViewModel CreateToolWindow(ToolWindowEditSite editSite) => new OutputWindow(editSite);
+
+        private sealed class OutputWindow : ToolWindowViewModelBase
+        {
+            public OutputWindow(ToolWindowEditSite editSite)
+            {
+                EditSite = editSite;
+                BindToView(new System.Windows.FrameworkElement { DataContext = new OutputWindowViewModel() });
+            }
+        }
     }
 
     /// When a tool window is made (export metadata "DefaultCreationTime").
