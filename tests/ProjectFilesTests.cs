@@ -17,6 +17,7 @@ using NationalInstruments.SourceModel.Persistence;
 using NationalInstruments.VeriStand.Application;
 using NationalInstruments.VeriStand.DataTypes;
 using NationalInstruments.VeriStand.Design;
+using NationalInstruments.VeriStand.ServiceModel;
 using NationalInstruments.VeriStand.Shell;
 using NationalInstruments.VeriStand.SourceModel;
 using NationalInstruments.VeriStand.SourceModel.Mapping;
@@ -208,6 +209,31 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.Equal("900150983cd24fb0d6963f7d28e17f72", await watcher.GetMD5OfFileOnDiskAsync(path));
             var cache = Assert.Single(project.GetUserSettingsManager().GetUserSettings("MD5CacheSetting").OfType<MD5CacheSetting>());
             Assert.Equal("900150983cd24fb0d6963f7d28e17f72", cache.MD5);
+        }
+
+        // J19: the editor opens a system definition with a simulation model; changing the model file gives the node its
+        // "Simulation Model File" message.
+        [Fact]
+        public async Task ChangingTheModelFileOfTheSystemDefinitionGivesTheSimulationModelFileMessage()
+        {
+            var modelPath = Path.Combine(_folder, "Engine.so");
+            File.WriteAllText(modelPath, "v1");
+            var sdf = Path.Combine(_folder, "Engine.nivssdf");
+            var definition = new SystemDefinition("Engine", "", "", "", "Controller", "Windows", sdf);
+            definition.Root.GetTargets().GetTargetList()[0].GetSimulationModels().GetModels().AddModel(new Model("Engine", "", modelPath, -2, 1, 0, true, false, false), out _);
+            definition.SaveSystemDefinitionFile(out _);
+            var host = await Editor.StartAsync("-nivsprj", Path.Combine(_folder, "P", "P.nivsprj"), "-sysDef", sdf);
+            await host.GetSharedExportedValue<VeriStandHelper>().UpdatingSystemDefinitionTask;
+            var target = (TargetDefinition)host.GetActiveProject().GetActiveSystemDefinitionEnvoyManager().FindTargetDefinitionEnvoys().Single().ReferenceDefinition;
+            var node = target.RootDiagram.Nodes.OfType<SimulationModel>().Single();
+
+            File.WriteAllText(modelPath, "v2");
+
+            for (var i = 0; i < 100 && !node.GetMessages().Any(); i++)
+            {
+                await Task.Delay(50);
+            }
+            Assert.Equal("Simulation Model File", node.GetMessages().Single().Category);
         }
     }
 }

@@ -461,6 +461,8 @@ namespace NationalInstruments.SourceModel.Envoys
                 if (definition != null)
                 {
                     var file = SourceFile.CreateScratchSourceFile(Host);
+                    // It shares the transaction manager of the file its envoy is in (a target definition the system definition's).
+                    file._transactionManager = (TransactionManager)GetEnvoyManager()?.File?.TransactionManager;
                     using (file.TransactionRecruiter.DisableTransactionRecording())
                     {
                         file.AddDefinition(definition);

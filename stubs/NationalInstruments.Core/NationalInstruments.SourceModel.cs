@@ -112,7 +112,7 @@ namespace NationalInstruments.SourceModel
         private readonly List<UserSetting> _userSettings = new List<UserSetting>();
         private readonly Dictionary<Type, object> _services = new Dictionary<Type, object>();
         private ICompositionHost _host;
-        private TransactionManager _transactionManager;
+        internal TransactionManager _transactionManager;
         private ElementServices _elementServices;
         private MessageGroupScope _messageScope;
         private bool _attachedOnce;

@@ -1551,8 +1551,8 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
 
         public DependentFile DLLPath => DependentFile.Read(BaseNodeType, "Model Path");
 
-        /// <summary>Lower-case hex MD5 of the model file (as the file watchers compute it); empty if there is no file.</summary>
-        public string MD5 => Internal.MD5Utilities.getMD5ForFile(DLLPath?.GetAbsolutePath(Utilities.StripPath(GetDocumentPath())));
+        /// <summary>Lower-case hex MD5 of the model file when it was loaded (as the file watchers compute it); empty if there was no file.</summary>
+        public string MD5 => GetString("MD5");
 
         public void ReloadModelFromPath(string modelPath, bool segmentVectors, out string[] unloadedElements)
         {
@@ -1570,6 +1570,7 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
             }
 
             BaseNodeType.SetDependentFileValue("Model Path", modelPath, DependentFilePropertyType.Absolute);
+            BaseNodeType.SetStringProperty("MD5", Internal.MD5Utilities.getMD5ForFile(modelPath));
             LoadSuccess = true;
         }
 
