@@ -1,13 +1,16 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using NationalInstruments.Composition;
 using NationalInstruments.DataTypes;
 using NationalInstruments.Hmi.Core.Services;
 using NationalInstruments.Hmi.Core.SystemReflection;
+using NationalInstruments.Shell;
 using NationalInstruments.SourceModel;
 using NationalInstruments.SourceModel.Persistence;
 using NationalInstruments.VeriStand.Application;
@@ -15,6 +18,7 @@ using NationalInstruments.VeriStand.ClientAPI;
 using NationalInstruments.VeriStand.ClientAPI.Logging;
 using NationalInstruments.VeriStand.ScriptingAPI;
 using NationalInstruments.VeriStand.Design;
+using NationalInstruments.VeriStand.Design.LoggingSpecification;
 using NationalInstruments.VeriStand.ServiceModel;
 using NationalInstruments.VeriStand.Shell;
 using NationalInstruments.VeriStand.SourceModel;
@@ -76,6 +80,26 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.Equal(FileConflictOperation.AppendToExisting, reopened.FileConflictOperation);
             Assert.Equal(125.5, reopened.CustomRate);
             Assert.Equal(42UL, reopened.SegmentFileSize);
+        }
+
+        // J62/J63: a new logging specification opened in the editor gets its view model from the plug-in's provider, and the
+        // first start trigger mapping added through it (as the trigger dialog does) joins the configuration.
+        [Fact]
+        public async Task LoggingSpecificationViewModelIsBuiltAndTakesTheFirstTriggerMapping()
+        {
+            var host = await Editor.StartAsync("-nivsprj", Path.Combine(_folder, "P", "P.nivsprj"));
+            var document = await host.GetSharedExportedValue<IDocumentManager>().CreateNewDocumentAsync<LoggingSpecificationDocument>(LoggingSpecificationModel.BindingKeyword, null, null);
+            var config = document.LoggingSpecificationModel.LoggingConfigurationModel;
+
+            // The designer of the editor asks the providers exported for its edit control (the designer itself needs WPF).
+            var provider = host.NotPreferredGetCompositionContainer().GetExports<ViewModelProvider, IProvideViewModelsMetadata>()
+                .Single(e => e.Metadata.EditControlType == typeof(NewLoggingSpecificationControl)).Value;
+            var viewModel = Assert.IsType<LoggingConfigurationViewModel>(provider.CreateViewModel(config));
+            viewModel.AddStartTriggerMappings(new Collection<VariableMappingModel> { new VariableMappingModel("Speed", "Targets/Controller/User Channels/Speed") });
+
+            var mapping = Assert.Single(config.TriggerMappings);
+            Assert.Equal(("Speed", VariableMappingType.StartTriggerMapping), (mapping.VariableName, mapping.MappingType));
+            Assert.Same(mapping, Assert.Single(viewModel.StartTriggerMappings));
         }
 
         [Fact]

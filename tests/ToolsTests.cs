@@ -12,6 +12,7 @@ using NationalInstruments.SourceModel;
 using NationalInstruments.SourceModel.Envoys;
 using NationalInstruments.VeriStand.Application;
 using NationalInstruments.VeriStand.ClientAPI;
+using NationalInstruments.VeriStand.Design.LoggingSpecification;
 using NationalInstruments.VeriStand.Resources;
 using NationalInstruments.VeriStand.ServiceModel;
 using NationalInstruments.VeriStand.Shell;
@@ -192,6 +193,26 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.Equal(2, viewer.ModelSignalTableViewModel.TotalRowCount);
             viewer.FilterText = "gear";
             Assert.False(viewer.HasSignals);
+        }
+
+        // J65: "Export Log" of the Channel Data Viewer makes a new logging specification document in the project, with its
+        // envoy and model, that logs the viewer's channels.
+        [Fact]
+        public async Task ChannelDataViewerExportsItsChannelsAsANewLoggingSpecificationDocument()
+        {
+            var host = await StartEditorAsync(true);
+            var documents = host.GetSharedExportedValue<IDocumentManager>();
+            var viewer = new ChannelDataViewerControlViewModel(host, null, null);
+
+            viewer.ExportLogCommand.Execute(new CommandParameter());
+
+            LoggingSpecificationDocument Exported() => documents.OpenDocuments.OfType<LoggingSpecificationDocument>().SingleOrDefault();
+            // The export waits for the channels' values from the gateway; it ends with its transaction on the new document.
+            Assert.True(await WaitAsync(() => Exported()?.LoggingSpecificationModel.TransactionManager.CanUndo == true));
+            var document = Exported();
+            Assert.Contains(document.Envoy, host.GetActiveProject().EnvoysInSourceFile);
+            Assert.Same(document.Envoy.ReferenceDefinition, document.LoggingSpecificationModel);
+            Assert.Equal(viewer.Channels.Select(c => c.ChannelPath), document.LoggingSpecificationModel.LoggingConfigurationModel.Channels.Select(c => c.ChannelPath));
         }
 
         // The tools talk to the gateway without waiting: poll until the condition holds (or 5 s pass).

@@ -242,7 +242,8 @@ namespace NationalInstruments.Design
         /// The document editor showing this view model (set by the designer).
         public DocumentEditControl DocumentEditor { get; set; }
 
-        protected virtual void OnInitialized()
+        /// Called by the host once it has made the view model (a view model provider does).
+        protected internal virtual void OnInitialized()
         {
         }
 

@@ -385,11 +385,12 @@ namespace NationalInstruments.Shell
             _factories[typeof(TModel)] = element => createViewModel((TModel)(object)element);
         }
 
-        /// Makes the view model of an element (null when no factory fits).
+        /// Makes the view model of an element and initializes it (null when no factory fits).
         public object CreateViewModel(Element model)
         {
-            var factory = FindFactory(model?.GetType());
-            return factory?.Invoke(model);
+            var viewModel = FindFactory(model?.GetType())?.Invoke(model);
+            (viewModel as VisualViewModel)?.OnInitialized();
+            return viewModel;
         }
 
         public virtual void OnAnyViewModelCreated(Element model, IElementViewModel viewModel)
@@ -431,9 +432,10 @@ namespace NationalInstruments.Shell
         string ModelNamespace { get; }
     }
 
-    /// Exports a ViewModelProvider for the edit controls of a type (optionally restricted to a model namespace).
+    /// Exports a ViewModelProvider for the edit controls of a type (optionally restricted to a model namespace); once per
+    /// class, so that its metadata reads as IProvideViewModelsMetadata.
     [MetadataAttribute]
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
     public sealed partial class ExportProvideViewModelsAttribute : ExportAttribute, IProvideViewModelsMetadata
     {
         public ExportProvideViewModelsAttribute(Type editControlType)
@@ -588,17 +590,20 @@ namespace NationalInstruments.Shell
             }
         }
 
+        /// A new file of the model definition type in the active project (under the parent envoy, else the default target),
+        /// made by the file type exported for that type (named after the type unless a name is given; not saved yet), and
+        /// its document.
         public Task<T> CreateNewDocumentAsync<T>(BindingKeyword modelDefinitionType, Envoy parent, string name) where T : Document
         {
-            var document = (T)Activator.CreateInstance(typeof(T));
-            document.Host = Host;
-            if (parent != null)
+            var fileType = Host.NotPreferredGetCompositionContainer().GetExports<IFileType, IDictionary<string, object>>()
+                .First(e => e.Metadata.TryGetValue("FriendlyPrefix", out var prefix) && new BindingKeyword((string)prefix, (string)e.Metadata["XmlNamespaceUri"]).Equals(modelDefinitionType));
+            var fileName = Enumerable.Range(1, int.MaxValue)
+                .Select(i => (name ?? modelDefinitionType.Name) + (i > 1 ? " " + i : string.Empty) + fileType.Metadata["FileExtension"]).First(ActiveProject.IsNameUniqueInProject);
+            var path = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(ActiveProject.StoragePath), fileName);
+            using (var file = fileType.Value.AddNewEnvoy(parent ?? ActiveProject.ActiveTargetEnvoy, EnvoyCreateInfo.CreateForFile(modelDefinitionType, path)))
             {
-                document.InitializeToEnvoy(parent);
+                return Task.FromResult((T)BindDocument(file.Envoy));
             }
-
-            Add(document);
-            return Task.FromResult(document);
         }
 
         public Envoy AddDocument(string filePath)

@@ -579,8 +579,8 @@ namespace NationalInstruments.SourceModel
 
         #region Messages
 
-        /// <summary>The message scope of the tree (kept by the root element).</summary>
-        public virtual IMessageGroupScope MessageScope => null;
+        /// <summary>The message scope of the tree: the one the owner reports, else the root's own (kept by the root element).</summary>
+        public virtual IMessageGroupScope MessageScope => _owner != null ? _owner.MessageScope : _messageScope ?? (_messageScope = new MessageGroupScope());
 
         public IMessageGroupScope OwningMessageScope
         {
