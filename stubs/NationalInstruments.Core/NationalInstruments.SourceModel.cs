@@ -112,7 +112,7 @@ namespace NationalInstruments.SourceModel
         private readonly List<UserSetting> _userSettings = new List<UserSetting>();
         private readonly Dictionary<Type, object> _services = new Dictionary<Type, object>();
         private ICompositionHost _host;
-        private TransactionManager _transactionManager;
+        internal TransactionManager _transactionManager;
         private ElementServices _elementServices;
         private MessageGroupScope _messageScope;
         private bool _attachedOnce;
@@ -579,8 +579,8 @@ namespace NationalInstruments.SourceModel
 
         #region Messages
 
-        /// <summary>The message scope of the tree (kept by the root element).</summary>
-        public virtual IMessageGroupScope MessageScope => null;
+        /// <summary>The message scope of the tree: the one the owner reports, else the root's own (kept by the root element).</summary>
+        public virtual IMessageGroupScope MessageScope => _owner != null ? _owner.MessageScope : _messageScope ?? (_messageScope = new MessageGroupScope());
 
         public IMessageGroupScope OwningMessageScope
         {
