@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Resources;
+using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using NationalInstruments.VeriStand.Application;
 using Xunit;
@@ -21,13 +22,7 @@ namespace NationalInstruments.VeriStand.Tests
         [Fact]
         public void EveryPackUriOfTheOwnAssemblyNamesAResourceOfTheBuiltAssembly()
         {
-            var root = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!root.GetFiles("*.sln").Any())
-            {
-                root = root.Parent;
-            }
-
-            var paths = Directory.EnumerateFiles(Path.Combine(root.FullName, "src"), "*.*", SearchOption.AllDirectories)
+            var paths = Directory.EnumerateFiles(Path.Combine(SourceFolder(), "..", "src"), "*.*", SearchOption.AllDirectories)
                 .Where(f => (f.EndsWith(".cs") || f.EndsWith(".xaml")) && !Regex.IsMatch(f, @"[\\/](bin|obj)[\\/]"))
                 .SelectMany(f => Regex.Matches(File.ReadAllText(f), Regex.Escape(OwnComponent) + "([^\"\\s]+)").Select(m => m.Groups[1].Value))
                 .Where(p => p != NonexistentImage)
@@ -45,5 +40,7 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.NotEmpty(paths);
             Assert.Empty(missing);
         }
+
+        private static string SourceFolder([CallerFilePath] string path = null) => Path.GetDirectoryName(path);
     }
 }

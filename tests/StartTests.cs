@@ -41,6 +41,7 @@ namespace NationalInstruments.VeriStand.Tests
             var site = DocumentEditSite.GuessEditSite(host);
 
             Assert.Empty(host.GetExportedValues<DeploymentService>());
+            Assert.Contains(host.GetExportedValues<NationalInstruments.Shell.Launcher.Model.LearningSubpageFactory>(), f => f is VeriStandExamplesSubpageFactory);
             Assert.Contains(host.GetExportedValues<IToolWindowType>(), t => t is UnlistedToolWindowType);
             Assert.Same(PlatformVisual.NullVisual, site.ShowToolWindow(UnlistedToolWindowType.Id));
             Assert.NotSame(PlatformVisual.NullVisual, site.ShowToolWindow(OutputWindowControlType.WindowId));

@@ -138,10 +138,10 @@ namespace NationalInstruments.Composition
 
         /// A host over the parts of the assemblies found in the locations (missing optional folders are skipped). Given the
         /// application's feature set, a part is left out when the feature set excludes one of its exports (FilterExport of
-        /// the export's identifier, its UniqueID or Identifier metadata), as in the editor.
+        /// the export's identifier, its UniqueID metadata), as in the editor.
         public static CompositionHost InitializeNew(IEnumerable<ComponentLocation> componentLocations, NationalInstruments.Shell.ApplicationFeatureSet featureSet = null) =>
             new CompositionHost(CreateCatalogs(componentLocations).Select(c => featureSet == null ? c : new FilteredCatalog(c, part => part.ExportDefinitions.All(e =>
-                featureSet.FilterExport(part, (e.Metadata.TryGetValue("UniqueID", out var id) || e.Metadata.TryGetValue("Identifier", out id) ? id : null) as string)
+                featureSet.FilterExport(part, (e.Metadata.TryGetValue("UniqueID", out var id) ? id : null) as string)
                     == NationalInstruments.Shell.FilterResult.Include))).ToList());
 
         /// A host over the parts of the given assemblies.

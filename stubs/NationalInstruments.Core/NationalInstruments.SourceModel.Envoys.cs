@@ -1423,7 +1423,15 @@ namespace NationalInstruments.SourceModel.Envoys
 
         public bool ReferencedFileLoaded => AssociatedEnvoy?.ReferencedFileLoaded ?? false;
 
-        public RevisionToken RevisionToken { get; protected set; }
+        /// The revision of the envoy's file on disk: its last write time and length (Invalid when there is no file).
+        public RevisionToken RevisionToken
+        {
+            get
+            {
+                var path = AssociatedEnvoy?.GetFilePath();
+                return System.IO.File.Exists(path) ? new RevisionToken(System.IO.File.GetLastWriteTimeUtc(path), new FileInfo(path).Length) : RevisionToken.Invalid;
+            }
+        }
 
         /// The storage helper of the file (made once).
         public DefaultReferencedFileStorageHelper StorageHelper => _storageHelper ?? (_storageHelper = CreateFileStorageHelper());

@@ -1339,7 +1339,8 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         public bool AddDatabase(Database database, out Error error) => AddNode(database, out error);
     }
 
-    /// <summary>An XNET database file; MD5 is the hash of the file's contents (empty when the file cannot be read).</summary>
+    /// <summary>An XNET database file; MD5 is the ASCII of the lower-case hex MD5 of the file when it was added, as
+    /// DatabaseFileVersionTracker reads it (empty when the file could not be read).</summary>
     public partial class Database : Section
     {
         internal Database(BaseNodeType node) : base(node)
@@ -1349,11 +1350,12 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
         public Database(string name, string description, string filePath) : base(NewNode<SectionType>(TypeGuids.Database, name, description))
         {
             BaseNodeType.SetDependentFileValue("Path", filePath ?? string.Empty, DependentFilePropertyType.Absolute);
+            BaseNodeType.SetStringProperty("MD5", Internal.MD5Utilities.getMD5ForFile(filePath));
         }
 
         public DependentFile DatabaseFile => DependentFile.Read(BaseNodeType, "Path");
 
-        public byte[] MD5 => DependentFile.Hash(DatabaseFile?.GetAbsolutePath(Path.GetDirectoryName(GetDocumentPath()) ?? string.Empty));
+        public byte[] MD5 => System.Text.Encoding.ASCII.GetBytes(GetString("MD5"));
     }
 
     // ----- custom devices, procedures, scales -----
@@ -1823,20 +1825,6 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
             node.GetDependentFileValue(propertyName, out var path, out var type, out _, out _, out _, out _, out _)
                 ? new DependentFile(path, type == DependentFilePropertyType.Relative)
                 : null;
-
-        internal static byte[] Hash(string filePath)
-        {
-            if (string.IsNullOrEmpty(filePath) || !File.Exists(filePath))
-            {
-                return new byte[0];
-            }
-
-            using (var md5 = System.Security.Cryptography.MD5.Create())
-            using (var stream = File.OpenRead(filePath))
-            {
-                return md5.ComputeHash(stream);
-            }
-        }
     }
 
     /// <summary>A system definition file (.nivssdf): a SystemStorage document whose root is a <see cref="Root"/>.</summary>
