@@ -27,8 +27,7 @@ namespace System.Windows
     public enum ResourceDictionaryLocation
     {
         None = 0,
-        SourceAssembly = 1,
-        ExternalAssembly = 2
+        SourceAssembly = 1
     }
 }
 
