@@ -217,6 +217,22 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.Equal(2, definition.RootDiagram.Wires.Count());
         }
 
+        // J36: a wire drawn from one channel's terminal to another's maps the one channel to the other in the system definition.
+        [Fact]
+        public void WiringOneChannelToAnotherMapsIt()
+        {
+            var (definition, folders, nodes) = NewUserChannelNodes(new[] { "Throttle" }, new[] { "Throttle" });
+            using (var transaction = definition.TransactionManager.BeginTransaction("wire", TransactionPurpose.User))
+            {
+                nodes[0].ShowTerminals();
+                nodes[1].ShowTerminals();
+                definition.RootDiagram.WireBetween(nodes[0].MappingTerminals.Single(), nodes[1].MappingTerminals.Single());
+                transaction.Commit();
+            }
+
+            Assert.Equal(folders[0].GetChildren().Single().NodePath, ((SysDef.IChannel)folders[1].GetChildren().Single()).DataSource?.NodePath);
+        }
+
         // J37: wires between the same two nodes bundle into one cable carrying all their channels, and unbundle
         // back into one wire per mapping; the mappings in the system definition stay.
         [Fact]

@@ -17,7 +17,7 @@ namespace NationalInstruments.VeriStand.Tests
 {
     /// <summary>
     /// Opening a system definition (J15): the project's system definition envoy converts it to one target definition per target.
-    /// Editing its user channels (J53).
+    /// Editing its user channels (J53) and making aliases from them (J52).
     /// </summary>
     public sealed class SdfTests : TempFolderTests
     {
@@ -68,6 +68,31 @@ namespace NationalInstruments.VeriStand.Tests
             UserChannelCommands.Name.Execute(name);
 
             Assert.Equal(new[] { "Speed", "Speed 1" }, channels.GetUserChannelList().Select(c => c.Name));
+        }
+
+        [Fact]
+        public async Task AliasesFromASelectedChannelAndFolderLinkToEachChannel()
+        {
+            var path = Path.Combine(_folder, "Engine.nivssdf");
+            var definition = new SysDef.SystemDefinition("Engine", "", "", "", "Controller", "Windows", path);
+            var channels = definition.Root.GetTargets().GetTargetList()[0].GetUserChannels();
+            var folder = new SysDef.UserChannelsFolder("Dyno", "");
+            channels.AddUserChannelsFolder(folder, out _);
+            folder.AddUserChannel(new SysDef.UserChannel("Torque", "", "Nm", 0d), out _);
+            channels.AddUserChannel(new SysDef.UserChannel("Throttle", "", "%", 0d), out _);
+            definition.SaveSystemDefinitionFile(out _);
+            var host = await Editor.StartAsync("-nivsprj", Path.Combine(_folder, "P", "P.nivsprj"), "-sysDef", path);
+            await host.GetSharedExportedValue<VeriStandHelper>().UpdatingSystemDefinitionTask;
+            var root = host.GetActiveSystemDefinition().Root;
+            var selection = root.GetTargets().GetTargetList()[0].GetUserChannels().GetChildren();
+
+            var valid = SystemDefinitionPaletteCommands.FilterSelectionForValidCreateAliasesFromSelection(selection).ToList();
+            SystemDefinitionPaletteCommands.CreateAliasesFromSelectionTransacted(valid, root.GetAliases(), host);
+
+            Assert.Equal(2, valid.Count);
+            Assert.Equal(
+                new[] { "Aliases/Dyno/Torque->Targets/Controller/User Channels/Dyno/Torque", "Aliases/Throttle->Targets/Controller/User Channels/Throttle" },
+                root.GetAliases().GetAliasesList(true).Select(a => a.NodePath + "->" + a.LinkedChannel?.NodePath).OrderBy(a => a));
         }
     }
 }

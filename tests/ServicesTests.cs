@@ -170,6 +170,34 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.Equal(("Overspeed", 50d, -5d, 1d, AlarmState.Disabled), (alarm.Name, alarm.HighLimit, alarm.LowLimit, alarm.DelayDuration, alarm.State));
         }
 
+        // J30, J57, J68: a deployed alarm watches the channel and limits its system definition gives it.
+        [Fact]
+        public async Task AlarmTripsWhenItsChannelLeavesTheLimitsOfTheSystemDefinition()
+        {
+            var host = await ConnectAsync();
+
+            await host.GetRunTimeService<ITagService>().SetTagValueAsync(Channel, TagFactory.CreateTag(150d));
+            var alarm = (await host.GetRunTimeService<IAlarmService>().GetAlarmDataForAllTargetsAsync())["Controller"].Single();
+
+            Assert.Equal((Channel, 100d, AlarmState.Active), (alarm.WatchChannel, alarm.HighLimit, alarm.State));
+        }
+
+        // J28: a model parameter's tag reads the parameter's value on the gateway, and a write changes it there.
+        [Fact]
+        public async Task ModelParameterTagReadsAndWritesTheParameterOnTheGateway()
+        {
+            var host = await ConnectAsync();
+            var tags = host.GetRunTimeService<ITagService>();
+            const string parameter = "Targets/Controller/Simulation Models/Models/Engine/Parameters/Gain";
+
+            var initial = (await tags.GetTagValueAsync(parameter)).TagToDouble();
+            await tags.SetTagValueAsync(parameter, TagFactory.CreateTag(5d));
+            new Factory().GetIModelManager2("localhost").GetMultipleParameterDataArrayValues("Controller", new[] { "Engine/Gain" }, out var values);
+
+            Assert.Equal(2d, initial);
+            Assert.Equal(new[] { 5d }, values.Single().Value);
+        }
+
         [Fact]
         public async Task LoggingServiceLogsChannelValuesUntilStopped()
         {
@@ -218,8 +246,17 @@ namespace NationalInstruments.VeriStand.Tests
         {
             var path = Path.Combine(_folder, "Engine.nivssdf");
             var definition = new SysDef.SystemDefinition("Engine", "", "", "", "Controller", "Windows", path);
-            definition.Root.GetTargets().GetTargetList()[0].GetUserChannels().AddUserChannel(new SysDef.UserChannel("Speed", "", "rpm", 0d), out _);
-            definition.Root.GetTargets().GetTargetList()[0].GetAlarms().AddAlarm(new SysDef.Alarm("Overspeed", ""), out _);
+            var target = definition.Root.GetTargets().GetTargetList()[0];
+            var speed = new SysDef.UserChannel("Speed", "", "rpm", 0d);
+            target.GetUserChannels().AddUserChannel(speed, out _);
+            var alarm = new SysDef.Alarm("Overspeed", "");
+            target.GetAlarms().AddAlarm(alarm, out _);
+            alarm.BaseNodeType.SetDependentNodeValue("Alarm Channel", speed.BaseNodeType);
+            alarm.BaseNodeType.SetDoubleProperty("High Limit", 100d);
+            File.WriteAllText(Path.Combine(_folder, "Engine.dll"), "model");
+            var model = new SysDef.Model("Engine", "", Path.Combine(_folder, "Engine.dll"), -2, 1, SysDef.ModelCommandState.Running, true, false, false);
+            target.GetSimulationModels().GetModels().AddModel(model, out _);
+            model.ImportParameters(new[] { new SysDef.ModelParameter("Gain", "", 2d) });
             definition.SaveSystemDefinitionFile(out _);
             return definition;
         }

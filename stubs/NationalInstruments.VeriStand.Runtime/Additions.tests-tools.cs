@@ -22,7 +22,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
                     foreach (var parameter in section.GetParameters(true))
                     {
                         var value = parameter.ChannelNode?.DefaultValue ?? new[] { 0d };
-                        parameters[model.Name + "/" + parameter.NodePath.Substring(section.NodePath.Length + 1)] =
+                        parameters[parameter.Expression] =
                             new DataArray { Value = (double[])value.Clone(), Dim = new[] { (uint)parameter.RowDimensions, (uint)parameter.ColumnDimensions } };
                     }
                 }

@@ -172,9 +172,9 @@ namespace NationalInstruments.VeriStand.ClientAPI
             _deployedTargets.Add(targetName);
             _parameters[targetName] = Definition?.ModelParametersOf(targetName) ?? new Dictionary<string, DataArray>(StringComparer.OrdinalIgnoreCase);
             var target = Definition?.Targets.FirstOrDefault(t => string.Equals(t.Name, targetName, StringComparison.OrdinalIgnoreCase));
-            foreach (var alarm in target?.Alarms ?? Enumerable.Empty<DeployedSystemDefinition.AlarmNode>())
+            foreach (var alarm in target?.Alarms ?? Enumerable.Empty<AlarmInfo>())
             {
-                _alarms.Add(new AlarmRecord(this, targetName, new AlarmInfo(alarm.Name, alarm.Path)));
+                _alarms.Add(new AlarmRecord(this, targetName, alarm.Clone()));
             }
             events.Add(() => Workspace.RaiseTargetState(targetName, TargetState.Deployed));
         }
@@ -564,10 +564,24 @@ namespace NationalInstruments.VeriStand.ClientAPI
             _definition = definition;
             foreach (SysDef.Target target in definition.Root.GetTargets().GetTargetList())
             {
-                var alarms = new List<AlarmNode>();
+                var alarms = new List<AlarmInfo>();
                 foreach (var alarm in target.GetAlarms().GetAlarmList(true))
                 {
-                    alarms.Add(new AlarmNode { Name = alarm.Name, Path = alarm.NodePath });
+                    // The alarm node holds its watched channel, its delay and its limits, a limit either a value or a channel.
+                    var node = alarm.BaseNodeType;
+                    var high = ChannelOf(node, "High Limit");
+                    var low = ChannelOf(node, "Low Limit");
+                    alarms.Add(new AlarmInfo(alarm.Name, alarm.NodePath)
+                    {
+                        WatchChannel = ChannelOf(node, "Alarm Channel") ?? string.Empty,
+                        DelayDuration = ValueOf(node, "Delay Duration"),
+                        HighLimit = ValueOf(node, "High Limit"),
+                        HighLimitChannelName = high ?? string.Empty,
+                        HighLimitIsConstant = high == null,
+                        LowLimit = ValueOf(node, "Low Limit"),
+                        LowLimitChannelName = low ?? string.Empty,
+                        LowLimitIsConstant = low == null,
+                    });
                 }
                 Targets.Add(new TargetNode { Name = target.Name, Disabled = target.DisableTarget, Alarms = alarms });
             }
@@ -578,6 +592,12 @@ namespace NationalInstruments.VeriStand.ClientAPI
         }
 
         public List<TargetNode> Targets { get; } = new List<TargetNode>();
+
+        private static string ChannelOf(SystemStorage.BaseNodeType node, string property) =>
+            node.GetDependentNodeValue(property, out var channel) ? channel?.NodePath : null;
+
+        private static double ValueOf(SystemStorage.BaseNodeType node, string property) =>
+            node.GetDoubleProperty(property, out var value) ? value : 0d;
 
         /// <summary>Loads the file; null if the system definition cannot be read.</summary>
         public static DeployedSystemDefinition TryLoad(string path)
@@ -644,14 +664,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
 
             public bool Disabled { get; set; }
 
-            public List<AlarmNode> Alarms { get; set; }
-        }
-
-        internal sealed partial class AlarmNode
-        {
-            public string Name { get; set; }
-
-            public string Path { get; set; }
+            public List<AlarmInfo> Alarms { get; set; }
         }
     }
 
@@ -990,22 +1003,30 @@ namespace NationalInstruments.VeriStand.ClientAPI
             }
         }
 
-        /// <summary>Parameter values; a parameter never written reads as the scalar 0.</summary>
+        /// <summary>Parameter values; a name the deployed models do not have is refused.</summary>
         public Error GetMultipleParameterDataArrayValues(string target, string[] parameters, out DataArray[] values)
         {
             lock (_server.Sync)
             {
                 values = new DataArray[0];
+                parameters = parameters ?? new string[0];
                 var error = _server.CheckTarget(target);
+                error = error.IsError ? error : CheckParameters(target, parameters);
                 if (error.IsError)
                 {
                     return (Error)error;
                 }
                 var table = _server.ParametersOf(target, false);
-                values = (parameters ?? new string[0])
-                    .Select(p => table != null && table.TryGetValue(p, out var v) ? v.Clone() : DataArray.Scalar(0d)).ToArray();
+                values = parameters.Select(p => table[p].Clone()).ToArray();
                 return new Error();
             }
+        }
+
+        private Error CheckParameters(string target, string[] parameters)
+        {
+            var table = _server.ParametersOf(target, false);
+            var unknown = Array.FindIndex(parameters, p => p == null || table == null || !table.ContainsKey(p));
+            return unknown < 0 ? new Error() : GatewayServer.Fail(Code.NotFound, "Parameter not found: " + parameters[unknown]);
         }
 
         public Error SetParameterValues(string target, string[] parameters, DataArray[] values)
@@ -1018,6 +1039,7 @@ namespace NationalInstruments.VeriStand.ClientAPI
             lock (_server.Sync)
             {
                 var error = _server.CheckTarget(target);
+                error = error.IsError ? error : CheckParameters(target, parameters);
                 if (error.IsError)
                 {
                     return (Error)error;

@@ -211,9 +211,9 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
 
         public BaseNode[] FindChildrenByGUID(string typeGuid) => BaseNodeType.FindNodeMatchGUID(typeGuid, true).Select(Utilities.CreateBaseNodeFromSystemStorageNode).ToArray();
 
-        /// <summary>Channels (and aliases) below this node, optionally filtered.</summary>
+        /// <summary>This node when it is a channel, and the channels (and aliases) below it, optionally filtered.</summary>
         public BaseNode[] GetDescendantChannels(Predicate<IChannel> filter = null) =>
-            BaseNodeType.GetDescendantChannels()
+            BaseNodeType.GetDescendantChannels().Prepend(BaseNodeType)
                 .Select(Utilities.CreateBaseNodeFromSystemStorageNode)
                 .Where(n => n is IChannel channel && (filter == null || filter(channel)))
                 .ToArray();
@@ -1772,11 +1772,15 @@ namespace NationalInstruments.VeriStand.SystemDefinitionAPI
             set => BaseNodeType.SetStringProperty("Model Path", value);
         }
 
-        /// <summary>The expression that gives the parameter its value (empty when it is a plain value).</summary>
+        /// <summary>The name the gateway knows the parameter by: its model's name and its path below the model's parameters.</summary>
         public string Expression
         {
-            get => GetString("Expression");
-            set => BaseNodeType.SetStringProperty("Expression", value);
+            get
+            {
+                var section = GetFirstAncestorOfType<ModelParameters>();
+                var model = section?.GetFirstAncestorOfType<Model>();
+                return model == null ? Name : model.Name + "/" + NodePath.Substring(section.NodePath.Length + 1);
+            }
         }
     }
 
