@@ -19,9 +19,10 @@ using SysDef = NationalInstruments.VeriStand.SystemDefinitionAPI;
 namespace NationalInstruments.VeriStand.Tests
 {
     /// <summary>
-    /// J24 tool launcher, J26 command-line deploy and the deploy commands' rules, J33 manage targets, J54 the channel
-    /// pickers' filters, against the gateway stand-in at localhost. No external program is started: System Explorer,
-    /// the TDMS viewer and the LabVIEW tools are not installed here, and the tests check what the commands ask for.
+    /// J23 legacy project, J24 tool launcher, J26 deploy (from the command line, with a legacy project) and the deploy
+    /// commands' rules, J33 manage targets, J54 the channel pickers' filters, against the gateway stand-in at localhost.
+    /// No external program is started: System Explorer, the TDMS viewer and the LabVIEW tools are not installed here, and
+    /// the tests check what the commands ask for.
     /// </summary>
     [Collection("Test collection for NationalInstruments.VeriStand.Tests.ServicesTests")]
     public sealed class LauncherTests : TempFolderTests
@@ -104,6 +105,40 @@ namespace NationalInstruments.VeriStand.Tests
             }
             Assert.False(project.SendToolMessage(vi, "Ping", string.Empty, 0, out _).IsError);
             await WaitForMessageAsync("Error Launching Tool XNET Bus Monitor\\XNET Bus Monitor.vi");
+        }
+
+        [Fact]
+        public async Task LegacyProjectTakesTheReplacedSystemDefinitionListsAndAbortsItsToolsAndIsSaved()
+        {
+            var legacyProject = WriteLegacyProject();
+            var vi = Path.Combine(_folder, "P", "Watchdog.vi");
+            var other = Path.Combine(_folder, "Other.nivssdf");
+            File.WriteAllText(vi, string.Empty);
+            File.WriteAllText(other, "<SystemStorage/>");
+            var legacy = (await StartAsync("Windows")).GetLegacyProjectService();
+
+            await legacy.ReplaceSystemDefinitionInLegacyProjectAsync(other);
+            await legacy.SaveLegacyProjectAsync();
+            await legacy.LaunchLegacyToolAsync(vi, string.Empty);
+            Assert.Equal(new[] { "Watchdog.vi" }, await legacy.GetLegacyActiveToolsAsync());
+            await legacy.AbortLegacyToolAsync("Watchdog.vi");
+
+            Assert.Empty(await legacy.GetLegacyActiveToolsAsync());
+            Assert.Equal(other, VeriStandProjectConverter.GetSystemDefinitionPath(legacyProject));
+        }
+
+        [Fact]
+        public async Task DeployWithALegacyProjectDeploysTheSystemDefinitionItNamesAndUndeployRemovesIt()
+        {
+            WriteLegacyProject();
+            var host = await StartAsync("Windows");
+
+            await VeriStandInterop.DeployAsync(host);
+            Assert.True(host.IsConnectedToRunningGateway());
+            await VeriStandInterop.UndeployAsync(host);
+
+            new Factory().GetIWorkspace2("localhost").GetSystemState(out var state, out _, out _).ThrowIfError();
+            Assert.Equal(SystemState.Inactive, state);
         }
 
         [Fact]
@@ -218,6 +253,16 @@ namespace NationalInstruments.VeriStand.Tests
             {
                 new Factory().GetIProject("localhost", path, string.Empty, string.Empty).Close();
             }
+        }
+
+        /// A legacy project beside the project, naming the system definition that StartAsync saves.
+        private string WriteLegacyProject()
+        {
+            var path = Path.Combine(_folder, "P", "P.nivsproj");
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, "<SystemStorage><Node typeGuid=\"root\"><Node typeGuid=\"3a41ca74-36ec-4aff-9219-9d05c8f91208\">"
+                + "<Property name=\"Path\" type=\"DependentFile\" fileType=\"Relative\">../Engine.nivssdf</Property></Node></Node></SystemStorage>");
+            return path;
         }
 
         private static async Task DeployAndConnectAsync(ICompositionHost host)

@@ -199,7 +199,7 @@ namespace NationalInstruments.VeriStand.Tests
 
             Assert.False(await without.GetLegacyProjectService().InitializeProjectAsync(without.GetActiveProject()));
             Assert.True(await legacy.InitializeProjectAsync(host.GetActiveProject()));
-            await legacy.DeployAsync();
+            await Assert.ThrowsAsync<DataTypes.VeriStandException>(legacy.DeployAsync); // its legacy project names no system definition
             Assert.True(legacy.IsActiveProject());
         }
 

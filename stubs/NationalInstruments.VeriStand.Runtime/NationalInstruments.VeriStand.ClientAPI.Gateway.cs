@@ -1619,17 +1619,30 @@ namespace NationalInstruments.VeriStand.ClientAPI
         }
     }
 
-    /// <summary>A legacy project held by the gateway's project server.</summary>
+    /// <summary>A legacy project held by the gateway's project server: its .nivsproj file, read into memory when it is opened.</summary>
     internal sealed partial class LegacyProject : IProject
     {
+        /// <summary>The tool through which the editor drives the legacy project; the project answers its messages itself.</summary>
+        private const string InteropToolPath = @"VeriStandInterop\VeriStand Interop Tool.vi";
+
+        /// <summary>The type GUID of the system definition item of a legacy project.</summary>
+        private const string SystemDefinitionItemTypeGuid = "3a41ca74-36ec-4aff-9219-9d05c8f91208";
+
         private readonly GatewayServer _server;
         private readonly HashSet<string> _openTools = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        private readonly SystemStorage.DocumentType _file = new SystemStorage.DocumentType();
+        private readonly DeployOptions _deployOptions = new DeployOptions();
+        private GatewayServer _gateway;
 
         public LegacyProject(GatewayServer server, string path, string user)
         {
-            _server = server;
+            _server = _gateway = server;
             Path = path;
             User = user;
+            if (File.Exists(path))
+            {
+                _file.LoadSystemStorageFile(path, string.Empty, out _);
+            }
         }
 
         public string Path { get; }
@@ -1642,21 +1655,28 @@ namespace NationalInstruments.VeriStand.ClientAPI
 
         public bool IsConnected { get; private set; } = true;
 
+        /// <summary>Deploys the system definition that the project names, with its calibration, to the project's gateway.</summary>
         public Error Deploy(bool deploySystemDefinition)
         {
-            IsDeployed = true;
+            _deployOptions.CalibrationFilePath = FileOf(Item(".nivscf"));
+            var error = _gateway.Workspace.ConnectToSystem(FileOf(_file.Item?.FindNodeMatchGUID(SystemDefinitionItemTypeGuid)), _deployOptions);
+            IsDeployed = !error.IsError;
             IsConnected = true;
-            return new Error();
+            return error;
         }
 
         public Error Undeploy()
         {
             IsDeployed = false;
-            return new Error();
+            return _gateway.Workspace.DisconnectFromSystem(string.Empty, true);
         }
 
         public Error OpenTool(string toolPath)
         {
+            if (toolPath == InteropToolPath)
+            {
+                return new Error();
+            }
             if (string.IsNullOrEmpty(toolPath) || !File.Exists(toolPath))
             {
                 return GatewayServer.Fail(Code.FileNotFound, "Tool not found: " + toolPath);
@@ -1668,10 +1688,15 @@ namespace NationalInstruments.VeriStand.ClientAPI
             return new Error();
         }
 
-        /// <summary>Hands a message to an open tool; the tools are LabVIEW programs that are not here, so the reply is empty.</summary>
+        /// <summary>Hands a message to an open tool. The interop tool's messages act on the project and answer from it; the other
+        /// tools are LabVIEW programs that are not here, so their reply is empty.</summary>
         public Error SendToolMessage(string toolPath, string command, string data, uint timeout, out string output)
         {
             output = string.Empty;
+            if (toolPath == InteropToolPath)
+            {
+                return SendInteropMessage(command, data, out output);
+            }
             lock (_openTools)
             {
                 if (toolPath == null || !_openTools.Contains(toolPath))
@@ -1681,6 +1706,60 @@ namespace NationalInstruments.VeriStand.ClientAPI
             }
             return new Error();
         }
+
+        /// <summary>Answers a message of the interop tool. Replacing the calibration or the workspace asks the user for a file in
+        /// LabVIEW, which is not here: the answer is the project's file. Messages that only drive LabVIEW windows (options,
+        /// dialogs, System Explorer, the parent window) change nothing here.</summary>
+        private Error SendInteropMessage(string command, string data, out string output)
+        {
+            output = string.Empty;
+            switch (command)
+            {
+                case "ReplaceSystemDefinition":
+                    var item = _file.Item?.FindNodeMatchGUID(SystemDefinitionItemTypeGuid);
+                    if (item == null)
+                    {
+                        return GatewayServer.Fail(Code.NotFound, "The legacy project names no system definition: " + Path);
+                    }
+                    item.SetDependentFileValue("Path", System.Text.Json.JsonSerializer.Deserialize<string>(data), SystemStorage.DependentFilePropertyType.Absolute);
+                    break;
+                case "ReplaceCalibration":
+                case "ReplaceWorkspace":
+                    output = FileOf(Item(command == "ReplaceCalibration" ? ".nivscf" : ".nivsscreen")) ?? string.Empty;
+                    break;
+                case "SetProjectProperties":
+                    var properties = System.Text.Json.JsonDocument.Parse(data).RootElement;
+                    _gateway = GatewayServer.Get(properties.GetProperty("Gateway").GetString());
+                    _deployOptions.Timeout = (uint)properties.GetProperty("DeployTimeout").GetInt32();
+                    break;
+                case "GetActiveTools":
+                    lock (_openTools)
+                    {
+                        output = System.Text.Json.JsonSerializer.Serialize(_openTools.Select(System.IO.Path.GetFileName));
+                    }
+                    break;
+                case "AbortTool":
+                    var name = System.Text.Json.JsonSerializer.Deserialize<string>(data);
+                    lock (_openTools)
+                    {
+                        _openTools.RemoveWhere(t => System.IO.Path.GetFileName(t) == name);
+                    }
+                    break;
+                case "SaveProject" when _file.Item != null && !_file.SaveSystemStorageFile(Path, out var detail):
+                    return GatewayServer.Fail(Code.FileNotFound, detail);
+            }
+            return new Error();
+        }
+
+        /// <summary>The first item of the project whose file has the extension, or null.</summary>
+        private SystemStorage.BaseNodeType Item(string extension) =>
+            _file.Item?.Descendants().FirstOrDefault(n => FileOf(n)?.EndsWith(extension, StringComparison.OrdinalIgnoreCase) == true);
+
+        /// <summary>The full path of the file that an item of the project names, or null.</summary>
+        private string FileOf(SystemStorage.BaseNodeType item) =>
+            item != null && item.GetDependentFileValue("Path", out var path, out var type, out _, out _, out _, out _, out _)
+                ? SysDef.Utilities.PathTypePairToAbsolutePath(path, type, System.IO.Path.GetDirectoryName(Path))
+                : null;
 
         public void OpenWorkspace()
         {
