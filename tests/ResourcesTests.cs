@@ -10,7 +10,7 @@ using Xunit;
 namespace NationalInstruments.VeriStand.Tests
 {
     /// <summary>
-    /// The XAML, icons and images the plug-in loads from its own assembly by pack URI ship in that assembly.
+    /// The XAML, icons and images the plug-in loads from its own assembly, by pack URI or by a path relative to it, ship in that assembly.
     /// </summary>
     public sealed class ResourcesTests
     {
@@ -19,12 +19,16 @@ namespace NationalInstruments.VeriStand.Tests
         // The upgrade mutation of VeriStandNamespaceSchema replaces this image because it does not exist.
         private const string NonexistentImage = "Resources/ScreenSurface/nivs.png";
 
+        // A path relative to the assembly root (ResourceHelpers.LoadImage, MakeResourceUri, NineGridParsing.LoadVectorImage,
+        // a document's image URIs), unless the call names the host's own assembly through PlatformFrameworkResourceKey.
+        private const string RelativeToOwnAssembly = @"(?<!PlatformFrameworkResourceKey\),\s*)""(Resources/[^""]+\.(?:png|ico|xml))""";
+
         [Fact]
-        public void EveryPackUriOfTheOwnAssemblyNamesAResourceOfTheBuiltAssembly()
+        public void EveryPackUriAndRelativePathOfTheOwnAssemblyNamesAResourceOfTheBuiltAssembly()
         {
             var paths = Directory.EnumerateFiles(Path.Combine(SourceFolder(), "..", "src"), "*.*", SearchOption.AllDirectories)
                 .Where(f => (f.EndsWith(".cs") || f.EndsWith(".xaml")) && !Regex.IsMatch(f, @"[\\/](bin|obj)[\\/]"))
-                .SelectMany(f => Regex.Matches(File.ReadAllText(f), Regex.Escape(OwnComponent) + "([^\"\\s]+)").Select(m => m.Groups[1].Value))
+                .SelectMany(f => Regex.Matches(File.ReadAllText(f), Regex.Escape(OwnComponent) + "([^\"\\s]+)|" + RelativeToOwnAssembly).Select(m => m.Groups[1].Value + m.Groups[2].Value))
                 .Where(p => p != NonexistentImage)
                 .Distinct()
                 .ToList();
