@@ -116,7 +116,7 @@ namespace NationalInstruments.VeriStand.Tests
         [Fact]
         public async Task RenamingTheProjectRenamesItsLegacyProjectAndTheProjectPathInIt()
         {
-            var host = await StartAsync("-nivsprj", ProjectPath);
+            var host = await StartAsync("-nivsprj", ProjectPath, "-sysDef", SaveSystemDefinition("Engine"));
             var project = host.GetActiveProject();
             var legacy = Path.Combine(_folder, "P", "P.nivsproj");
             File.WriteAllText(legacy, $"<SystemStorage><Node typeGuid=\"root\"><Node typeGuid=\"{ProjectSectionGuid}\" name=\"P.nivsprj\">"

@@ -27,6 +27,7 @@ using NationalInstruments.VeriStand.SourceModel.Screen;
 using NationalInstruments.VeriStand.SystemDefinitionAPI;
 using NationalInstruments.VeriStand.Tools;
 using Xunit;
+using SysDef = NationalInstruments.VeriStand.SystemDefinitionAPI;
 
 namespace NationalInstruments.VeriStand.Tests
 {
@@ -87,7 +88,9 @@ namespace NationalInstruments.VeriStand.Tests
         [Fact]
         public async Task LoggingSpecificationViewModelIsBuiltAndTakesTheFirstTriggerMapping()
         {
-            var host = await Editor.StartAsync("-nivsprj", Path.Combine(_folder, "P", "P.nivsprj"));
+            var sdf = Path.Combine(_folder, "Engine.nivssdf");
+            new SysDef.SystemDefinition("Engine", "", "", "", "Controller", "Windows", sdf).SaveSystemDefinitionFile(out _);
+            var host = await Editor.StartAsync("-nivsprj", Path.Combine(_folder, "P", "P.nivsprj"), "-sysDef", sdf);
             var document = await host.GetSharedExportedValue<IDocumentManager>().CreateNewDocumentAsync<LoggingSpecificationDocument>(LoggingSpecificationModel.BindingKeyword, null, null);
             var config = document.LoggingSpecificationModel.LoggingConfigurationModel;
 

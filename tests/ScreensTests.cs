@@ -236,6 +236,26 @@ namespace NationalInstruments.VeriStand.Tests
         }
 
         [Fact]
+        public void SequenceActionTypeCommandSetsTheRunTypeOfTheSelectedActionButtonAndItsFileReadsBack()
+        {
+            var screen = (ScreenModel)NewScreen("Action.nivsscr").ReferenceDefinition;
+            var button = VeriStandActionBooleanButtonModel.CreateVeriStandActionBooleanButtonModel(new ElementCreateInfo(_host));
+            ((UIModel)screen.ScreenSurface).AddComponent(button);
+            var site = new DocumentEditSite(_host);
+            site.SetSelection(new IViewModel[] { new VeriStandActionBooleanButtonViewModel(button) });
+            var sequence = (ShellCommandInstance)VeriStandActionCommands.SetActionTypeSequenceCommand;
+            sequence.SetService(site);
+
+            Assert.True(sequence.CanExecute(null));
+            sequence.Execute(null);
+            Assert.Equal((int)ActionTypes.Sequence, button.ActionRunType);
+
+            var file = Path.Combine(_folder, "Run.nivsseq");
+            button.FilePath = file;
+            Assert.Equal(file, button.FilePath);
+        }
+
+        [Fact]
         public async Task ScreenReportsArraysWhoseSizeDiffersFromTheirChannelAndIsSavedWithItsBoundAlarm()
         {
             var path = Path.Combine(_folder, "Engine.nivssdf");

@@ -94,5 +94,31 @@ namespace NationalInstruments.VeriStand.Tests
                 new[] { "Aliases/Dyno/Torque->Targets/Controller/User Channels/Dyno/Torque", "Aliases/Throttle->Targets/Controller/User Channels/Throttle" },
                 root.GetAliases().GetAliasesList(true).Select(a => a.NodePath + "->" + a.LinkedChannel?.NodePath).OrderBy(a => a));
         }
+
+        [Fact]
+        public async Task ASystemDefinitionChangedByAnotherProgramIsReloaded()
+        {
+            var path = Path.Combine(_folder, "Engine.nivssdf");
+            var definition = new SysDef.SystemDefinition("Engine", "", "", "", "Controller", "Windows", path);
+            definition.Root.GetTargets().GetTargetList()[0].GetUserChannels().AddUserChannel(new SysDef.UserChannel("Speed", "", "rpm", 0d), out _);
+            definition.SaveSystemDefinitionFile(out _);
+            var host = await Editor.StartAsync("-nivsprj", Path.Combine(_folder, "P", "P.nivsprj"), "-sysDef", path);
+            var helper = host.GetSharedExportedValue<VeriStandHelper>();
+            await helper.UpdatingSystemDefinitionTask;
+
+            var other = new SysDef.SystemDefinition(helper.SystemDefinitionPath);
+            var channels = other.Root.GetTargets().GetTargetList()[0].GetUserChannels();
+            channels.GetUserChannelList()[0].BaseNodeType.RemoveNode(true);
+            channels.AddUserChannel(new SysDef.UserChannel("Torque", "", "Nm", 0d), out _);
+            other.SaveSystemDefinitionFile(out _);
+
+            string[] Names() => host.GetActiveSystemDefinition().Root.GetTargets().GetTargetList()[0].GetUserChannels().GetUserChannelList().Select(c => c.Name).ToArray();
+            for (var wait = 0; wait < 100 && !Names().Contains("Torque"); wait++)
+            {
+                await Task.Delay(100);
+            }
+
+            Assert.Equal(new[] { "Torque" }, Names());
+        }
     }
 }

@@ -32,9 +32,9 @@ namespace NationalInstruments.Hmi.Core.Controls.Models
     {
         TOwner OwningModel { get; }
 
-        string FilePath { get; }
+        string FilePath { get; set; }
 
-        int ActionRunType { get; }
+        int ActionRunType { get; set; }
 
         Task CallActionAsync(string file);
     }
@@ -47,23 +47,13 @@ namespace NationalInstruments.Hmi.Core.Controls.Models
         public string FilePath
         {
             get => ActionControlModelImplementation?.FilePath ?? string.Empty;
-            set
-            {
-                if (ActionControlModelImplementation is ActionControlModelImplementation<ActionBooleanBaseButtonModel> implementation)
-                {
-                    implementation.FilePath = value;
-                }
-                else
-                {
-                    SetOrReplaceImmediateValue(ActionControlModelImplementation<ActionBooleanBaseButtonModel>.ActionSymbol, value);
-                }
-            }
+            set => ActionControlModelImplementation.FilePath = value;
         }
 
         public int ActionRunType
         {
             get => ActionControlModelImplementation?.ActionRunType ?? 0;
-            set => SetOrReplaceImmediateValue(ActionControlModelImplementation<ActionBooleanBaseButtonModel>.ActionTypeSymbol, value);
+            set => ActionControlModelImplementation.ActionRunType = value;
         }
 
         public ClickMode ActionClickMode => ClickMode.Release;

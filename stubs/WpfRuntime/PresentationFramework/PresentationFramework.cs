@@ -2,6 +2,7 @@
 // against the real WPF reference assemblies; at run time .NET resolves the WPF type names that appear in the
 // signatures of the host's virtual members that the plug-in overrides (StartupInfo, ApplicationFeatureSet). These
 // empty types let those classes load, so that the start path, which uses no WPF, can run here. Nothing is rendered.
+// The file dialogs keep what their callers set, and ShowDialog answers false: no dialog can be shown, so the user cancelled.
 namespace System.Windows
 {
     /// <summary>Named by StartupInfo.CreateDynamicSplashScreenOnBackgroundThread.</summary>
@@ -61,25 +62,50 @@ namespace Microsoft.Win32
     /// <summary>The base of the file dialogs.</summary>
     public abstract class CommonDialog
     {
+        /// <summary>No dialog can be shown here: the user cancelled.</summary>
+        public bool? ShowDialog() => false;
     }
 
     /// <summary>The base of the file dialogs.</summary>
     public abstract class CommonItemDialog : CommonDialog
     {
+        public string Title { get; set; }
+
+        public string InitialDirectory { get; set; }
+
+        public bool DereferenceLinks { get; set; }
     }
 
     /// <summary>Named by the host's file dialogs; no dialog is shown here.</summary>
     public abstract class FileDialog : CommonItemDialog
     {
+        public string FileName { get; set; }
+
+        public string Filter { get; set; }
+
+        public string DefaultExt { get; set; }
+
+        public bool CheckFileExists { get; set; }
+
+        public bool CheckPathExists { get; set; }
     }
 
     /// <summary>Named by the host's open-file dialog.</summary>
     public class OpenFileDialog : FileDialog
     {
+        public bool Multiselect { get; set; }
     }
 
     /// <summary>Named by the host's save-file dialog.</summary>
     public class SaveFileDialog : FileDialog
     {
+    }
+
+    /// <summary>Named by the host's folder dialog.</summary>
+    public class OpenFolderDialog : CommonItemDialog
+    {
+        public string FolderName { get; set; }
+
+        public bool Multiselect { get; set; }
     }
 }
