@@ -31,13 +31,13 @@ namespace NationalInstruments.VeriStand.Tests
 
         public LauncherTests()
         {
-            CloseLegacyProjectsOfTheGateway();
+            Editor.CloseLegacyProjectsOfTheGateway();
         }
 
         public override void Dispose()
         {
             new Factory().GetIWorkspace2("localhost").DisconnectFromSystem(string.Empty, true);
-            CloseLegacyProjectsOfTheGateway();
+            Editor.CloseLegacyProjectsOfTheGateway();
             base.Dispose();
         }
 
@@ -244,15 +244,6 @@ namespace NationalInstruments.VeriStand.Tests
                 await Task.Delay(100);
             }
             Assert.True(NIMessageBox.Messages.Skip(_messagesBefore).Any(m => m.Contains(text)), string.Join("\n", NIMessageBox.Messages.Skip(_messagesBefore)));
-        }
-
-        /// The gateway keeps the legacy projects opened on it; the legacy project service falls back to the first one.
-        private static void CloseLegacyProjectsOfTheGateway()
-        {
-            foreach (var path in new Factory().GetActiveProjects("localhost"))
-            {
-                new Factory().GetIProject("localhost", path, string.Empty, string.Empty).Close();
-            }
         }
 
         /// A legacy project beside the project, naming the system definition that StartAsync saves.

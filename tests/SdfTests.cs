@@ -113,10 +113,7 @@ namespace NationalInstruments.VeriStand.Tests
             other.SaveSystemDefinitionFile(out _);
 
             string[] Names() => host.GetActiveSystemDefinition().Root.GetTargets().GetTargetList()[0].GetUserChannels().GetUserChannelList().Select(c => c.Name).ToArray();
-            for (var wait = 0; wait < 100 && !Names().Contains("Torque"); wait++)
-            {
-                await Task.Delay(100);
-            }
+            await Editor.WaitUntilAsync(() => Names().Contains("Torque"));
 
             Assert.Equal(new[] { "Torque" }, Names());
         }

@@ -3,6 +3,8 @@
 // file it refers to); it names its model definition type and binding keywords, loads and saves its definition, and
 // carries the envoy services that the composition's [ExportEnvoyServiceFactory] parts make for it (bound by model
 // definition type or keyword, created when the envoy is attached when [ImmediateBind], else when first asked for).
+// An embedded definition of an envoy in a file (a target definition of a system definition) is in that same file, and is
+// written and read back with it; envoys read from a file bind once the file is loaded into a project.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -17,6 +19,7 @@ using NationalInstruments.CommonModel;
 using NationalInstruments.Composition;
 using NationalInstruments.Core;
 using NationalInstruments.Core.IO;
+using NationalInstruments.DynamicProperties;
 using NationalInstruments.ProjectExplorer;
 using NationalInstruments.ProjectExplorer.Design;
 using NationalInstruments.Shell;
@@ -428,16 +431,27 @@ namespace NationalInstruments.SourceModel.Envoys
             }
 
             _referenceDefinition = definition;
+            // An embedded definition in the file its envoy is in (a target definition in its system definition) leaves the
+            // file, and the services of its elements, to the file's own envoy.
+            var inOwnFile = definition?.File != null && definition.File == File;
             if (definition is Definition d)
             {
                 d.ReferencingEnvoy = this;
-                ((ElementServices)d.ElementServices).ReferencingEnvoy = this;
+                if (!inOwnFile)
+                {
+                    ((ElementServices)d.ElementServices).ReferencingEnvoy = this;
+                }
             }
 
-            if (definition?.File != null)
+            if (definition?.File != null && !inOwnFile)
             {
-                // An embedded definition belongs to the file its envoy is in (a target definition to its system definition).
+                // The file's envoy (for an embedded definition in a file of its own, that of the file its envoy is in); the envoys
+                // read with the file are now in the project and bind.
                 definition.File.ReferencingEnvoy = IsFileEnvoy ? this : GetEnvoyManager()?.File?.ReferencingEnvoy ?? this;
+                foreach (var envoy in definition.File.GetDescendantsBreadthFirst().OfType<Envoy>())
+                {
+                    envoy.BindServices();
+                }
             }
 
             if (definition != null)
@@ -460,9 +474,8 @@ namespace NationalInstruments.SourceModel.Envoys
                 var definition = DefinitionFactories.CreateDefinition(ModelDefinitionType, Host);
                 if (definition != null)
                 {
-                    var file = SourceFile.CreateScratchSourceFile(Host);
-                    // It shares the transaction manager of the file its envoy is in (a target definition the system definition's).
-                    file._transactionManager = (TransactionManager)GetEnvoyManager()?.File?.TransactionManager;
+                    // It is written in the file its envoy is in (a target definition in the system definition's), else in one of its own.
+                    var file = File as SourceFile ?? SourceFile.CreateScratchSourceFile(Host);
                     using (file.TransactionRecruiter.DisableTransactionRecording())
                     {
                         file.AddDefinition(definition);
@@ -755,7 +768,11 @@ namespace NationalInstruments.SourceModel.Envoys
         protected override void OnFirstAttach()
         {
             base.OnFirstAttach();
-            BindServices();
+            // An envoy read from a file binds once that file is loaded into a project (see SetReferenceDefinition).
+            if (Project != null)
+            {
+                BindServices();
+            }
         }
 
         /// Tells the services that the project closes.
@@ -783,6 +800,40 @@ namespace NationalInstruments.SourceModel.Envoys
             }
 
             base.OnDeleting();
+        }
+
+        #endregion
+
+        #region Persistence
+
+        // An envoy in a file (an envoy manager file) is written with its name, its model definition type and the identifier of its
+        // embedded definition in the same file; reading it links the envoy to that definition again.
+        public static readonly PropertySymbol NamePropertySymbol = ExposeStaticProperty<Envoy>(
+            "Name", e => e.Name?.ToString(), (e, v) => e._name = new QualifiedName(((string)v).Split('.')), PropertySerializers.StringSerializer);
+
+        public static readonly PropertySymbol ModelDefinitionTypePropertySymbol = ExposeStaticProperty<Envoy>(
+            "ModelDefinitionType",
+            e => e.ModelDefinitionType?.ToString(),
+            (e, v) =>
+            {
+                var text = (string)v;
+                var separator = text.LastIndexOf(':');
+                e.ModelDefinitionType = separator < 0 ? new BindingKeyword(text) : new BindingKeyword(text.Substring(separator + 1), text.Substring(0, separator));
+            },
+            PropertySerializers.StringSerializer);
+
+        public static readonly PropertySymbol EmbeddedDefinitionPropertySymbol = ExposeStaticProperty<Envoy>(
+            "EmbeddedDefinition",
+            e => !e.IsFileEnvoy && e._referenceDefinition != null && e._referenceDefinition.File == e.File ? e._referenceDefinition : null,
+            (e, v) => e.SetReferenceDefinition(v as Element),
+            PropertySerializers.NonObservingIdentifierReferenceSerializer);
+
+        [XmlParserFactoryMethod(nameof(Envoy), XmlNamespace)]
+        public static Envoy Create(IElementCreateInfo info)
+        {
+            var envoy = new Envoy();
+            envoy.Initialize(info);
+            return envoy;
         }
 
         #endregion
@@ -929,12 +980,24 @@ namespace NationalInstruments.SourceModel.Envoys
             {
                 if (_envoy == null)
                 {
-                    _envoy = new TargetScopeEnvoy { Host = Host };
-                    AddComponent(_envoy);
+                    _envoy = Components.OfType<TargetScopeEnvoy>().FirstOrDefault();
+                    if (_envoy == null)
+                    {
+                        _envoy = new TargetScopeEnvoy { Host = Host };
+                        AddComponent(_envoy);
+                    }
                 }
 
                 return _envoy;
             }
+        }
+
+        [XmlParserFactoryMethod(nameof(NameTrackingScope), XmlNamespace)]
+        public static NameTrackingScope Create(IElementCreateInfo info)
+        {
+            var scope = new NameTrackingScope();
+            scope.Initialize(info);
+            return scope;
         }
 
         /// Whether names that are not found in the scope are looked up in the enclosing scopes.
@@ -947,6 +1010,14 @@ namespace NationalInstruments.SourceModel.Envoys
         public TargetScopeEnvoy()
             : base(EnvoyCreateInfo.CreateForNew(new BindingKeyword("NameTrackingScope"), "Scope"))
         {
+        }
+
+        [XmlParserFactoryMethod(nameof(TargetScopeEnvoy), XmlNamespace)]
+        public static new TargetScopeEnvoy Create(IElementCreateInfo info)
+        {
+            var envoy = new TargetScopeEnvoy();
+            envoy.Initialize(info);
+            return envoy;
         }
     }
 
@@ -1455,6 +1526,8 @@ namespace NationalInstruments.SourceModel.Envoys
             if (file != null)
             {
                 AssociatedEnvoy?.SetReferenceDefinition((Element)file.MainDefinition ?? file);
+                // What loading did to bring the model up to date with the file (e.g. converting it) is no edit: it is clean.
+                (file.TransactionManager as TransactionManager)?.MarkClean();
             }
 
             OnPropertyChanged(nameof(ReferencedFileLoaded));
