@@ -808,10 +808,10 @@ namespace NationalInstruments.SourceModel.Envoys
 
         // An envoy in a file (an envoy manager file) is written with its name, its model definition type and the identifier of its
         // embedded definition in the same file; reading it links the envoy to that definition again.
-        public static readonly PropertySymbol NamePropertySymbol = ExposeStaticProperty<Envoy>(
+        private static readonly PropertySymbol NamePropertySymbol = ExposeStaticProperty<Envoy>(
             "Name", e => e.Name?.ToString(), (e, v) => e._name = new QualifiedName(((string)v).Split('.')), PropertySerializers.StringSerializer);
 
-        public static readonly PropertySymbol ModelDefinitionTypePropertySymbol = ExposeStaticProperty<Envoy>(
+        private static readonly PropertySymbol ModelDefinitionTypePropertySymbol = ExposeStaticProperty<Envoy>(
             "ModelDefinitionType",
             e => e.ModelDefinitionType?.ToString(),
             (e, v) =>
@@ -822,7 +822,7 @@ namespace NationalInstruments.SourceModel.Envoys
             },
             PropertySerializers.StringSerializer);
 
-        public static readonly PropertySymbol EmbeddedDefinitionPropertySymbol = ExposeStaticProperty<Envoy>(
+        private static readonly PropertySymbol EmbeddedDefinitionPropertySymbol = ExposeStaticProperty<Envoy>(
             "EmbeddedDefinition",
             e => !e.IsFileEnvoy && e._referenceDefinition != null && e._referenceDefinition.File == e.File ? e._referenceDefinition : null,
             (e, v) => e.SetReferenceDefinition(v as Element),

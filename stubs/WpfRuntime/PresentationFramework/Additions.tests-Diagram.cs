@@ -8,10 +8,7 @@ namespace System.Windows.Controls
     public class Control
     {
     }
-}
 
-namespace System.Windows.Controls
-{
     /// <summary>Named by the action button's view model (VeriStandBooleanActionControlViewModelImplementation.ClickMode).</summary>
     public enum ClickMode
     {
