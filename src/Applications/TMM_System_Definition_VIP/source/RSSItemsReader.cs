@@ -43,7 +43,7 @@ namespace NationalInstruments.VeriStand.Application
                 Log.LogError(176935097u, ex, "Failed to parse or read rss content from " + link);
             }
 
-            return entries.Select(i => new WebFeaturedContentEntry(i.Title.Text, i.Summary.Text, i.Links.FirstOrDefault()?.Uri, string.IsNullOrEmpty(i.Id) ? Guid.NewGuid().ToString() : i.Id));
+            return entries.Select(i => new WebFeaturedContentEntry(i.Title?.Text, i.Summary?.Text, i.Links.FirstOrDefault()?.Uri, string.IsNullOrEmpty(i.Id) ? Guid.NewGuid().ToString() : i.Id));
         }
     }
 }
