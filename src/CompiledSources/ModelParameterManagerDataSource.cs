@@ -55,9 +55,9 @@ namespace NationalInstruments.VeriStand.Shell
 				foreach (IRowContent row in Enumerable.Take(Enumerable.Skip<IRowContent>(this, base.AllRowRange.StartIndex), base.AllRowRange.Length))
 				{
 					object currentItem = row.GetValue(sortDescription.Column);
-					if (previousItem != null && !object.Equals(currentItem, previousItem))
+					if (groupLength > 0 && !object.Equals(currentItem, previousItem))
 					{
-						GroupDescription d = this.CreateGroupDescription(previousItem.ToString(), previousItem, DataRowRange.CreateWithLength(groupStart, groupLength));
+						GroupDescription d = this.CreateGroupDescription(Convert.ToString(previousItem), previousItem, DataRowRange.CreateWithLength(groupStart, groupLength));
 						base.GroupInfos.Add(new GroupInfo(d));
 						yield return d;
 						groupStart += groupLength;
@@ -67,9 +67,9 @@ namespace NationalInstruments.VeriStand.Shell
 					int num = groupLength;
 					groupLength = num + 1;
 				}
-				if (previousItem != null)
+				if (groupLength > 0)
 				{
-					GroupDescription d2 = this.CreateGroupDescription(previousItem.ToString(), previousItem, DataRowRange.CreateWithLength(groupStart, groupLength));
+					GroupDescription d2 = this.CreateGroupDescription(Convert.ToString(previousItem), previousItem, DataRowRange.CreateWithLength(groupStart, groupLength));
 					base.GroupInfos.Add(new GroupInfo(d2));
 					yield return d2;
 				}
