@@ -185,12 +185,12 @@ namespace NationalInstruments.VeriStand.Design
             }
         }
 
-        internal static double[] ParseDefaultValue(string defaultValue) => defaultValue.Split(' ', ',', ';').Select(n => double.Parse(n, CultureInfo.InvariantCulture)).ToArray();
+        internal static double[] ParseDefaultValue(string defaultValue) => defaultValue.Split(new[] { ' ', ',', ';' }, StringSplitOptions.RemoveEmptyEntries).DefaultIfEmpty(string.Empty).Select(n => double.Parse(n, CultureInfo.InvariantCulture)).ToArray();
 
         private static bool CanEditDefaultValue(ICommandParameter parameter, IEnumerable<IViewModel> selection, ICompositionHost host, DocumentEditSite site)
         {
             var userChannel = GetBaseNodeFromFirstSelection(selection) as ChannelType;
-            parameter.SetText(userChannel != null ? string.Join(" ", userChannel.DefaultValue) : "0");
+            parameter.SetText(userChannel != null ? string.Join(" ", userChannel.DefaultValue.Select(value => value.ToString(CultureInfo.InvariantCulture))) : "0");
             return userChannel != null;
         }
 
