@@ -283,8 +283,11 @@ namespace NationalInstruments.VeriStand.Tools
               //but its difficult to avoid currently. If this fails we should
               //display no channel data
             }
+            finally
+            {
+                _updatingFromGateway = false;
+            }
 
-            _updatingFromGateway = false;
             HandleDisconnected();
         }
 
