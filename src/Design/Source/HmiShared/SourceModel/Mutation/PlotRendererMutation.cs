@@ -38,7 +38,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Mutation
 
             for (int i = 0; i < count; i++)
             {
-                if (reducedElementList.ElementAt(i).FirstAttribute.Name == reducedElementList.ElementAt(i).LastAttribute.Name)
+                if (reducedElementList.ElementAt(i).FirstAttribute != null && reducedElementList.ElementAt(i).FirstAttribute.Name == reducedElementList.ElementAt(i).LastAttribute.Name)
                 {
                     reducedElementList.ElementAt(i).Remove();
                 }
