@@ -342,6 +342,11 @@ namespace NationalInstruments.VeriStand.Design.Screen
         private static bool CanUseAbsoluteTime(ICommandParameter parameter, IEnumerable<IViewModel> selection, ICompositionHost host, DocumentEditSite site)
         {
             var selectedModels = ShellCommandHelpers.GetSelectedModels<VeriStandChartAxisModel>(selection);
+            if (selectedModels.Count() != 1)
+            {
+                return false;
+            }
+
             VeriStandChartModel selectedModel = (VeriStandChartModel)selectedModels.Single().Owner;
 
             var hasWaveformPlots = selectedModel.Plots.OfType<VeriStandChartPlotModel>().Any(p => p.IsBoundToWaveform);
