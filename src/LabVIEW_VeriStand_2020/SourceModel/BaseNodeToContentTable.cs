@@ -270,7 +270,7 @@ namespace NationalInstruments.VeriStand.SourceModel
                 var dictionaryXml = parser.PropertyValue;
                 if (!string.IsNullOrEmpty(dictionaryXml))
                 {
-                    using (MemoryStream memoryStream = new MemoryStream(System.Text.Encoding.ASCII.GetBytes(dictionaryXml)))
+                    using (MemoryStream memoryStream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(dictionaryXml)))
                     {
                         XmlReader reader = memoryStream.CreateReader();
                         if (memoryStream.Length > 0)
