@@ -21,6 +21,9 @@ namespace NationalInstruments.VeriStand.ServiceModel
 
         private EventHandler<ParameterValueChangeEventArgs> _onParameterValueChanged;
 
+        private readonly List<Tuple<Action<Tuple<string, string, ITagValue>>, EventHandler<ParameterValueChangeEventArgs>>> _registeredHandlers =
+            new List<Tuple<Action<Tuple<string, string, ITagValue>>, EventHandler<ParameterValueChangeEventArgs>>>();
+
         /// <summary>    
         /// Instantiates a new instance of the VeriStandModelService class    
         /// </summary>    
@@ -210,6 +213,7 @@ namespace NationalInstruments.VeriStand.ServiceModel
                     {
                         callback(new Tuple<string, string, ITagValue>(value.Target, value.ParameterName, value.NewValue.ConvertDataArrayToTag()));
                     };
+                    this._registeredHandlers.Add(Tuple.Create(callback, this._onParameterValueChanged));
                     this._modelManager.ParameterValueChanged += this._onParameterValueChanged;
                 }
             }
@@ -220,9 +224,14 @@ namespace NationalInstruments.VeriStand.ServiceModel
         {
             if (IsConnected)
             {
-                if (_modelManager != null && _onParameterValueChanged != null)
+                if (_modelManager != null)
                 {
-                    _modelManager.ParameterValueChanged -= _onParameterValueChanged;
+                    var registration = _registeredHandlers.FirstOrDefault(x => x.Item1 == parameter.Callback);
+                    if (registration != null)
+                    {
+                        _modelManager.ParameterValueChanged -= registration.Item2;
+                        _registeredHandlers.Remove(registration);
+                    }
                 }
             }
             return Task.CompletedTask;
@@ -340,7 +349,7 @@ namespace NationalInstruments.VeriStand.ServiceModel
                         }
                     }
 
-                    if (infosList.Count != parameter.SecondParameter.Length || string.IsNullOrEmpty(infosList[0].Name)) // check that all parameter exists
+                    if (infosList.Count == 0 || infosList.Count != parameter.SecondParameter.Length || string.IsNullOrEmpty(infosList[0].Name)) // check that all parameter exists
                     {
                         parameter.ResultParameter = null;
                     }
