@@ -85,7 +85,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
         /// <param name="wire">The wire to report on.</param>
         private void ReportMultipleSourceMessage(Wire wire)
         {
-            if (wire.InputTerminals.Where(t => !((MappingDiagramNodeTerminal)t.ConnectedTerminal).IsRemovedContent).HasMoreThan(1))
+            if (wire.InputTerminals.Where(t => t.ConnectedTerminal is MappingDiagramNodeTerminal terminal && !terminal.IsRemovedContent).HasMoreThan(1))
             {
                 IMessage message = MappingDiagramMessageService.CreateMessage(wire, null, MessageSeverity.Warning, LocalizedStrings.MappingDiagram_MultipleSources);
                 wire.ReportMessage(message);
