@@ -232,23 +232,11 @@ public class ChannelStreamMonitor : IChannelStreamMonitor, IDisposable
         lock (_resourceLocker)
         {
             var allUsedPorts = _callbackToSessionData.Values.Select(session => session.Port).ToHashSet();
-            while (allUsedPorts.Contains(port))
+            // Check also that the port isn't used by some other process
+            var ipEndpoints = IPGlobalProperties.GetIPGlobalProperties().GetActiveUdpListeners();
+            while (allUsedPorts.Contains(port) || ipEndpoints.Contains(new IPEndPoint(IPAddress.Any, port)))
             {
                 port++;
-            }
-        }
-
-        var ipEndpoints = IPGlobalProperties.GetIPGlobalProperties().GetActiveUdpListeners();
-        if (ipEndpoints.Length > 0)
-        {
-            // Check that the port isn't used by some other process
-            var desiredEndpoint = new IPEndPoint(IPAddress.Any, port);
-            foreach (var endpoint in ipEndpoints)
-            {
-                if (endpoint.Equals(desiredEndpoint))
-                {
-                    port++;
-                }
             }
         }
         return port;
@@ -367,27 +355,46 @@ public class ChannelStreamMonitor : IChannelStreamMonitor, IDisposable
 
         lock (_resourceLocker)
         {
-            //connect the eventhandler to the callback
-            _packetIDsToCallback.Add(packetIDs, callback);
-            for (var i = 0; i < channelIds.Length; i++)
+            UdpClient socket = null;
+            UDPListenerThread currentListener = null;
+            var addedIds = new List<UniqueChannelId>();
+            try
             {
-                var uniqueId = new UniqueChannelId(packetIDs[i], channelIds[i], callback);
-                if (!_channelToNameDictionary.ContainsKey(uniqueId))
+                //connect the eventhandler to the callback
+                _packetIDsToCallback.Add(packetIDs, callback);
+                for (var i = 0; i < channelIds.Length; i++)
                 {
-                    _channelToNameDictionary.Add(uniqueId, channelNames[i]);
+                    var uniqueId = new UniqueChannelId(packetIDs[i], channelIds[i], callback);
+                    if (!_channelToNameDictionary.ContainsKey(uniqueId))
+                    {
+                        _channelToNameDictionary.Add(uniqueId, channelNames[i]);
+                        addedIds.Add(uniqueId);
+                    }
                 }
+
+                //start the listening thread to incoming packets
+                socket = CreateUdpSocket(serverPort);
+                currentListener = new UDPListenerThread(_packetIDsToCallback, _channelToNameDictionary, Host, ref socket);
+                currentListener.Start();
+
+                //create a session using the channel stream status object
+                var currentSession = new Session(serverAddress, serverPort, channelIds, channelNames.ToArray(), streamSession, packetIDs, socket, currentListener);
+
+                //add the callback as a unique identifier for our packages and sessions
+                _callbackToSessionData.Add(callback, currentSession);
             }
-
-            //start the listening thread to incoming packets
-            var socket = CreateUdpSocket(serverPort);
-            var currentListener = new UDPListenerThread(_packetIDsToCallback, _channelToNameDictionary, Host, ref socket);
-            currentListener.Start();
-
-            //create a session using the channel stream status object
-            var currentSession = new Session(serverAddress, serverPort, channelIds, channelNames.ToArray(), streamSession, packetIDs, socket, currentListener);
-
-            //add the callback as a unique identifier for our packages and sessions
-            _callbackToSessionData.Add(callback, currentSession);
+            catch (Exception ex) when (ExceptionHelper.ShouldExceptionBeCaught(ex))
+            {
+                currentListener?.Stop();
+                socket?.Close();
+                _packetIDsToCallback.Remove(packetIDs);
+                foreach (var id in addedIds)
+                {
+                    _channelToNameDictionary.Remove(id);
+                }
+                streamSession.UndeployUDPChannelStreamSession();
+                throw;
+            }
         }
     }
 
