@@ -267,7 +267,7 @@ namespace NationalInstruments.VeriStand.Shell
 
         private void AlarmTriggeredHandler(object sender, AlarmTriggerEventArgs alarmTriggerEventArgs)
         {
-            if (ActiveAlarms.All(a => ((AlarmModel)a).Name != alarmTriggerEventArgs.alarmName))
+            if (ActiveAlarms.All(a => ((AlarmModel)a).Name != alarmTriggerEventArgs.alarmName || ((AlarmModel)a).Target != (string)sender))
             {
                 var alarm = (AlarmModel)AllAlarms.FirstOrDefault(a => ((AlarmModel)a).Name == alarmTriggerEventArgs.alarmName && ((AlarmModel)a).Target == (string)sender);
                 if (alarm != null)
