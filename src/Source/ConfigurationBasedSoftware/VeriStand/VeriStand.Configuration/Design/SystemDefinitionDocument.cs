@@ -62,13 +62,13 @@ namespace NationalInstruments.VeriStand.Design
         /// <summary>
         /// Returns the control that lets users edit channel mappings (if one exists).
         /// </summary>
-        public ChannelMappingTable ActiveChannelTable => SystemDefinitionDocumentEditControl?.ActiveTargetDocument.Editors.OfType<ChannelMappingTable>().FirstOrDefault();
+        public ChannelMappingTable ActiveChannelTable => SystemDefinitionDocumentEditControl?.ActiveTargetDocument?.Editors.OfType<ChannelMappingTable>().FirstOrDefault();
 
         /// <summary>
         /// The top-level SplitEditControl for the active edit control. Generally speaking, this is the DiagramEditControl. 
         /// For SDDs with multiple targets, it's the first tab.
         /// </summary>
-        public SplitEditControl SplitEditControl => SystemDefinitionDocumentEditControl?.ActiveTargetDocument.SplitEditControl;
+        public SplitEditControl SplitEditControl => SystemDefinitionDocumentEditControl?.ActiveTargetDocument?.SplitEditControl;
 
         public string SelectedTargetName { get; internal set; }
 
