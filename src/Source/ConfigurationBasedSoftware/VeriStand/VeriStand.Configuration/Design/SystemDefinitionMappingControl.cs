@@ -181,6 +181,7 @@ namespace NationalInstruments.VeriStand.Design
     {
       if (_uiSdfBrowserGrid != null)
       {
+        ((Grid) UiSdfBrowser?.Parent)?.Children.Remove((UIElement) UiSdfBrowser);
         UiSdfBrowser = new StorageChannelAndAliasBrowser()
         {
           HideDisabledTargets = true
