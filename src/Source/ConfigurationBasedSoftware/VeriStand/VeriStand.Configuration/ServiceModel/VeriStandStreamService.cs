@@ -125,7 +125,15 @@ namespace NationalInstruments.VeriStand.ServiceModel
                                     "Channel stream packet", () => { return true; },
                                     () =>
                                     {
-                                        callback(new VeriStandChannelStreamPacket(value, useAbsoluteTime));
+                                        bool currentUseAbsoluteTime = useAbsoluteTime;
+                                        lock (_dictionaryLock)
+                                        {
+                                            if (_channelActionToSpecMappings.TryGetValue(callback, out var currentSpecs))
+                                            {
+                                                currentUseAbsoluteTime = currentSpecs.FirstOrDefault()?.UseAbsoluteTime ?? false;
+                                            }
+                                        }
+                                        callback(new VeriStandChannelStreamPacket(value, currentUseAbsoluteTime));
                                     }
                                 );
 
