@@ -597,7 +597,10 @@ namespace NationalInstruments.VeriStand.Shell
                 Host.BeginInvoke(
                     PriorityGroups.RepeatingScreenUpdatePriority,
                     () => UpdateFaultList(_initialFaultChannels, _initialFaultValues));
-                _refreshTimer = new Timer(RefreshTimerCallback, null, 0, RefreshPaneDelay);
+                if (_refreshTimer == null)
+                {
+                    _refreshTimer = new Timer(RefreshTimerCallback, null, 0, RefreshPaneDelay);
+                }
             }
             catch (CodedException e)
             {
