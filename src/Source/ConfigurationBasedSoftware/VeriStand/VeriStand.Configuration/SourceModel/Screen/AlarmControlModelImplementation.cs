@@ -100,7 +100,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Screen
             string newValue;
             string oldValue;
 
-            if (transactionItem.State == TransactionState.Redo)
+            if (transactionItem.State == TransactionState.Undo)
             {
                 oldValue = alarmChangeTransactionItem.NewValue as string;
                 newValue = alarmChangeTransactionItem.OldValue as string;
