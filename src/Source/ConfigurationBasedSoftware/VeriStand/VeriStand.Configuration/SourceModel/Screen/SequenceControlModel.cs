@@ -457,6 +457,11 @@ namespace NationalInstruments.VeriStand.SourceModel.Screen
                 {
                     this.ReportError(MessageType.SequenceParameterException, null, MessageDescriptor.Empty, new[] { LocalizedStrings.SequenceParametersMismatch });
                 }, nameof(StartSequence));
+                SequenceControlState = SequenceControlState.Idle;
+                Host.BeginInvoke(PriorityGroups.SingleScreenUpdatePriority, () =>
+                {
+                    _updateTimeTimer?.Stop();
+                }, nameof(StartSequence));
                 return;
             }
 
