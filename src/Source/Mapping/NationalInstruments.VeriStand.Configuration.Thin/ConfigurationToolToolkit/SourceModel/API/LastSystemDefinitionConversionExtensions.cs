@@ -28,7 +28,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
          var lastSystemDefinitionConversion = LastSystemDefinitionConversion.GetFrom(systemDefinitionEnvoy);
          if (!string.IsNullOrEmpty(lastSystemDefinitionConversion?.SerializedLastConversion))
          {
-            data = Encoding.ASCII.GetBytes(lastSystemDefinitionConversion.SerializedLastConversion);
+            data = Encoding.UTF8.GetBytes(lastSystemDefinitionConversion.SerializedLastConversion);
             return true;
          }
 
