@@ -473,7 +473,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
                                              .Where(
                                                  wrapper =>
                                                      ReferenceEquals(wrapper.DataSource, baseNodeWrapperToExtract) ||
-                                                     ReferenceEquals(wrapper.DataSource, baseNodeWrapperToExtractSource)));
+                                                     (baseNodeWrapperToExtractSource != null && ReferenceEquals(wrapper.DataSource, baseNodeWrapperToExtractSource))));
 
             foreach (var wrapper in wrappers)
             {
