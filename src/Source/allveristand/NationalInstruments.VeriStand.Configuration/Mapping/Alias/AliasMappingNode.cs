@@ -62,7 +62,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
                 name = VeriStandHelper.FindUniqueNameForChild(aliasFolder.BaseNodeType,
                     connectedWireEntriesAndTerminal.Item1.Name);
                 var alias = new SDA.Alias(name, string.Empty);
-                aliases.AddAlias(alias, out error);
+                aliasFolder.AddAlias(alias, out error);
                 ((MappingDiagramNodeTerminal) connectedWireEntriesAndTerminal.Item1.Terminal).AddBaseNode(alias);
                 error.ThrowIfError();
             }
