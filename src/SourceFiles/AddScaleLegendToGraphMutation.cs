@@ -96,8 +96,8 @@ namespace NationalInstruments.VeriStand.SourceModel.Mutation
             var scaleLegendYpos = graphYpos + graphHeight - ScaleLegendHeight;
 
             // set the co-ordinates, height and min height of the scale legend
-            scaleLegend.SetAttributeValue(XName.Get("Left"), "[float]" + scaleLegendXpos);
-            scaleLegend.SetAttributeValue(XName.Get("Top"), "[float]" + scaleLegendYpos);
+            scaleLegend.SetAttributeValue(XName.Get("Left"), "[float]" + scaleLegendXpos.ToString(CultureInfo.InvariantCulture));
+            scaleLegend.SetAttributeValue(XName.Get("Top"), "[float]" + scaleLegendYpos.ToString(CultureInfo.InvariantCulture));
             scaleLegend.SetAttributeValue(XName.Get("Height"), "[float]" + ScaleLegendHeight);
             scaleLegend.SetAttributeValue(XName.Get("MinHeight"), "[float]" + ScaleLegendHeight);
 
