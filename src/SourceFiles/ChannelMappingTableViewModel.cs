@@ -343,6 +343,11 @@ namespace NationalInstruments.VeriStand.Design.Mapping
 
             string selectionHeader = string.Empty;
 
+            if (_mappings == null)
+            {
+                return;
+            }
+
             _filteredMappings = _mappings;
             _filteredUnmappedChannels = _allUnmappedChannels;
 
