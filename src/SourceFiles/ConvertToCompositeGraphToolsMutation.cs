@@ -49,8 +49,8 @@ namespace NationalInstruments.VeriStand.SourceModel.Mutation
                 var graphRight = graphLeft + graphWidth;
 
                 newGraphTools.SetAttributeValue("Top", parentGraph.Attribute("Top").Value);
-                newGraphTools.SetAttributeValue("Left", $"[float]{graphRight - 186}");
-                newGraphTools.SetAttributeValue("OffsetX", $"[float]{graphWidth - 186}");
+                newGraphTools.SetAttributeValue("Left", $"[float]{(graphRight - 186).ToString(CultureInfo.InvariantCulture)}");
+                newGraphTools.SetAttributeValue("OffsetX", $"[float]{(graphWidth - 186).ToString(CultureInfo.InvariantCulture)}");
                 newGraphTools.SetAttributeValue("OffsetY", "[float]0");
                 newGraphTools.SetAttributeValue("Width", "[float]152");
                 newGraphTools.SetAttributeValue("Height", "[float]26");
