@@ -32,7 +32,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Mutation
                 rootElement.DescendantsAndSelf(XName.Get("ChannelButton", designNamespaceName))
                 .Union(rootElement.DescendantsAndSelf(XName.Get("ActionButton", designNamespaceName))))
             {
-                if (buttonElements.Attribute("Content").Value.Contains("UIModel"))
+                if (buttonElements.Attribute("Content")?.Value.Contains("UIModel") == true)
                 {
                     success = true;
 
