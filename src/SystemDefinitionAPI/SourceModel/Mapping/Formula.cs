@@ -204,6 +204,8 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
                 if (string.Join(string.Empty, analysisResult.NonWhiteSpaceTokens) != cleanFormulaString)
                 {
                     FormulaString = cleanFormulaString;
+                    analysisResult = FormulaAnalyzer.Analyze(FormulaString);
+                    UpdateFormulaSemanticErrors(analysisResult.Errors);
                 }
                 else if (StringUtilities.RemoveAllWhiteSpace(previousFormulaString) == FormulaString)
                 {
