@@ -192,22 +192,24 @@ namespace NationalInstruments.VeriStand.Design.Screen
 
         private static void SetSequenceCommand(ICommandParameter parameter, IEnumerable<IViewModel> selection, ICompositionHost host, DocumentEditSite site)
         {
-            var firstModel = selection.GetSelectedModels<SequenceControlModel>().First();
-            using (var transaction = firstModel.TransactionManager.BeginTransaction("Set action", TransactionPurpose.User))
+            foreach (var model in selection.GetSelectedModels<SequenceControlModel>())
             {
-                firstModel.SequencePath = ((TextCommandParameter)parameter).Text;
-                transaction.Commit();
+                using (var transaction = model.TransactionManager.BeginTransaction("Set action", TransactionPurpose.User))
+                {
+                    model.SequencePath = ((TextCommandParameter)parameter).Text;
+                    transaction.Commit();
+                }
             }
         }
 
         internal static bool CanSetTarget(ICommandParameter parameter, IEnumerable<IViewModel> selection, ICompositionHost host, DocumentEditSite site)
         {
             var modelSelection = selection.Select(viewModel => viewModel.Model as SequenceControlModel);
-            var firstTarget = modelSelection.First().Target;
+            var firstTarget = modelSelection.First()?.Target;
             var parameterTarget = (string)parameter.Parameter;
             var checkableParameter = parameter as ICheckableCommandParameter;
 
-            if (modelSelection.All(model => model.Target == firstTarget) && firstTarget == parameterTarget)
+            if (modelSelection.All(model => model?.Target == firstTarget) && firstTarget == parameterTarget)
             {
                 checkableParameter.IsChecked = true;
             }
