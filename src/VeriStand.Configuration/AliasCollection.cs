@@ -71,6 +71,7 @@ namespace NationalInstruments.VeriStand
         public void Add(Alias newAlias)
         {
             _aliasPathToAlias[newAlias.NodePath] = newAlias;
+            _list.Add(newAlias);
             if (newAlias.LinkedChannel != null)
             {
                 AddAliasForLinkedChannel(_linkedPathToAlias, newAlias.LinkedChannel.NodePath, newAlias);
