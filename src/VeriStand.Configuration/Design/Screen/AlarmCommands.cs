@@ -81,7 +81,7 @@ namespace NationalInstruments.VeriStand.Design.Screen
         public static readonly PropertySymbolCommand AlarmBindContentCommand = new PropertySymbolCommand(AlarmControlModelImplementation<AlarmBooleanLedModel>.IsContentBoundToAlarmSymbol, UIModelPropertySymbolDataModel.GetCreator())
         {
             LabelTitle = "Content Matches Alarm Name",
-            UniqueId = "NI.AlarmCommands:BindLabelCommand",
+            UniqueId = "NI.AlarmCommands:BindContentCommand",
             UIType = "checkBox"
         };
 
