@@ -118,7 +118,7 @@ namespace NationalInstruments.VeriStand.Shell
                 for (int i = 0; i < TableViewModel.TotalRowCount; i++)
                 {
                     SctRowViewModel row = TableViewModel.GetRowViewModel(i);
-                    if (row.Messages.Count > 0)
+                    if (row != null && row.Messages.Count > 0)
                     {
                         return true;
                     }
