@@ -583,31 +583,42 @@ namespace NationalInstruments.VeriStand.ServiceModel
         {
             await previousLoadTask;
 
-            if (string.IsNullOrEmpty(systemDefinitionPath))
+            try
             {
-                ActiveSystemDefinitionEnvoy = null;
-                return;
-            }
-
-            string validSystemDefinitionPath;
-            if (ResolvePathToValidSystemDefinitionPath(project, systemDefinitionPath, out validSystemDefinitionPath) &&
-                !LongPath.PathNameEquals(SystemDefinitionPath, validSystemDefinitionPath))
-            {
-                var systemDefinitionEnvoy = project.GetOrCreateSystemDefinitionEnvoy(validSystemDefinitionPath);
-                var newSystemDefinitionLock = await systemDefinitionEnvoy.LoadAsync();
-
-                _activeSystemDefinitionLock?.Dispose();
-                _activeSystemDefinitionLock = newSystemDefinitionLock;
-                ActiveSystemDefinitionEnvoy = systemDefinitionEnvoy;
-
-                // Evaluate any tasks that came in while we were waiting.
-                while (_updatingSystemDefinitionTasks.TryDequeue(out Func<Task> task))
+                if (string.IsNullOrEmpty(systemDefinitionPath))
                 {
-                    await task();
+                    ActiveSystemDefinitionEnvoy = null;
+                    return;
                 }
 
-                UpdateActiveSystemDefinitionInProjectFile(project, validSystemDefinitionPath);
-                await VeriStandInterop.UpdateSystemDefinitionInLegacyProjectAsync(project.Host);
+                string validSystemDefinitionPath;
+                if (ResolvePathToValidSystemDefinitionPath(project, systemDefinitionPath, out validSystemDefinitionPath) &&
+                    !LongPath.PathNameEquals(SystemDefinitionPath, validSystemDefinitionPath))
+                {
+                    var systemDefinitionEnvoy = project.GetOrCreateSystemDefinitionEnvoy(validSystemDefinitionPath);
+                    var newSystemDefinitionLock = await systemDefinitionEnvoy.LoadAsync();
+
+                    _activeSystemDefinitionLock?.Dispose();
+                    _activeSystemDefinitionLock = newSystemDefinitionLock;
+                    ActiveSystemDefinitionEnvoy = systemDefinitionEnvoy;
+
+                    // Evaluate any tasks that came in while we were waiting.
+                    while (_updatingSystemDefinitionTasks.TryDequeue(out Func<Task> task))
+                    {
+                        await task();
+                    }
+
+                    UpdateActiveSystemDefinitionInProjectFile(project, validSystemDefinitionPath);
+                    await VeriStandInterop.UpdateSystemDefinitionInLegacyProjectAsync(project.Host);
+                }
+            }
+            finally
+            {
+                // Evaluate any tasks that are still waiting, whether or not a new SD was loaded.
+                while (_updatingSystemDefinitionTasks.TryDequeue(out Func<Task> remainingTask))
+                {
+                    await remainingTask();
+                }
             }
         }
 
@@ -792,7 +803,7 @@ namespace NationalInstruments.VeriStand.ServiceModel
             if (ActiveSystemDefinition.Root.FindNodeByPath(channel, out baseNodeFromChannelPath))
             {
                 BaseNode target = GetTargetParent(baseNodeFromChannelPath);
-                return target.Name;
+                return target?.Name ?? string.Empty;
             }
             return string.Empty;
 
