@@ -197,6 +197,7 @@ namespace NationalInstruments.VeriStand.SourceModel
                 await _isUpdatingCurrentRevisionAndMD5Semaphore.WaitAsync();
                 if (IsDisposed)
                 {
+                    _isUpdatingCurrentRevisionAndMD5Semaphore.Release();
                     return false;
                 }
 
