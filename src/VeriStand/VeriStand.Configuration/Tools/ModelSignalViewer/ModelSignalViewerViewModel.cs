@@ -318,7 +318,7 @@ namespace NationalInstruments.VeriStand.Tools.ModelSignalViewer
                     modelSignalUserSettings.Add(signalSettingsElement);
                 }
 
-                if(modelSignalUserSettings.Any())
+                if(modelSignalUserSettings.Any() || settingsManager.Signals.Any())
                 {
                     using (var transaction = settingsManager.TransactionManager.BeginTransaction("save signals added to the table", TransactionPurpose.UserAction))
                     {
