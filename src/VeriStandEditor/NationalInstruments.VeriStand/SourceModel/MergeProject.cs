@@ -88,6 +88,7 @@ namespace NationalInstruments.VeriStand.SourceModel
             Root2.GetChannelMappings(out systemAliases, out userAliases);
             Error error;
             Root1.AddChannelMappings(systemAliases, userAliases, out error);
+            HandleError(error);
         }
         /// <summary>
         /// Visits the targets.
@@ -111,6 +112,7 @@ namespace NationalInstruments.VeriStand.SourceModel
 
             if (error?.IsError == true)
             {
+                _mergeConflicts.Add(error.Message);
             }
         }
 
