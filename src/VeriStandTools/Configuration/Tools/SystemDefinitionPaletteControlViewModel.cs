@@ -173,9 +173,12 @@ namespace NationalInstruments.VeriStand.Tools
                 }
                 else if (IsAlarm(selectedItem))
                 {
-                    currentControl = AddScript(owner, script, selectedItem.NodePath, ref top);
-                    ((IAlarmControlModel)currentControl).Alarm = selectedItem.NodePath;
-                    createdElements.Add(currentControl);
+                    if (!string.IsNullOrEmpty(script))
+                    {
+                        currentControl = AddScript(owner, script, selectedItem.NodePath, ref top);
+                        ((IAlarmControlModel)currentControl).Alarm = selectedItem.NodePath;
+                        createdElements.Add(currentControl);
+                    }
                 }
                 else
                 {
@@ -213,10 +216,11 @@ namespace NationalInstruments.VeriStand.Tools
             }
 
             //Add channel to graph
-            if (waveforms.Any() && owner is ScreenSurfaceModel)
+            var graphScript = waveforms.Any() ? GetScriptForChannel(waveforms.First()) : null;
+            if (!string.IsNullOrEmpty(graphScript) && owner is ScreenSurfaceModel)
             {
                 var graphRootChannel = waveforms.Count == 1 ? waveforms.Single().Name : "Chart";
-                var graph = AddScript(owner, GetScriptForChannel(waveforms.First()), graphRootChannel, ref top);
+                var graph = AddScript(owner, graphScript, graphRootChannel, ref top);
                 var model = graph.QueryService<IMultipleChannelBoundModel>().First();
                 model.AddChannels(waveforms.Select(w => w.NodePath));
                 createdElements.Add(graph);
@@ -349,7 +353,7 @@ namespace NationalInstruments.VeriStand.Tools
 
             if (!string.IsNullOrEmpty(retValue))
             {
-                retValue = !string.IsNullOrEmpty(SelectedControlType) ? SelectedControlType : retValue;
+                retValue = !string.IsNullOrEmpty(SelectedControlType) && retValue != DefaultWaveformControlIdentifier && retValue != DefaultAlarmIndicatorIdentifier ? SelectedControlType : retValue;
                 var palette = DocumentEditControl.GetActiveDocumentEditControl(Host)?.GetPalette();
                 if (palette == null)
                 {
