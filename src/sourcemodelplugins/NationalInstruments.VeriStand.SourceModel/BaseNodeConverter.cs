@@ -110,7 +110,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
 
             if (content != null)
             {
-                content = converters.Select(c => c.Value.MutateMappingContent(BaseNode, content)).FirstOrDefault(s => s != null);
+                content = converters.Select(c => c.Value.MutateMappingContent(BaseNode, content)).FirstOrDefault(s => s != null) ?? content;
             }
 
             var terminal = content as MappingDiagramNodeTerminal;
