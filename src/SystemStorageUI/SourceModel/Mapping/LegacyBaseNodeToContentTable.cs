@@ -225,7 +225,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
 
                 if (!string.IsNullOrEmpty(parserValue))
                 {
-                    using (MemoryStream ms = new MemoryStream(System.Text.Encoding.ASCII.GetBytes(parserValue)))
+                    using (MemoryStream ms = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(parserValue)))
                     {
                         XmlReader reader = ms.CreateReader();
                         if (ms.Length > 0)
