@@ -95,11 +95,11 @@ namespace NationalInstruments.VeriStand.Design.Screen
         {
             var actionType = ShellCommandHelpers.GetSelectedValue<VeriStandActionBooleanButtonModel, int>(selection, model => model.ActionRunType);
             var models = selection.Select(viewModel => viewModel.Model as VeriStandActionBooleanButtonModel);
-            string value = models.First().Target;
+            string value = models.First()?.Target;
 
             string modelCheckType = (string)parameter.Parameter;
             var checkedParameter = parameter as ICheckableCommandParameter;
-            if (models.All(model => model.Target == value) && value == modelCheckType)
+            if (models.All(model => model?.Target == value) && value == modelCheckType)
             {
                 checkedParameter.IsChecked = true;
             }
