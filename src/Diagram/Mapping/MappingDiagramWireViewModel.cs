@@ -165,8 +165,8 @@ namespace NationalInstruments.VeriStand.Design.Mapping
 
 		private bool AreAllSourceNodesOrAllDestinationNodesRemoved()
 		{
-			return Wire.InputTerminals.All(t => !((MappingDiagramNodeTerminal) t.ConnectedTerminal).Node.IsConnectedToSystemDefinition)
-				   || Wire.OutputTerminals.All(t => !((MappingDiagramNodeTerminal) t.ConnectedTerminal).Node.IsConnectedToSystemDefinition);
+			return Wire.InputTerminals.All(t => !(t.ConnectedTerminal is MappingDiagramNodeTerminal terminal && terminal.Node.IsConnectedToSystemDefinition))
+				   || Wire.OutputTerminals.All(t => !(t.ConnectedTerminal is MappingDiagramNodeTerminal terminal && terminal.Node.IsConnectedToSystemDefinition));
 		}
 
 		internal BrokenAreaHint BrokenAreaRenderHintValue => BrokenAreaRenderHint;
