@@ -26,12 +26,13 @@ namespace NationalInstruments.VeriStand.Tests
             var feed = Path.Combine(_folder, "feed.xml");
             File.WriteAllText(feed, "<?xml version=\"1.0\"?><rss version=\"2.0\"><channel><title>News</title><link>http://localhost/</link><description>d</description>"
                 + "<item><title>First</title><description>One</description><link>http://localhost/one</link><guid>id-1</guid></item>"
-                + "<item><title>Second</title><description>Two</description><link>http://localhost/two</link></item></channel></rss>");
+                + "<item><title>Second</title><description>Two</description><link>http://localhost/two</link></item>"
+                + "<item><title>Third</title><link>http://localhost/three</link></item></channel></rss>");
 
             var entries = RSSItemsReader.CreateFeaturedContentEntries(feed).Cast<WebFeaturedContentEntry>().ToList();
 
-            Assert.Equal(new[] { "First", "Second" }, entries.Select(e => e.Title));
-            Assert.Equal(new[] { "One", "Two" }, entries.Select(e => e.Description));
+            Assert.Equal(new[] { "First", "Second", "Third" }, entries.Select(e => e.Title));
+            Assert.Equal(new[] { "One", "Two", null }, entries.Select(e => e.Description));
             Assert.Equal(new Uri("http://localhost/two"), entries[1].Link);
             Assert.Equal("id-1", entries[0].EntryIdentifier);
             Assert.True(Guid.TryParse(entries[1].EntryIdentifier, out _));

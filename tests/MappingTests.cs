@@ -278,6 +278,15 @@ namespace NationalInstruments.VeriStand.Tests
             destinations[0].DataSource = null;
             new WireChecker(definition).ReportMessages();
             Assert.Single(cable.GetMessages(), m => m.Severity == MessageSeverity.Warning);
+
+            // A loose source end (connected to no terminal) is no second source, and the other wires are still checked.
+            using (var transaction = definition.TransactionManager.BeginTransaction("loose end", TransactionPurpose.User))
+            {
+                cable.AddWireTerminal(null, true);
+                transaction.Commit();
+            }
+            new WireChecker(definition).ReportMessages();
+            Assert.DoesNotContain(cable.GetMessages(), m => m.Text == Resources.LocalizedStrings.MappingDiagram_MultipleSources);
         }
 
         // J46: the XNET support the host composes looks a database alias up through the native XNET DLL; without

@@ -98,6 +98,30 @@ namespace NationalInstruments.VeriStand.Tests
         }
 
         [Fact]
+        public void OldFilesUpgradeWithInvariantNumbersAndElementsWithoutAttributes()
+        {
+            const string ns = "http://www.ni.com/Controls.VeriStand.Design", lv = "http://www.ni.com/Controls.LabVIEW.Design";
+            var screen = new XElement(XName.Get("Screen", ns),
+                new XElement(XName.Get("ChannelChart", ns), new XAttribute("Id", "c"), new XAttribute("Left", "[float]10.5"), new XAttribute("Width", "[float]50"),
+                    new XAttribute("Top", "[float]0"), new XAttribute("Height", "[float]100")),
+                new XElement(XName.Get("ChannelButton", ns)),
+                new XElement(XName.Get("PlotRenderer", ns)));
+            var diagram = new XElement(XName.Get("Screen", VeriStandNamespaceSchema.ParsableNamespaceName),
+                new XElement(XName.Get("Graph", lv), new XAttribute("Id", "g"), new XAttribute("Left", "[float]10.5"), new XAttribute("Width", "[float]300.25"), new XAttribute("Top", "[float]0")),
+                new XElement(XName.Get("GraphTools", lv), new XAttribute("Graph", "[UIModel]g")));
+
+            // On a machine whose culture writes a decimal comma.
+            using (Editor.UseCulture("de-DE"))
+            {
+                Assert.True(Schema(ns).Upgrade(ref screen, VersionExtensions.Parse("4.0.0d29")));
+                Assert.True(Schema(VeriStandNamespaceSchema.ParsableNamespaceName).Upgrade(ref diagram, VersionExtensions.Parse("8.0.0f0")));
+            }
+
+            Assert.Equal("[float]60.5", (string)screen.Descendants().Single(e => e.Name.LocalName == "HmiChartScaleLegend").Attribute("Left"));
+            Assert.Equal("[float]124.75", (string)diagram.Descendants().Single(e => e.Name.LocalName == "CompositeGraphTools").Attribute("Left"));
+        }
+
+        [Fact]
         public void MergeAddsTheMissingChannelsOfTheSecondSystemDefinition()
         {
             string basePath = Path.Combine(_folder, "Base.nivssdf"), additionPath = Path.Combine(_folder, "Addition.nivssdf"), mergedPath = Path.Combine(_folder, "Merged.nivssdf");

@@ -68,6 +68,17 @@ namespace NationalInstruments.VeriStand.Tests
             UserChannelCommands.Name.Execute(name);
 
             Assert.Equal(new[] { "Speed", "Speed 1" }, channels.GetUserChannelList().Select(c => c.Name));
+
+            // A default value takes numbers split by a comma and a space, and shows them as it reads them whatever the culture.
+            var defaultValue = new TextCommandParameter { Text = "1.5, 2" };
+            defaultValue.SetService(site);
+            UserChannelCommands.DefaultValue.Execute(defaultValue);
+            using (Editor.UseCulture("de-DE"))
+            {
+                Assert.True(UserChannelCommands.DefaultValue.CanExecute(defaultValue));
+            }
+            Assert.Equal(new[] { 1.5, 2 }, ((NationalInstruments.VeriStand.SystemStorage.ChannelType)channels.GetUserChannelList()[1].BaseNodeType).DefaultValue);
+            Assert.Equal("1.5 2", defaultValue.Text);
         }
 
         [Fact]

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using NationalInstruments.Composition;
 using NationalInstruments.Core;
@@ -48,8 +50,12 @@ namespace NationalInstruments.VeriStand.Tests
             EventHandler<ChannelStreamEventArgs> callback = (sender, e) => received.TrySetResult(e);
             using var host = new CompositionHost();
             using var monitor = (ChannelStreamMonitor)InterfaceUtilities.TheInstance.GetIChannelStreamMonitor(Gateway, host);
+            // The port asked for and the next one are held by other programs: the stream goes on past both.
+            using var held = new UdpClient(new IPEndPoint(IPAddress.Any, 0));
+            var port = ((IPEndPoint)held.Client.LocalEndPoint).Port;
+            using var nextHeld = new UdpClient(new IPEndPoint(IPAddress.Any, port + 1));
 
-            monitor.StartStreamSession(new[] { new ChannelStreamSpecification { Channel = Channel, MaxRate = 100 } }, callback);
+            monitor.StartStreamSession(new[] { new ChannelStreamSpecification { Channel = Channel, MaxRate = 100, Port = (ushort)port } }, callback);
             var packet = await received.Task.WaitAsync(TimeSpan.FromSeconds(10));
             monitor.StopStreamSession(callback);
 

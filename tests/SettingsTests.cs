@@ -48,6 +48,11 @@ namespace NationalInstruments.VeriStand.Tests
             project.TransactSetVersion(new Version(3, 1));
             var brake = SaveSystemDefinition("Brake");
             await helper.SetAndLoadActiveSystemDefinitionAsync(brake, project);
+            // An action queued for the end of a load runs also when the load keeps the system definition it has.
+            var ran = false;
+            helper.AddSystemDefinitionCompleteAction(() => ran = true);
+            await helper.SetAndLoadActiveSystemDefinitionAsync(brake, project);
+            Assert.True(ran);
             await project.SaveAsync();
 
             var reopened = (await StartAsync("-nivsprj", projectPath)).GetActiveProject();

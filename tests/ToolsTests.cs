@@ -50,7 +50,10 @@ namespace NationalInstruments.VeriStand.Tests
             var host = await StartEditorAsync(true);
             var parameters = host.GetRunTimeService<IModelService>();
             var changes = new List<Tuple<string, string, ITagValue>>();
+            var unregistered = new List<Tuple<string, string, ITagValue>>();
+            await parameters.RegisterForParametersAsync(unregistered.Add);
             await parameters.RegisterForParametersAsync(changes.Add);
+            await parameters.UnregisterForParametersAsync(unregistered.Add);
 
             var initial = await parameters.GetMultipleParameterDataArrayValuesAsync("Controller", new[] { "Engine/Gain" });
             await parameters.SetParameterValuesAsync("Controller", new[] { "Engine/Gain" }, new[] { TagFactory.CreateTag(5d) });
@@ -59,6 +62,7 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.Equal(2d, initial.Single().TagToDouble());
             Assert.Equal(5d, (await parameters.GetMultipleParameterDataArrayValuesAsync("Controller", new[] { "Engine/Gain" })).Single().TagToDouble());
             Assert.Equal(("Controller", "Engine/Gain", 5d), (changes.Single().Item1, changes.Single().Item2, changes.Single().Item3.TagToDouble()));
+            Assert.Empty(unregistered);
         }
 
         [Fact]
