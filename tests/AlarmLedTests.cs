@@ -18,7 +18,7 @@ using SysDef = NationalInstruments.VeriStand.SystemDefinitionAPI;
 namespace NationalInstruments.VeriStand.Tests
 {
     /// <summary>
-    /// J57 Alarm LED: the LED binds an alarm of the deployed system definition and acknowledges it on the gateway
+    /// Alarm LED: the LED binds an alarm of the deployed system definition and acknowledges it on the gateway
     /// stand-in at localhost.
     /// </summary>
     // The gateway stand-in at localhost is one per process: run in ServicesTests' collection (xunit's default name for

@@ -16,7 +16,7 @@ using Xunit;
 namespace NationalInstruments.VeriStand.Tests
 {
     /// <summary>
-    /// Application jobs: J5 new project from the lobby template, J7 launcher RSS content, J8 environment settings behind the preference pages.
+    /// Application jobs: new project from the lobby template, launcher RSS content, environment settings behind the preference pages.
     /// </summary>
     public sealed class ApplicationTests : TempFolderTests
     {

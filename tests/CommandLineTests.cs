@@ -17,8 +17,8 @@ using static NationalInstruments.VeriStand.Tests.Editor;
 namespace NationalInstruments.VeriStand.Tests
 {
     /// <summary>
-    /// Behind the licence check: the command line (J3) reaching CommandLineProjectInitializer through the feature set and the
-    /// composed host; the project it creates is saved and reopens (J4).
+    /// Behind the licence check: the command line reaching CommandLineProjectInitializer through the feature set and the
+    /// composed host; the project it creates is saved and reopens.
     /// </summary>
     public sealed class CommandLineTests : TempFolderTests
     {
@@ -47,8 +47,8 @@ namespace NationalInstruments.VeriStand.Tests
         {
             var (projectPath, _) = await CreateProjectAsync("Existing");
 
-            // Opening the project runs VeriStandProjectInitialization (J4): it loads the active system definition and opens its
-            // mapping diagram document (J35).
+            // Opening the project runs VeriStandProjectInitialization: it loads the active system definition and opens its
+            // mapping diagram document.
             var host = await StartAsync("-nivsprj", projectPath, "-gateway", "localhost");
 
             Assert.True(LongPath.PathNameEquals(projectPath, host.GetActiveProject().StoragePath));

@@ -21,7 +21,7 @@ using SysDef = NationalInstruments.VeriStand.SystemDefinitionAPI;
 namespace NationalInstruments.VeriStand.Tests
 {
     /// <summary>
-    /// J25 new real-time sequence / stimulus profile, J26 deploy and connect, J33 manage targets, against the gateway
+    /// New real-time sequence / stimulus profile, deploy and connect, manage targets, against the gateway
     /// stand-in at localhost.
     /// </summary>
     [Collection("Test collection for NationalInstruments.VeriStand.Tests.ServicesTests")]

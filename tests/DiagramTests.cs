@@ -21,8 +21,8 @@ using Xunit;
 namespace NationalInstruments.VeriStand.Tests
 {
     /// <summary>
-    /// The mapping diagram document of a system definition (J35), the terminals of its nodes (J38), the channel mappings
-    /// the mapping table lists (J48) and the focus selection a diagram keeps (J50).
+    /// The mapping diagram document of a system definition, the terminals of its nodes, the channel mappings
+    /// the mapping table lists and the focus selection a diagram keeps.
     /// </summary>
     public sealed class DiagramTests : TempFolderTests
     {
@@ -82,7 +82,7 @@ namespace NationalInstruments.VeriStand.Tests
 
         private static string[] TerminalNames(MappingDiagramNode node) => node.MappingTerminals.Select(t => t.Name).ToArray();
 
-        // J38: with nothing selected, "show terminals" shows every channel of every node of the open target document,
+        // With nothing selected, "show terminals" shows every channel of every node of the open target document,
         // and "hide unused terminals" (offered only once a terminal is unused) hides the unwired ones again.
         [Fact]
         public async Task ShowAndHideUnusedTerminalsActOnEveryNodeOfTheTargetDocument()
@@ -105,7 +105,7 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.Empty(system.MappingTerminals);
         }
 
-        // J38: with a node selected, the terminal commands act on it alone; a layout strategy moves its terminals to
+        // With a node selected, the terminal commands act on it alone; a layout strategy moves its terminals to
         // their side, and switching one terminal's side leaves the strategy undefined.
         [Fact]
         public async Task TerminalCommandsActOnTheSelectedNodeAndItsLayoutStrategy()
@@ -134,7 +134,7 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.Equal(TerminalLayoutStrategy.Undefined, node.TerminalLayoutStrategy);
         }
 
-        // J38: showing terminals stops at the number asked for and tells the user so.
+        // Showing terminals stops at the number asked for and tells the user so.
         [Fact]
         public async Task ShowTerminalsStopsAtTheLimitAndSaysSo()
         {
@@ -151,7 +151,7 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.Contains("Showing the first 2 terminals. Expand the node manually to show more.", NIMessageBox.Messages);
         }
 
-        // J38: only an unwired terminal can be hidden; hiding a wired one leaves it in place.
+        // Only an unwired terminal can be hidden; hiding a wired one leaves it in place.
         [Fact]
         public async Task OnlyUnwiredTerminalsCanBeHidden()
         {
@@ -168,7 +168,7 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.Equal(new[] { "A.Speed", "B.Speed", "A.Torque", "B.Torque", "A.AOnly" }, TerminalNames(node));
         }
 
-        // J38: a bundle terminal takes any non-empty name; renaming a channel terminal renames its channel in the
+        // A bundle terminal takes any non-empty name; renaming a channel terminal renames its channel in the
         // system definition, and the terminal takes the channel's new name.
         [Fact]
         public async Task RenamingABundleNamesTheTerminalAndRenamingAChannelTerminalRenamesTheChannel()
@@ -186,7 +186,7 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.Equal("A.Rpm", channel.Name);
         }
 
-        // J38: only a bundle terminal expands; expanding a wired one unbundles its cable into a wire per mapping.
+        // Only a bundle terminal expands; expanding a wired one unbundles its cable into a wire per mapping.
         [Fact]
         public async Task ExpandingAWiredBundleTerminalUnbundlesItsCable()
         {
@@ -202,7 +202,7 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.Equal(new[] { "A.AOnly", "A.Speed", "A.Torque", "B.BOnly", "B.Speed", "B.Torque" }, TerminalNames(node).OrderBy(n => n));
         }
 
-        // J48: the mapping table lists the mappings that touch the target: a mapping whose source is an alias is kept
+        // The mapping table lists the mappings that touch the target: a mapping whose source is an alias is kept
         // when the alias links to a channel under the filter path; a source may feed several destinations.
         [Fact]
         public void MappingCollectionKeepsTheMappingsUnderItsPathResolvingAliases()
@@ -230,7 +230,7 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.Equal(4, new ChannelMappingCollection(systemDefinition).Count);
         }
 
-        // J50: the focus selection a diagram keeps in its user settings reads back from XML, in identifier order. The
+        // The focus selection a diagram keeps in its user settings reads back from XML, in identifier order. The
         // focus manager itself works on the WPF designer; its setting class is private and is reached by name.
         [Fact]
         public void FocusSelectionSettingReadsBackItsIdentifiers()
@@ -247,7 +247,7 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.Equal(new[] { "3", "7" }, ((IEnumerable<ContentId>)settingType.GetProperty("Selection").GetValue(reopened)).Select(id => id.ToString()));
         }
 
-        // J35: opening the system definition's mapping diagram converts a target added to the system definition into
+        // Opening the system definition's mapping diagram converts a target added to the system definition into
         // its own target definition, and selects the target chosen before (the first when that one is gone).
         [Theory]
         [InlineData("Rig", 0, "Rig", 1)]
@@ -275,7 +275,7 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.Equal(selected, ((TargetDefinition)targetDocument.Envoy.ReferenceDefinition).TargetName);
         }
 
-        // J48: the target document's mapping table lists the mappings of its target and the channels left unmapped,
+        // The target document's mapping table lists the mappings of its target and the channels left unmapped,
         // and lists them again when a user transaction changes the mappings (here: deleting a wire of the diagram).
         [Fact]
         public async Task MappingTableOfTheTargetDocumentListsItsMappingsAndFollowsChanges()

@@ -23,8 +23,8 @@ using static NationalInstruments.VeriStand.Tests.Editor;
 namespace NationalInstruments.VeriStand.Tests
 {
     /// <summary>
-    /// J12 system definition item (rename, drag/drop, menu), J13 other project items (calibration, classic VI, legacy
-    /// project, TDMS, screen, logging specification, project rename), J25 new sequence/profile files join the project.
+    /// System definition item (rename, drag/drop, menu), other project items (calibration, classic VI, legacy
+    /// project, TDMS, screen, logging specification, project rename), new sequence/profile files join the project.
     /// </summary>
     public sealed class ItemsTests : TempFolderTests
     {

@@ -19,8 +19,8 @@ using SysDef = NationalInstruments.VeriStand.SystemDefinitionAPI;
 namespace NationalInstruments.VeriStand.Tests
 {
     /// <summary>
-    /// J23 legacy project, J24 tool launcher, J26 deploy (from the command line, with a legacy project) and the deploy
-    /// commands' rules, J33 manage targets, J54 the channel pickers' filters, against the gateway stand-in at localhost.
+    /// Legacy project, tool launcher, deploy (from the command line, with a legacy project) and the deploy
+    /// commands' rules, manage targets, the channel pickers' filters, against the gateway stand-in at localhost.
     /// No external program is started: System Explorer, the TDMS viewer and the LabVIEW tools are not installed here, and
     /// the tests check what the commands ask for.
     /// </summary>

@@ -13,12 +13,12 @@ using SysDef = NationalInstruments.VeriStand.SystemDefinitionAPI;
 namespace NationalInstruments.VeriStand.Tests
 {
     /// <summary>
-    /// The mapping diagram: wiring and auto-map (J36), bundles (J37), calculated channels (J39-J42), formula analysis
-    /// (J43), XNET (J46), mapping import/export (J47) and validation (J49).
+    /// The mapping diagram: wiring and auto-map, bundles, calculated channels, formula analysis,
+    /// XNET, mapping import/export and validation.
     /// </summary>
     public sealed class MappingTests : TempFolderTests
     {
-        // J43: a valid formula reports its variables with their positions and no error.
+        // A valid formula reports its variables with their positions and no error.
         [Fact]
         public void FormulaAnalyzerReportsUsedVariablesAndTokens()
         {
@@ -30,7 +30,7 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.Equal("[a]+sin([b])*2-[a]", string.Join(string.Empty, result.NonWhiteSpaceTokens));
         }
 
-        // J43: the error branches of the analyser.
+        // The error branches of the analyser.
         [Theory]
         [InlineData("", SyntaxErrorCode.NoVariablesUsed)]
         [InlineData("1 + 2", SyntaxErrorCode.NoVariablesUsed)]
@@ -45,7 +45,7 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.Contains(result.Errors, e => e.ErrorCode == expectedCode);
         }
 
-        // J43: a numeric constant beyond the range of a double (an integer or a float) is out of range.
+        // A numeric constant beyond the range of a double (an integer or a float) is out of range.
         [Fact]
         public void FormulaAnalyzerReportsOutOfRangeConstants()
         {
@@ -56,7 +56,7 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.Empty(FormulaAnalyzer.Analyze("[a] + 99999999999").Errors);
         }
 
-        // J43: a formula that does not parse gives a parser or lexer error.
+        // A formula that does not parse gives a parser or lexer error.
         [Theory]
         [InlineData("[a] + ")]
         [InlineData("([a] + 1")]
@@ -84,7 +84,7 @@ namespace NationalInstruments.VeriStand.Tests
             return node;
         }
 
-        // J39: placing an Average node on the diagram creates its calculated channel in the system definition,
+        // Placing an Average node on the diagram creates its calculated channel in the system definition,
         // and a change of Points flows into it.
         [Fact]
         public void AverageCreatesItsCalculatedChannel()
@@ -104,7 +104,7 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.Equal(25u, channel.NumberOfPoints);
         }
 
-        // J40: each of the other calculated channels creates its own kind of system definition channel, with an
+        // Each of the other calculated channels creates its own kind of system definition channel, with an
         // input terminal per channel it reads; a constant set on a bounded node flows into the channel.
         [Theory]
         [InlineData(typeof(Minimum), typeof(SysDef.Minimum), "CC:Min:XValue,CC:Min:YValue")]
@@ -136,7 +136,7 @@ namespace NationalInstruments.VeriStand.Tests
             }
         }
 
-        // J41: Acceleration and Peak & Valley create their secondary outputs as user channels of the target.
+        // Acceleration and Peak & Valley create their secondary outputs as user channels of the target.
         [Fact]
         public void MultipleOutputChannelsCreateTheirSecondaryOutputs()
         {
@@ -153,7 +153,7 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.NotEqual(acceleration.VelocityChannel.GetParent().NodePath, peak.ChannelForValley.GetParent().NodePath);
         }
 
-        // J42: the formula's variables become input terminals and the formula is written to the system definition;
+        // The formula's variables become input terminals and the formula is written to the system definition;
         // a variable dropped from the formula loses its terminal.
         [Fact]
         public void FormulaVariablesBecomeTerminals()
@@ -201,7 +201,7 @@ namespace NationalInstruments.VeriStand.Tests
             return (definition, folders, nodes);
         }
 
-        // J36: auto-mapping two nodes writes the mappings into the system definition and draws them as wires.
+        // Auto-mapping two nodes writes the mappings into the system definition and draws them as wires.
         [Fact]
         public void AutoMapMapsChannelsWithMatchingNames()
         {
@@ -217,7 +217,7 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.Equal(2, definition.RootDiagram.Wires.Count());
         }
 
-        // J36: a wire drawn from one channel's terminal to another's maps the one channel to the other in the system definition.
+        // A wire drawn from one channel's terminal to another's maps the one channel to the other in the system definition.
         [Fact]
         public void WiringOneChannelToAnotherMapsIt()
         {
@@ -233,7 +233,7 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.Equal(folders[0].GetChildren().Single().NodePath, ((SysDef.IChannel)folders[1].GetChildren().Single()).DataSource?.NodePath);
         }
 
-        // J37: wires between the same two nodes bundle into one cable carrying all their channels, and unbundle
+        // Wires between the same two nodes bundle into one cable carrying all their channels, and unbundle
         // back into one wire per mapping; the mappings in the system definition stay.
         [Fact]
         public void WiresBundleIntoACableAndUnbundle()
@@ -256,7 +256,7 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.All(folders[1].GetChildren(), c => Assert.Equal(folders[0].NodePath + "/" + c.Name, ((SysDef.IChannel)c).DataSource?.NodePath));
         }
 
-        // J49: a mapping removed from the system definition behind the diagram's back is reported on its wire:
+        // A mapping removed from the system definition behind the diagram's back is reported on its wire:
         // errors while the cable still carries other mappings, a warning once all are gone.
         [Fact]
         public void WireCheckerReportsMappingsRemovedFromTheSystemDefinition()
@@ -289,7 +289,7 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.DoesNotContain(cable.GetMessages(), m => m.Text == Resources.LocalizedStrings.MappingDiagram_MultipleSources);
         }
 
-        // J46: the XNET support the host composes looks a database alias up through the native XNET DLL; without
+        // The XNET support the host composes looks a database alias up through the native XNET DLL; without
         // that DLL (not installed here) the look-up answers "no file" instead of failing.
         [Fact]
         public void XnetDatabaseLookupWithoutTheNativeDllFindsNoFile()
@@ -302,7 +302,7 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.Null(xnet.GetDatabaseFilePathForAlias("Powertrain"));
         }
 
-        // J47: export writes each mapping of the system definition as a tab-separated line; import reads it back
+        // Export writes each mapping of the system definition as a tab-separated line; import reads it back
         // and maps the channels, and reports the lines it cannot map.
         [Fact]
         public void MappingsExportAndImportThroughCsvFiles()

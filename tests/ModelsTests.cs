@@ -83,7 +83,7 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.Equal(42UL, reopened.SegmentFileSize);
         }
 
-        // J62/J63: a new logging specification opened in the editor gets its view model from the plug-in's provider, and the
+        // A new logging specification opened in the editor gets its view model from the plug-in's provider, and the
         // first start trigger mapping added through it (as the trigger dialog does) joins the configuration.
         [Fact]
         public async Task LoggingSpecificationViewModelIsBuiltAndTakesTheFirstTriggerMapping()

@@ -17,8 +17,8 @@ using SysDef = NationalInstruments.VeriStand.SystemDefinitionAPI;
 namespace NationalInstruments.VeriStand.Tests
 {
     /// <summary>
-    /// The nodes of the mapping diagram: the simulation-model node (J44) and the device nodes built from a system
-    /// definition (J45).
+    /// The nodes of the mapping diagram: the simulation-model node and the device nodes built from a system
+    /// definition.
     /// </summary>
     public sealed class NodesTests : TempFolderTests
     {
@@ -93,7 +93,7 @@ namespace NationalInstruments.VeriStand.Tests
             }
         }
 
-        // J44: a model of the system definition becomes a simulation-model node with the model's settings, and its
+        // A model of the system definition becomes a simulation-model node with the model's settings, and its
         // mapped inport becomes an input terminal on the node's left side.
         [Fact]
         public async Task ModelOfTheSystemDefinitionBecomesASimulationModelNode()
@@ -112,7 +112,7 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.True(terminal.Connected);
         }
 
-        // J44: loading a file into a new node adds a model named after the file (unique among the models); a file
+        // Loading a file into a new node adds a model named after the file (unique among the models); a file
         // that cannot be loaded adds nothing and leaves the error on the node.
         [Fact]
         public async Task LoadingAModelFileAddsAModelNamedAfterTheFile()
@@ -135,7 +135,7 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.Contains(missing.GetMessages(), m => m.Severity == MessageSeverity.Error && m.Text == missing.LastLoadError);
         }
 
-        // J44: replacing the file of a loaded model reloads the same model from the new file; a replacement that
+        // Replacing the file of a loaded model reloads the same model from the new file; a replacement that
         // fails keeps the model and its file.
         [Fact]
         public async Task ReplacingTheModelFileReloadsTheSameModel()
@@ -154,7 +154,7 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.NotEmpty(node.LastLoadError);
         }
 
-        // J44: decimation and processor limits, their flow into the model, the rate and the automatic decimation.
+        // Decimation and processor limits, their flow into the model, the rate and the automatic decimation.
         [Fact]
         public async Task DecimationAndProcessorFollowTheirLimitsAndReachTheModel()
         {
@@ -178,7 +178,7 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.Equal(1, decimation);
         }
 
-        // J44: imported parameters join the model's parameters; undo takes them out again and redo brings them back.
+        // Imported parameters join the model's parameters; undo takes them out again and redo brings them back.
         [Fact]
         public async Task ImportedParametersAreUndoneAndRedone()
         {
@@ -196,7 +196,7 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.Equal(2, model.GetParametersSection().GetParameters(false).Length);
         }
 
-        // J44: switching a model to array ports reloads it without segmentation; an array port fed by a scalar
+        // Switching a model to array ports reloads it without segmentation; an array port fed by a scalar
         // channel is reported as a dimension mismatch.
         [Fact]
         public async Task ArrayPortsReloadTheModelAndReportScalarSources()
@@ -217,7 +217,7 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.Contains(definition.RootDiagram.Wires.Single().GetMessages(), m => m.Text == "The source and destination channels have different dimensions.");
         }
 
-        // J45: each device section of the system definition becomes its kind of node on the diagram.
+        // Each device section of the system definition becomes its kind of node on the diagram.
         [Fact]
         public async Task DeviceSectionsBecomeTheirKindOfNode()
         {
@@ -249,7 +249,7 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.EndsWith(":SystemChannelsMappingNode", nodes["System Channels"].SpecificKind);
         }
 
-        // J45: an alarms section without alarms and an SLSC section without chassis get no node.
+        // An alarms section without alarms and an SLSC section without chassis get no node.
         [Fact]
         public async Task EmptyAlarmsAndSlscSectionsGetNoNode()
         {
@@ -261,7 +261,7 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.DoesNotContain(nodes, n => n is AlarmsMappingNode || n is SlscMappingNode);
         }
 
-        // J45: an alias whose linked channel is deleted from the system definition is reported on the alias node.
+        // An alias whose linked channel is deleted from the system definition is reported on the alias node.
         [Fact]
         public async Task AliasNodeReportsAnAliasWhoseChannelIsGone()
         {
@@ -278,7 +278,7 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.Equal("The channel linked to the alias Fast does not exist.", Assert.Single(aliases.GetMessages(), m => m.Severity == MessageSeverity.Error).Text);
         }
 
-        // J44, J45: every device node, the orphaned terminal node and the simulation-model node included, reopens from the diagram file as its own kind.
+        // Every device node, the orphaned terminal node and the simulation-model node included, reopens from the diagram file as its own kind.
         [Theory]
         [InlineData(typeof(BasicMappingDiagramNode))]
         [InlineData(typeof(CustomDevice))]

@@ -15,8 +15,8 @@ using SysDef = NationalInstruments.VeriStand.SystemDefinitionAPI;
 namespace NationalInstruments.VeriStand.Tests
 {
     /// <summary>
-    /// The palettes shipped with the plug-in: the screen's control and replacement palettes (J56) and the mapping
-    /// diagram's palette (J35, calculated channels J39-J41). A leaf's target is the XML the program pastes to create it.
+    /// The palettes shipped with the plug-in: the screen's control and replacement palettes and the mapping
+    /// diagram's palette (calculated channels). A leaf's target is the XML the program pastes to create it.
     /// </summary>
     public sealed class PalettesTests
     {
@@ -49,7 +49,7 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.NotNull(chart.HorizontalAxis);
             Assert.IsType<VeriStandChartPlotModel>(chart.Plots.Single());
 
-            // The sequence control finds its parts (J58); its view model follows the status text (start/stop enabling).
+            // The sequence control finds its parts; its view model follows the status text (start/stop enabling).
             var sequence = (SequenceControlModel)created[2];
             Assert.All(new object[] { sequence.StatusControlModel, sequence.TimeControlModel, sequence.ResultControlModel,
                 sequence.StartButtonModel, sequence.PauseButtonModel, sequence.StopButtonModel }, Assert.NotNull);

@@ -27,7 +27,7 @@ using Xunit;
 namespace NationalInstruments.VeriStand.Tests
 {
     /// <summary>
-    /// Project files (J6, J9-J11, J14, J16, J18, J19, J21, J22): file types, upgrades, content converters, merging, file watching,
+    /// Project files: file types, upgrades, content converters, merging, file watching,
     /// toggles, association, exception texts, legacy paths.
     /// </summary>
     public sealed class ProjectFilesTests : TempFolderTests
@@ -225,7 +225,7 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.Equal("900150983cd24fb0d6963f7d28e17f72", cache.MD5);
         }
 
-        // J19: the editor opens a system definition with a simulation model; changing the model file gives the node its
+        // The editor opens a system definition with a simulation model; changing the model file gives the node its
         // "Simulation Model File" message.
         [Fact]
         public async Task ChangingTheModelFileOfTheSystemDefinitionGivesTheSimulationModelFileMessage()

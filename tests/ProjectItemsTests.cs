@@ -19,7 +19,7 @@ using static NationalInstruments.VeriStand.Tests.Editor;
 namespace NationalInstruments.VeriStand.Tests
 {
     /// <summary>
-    /// J12 system definition project item, J13 project root item.
+    /// System definition project item, project root item.
     /// </summary>
     public sealed class ProjectItemsTests : TempFolderTests
     {

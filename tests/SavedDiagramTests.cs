@@ -17,8 +17,8 @@ using Xunit;
 namespace NationalInstruments.VeriStand.Tests
 {
     /// <summary>
-    /// The mapping diagram is saved in its system definition and read back from it: its layout (J35), a reopened project that
-    /// deploys without a save prompt (J3, J26), and the terminals of channels that another program removed (J49).
+    /// The mapping diagram is saved in its system definition and read back from it: its layout, a reopened project that
+    /// deploys without a save prompt, and the terminals of channels that another program removed.
     /// </summary>
     [Collection("Test collection for NationalInstruments.VeriStand.Tests.ServicesTests")]
     public sealed class SavedDiagramTests : TempFolderTests

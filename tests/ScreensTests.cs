@@ -26,8 +26,8 @@ using SysDef = NationalInstruments.VeriStand.SystemDefinitionAPI;
 namespace NationalInstruments.VeriStand.Tests
 {
     /// <summary>
-    /// Screens (J56): the .nivsscr file type, the screen document's lock and the screen palette; the VeriStand chart and its
-    /// commands (J60); the screen's message service and batch rule (J61).
+    /// Screens: the .nivsscr file type, the screen document's lock and the screen palette; the VeriStand chart and its
+    /// commands; the screen's message service and batch rule.
     /// </summary>
     public sealed class ScreensTests : TempFolderTests
     {

@@ -16,8 +16,8 @@ using Xunit;
 namespace NationalInstruments.VeriStand.Tests
 {
     /// <summary>
-    /// Opening a system definition (J15): the project's system definition envoy converts it to one target definition per target.
-    /// Editing its user channels (J53) and making aliases from them (J52).
+    /// Opening a system definition: the project's system definition envoy converts it to one target definition per target.
+    /// Editing its user channels and making aliases from them.
     /// </summary>
     public sealed class SdfTests : TempFolderTests
     {

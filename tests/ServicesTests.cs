@@ -24,9 +24,9 @@ using static NationalInstruments.VeriStand.Tests.Editor;
 namespace NationalInstruments.VeriStand.Tests
 {
     /// <summary>
-    /// Gateway and run-time services against the gateway stand-in at localhost / 127.0.0.1: J23 legacy project,
-    /// J27 connect, J28 channel values, J29 streaming, J30 faults, alarms and logging, J31 sequences, J32 calibration,
-    /// J34 gateway errors.
+    /// Gateway and run-time services against the gateway stand-in at localhost / 127.0.0.1: legacy project,
+    /// connect, channel values, streaming, faults, alarms and logging, sequences, calibration,
+    /// gateway errors.
     /// </summary>
     public sealed class ServicesTests : TempFolderTests
     {
@@ -176,7 +176,7 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.Equal(("Overspeed", 50d, -5d, 1d, AlarmState.Disabled), (alarm.Name, alarm.HighLimit, alarm.LowLimit, alarm.DelayDuration, alarm.State));
         }
 
-        // J30, J57, J68: a deployed alarm watches the channel and limits its system definition gives it.
+        // A deployed alarm watches the channel and limits its system definition gives it.
         [Fact]
         public async Task AlarmTripsWhenItsChannelLeavesTheLimitsOfTheSystemDefinition()
         {
@@ -188,7 +188,7 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.Equal((Channel, 100d, AlarmState.Active), (alarm.WatchChannel, alarm.HighLimit, alarm.State));
         }
 
-        // J28: a model parameter's tag reads the parameter's value on the gateway, and a write changes it there.
+        // A model parameter's tag reads the parameter's value on the gateway, and a write changes it there.
         [Fact]
         public async Task ModelParameterTagReadsAndWritesTheParameterOnTheGateway()
         {

@@ -29,7 +29,7 @@ using static NationalInstruments.VeriStand.Tests.Editor;
 namespace NationalInstruments.VeriStand.Tests
 {
     /// <summary>
-    /// J17 project settings, J20 edit locks.
+    /// Project settings, edit locks.
     /// </summary>
     public sealed class SettingsTests : TempFolderTests
     {
@@ -136,7 +136,7 @@ namespace NationalInstruments.VeriStand.Tests
     }
 
     /// <summary>
-    /// J64 logging run: a logging configuration starts and stops its logging session on the gateway stand-in at localhost.
+    /// Logging run: a logging configuration starts and stops its logging session on the gateway stand-in at localhost.
     /// </summary>
     // The gateway stand-in at localhost is one per process: run in ServicesTests' collection (see AlarmLedTests).
     [Collection("Test collection for NationalInstruments.VeriStand.Tests.ServicesTests")]

@@ -16,7 +16,7 @@ using Xunit;
 namespace NationalInstruments.VeriStand.Tests
 {
     /// <summary>
-    /// The start (J1-J3) as the host example joins it: the licence check first, then the composition that the feature set
+    /// The start as the host example joins it: the licence check first, then the composition that the feature set
     /// filters, then the command line.
     /// </summary>
     public sealed class StartTests : TempFolderTests

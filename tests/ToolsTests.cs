@@ -29,8 +29,8 @@ using static NationalInstruments.VeriStand.Tests.Editor;
 namespace NationalInstruments.VeriStand.Tests
 {
     /// <summary>
-    /// Tools on the gateway stand-in at localhost: J30 model parameters, J67 Channel Fault Manager, J64 Log Management
-    /// window and DIAdem post-processing, J69 Model Signal Viewer.
+    /// Tools on the gateway stand-in at localhost: model parameters, Channel Fault Manager, Log Management
+    /// window and DIAdem post-processing, Model Signal Viewer.
     /// </summary>
     // The gateway stand-in at localhost is one per process: run in ServicesTests' collection (see AlarmLedTests).
     [Collection("Test collection for NationalInstruments.VeriStand.Tests.ServicesTests")]
@@ -199,7 +199,7 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.False(viewer.HasSignals);
         }
 
-        // J65: "Export Log" of the Channel Data Viewer makes a new logging specification document in the project, with its
+        // "Export Log" of the Channel Data Viewer makes a new logging specification document in the project, with its
         // envoy and model, that logs the viewer's channels.
         [Fact]
         public async Task ChannelDataViewerExportsItsChannelsAsANewLoggingSpecificationDocument()

@@ -1,5 +1,5 @@
 // Stand-in for NI's editor framework (namespaces NationalInstruments.SourceModel, .SourceModel.Envoys, .Core): the
-// members the plug-in's logging specification (J62-J64) calls; written from the plug-in's callers; not NI code.
+// members the plug-in's logging specification calls; written from the plug-in's callers; not NI code.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition.Hosting;

@@ -1,5 +1,5 @@
 // Stand-in for NI's panel framework (namespace NationalInstruments.Controls.Tables.View, LayoutControlViewModel): the
-// members the plug-in's logging configuration view model (J62) calls; written from the plug-in's callers; not NI code.
+// members the plug-in's logging configuration view model calls; written from the plug-in's callers; not NI code.
 using System.Collections.Generic;
 using NationalInstruments.Design;
 using NationalInstruments.Hmi.Core.Controls.Models;

@@ -1,5 +1,5 @@
 // Stand-in for VeriStand's real-time sequence utilities (namespace NationalInstruments.VeriStand.RealTimeSequenceDefinitionApiUtilities):
-// the formula check the logging triggers (J63) call; written from the plug-in's callers; not NI code.
+// the formula check the logging triggers call; written from the plug-in's callers; not NI code.
 using System.Collections.Generic;
 using System.Globalization;
 
