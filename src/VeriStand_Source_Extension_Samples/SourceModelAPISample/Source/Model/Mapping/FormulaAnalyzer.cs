@@ -19,12 +19,12 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
     internal static class FormulaAnalyzer
     {
         // Token types of the formula grammar
-        private const int CallTokenType = 17;
-        private const int IntTokenType = 18;
-        private const int FloatTokenType = 19;
-        private const int HexTokenType = 20;
-        private const int VariableTokenType = 21;
-        private const int IdentifierTokenType = 22;
+        private const int CallTokenType = FormulaLexer.CALL;
+        private const int IntTokenType = FormulaLexer.INT;
+        private const int FloatTokenType = FormulaLexer.FLOAT_WITH_DOT;
+        private const int FloatWithCommaTokenType = FormulaLexer.FLOAT_WITH_COMMA;
+        private const int VariableTokenType = FormulaLexer.VARIABLENAME;
+        private const int IdentifierTokenType = FormulaLexer.ID;
 
         /// <summary>
         /// Analyzes the formula passed.
@@ -108,7 +108,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
                     break;
                 case IntTokenType:
                 case FloatTokenType:
-                case HexTokenType:
+                case FloatWithCommaTokenType:
                     VisitNumber(tree, result);
                     break;
                 default:
@@ -135,9 +135,9 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
             {
                 succes = VisitInteger(tree.Token, result);
             }
-            else if (tree.Token.Type == FloatTokenType || tree.Token.Type == HexTokenType)
+            else if (tree.Token.Type == FloatTokenType || tree.Token.Type == FloatWithCommaTokenType)
             {
-                // Check if the hex or float values are within the range supported
+                // Check if the float values (written with a dot or a comma) are within the range supported
                 succes = VisitFloat(tree.Token, result);
             }
             else
