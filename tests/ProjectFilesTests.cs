@@ -240,6 +240,10 @@ namespace NationalInstruments.VeriStand.Tests
             await host.GetSharedExportedValue<VeriStandHelper>().UpdatingSystemDefinitionTask;
             var target = (TargetDefinition)host.GetActiveProject().GetActiveSystemDefinitionEnvoyManager().FindTargetDefinitionEnvoys().Single().ReferenceDefinition;
             var node = target.RootDiagram.Nodes.OfType<SimulationModel>().Single();
+            // The node's watch on the model file starts in the background: change the file once it is watched.
+            var watcher = host.GetActiveProject().EnvoyManagerRootEnvoy.QueryService<ProjectSharedFileWatcherService>().Single();
+            await Editor.WaitUntilAsync(() => watcher.GetPathReferencesForTesting().TryGetValue(modelPath, out var subscribers) && subscribers > 0);
+            await watcher.GetMD5OfFileOnDiskAsync(modelPath);
 
             File.WriteAllText(modelPath, "v2");
 
