@@ -696,8 +696,7 @@ namespace NationalInstruments.VeriStand.Shell
         /// </summary>
         public static ChannelFaultManagerControlViewModel Show(DocumentEditSite site, bool activate)
         {
-            var vm = site.ShowToolWindow(VeriStandGlobalConstants.ChannelFaultManagerWindowId, true).AsType<ChannelFaultManagerControl>().ViewModel;
-            return vm;
+            return site.ShowToolWindow(VeriStandGlobalConstants.ChannelFaultManagerWindowId, true).AsType<ChannelFaultManagerControl>().ViewModel;
         }
 
         /// <inheritdoc/>

@@ -928,8 +928,7 @@ namespace NationalInstruments.VeriStand.SourceModel
         /// <returns>System definition element wrapping the SD file associated with the current SystemDefinitionPath stored in VeriStandHelper.</returns>
         public static Element GetActiveSystemDefinitionElement(this ICompositionHost host)
         {
-            var envoy = host.GetActiveProject().GetActiveSystemDefinitionEnvoyManager();
-            return envoy;
+            return host.GetActiveProject().GetActiveSystemDefinitionEnvoyManager();
         }
 
         /// <summary>
@@ -1143,8 +1142,7 @@ namespace NationalInstruments.VeriStand.SourceModel
         /// <returns>The deployment timeout value</returns>
         public static int GetDeploymentTimeout(this Project project)
         {
-            var timeout = project.GetGatewayDefinition().DeploymentTimeout;
-            return timeout;
+            return project.GetGatewayDefinition().DeploymentTimeout;
         }
 
         /// <summary>        
@@ -1250,8 +1248,7 @@ namespace NationalInstruments.VeriStand.SourceModel
         /// <returns>Envoy for embedded LegacyProjectDefinition definition</returns>
         public static Envoy GetLegacyProjectEnvoy(this Project project)
         {
-            var projectDefEnvoy = project.EnvoysInSourceFile.FirstOrDefault(e => e.BindingKeywords.Contains((BindingKeyword)".nivsproj"));
-            return projectDefEnvoy;
+            return project.EnvoysInSourceFile.FirstOrDefault(e => e.BindingKeywords.Contains((BindingKeyword)".nivsproj"));
         }
 
         /// <summary>

@@ -68,9 +68,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
         /// <inheritdoc />
         protected override SDA.CalculatedChannel CreateCalculatedChannel(string uniqueName, bool isCopyPaste)
         {
-            var baseNode = new SDA.LowpassFilter(uniqueName, Description, null, LowCutoffFrequency, FilterOrder) { Units = Units };
-
-            return baseNode;
+            return new SDA.LowpassFilter(uniqueName, Description, null, LowCutoffFrequency, FilterOrder) { Units = Units };
         }
 
         internal override void RefreshFromBaseNode()

@@ -105,8 +105,7 @@ namespace NationalInstruments.VeriStand.SourceModel.Screen
 
             if (this.Host.FindNodeByPathInActiveSystemDefinition(value, out BaseNode node))
             {
-                bool isWaveform = VeriStandInterop.IsWaveform(node);
-                return isWaveform;
+                return VeriStandInterop.IsWaveform(node);
             }
             return false;
         }

@@ -55,8 +55,7 @@ namespace NationalInstruments.VeriStand.Tools.ModelSignalViewer
         {
             _signalInformation = new TreeSignalsInformation();
             var modelBrowserDataItems = new List<IFilteredTreeViewDataItem<BaseNode>>();
-            var filteredTreeViewItems = SignalTreeViewUtilities.GetTargetModelSignalHierarchy(_host, _selectedSignalPaths, modelBrowserDataItems, _signalInformation).ToList();
-            return filteredTreeViewItems;
+            return SignalTreeViewUtilities.GetTargetModelSignalHierarchy(_host, _selectedSignalPaths, modelBrowserDataItems, _signalInformation).ToList();
         }
 
         /// <summary>
