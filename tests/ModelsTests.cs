@@ -261,6 +261,13 @@ namespace NationalInstruments.VeriStand.Tests
             Assert.Equal(AlarmState.Disabled, alarm.AlarmState);
             alarm.SetEnabledState(true);
             Assert.Equal(AlarmState.Normal, alarm.AlarmState);
+
+            // A limit that turns from a channel to a constant takes the constant it is sent.
+            info.HighLimitIsConstant = true;
+            info.HighLimit = 30;
+            var fromChannel = new AlarmModel(host, "Controller", "High", "Alarms/High", 1, "Targets/Controller/User Channels/Speed", 0, "", true, 10, "Targets/Controller/User Channels/Limit", false, 0, AlarmMode.Normal, "", AlarmState.Normal);
+            fromChannel.OnAlarmChange(null, new AlarmChangeEventArgs("Controller", info, AlarmFlag.ConfigUpdate));
+            Assert.Equal((true, 30.0), (fromChannel.PendingHighLimitIsConstant, fromChannel.PendingHighLimit));
         }
     }
 }

@@ -1222,11 +1222,11 @@ namespace NationalInstruments.VeriStand.Shell
             if (!HasPendingChanges)
             {
                 PendingDelayDuration = e.AlarmInfo.DelayDuration;
+                PendingLowLimitIsConstant = e.AlarmInfo.LowLimitIsConstant;
+                PendingHighLimitIsConstant = e.AlarmInfo.HighLimitIsConstant;
                 PendingLowLimit = e.AlarmInfo.LowLimit;
                 PendingHighLimit = e.AlarmInfo.HighLimit;
                 PendingLowLimitChannelName = e.AlarmInfo.LowLimitChannelName;
-                PendingLowLimitIsConstant = e.AlarmInfo.LowLimitIsConstant;
-                PendingHighLimitIsConstant = e.AlarmInfo.HighLimitIsConstant;
                 PendingHighLimitChannelName = e.AlarmInfo.HighLimitChannelName;
             }
 
