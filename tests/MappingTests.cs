@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Antlr.Runtime;
 using NationalInstruments.CommonModel;
 using NationalInstruments.ConfigurationUI.FormulaAnalyzer;
 using NationalInstruments.SourceModel;
@@ -64,6 +65,12 @@ namespace NationalInstruments.VeriStand.Tests
         public void FormulaAnalyzerReportsParseErrors(string formula)
         {
             Assert.NotEmpty(FormulaAnalyzer.Analyze(formula).Errors);
+
+            // A lexer made without an error list reads to the end all the same.
+            var lexer = new FormulaLexer(new ANTLRStringStream(formula));
+            while (lexer.NextToken().Type != CharStreamConstants.EndOfFile)
+            {
+            }
         }
 
         private static (TargetDefinition Definition, SysDef.Target Target) NewTargetDefinition()

@@ -98,6 +98,11 @@ namespace NationalInstruments.VeriStand.SourceModel.Mapping
 
         public override void DisplayRecognitionError(string[] tokenNames, RecognitionException e)
         {
+            if (_errors == null)
+            {
+                base.DisplayRecognitionError(tokenNames, e);
+                return;
+            }
             _errors.Add(AntlrSourceExceptionHelper.HandleLexerException(
                 e,
                 this,
